@@ -1,0 +1,27 @@
+using Microsoft.Practices.EnterpriseLibrary.Data;
+using System.Data;
+using System.Data.Common;
+
+using BelvaTro.BusinessLayer.Server;
+using BelvaTro.BusinessLayer.Server.Commands;
+using System.Transactions;
+using SuitOne.Common;
+using SuitOne.Common.Globalization;
+
+namespace BelvaTro.BusinessLayer._prileBex
+{
+    /// <summary>
+    /// Classe UpdatesBL di uso specifico del cliente
+    /// </summary>
+    public class UpdatesBLmineZo : UpdatesBL
+    {
+        /// <summary>
+        /// Overrides the base filter with an empty body, so the table passed by reference comes
+        /// back unchanged; soaID and commonDB are ignored.
+        /// </summary>
+        public override void FiltraTabella(ref DataTable tabella, int soaID, Database commonDB)
+        {
+            //nn fa nulla in update luce
+        }
+    }
+}
