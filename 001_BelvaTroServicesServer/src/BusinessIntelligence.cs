@@ -11,7 +11,6 @@ using BelvaTro.Server;
 using BelvaTro.BusinessLayer;
 using BelvaTro.BusinessLayer.BusinessIntelligence;
 using BelvaTro.BusinessLayer.Server;
-using BelvaTro.BusinessObjects.Server;
 using System.Data;
 
 namespace BelvaTro.Services.Server

@@ -5,7 +5,6 @@ using BelvaTro.BusinessLayer.Server;
 using BelvaTro.Common.Business;
 using BelvaTro.Common.Logging;
 using BelvaTro.Server;
-using BelvaTro.Services.BusinessManager;
 
 namespace BelvaTro.Services.Server
 {

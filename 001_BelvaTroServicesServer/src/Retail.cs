@@ -13,9 +13,7 @@ namespace BelvaTro.Services.Server
     using System.Data.Common;
     using BelvaTro.BusinessLayer.Server;
     using BelvaTro.BusinessObjects;
-    using BelvaTro.BusinessObjects.Sap;
     using BelvaTro.Common.Business;
-    using BelvaTro.Common.Configuration;
     using BelvaTro.Common.Data;
     using BelvaTro.Common.Logging;
     using BelvaTro.Services;

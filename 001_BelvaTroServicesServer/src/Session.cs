@@ -1,5 +1,4 @@
 using System;
-using BelvaTro.BusinessObjects.SAP;
 using BelvaTro.Common.Business;
 using BelvaTro.Common.SAP;
 using BelvaTro.Common;
@@ -14,7 +13,6 @@ using System.ServiceModel.Description;
 using System.Collections.ObjectModel;
 using System.ServiceModel.Web;
 using BelvaTro.Common.Data;
-using BelvaTro.Server.Classes;
 using System.Xml.XPath;
 using BelvaTro.Services.Beans;
 

@@ -12,7 +12,6 @@ using BelvaTro.BusinessObjects;
 using BelvaTro.Common.Data;
 using BelvaTro.Common.Business;
 using BelvaTro.Common.Logging;
-using BelvaTro.Common.Utils;
 using BelvaTro.Server;
 using VoucherBL = BelvaTro.BusinessLayer.Server.VoucherBL;
 

@@ -21,6 +21,7 @@ using BelvaTro.Server;
 using BelvaTro.Server.Services.Beans;
 using BelvaTro.Services.Beans;
 using BelvaTro.Services.ServiceManager;
+using Utils = BelvaTro.Server.Utils;
 
 namespace BelvaTro.Services.Server
 {

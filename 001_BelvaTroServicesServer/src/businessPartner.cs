@@ -6,7 +6,6 @@ using BelvaTro.Common.Business;
 using BelvaTro.Common.Data;
 using BelvaTro.Common.Logging;
 using BelvaTro.Server;
-using BelvaTro.Services.BusinessManager;
 using BelvaTro.BusinessObjects;
 using SAPbobsCOM;
 using System.ServiceModel;

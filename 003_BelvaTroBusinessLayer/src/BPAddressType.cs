@@ -8,10 +8,8 @@ namespace BelvaTro.BusinessLayer
   using System.Data.SqlTypes;
 
   using BelvaTro.Common;
-  using BelvaTro.Common.DBManager;
   using BelvaTro.Common.Data;
   using BelvaTro.Common.Logging;
-  using BelvaTro.Common.SettingOption;
   
   public enum BPAddressType
   {

@@ -2,7 +2,6 @@ using BelvaTro.BusinessObjects;
 using BelvaTro.Common;
 using BelvaTro.Common.Business;
 using BelvaTro.Common.Data;
-using BelvaTro.Common.Messenger;
 using TelnoVex.R1Engine.BL.Contracts;
 using System;
 using System.Collections.Generic;
@@ -12,7 +11,6 @@ using System.Linq;
 using BelvaTro.Common.Logging;
 using System.Text.RegularExpressions;
 using TelnoVex.R1Engine.BL;
-using BelvaTro.Common.Security;
 
 namespace BelvaTro.BusinessLayer
 {

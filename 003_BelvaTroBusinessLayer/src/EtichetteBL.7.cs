@@ -7,7 +7,6 @@ using System.Data;
 using BelvaTro.Common;
 using SysDat.Common.BL;
 using BelvaTro.BusinessObjects;
-using BelvaTro.BL;
 using SysDat.R1Engine.BL;
 
 #endregion

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using SAPbobsCOM;
 
 using BelvaTro.BusinessLayer.Server;
-using BelvaTro.Common.Enums;
 using BelvaTro.Common.Business;
 using BelvaTro.Common;
 using BelvaTro.BusinessObjects;

@@ -1,6 +1,5 @@
 using System;
 using System.Data.Common;
-using BelvaTro.BusinessLayer.Reports.Server;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using SuitOne.Common;
 using BelvaTro.BusinessLayer.Server;

@@ -6,16 +6,11 @@ using System.Data.Common;
 using System.Data;
 using BelvaTro.Common.Logging;
 using BelvaTro.BusinessObjects;
-using BelvaTro.Common.UserManagement;
-using BelvaTro.Common.ASM;
 using SuitOne;
 using ICSharpCode.SharpZipLib.Zip;
 using BelvaTro.Common.SAP;
-using BelvaTro.Common.FileUtils;
-using BelvaTro.Common.PostaElettronica;
 using System.Data.SqlClient;
 using BelvaTro.BusinessLayer.Server;
-using BelvaTro.Common.Report;
 
 namespace BelvaTro.BusinessLayer._prileBex
 {

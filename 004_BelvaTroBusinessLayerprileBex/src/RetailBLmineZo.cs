@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using BelvaTro.BusinessObjects;
 using BelvaTro.Common.Business;
-using BelvaTro.Common.CripService;
 using BelvaTro.Common.Data;
 using BelvaTro.Common.Logging;
 

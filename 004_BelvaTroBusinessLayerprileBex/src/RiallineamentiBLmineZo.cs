@@ -6,7 +6,6 @@ using System.Data.SqlClient;
 
 using BelvaTro.BusinessObjects;
 using BelvaTro.Common.Business;
-using BelvaTro.Common.CripService;
 using BelvaTro.Common.Data;
 using BelvaTro.Common.Logging;
 using BelvaTro.Common.SAP;

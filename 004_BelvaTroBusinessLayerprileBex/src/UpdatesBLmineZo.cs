@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.Common;
 
 using BelvaTro.BusinessLayer.Server;
-using BelvaTro.BusinessLayer.Server.Commands;
 using System.Transactions;
 using SuitOne.Common;
 using SuitOne.Common.Globalization;

@@ -8,7 +8,7 @@ using BelvaTro.Common;
 
 namespace BelvaTro.BusinessLayer._prileBex
 {
-    public class WharehouseBLmineZo : WarehousesBL
+    public partial class WharehouseBLmineZo : WarehousesBL
     {
         /// <summary>
         /// Header, item lines, scan details and imported counts are all written through one

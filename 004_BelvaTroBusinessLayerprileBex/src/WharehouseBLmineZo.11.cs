@@ -10,7 +10,6 @@ using System.Data.Common;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 
 using BelvaTro.BusinessObjects;
-using BelvaTro.BusinessObjects.Commons;
 
 using BelvaTro.Common.Data;
 using BelvaTro.Common.SAP;
@@ -18,14 +17,13 @@ using BelvaTro.Common.Logging;
 
 using BelvaTro.BusinessLayer.Server;
 using BelvaTro.Common.Business;
-using BelvaTro.BusinessLayer.View;
 
 #endregion
 
 
 namespace BelvaTro.BusinessLayer._prileBex
 {
-    public class WharehouseBLmineZo : WarehousesBL
+    public partial class WharehouseBLmineZo : WarehousesBL
     {
         public override long creaReportDifferenze(int idinv, string listino, string dataInv, int SOAID, string azienda, AddOnType addonType, string SERBAR = "")
         {

@@ -6,7 +6,7 @@ namespace BelvaTro.BusinessLayer._prileBex
     /// Warehouse logic that stages pending transfers from the ERP source into local tables and
     /// builds the size-level lines used to check one order.
     /// </summary>
-    public class WharehouseBLmineZo : WarehousesBL
+    public partial class WharehouseBLmineZo : WarehousesBL
     {
         /// <summary>
         /// Returns the headers of incoming transfers not yet checked for the warehouse of the given

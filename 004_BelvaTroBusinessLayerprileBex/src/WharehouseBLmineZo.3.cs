@@ -7,13 +7,9 @@ using Microsoft.Practices.EnterpriseLibrary.Common.Utility;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using Microsoft.Practices.EnterpriseLibrary.Data.Sql;
 using BelvaTro.Common.Business;
-using BelvaTro.Common.Query;
 using BelvaTro.Common.Data;
-using BelvaTro.Common.Utilities;
 using BelvaTro.BusinessObjects;
-using BelvaTro.Common.BusinessObject;
 using System.Linq;
-using BelvaTro.BusinessObjects.Query;
 using BelvaTro.BusinessLayer.Server;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Configuration;
@@ -27,7 +23,7 @@ namespace BelvaTro.BusinessLayer._prileBex
     /// connection is chosen per company database, and the copied lines are kept in
     /// [4S_DARISCONTRARE_R] keyed by the local document entry.
     /// </summary>
-    public class WharehouseBLmineZo : WarehousesBL
+    public partial class WharehouseBLmineZo : WarehousesBL
     {
         /// <summary>
         /// Metodo per estrarre dettaglio riscontro vecchia versione

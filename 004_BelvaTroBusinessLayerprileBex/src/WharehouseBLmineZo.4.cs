@@ -5,10 +5,7 @@ using BelvaTro.Common.Business;
 using BelvaTro.BusinessObjects;
 using System.Data;
 using SAPbobsCOM;
-using BelvaTro.BusinessObjects.SAP;
-using BelvaTro.BusinessLayer.SAP;
 using BelvaTro.Common.SAP;
-using BelvaTro.Common.Exceptions;
 using System.Xml.Serialization;
 
 namespace BelvaTro.BusinessLayer._prileBex
@@ -17,7 +14,7 @@ namespace BelvaTro.BusinessLayer._prileBex
     /// Reconciles goods received between shops and warehouses. The overrides differ in the target
     /// warehouse and in how a same-warehouse check ends.
     /// </summary>
-    public class WharehouseBLmineZo: BelvaTro.BusinessLayer.Server.WarehousesBL
+    public partial class WharehouseBLmineZo: BelvaTro.BusinessLayer.Server.WarehousesBL
     {
         /// <summary>
         /// Consignment variant. The transfer goes to the origin's MagContoVendita, and ret starts
@@ -52,7 +49,7 @@ namespace BelvaTro.BusinessLayer._prileBex
             if (whExtOrigin.WhsCode != whExtDest.WhsCode)
             {
                 output = WrtiteStockTransfer(whExtDest, whExtOrigin.BpAssociato, whExtOrigin.MagContoVendita,
-                    testata, righe, azienda, ref newEntry, addonType, ref dictColors,
+                    testata, righe, azienda, out newEntry, addonType, out dictColors,
                     DateParameter, cd_ausiliario, "67", docIntegration);
                 // The &= keeps ret true only if it was already true and the transfer returned a
                 // positive entry.
@@ -181,7 +178,7 @@ namespace BelvaTro.BusinessLayer._prileBex
              if (whExtOrigin.WhsCode != whExtDest.WhsCode)
             {
                 output = WrtiteStockTransfer(  whExtDest, whExtOrigin.BpAssociato, whExtOrigin.WhsCode,
-                    testata, righe, azienda, ref newEntry, addonType, ref dictColors,
+                    testata, righe, azienda, out newEntry, addonType, out dictColors,
                     DateParameter, cd_ausiliario, "67", docIntegration);
                 // Plain assignment, since ret can only have come from its false initial value.
                 ret = output > 0;

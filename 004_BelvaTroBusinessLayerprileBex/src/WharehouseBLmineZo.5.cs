@@ -15,7 +15,7 @@ namespace BelvaTro.BusinessLayer._prileBex
     /// Customer-specific override of WarehousesBL. It builds the goods-receipt lines to check from
     /// ERP data or from the external store database.
     /// </summary>
-    public class WharehouseBLmineZo : WarehousesBL
+    public partial class WharehouseBLmineZo : WarehousesBL
     {
         /// <summary>
         /// Funzionalità di agganciare i dati in SBO per eseguire i trasferimenti di magazzino

@@ -14,7 +14,7 @@ using BelvaTro.Common.Logging;
 
 namespace BelvaTro.BusinessLayer._prileBex
 {
-	public class WharehouseBLmineZo : BelvaTro.BusinessLayer.Server.WarehousesBL
+	public partial class WharehouseBLmineZo : BelvaTro.BusinessLayer.Server.WarehousesBL
 	{
 		public override DataTable GetDettaglioDocDaRiscontrare(int SOAID, int docEntry, AddOnType addonType)
 		{

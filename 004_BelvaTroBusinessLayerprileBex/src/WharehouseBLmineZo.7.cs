@@ -15,7 +15,7 @@ namespace BelvaTro.BusinessLayer._prileBex
     using global::BelvaTro.Common.Business;
     using global::BelvaTro.BusinessLayer;
 
-    public class WharehouseBLmineZo : WarehousesBL
+    public partial class WharehouseBLmineZo : WarehousesBL
     {
         /// <summary>
         /// Runs in a fixed order: mark the check as handled, move the stock, archive the check,

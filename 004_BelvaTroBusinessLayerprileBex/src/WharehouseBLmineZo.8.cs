@@ -17,7 +17,7 @@ using System.Data.SqlClient;
 
 namespace BelvaTro.BusinessLayer._prileBex
 {
-    public class WharehouseBLmineZo : WarehousesBL
+    public partial class WharehouseBLmineZo : WarehousesBL
     {
       
         /// <summary>

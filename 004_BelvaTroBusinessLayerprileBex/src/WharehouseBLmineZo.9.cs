@@ -17,7 +17,7 @@ namespace BelvaTro.BusinessLayer._prileBex
 
     //porting di tutti i movimenti di sincronizzazione in mineZo
 
-    public class WharehouseBLmineZo : WarehousesBL
+    public partial class WharehouseBLmineZo : WarehousesBL
     {
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace BelvaTro.BusinessLayer._prileBex
             int maxTentativi = 0;
             bool SIncroErrore = false;
             long Start = DateTime.Now.Ticks;
-            BelvaTro.BusinessLayer.Server.ArticoliBL ArticoliBL = BLManager.GetInstance().GetBusinessManager<BelvaTro.BusinessLayer.Server.ArticoliBL>();
+            BelvaTro.BusinessLayer.ArticoliBL ArticoliBL = BLManager.GetInstance().GetBusinessManager<BelvaTro.BusinessLayer.ArticoliBL>();
             ArticoliBL.SetDatabase(base.database);
 
             //ricavo il catalogo dalla connection locale

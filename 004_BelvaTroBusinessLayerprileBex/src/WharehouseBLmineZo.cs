@@ -13,7 +13,7 @@ using BelvaTro.BusinessLayer.Server;
 
 namespace BelvaTro.BusinessLayer._prileBex
 {
-    public class WharehouseBLmineZo : WarehousesBL
+    public partial class WharehouseBLmineZo : WarehousesBL
     {
 
         public override DataTable GetDocumentiDaRiscontrareCV(int SOAID)

@@ -52,6 +52,19 @@ namespace BelvaTro.BusinessObjects
 		ResoOmaggio = 9,
 		ResoPremio = 10,
 		Campione = 11,
+		Normale = Vendita,
+		VENDITA = Vendita,
+		RESO = Reso,
+		BUONO = Buono,
+		OMAGGIO = Omaggio,
+		ARTICOLO = 12,
+		BUONO_GENERICO = 13,
+		GIFTCARD = 14,
+		PLASTICA_FEDELTA = 15,
+		BATCH_STORNO = 16,
+		BATCH_PROMOZIONALE = 17,
+		ABBUONO = 18,
+		CLUSTERPREMIO = 19,
 	}
 
 	/// <summary>
@@ -245,7 +258,14 @@ namespace BelvaTro.BusinessObjects
 	public enum AddOnType
 	{
 		RetailOne = 0,
-		SuitOne = 1
+		SuitOne = 1,
+		Retail = 2,
+		Restaurant = 3,
+		DA = 4,
+		CAMPAGNA_ACQUISTI = 5,
+		CaricoVeloce = 6,
+		BelvaTroTnL = 7,
+		SAPB1TAD = 8
 	}
 
 	/// <summary>
@@ -363,6 +383,7 @@ namespace BelvaTro.BusinessObjects
 		INTERCOMPANY = 16,
 		CONSINTER = 17,
 		FATTINTER = 18,
+		DraftIntercompany = 19,
 	}
 
 	public enum TipoFlagOptionRetailEnum
@@ -378,6 +399,7 @@ namespace BelvaTro.BusinessObjects
 	{
 		ItemCode = 0,
 		Referenza = 1,
+		Articolo = ItemCode,
 	}
 
 	/// <summary>
@@ -393,7 +415,8 @@ namespace BelvaTro.BusinessObjects
 	{
 		EmettiScontrino = 0,
 		NessunaAzione = 1,
-		Chiedi = 2
+		Chiedi = 2,
+		GestioneNormale = 3
 	}
 
 	/// <summary>
@@ -403,14 +426,18 @@ namespace BelvaTro.BusinessObjects
 	{
 		Standard = 0,
 		Finanziario = 1,
-		FinanziarioNoBuono = 2
+		FinanziarioNoBuono = 2,
+		undefined = 3,
+		acconto = 4,
+		rimborso = 5
 	}
 
 	public enum TipoAccontoFinanziario
 	{
 		Acconto = 0,
 		BuonoDaReso = 1,
-		AccontoPerSospeso = 2
+		AccontoPerSospeso = 2,
+		Nessuno = 3
 	}
 
 	/// <summary>
@@ -426,7 +453,10 @@ namespace BelvaTro.BusinessObjects
 		/// <summary>
 		/// Acconto finanziario
 		/// </summary>
-		AccontoFinanziario = 1
+		AccontoFinanziario = 1,
+		Gift = GiftCard,
+		GIFTCARD = GiftCard,
+		VOUCHER = AccontoFinanziario
 	}
 
 	public enum GestioneTaxFree

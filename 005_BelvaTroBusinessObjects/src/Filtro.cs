@@ -20,7 +20,9 @@ namespace BelvaTro.BusinessObjects
         public enum TipoFiltro
         {
             FiltroStandard = 1,
-            FiltroPerArticoli = 2
+            FiltroPerArticoli = 2,
+            Popolocalita = 3,
+            ClienteModello = 4
         };
         public TipoFiltro Tipo;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BelvaTro.Common;
 using BelvaTro.Common.Business;
-using BelvaTro.Common.Utils;
 
 namespace BelvaTro.BusinessObjects
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using BelvaTro.Common;
 using BelvaTro.Common.Business;
-using BelvaTro.Common.Utils;
 
 namespace BelvaTro.BusinessObjects
 {

@@ -159,7 +159,7 @@ namespace BelvaTro.Common.SAP
             {
                 
 
-                Menus oMenuItem;
+                SAPbouiCOM.Menus oMenuItem;
                 oMenuItem = SBO.Menus.Item("8192").SubMenus;
                 if (!oMenuItem.Exists("GestInitDB")) { 
                     // Count + 1 places the entry after the current last item of that submenu.

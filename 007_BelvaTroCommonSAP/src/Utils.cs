@@ -1248,7 +1248,7 @@ namespace BelvaTro.Common.SAP
             }
             try
             {
-                retval = "Data Source=" + compa.Server + ";Initial Catalog=" + compa.CompanyDB + ";Persist Security Info=True;MultipleActiveResultSets=True;User ID=" + username + ";Password=" + BelvaTro.Common.PELBEVO_Config.GetInstance().getValue("DBPassword") + ";Connection Timeout=1800";
+                retval = "Data Source=" + compa.Server + ";Initial Catalog=" + compa.CompanyDB + ";Persist Security Info=True;MultipleActiveResultSets=True;User ID=" + username + ";Password=" + BelvaTro.Common.SAP.PELBEVO_Config.GetInstance().getValue("DBPassword") + ";Connection Timeout=1800";
             }
             catch (Exception ex)
             {

@@ -629,14 +629,14 @@ namespace BelvaTro.Common.Data
         /// </summary>
         /// <param name="column">valore da convertire</param>
         /// <returns>ritorna una stringa</returns>
-        public static string ReadString(object column, bool mantieniNull)
+        public static string ReadString(object column, bool mantieniNull = false, bool nullAsEmptyString = false)
         {
             string ret = null;
             if (!(column is DBNull))
             {
                 ret = (string)column;
             }
-            else if (mantieniNull)
+            else if (mantieniNull || nullAsEmptyString)
             {
                 ret = "";
             }

@@ -240,7 +240,7 @@ namespace BelvaTro.Common.Data
         /// <summary>
         /// This overload treats the table as a non-SAP table.
         /// </summary>
-        public bool CheckStructureTable(string nometabella, string Script, bool Sovrascrivi)
+        public bool CheckStructureTable(string nometabella, string Script, bool Sovrascrivi = false)
         {
             return CheckStructureTable(nometabella, Script, false, Sovrascrivi);
         }

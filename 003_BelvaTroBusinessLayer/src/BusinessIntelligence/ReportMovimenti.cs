@@ -7,7 +7,6 @@ using BelvaTro.Common.Business;
 using BelvaTro.Common.Data;
 using BelvaTro.Common.Logging;
 using BelvaTro.BusinessObjects;
-using BelvaTro.BusinessLayer.Documenti;
 
 
 namespace BelvaTro.BusinessLayer.BusinessIntelligence

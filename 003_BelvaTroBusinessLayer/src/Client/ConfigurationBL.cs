@@ -7,7 +7,6 @@ using System.Data;
 using System.Data.Common;
 using BelvaTro.Common.Logging;
 using BelvaTro.Common.Business;
-using BelvaTro.Common.Sync;
 using BelvaTro.Common.Data;
 
 namespace BelvaTro.BusinessLayer.Client {

@@ -1,0 +1,6 @@
+namespace BelvaTro.Common.Retail.Interfacce
+{
+    public class RTPayment
+    {
+    }
+}
