@@ -27,8 +27,8 @@ namespace BelvaTro.Services.Server
         {
             try
             {
-                string dbName = BusinessObjects.Session.SessionManager.GetInstance().GetDBName(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
-                int company = BusinessObjects.Session.SessionManager.GetInstance().GetSOAID(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
+                string dbName = SessionManager.GetInstance().GetDBName(SessionManager.GetIncomingSessionID());
+                int company = SessionManager.GetInstance().GetSOAID(SessionManager.GetIncomingSessionID());
 
                 Services.ServiceManager.ConnectionServiceManager clientMgr = new BelvaTro.Services.ServiceManager.ConnectionServiceManager();
                 BelvaTro.Services.Beans.DBConfiguration config = clientMgr.GetDBConfiguration(company, dbName);
@@ -64,8 +64,8 @@ namespace BelvaTro.Services.Server
             DataTable vendArtsTable = null;
             try
             {
-                string dbName = BusinessObjects.Session.SessionManager.GetInstance().GetDBName(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
-                int company = BusinessObjects.Session.SessionManager.GetInstance().GetSOAID(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
+                string dbName = SessionManager.GetInstance().GetDBName(SessionManager.GetIncomingSessionID());
+                int company = SessionManager.GetInstance().GetSOAID(SessionManager.GetIncomingSessionID());
 
                 Services.ServiceManager.ConnectionServiceManager clientMgr = new BelvaTro.Services.ServiceManager.ConnectionServiceManager();
                 BelvaTro.Services.Beans.DBConfiguration config = clientMgr.GetDBConfiguration(company, dbName);
@@ -104,7 +104,7 @@ namespace BelvaTro.Services.Server
                 string whscode = (string)dt.Rows[0]["WhsCode"];
                 string seriale = (string)dt.Rows[0]["Seriale"];
 
-                string dbName = BusinessObjects.Session.SessionManager.GetInstance().GetDBName(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
+                string dbName = SessionManager.GetInstance().GetDBName(SessionManager.GetIncomingSessionID());
 
                 ArticoliBL art = BLManager.GetInstance().GetBusinessManager<ArticoliBL>();
                 art.SetDatabase(BelvaTro.Server.Utils.GetDataBase(dbName));
@@ -143,7 +143,7 @@ namespace BelvaTro.Services.Server
                 InfoLotto infoLotto = new InfoLotto();
                 List<InfoLotto> list;
                 // nome db
-                string dbName = BusinessObjects.Session.SessionManager.GetInstance().GetDBName(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
+                string dbName = SessionManager.GetInstance().GetDBName(SessionManager.GetIncomingSessionID());
 
                 ArticoliBL art = BLManager.GetInstance().GetBusinessManager<ArticoliBL>();
                 art.SetDatabase(BelvaTro.Server.Utils.GetDataBase(dbName));
@@ -214,7 +214,7 @@ namespace BelvaTro.Services.Server
 
                 List<InfoSeriale> list;
                 // nome db
-                string dbName = BusinessObjects.Session.SessionManager.GetInstance().GetDBName(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
+                string dbName = SessionManager.GetInstance().GetDBName(SessionManager.GetIncomingSessionID());
 
                 ArticoliBL art = BLManager.GetInstance().GetBusinessManager<ArticoliBL>();
                 art.SetDatabase(BelvaTro.Server.Utils.GetDataBase(dbName));
@@ -287,7 +287,7 @@ namespace BelvaTro.Services.Server
 
 
                 // nome db
-                string dbName = BusinessObjects.Session.SessionManager.GetInstance().GetDBName(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
+                string dbName = SessionManager.GetInstance().GetDBName(SessionManager.GetIncomingSessionID());
 
                 ArticoliBL art = BLManager.GetInstance().GetBusinessManager<ArticoliBL>();
                 art.SetDatabase(BelvaTro.Server.Utils.GetDataBase(dbName));
@@ -334,7 +334,7 @@ namespace BelvaTro.Services.Server
                 int indTag = (int)dt.Rows[0]["IndTag"];
 
                 // nome db
-                string dbName = BusinessObjects.Session.SessionManager.GetInstance().GetDBName(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
+                string dbName = SessionManager.GetInstance().GetDBName(SessionManager.GetIncomingSessionID());
 
                 ArticoliBL art = BLManager.GetInstance().GetBusinessManager<ArticoliBL>();
                 art.SetDatabase(BelvaTro.Server.Utils.GetDataBase(dbName));
@@ -386,7 +386,7 @@ namespace BelvaTro.Services.Server
                 decimal quantity = (decimal)dt.Rows[0]["Quantity"];
 
                 // nome db
-                string dbName = BusinessObjects.Session.SessionManager.GetInstance().GetDBName(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
+                string dbName = SessionManager.GetInstance().GetDBName(SessionManager.GetIncomingSessionID());
 
                 ArticoliBL art = BLManager.GetInstance().GetBusinessManager<ArticoliBL>();
                 art.SetDatabase(BelvaTro.Server.Utils.GetDataBase(dbName));
@@ -413,8 +413,8 @@ namespace BelvaTro.Services.Server
         {
             try
             {
-                string dbName = BusinessObjects.Session.SessionManager.GetInstance().GetDBName(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
-                int company = BusinessObjects.Session.SessionManager.GetInstance().GetSOAID(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
+                string dbName = SessionManager.GetInstance().GetDBName(SessionManager.GetIncomingSessionID());
+                int company = SessionManager.GetInstance().GetSOAID(SessionManager.GetIncomingSessionID());
 
                 Services.ServiceManager.ConnectionServiceManager clientMgr = new BelvaTro.Services.ServiceManager.ConnectionServiceManager();
                 BelvaTro.Services.Beans.DBConfiguration config = clientMgr.GetDBConfiguration(company, dbName);
@@ -455,8 +455,8 @@ namespace BelvaTro.Services.Server
         {
             try
             {
-                string dbName = BusinessObjects.Session.SessionManager.GetInstance().GetDBName(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
-                int company = BusinessObjects.Session.SessionManager.GetInstance().GetSOAID(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
+                string dbName = SessionManager.GetInstance().GetDBName(SessionManager.GetIncomingSessionID());
+                int company = SessionManager.GetInstance().GetSOAID(SessionManager.GetIncomingSessionID());
 
                 Services.ServiceManager.ConnectionServiceManager clientMgr = new BelvaTro.Services.ServiceManager.ConnectionServiceManager();
                 BelvaTro.Services.Beans.DBConfiguration config = clientMgr.GetDBConfiguration(company, dbName);
@@ -498,8 +498,8 @@ namespace BelvaTro.Services.Server
         {
             try
             {
-                string dbName = BusinessObjects.Session.SessionManager.GetInstance().GetDBName(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
-                int company = BusinessObjects.Session.SessionManager.GetInstance().GetSOAID(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
+                string dbName = SessionManager.GetInstance().GetDBName(SessionManager.GetIncomingSessionID());
+                int company = SessionManager.GetInstance().GetSOAID(SessionManager.GetIncomingSessionID());
 
                 Services.ServiceManager.ConnectionServiceManager clientMgr = new BelvaTro.Services.ServiceManager.ConnectionServiceManager();
                 BelvaTro.Services.Beans.DBConfiguration config = clientMgr.GetDBConfiguration(company, dbName);
@@ -539,8 +539,8 @@ namespace BelvaTro.Services.Server
         {
             try
             {
-                string dbName = BusinessObjects.Session.SessionManager.GetInstance().GetDBName(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
-                int company = BusinessObjects.Session.SessionManager.GetInstance().GetSOAID(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
+                string dbName = SessionManager.GetInstance().GetDBName(SessionManager.GetIncomingSessionID());
+                int company = SessionManager.GetInstance().GetSOAID(SessionManager.GetIncomingSessionID());
 
                 Services.ServiceManager.ConnectionServiceManager clientMgr = new BelvaTro.Services.ServiceManager.ConnectionServiceManager();
                 BelvaTro.Services.Beans.DBConfiguration config = clientMgr.GetDBConfiguration(company, dbName);
@@ -586,8 +586,8 @@ namespace BelvaTro.Services.Server
         {
             try
             {
-                string dbName = BusinessObjects.Session.SessionManager.GetInstance().GetDBName(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
-                int company = BusinessObjects.Session.SessionManager.GetInstance().GetSOAID(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
+                string dbName = SessionManager.GetInstance().GetDBName(SessionManager.GetIncomingSessionID());
+                int company = SessionManager.GetInstance().GetSOAID(SessionManager.GetIncomingSessionID());
 
                 Services.ServiceManager.ConnectionServiceManager clientMgr = new BelvaTro.Services.ServiceManager.ConnectionServiceManager();
                 BelvaTro.Services.Beans.DBConfiguration config = clientMgr.GetDBConfiguration(company, dbName);
@@ -635,8 +635,8 @@ namespace BelvaTro.Services.Server
         {
             try
             {
-                string dbName = BusinessObjects.Session.SessionManager.GetInstance().GetDBName(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
-                int company = BusinessObjects.Session.SessionManager.GetInstance().GetSOAID(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
+                string dbName = SessionManager.GetInstance().GetDBName(SessionManager.GetIncomingSessionID());
+                int company = SessionManager.GetInstance().GetSOAID(SessionManager.GetIncomingSessionID());
 
                 Services.ServiceManager.ConnectionServiceManager clientMgr = new BelvaTro.Services.ServiceManager.ConnectionServiceManager();
                 BelvaTro.Services.Beans.DBConfiguration config = clientMgr.GetDBConfiguration(company, dbName);
@@ -676,8 +676,8 @@ namespace BelvaTro.Services.Server
         {
             try
             {
-                string dbName = BusinessObjects.Session.SessionManager.GetInstance().GetDBName(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
-                int company = BusinessObjects.Session.SessionManager.GetInstance().GetSOAID(BusinessObjects.Session.SessionManager.GetIncomingSessionID());
+                string dbName = SessionManager.GetInstance().GetDBName(SessionManager.GetIncomingSessionID());
+                int company = SessionManager.GetInstance().GetSOAID(SessionManager.GetIncomingSessionID());
 
                 Services.ServiceManager.ConnectionServiceManager clientMgr = new BelvaTro.Services.ServiceManager.ConnectionServiceManager();
                 BelvaTro.Services.Beans.DBConfiguration config = clientMgr.GetDBConfiguration(company, dbName);

@@ -69,7 +69,7 @@ namespace SAPbobsCOM
             }
             try
             {
-                if (company.Scalar("SELECT COUNT(*) FROM OUTB WHERE TableName = @name", "@name", TableName) is int n && n > 0)
+                if (Convert.ToInt32(company.Scalar("SELECT COUNT(*) FROM OUTB WHERE TableName = @name", "@name", TableName)) > 0)
                 {
                     return company.SetError(-2035, "This entry already exists in the following tables: User Tables (OUTB) " + TableName);
                 }
@@ -182,7 +182,7 @@ namespace SAPbobsCOM
             }
             try
             {
-                if (company.Scalar("SELECT COUNT(*) FROM CUFD WHERE TableID = @table AND AliasID = @alias", "@table", TableName, "@alias", Name) is int n && n > 0)
+                if (Convert.ToInt32(company.Scalar("SELECT COUNT(*) FROM CUFD WHERE TableID = @table AND AliasID = @alias", "@table", TableName, "@alias", Name)) > 0)
                 {
                     return company.SetError(-2035, "This entry already exists in the following tables: User Fields (CUFD) " + TableName + ".U_" + Name);
                 }
@@ -276,7 +276,7 @@ namespace SAPbobsCOM
                 string alias = Elements.Text(row, "ColumnAlias");
                 if (alias.Length > 0)
                 {
-                    columns.Add(Sql.Name(alias.StartsWith("U_", StringComparison.OrdinalIgnoreCase) ? alias : "U_" + alias));
+                    columns.Add(alias.StartsWith("U_", StringComparison.OrdinalIgnoreCase) ? alias.Substring(2) : alias);
                 }
             }
             if (table.Length < 2 || string.IsNullOrEmpty(KeyName) || columns.Count == 0)
@@ -285,19 +285,19 @@ namespace SAPbobsCOM
             }
             try
             {
-                if (company.Scalar("SELECT COUNT(*) FROM OUKD WHERE TableName = @table AND KeyName = @key", "@table", table, "@key", KeyName) is int n && n > 0)
+                if (Convert.ToInt32(company.Scalar("SELECT COUNT(*) FROM OUKD WHERE TableName = @table AND KeyName = @key", "@table", table, "@key", KeyName)) > 0)
                 {
                     return company.SetError(-2035, "This entry already exists in the following tables: User Keys (OUKD) " + table + "." + KeyName);
                 }
                 int keyId = Convert.ToInt32(company.Scalar("SELECT ISNULL(MAX(KeyId), 0) + 1 FROM OUKD WHERE TableName = @table", "@table", table));
                 company.Execute("CREATE " + (Unique == BoYesNoEnum.tYES ? "UNIQUE " : "") + "INDEX " + Sql.Name(KeyName) +
-                    " ON " + Sql.Name(table) + " (" + string.Join(", ", columns) + ")");
+                    " ON " + Sql.Name(table) + " (" + string.Join(", ", columns.ConvertAll(c => Sql.Name("U_" + c))) + ")");
                 company.Execute("INSERT INTO OUKD (TableName, KeyId, KeyName, UniqueKey) VALUES (@table, @id, @key, @unique)",
                     "@table", table, "@id", keyId, "@key", KeyName, "@unique", Sql.YesNo(Unique));
                 for (int i = 0; i < columns.Count; i++)
                 {
                     company.Execute("INSERT INTO UKD1 (TableName, KeyId, ElmntIndex, ColAlias) VALUES (@table, @id, @index, @alias)",
-                        "@table", table, "@id", keyId, "@index", i, "@alias", columns[i].Substring(3, columns[i].Length - 4));
+                        "@table", table, "@id", keyId, "@index", i, "@alias", columns[i]);
                 }
                 return 0;
             }
@@ -381,12 +381,12 @@ namespace SAPbobsCOM
             }
             try
             {
-                if (company.Scalar("SELECT COUNT(*) FROM OUDO WHERE Code = @code", "@code", Code) is int n && n > 0)
+                if (Convert.ToInt32(company.Scalar("SELECT COUNT(*) FROM OUDO WHERE Code = @code", "@code", Code)) > 0)
                 {
                     return company.SetError(-2035, "This entry already exists in the following tables: User-Defined Objects (OUDO) " + Code);
                 }
                 string table = TableName.TrimStart('@');
-                if (!(company.Scalar("SELECT COUNT(*) FROM OUTB WHERE TableName = @table", "@table", table) is int t && t > 0))
+                if (Convert.ToInt32(company.Scalar("SELECT COUNT(*) FROM OUTB WHERE TableName = @table", "@table", table)) == 0)
                 {
                     return company.SetError(-5002, "The user table @" + table + " of the object was not found");
                 }

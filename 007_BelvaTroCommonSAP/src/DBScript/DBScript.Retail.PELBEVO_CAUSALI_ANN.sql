@@ -1,0 +1,5 @@
+CREATE TABLE [dbo].[PELBEVO_CAUSALI_ANN](
+	[Codice] nvarchar(50) NOT NULL,
+	[Descrizione] nvarchar(254) NULL,
+	CONSTRAINT [PK_PELBEVO_CAUSALI_ANN] PRIMARY KEY CLUSTERED ([Codice] ASC)
+)

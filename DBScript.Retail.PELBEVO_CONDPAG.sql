@@ -1,0 +1,26 @@
+-- DocEntry is the counter filled by the Contatore_PELBEVO_CONDPAG trigger (max + 1), joined on CODPAG.
+CREATE TABLE [dbo].[PELBEVO_CONDPAG] (
+    [CODPAG] nvarchar(20) NOT NULL,
+    [DescPag] nvarchar(100) NULL,
+    [ExtCode] nvarchar(20) NULL,
+    [TIPPAG] nvarchar(1) NULL,
+    [PayMethCod] nvarchar(15) NULL,
+    [Attivo] nvarchar(1) NULL,
+    [Ordine] int NULL,
+    [Standard] nvarchar(1) NULL,
+    [Fidelity] nvarchar(1) NULL,
+    [NumRate] int NULL,
+    [CAMDIV] numeric(19, 6) NULL,
+    [CodDiv] nvarchar(3) NULL,
+    [SCONTOATTIVO] nvarchar(1) NULL,
+    [SCONTO] numeric(19, 6) NULL,
+    [GroupNum] smallint NULL,
+    [ListSOAID] nvarchar(254) NULL,
+    [AttivoPPU] nvarchar(1) NULL,
+    [CCCircuito] nvarchar(20) NULL,
+    [TotFis] nvarchar(20) NULL,
+    [FisNaz] nvarchar(20) NULL,
+    [TFCodPag] nvarchar(20) NULL,
+    [DocEntry] int NULL,
+    CONSTRAINT [PK_PELBEVO_CONDPAG] PRIMARY KEY CLUSTERED ([CODPAG] ASC)
+)

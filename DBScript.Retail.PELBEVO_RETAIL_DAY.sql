@@ -1,0 +1,22 @@
+CREATE TABLE [dbo].[PELBEVO_RETAIL_DAY](
+	[ID_LOCALE] bigint IDENTITY(1,1) NOT NULL,
+	[CASSCODE] nvarchar(50) NULL,
+	[CASSNAME] nvarchar(100) NULL,
+	[CODMAG] nvarchar(8) NULL,
+	[DATA] datetime NULL,
+	[IMPORTO] numeric(19, 6) NULL,
+	[INVIATO] bigint NULL,
+	[MatricolaRt] nvarchar(50) NULL,
+	[NOTE] nvarchar(254) NULL,
+	[NUMCAS] int NULL,
+	[PERSONE] int NULL,
+	[SignatureCode] nvarchar(254) NULL,
+	[SlpCode] int NULL,
+	[Stato] nvarchar(1) NULL,
+	[StatoRt] int NULL,
+	[TimeZone] bigint NULL,
+	[TIPORIGA] nvarchar(1) NULL,
+	[UID] uniqueidentifier NULL,
+	[ZNumSco] int NULL,
+	CONSTRAINT [PK_PELBEVO_RETAIL_DAY] PRIMARY KEY CLUSTERED ([ID_LOCALE] ASC)
+)

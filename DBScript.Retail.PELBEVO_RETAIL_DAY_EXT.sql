@@ -1,0 +1,13 @@
+CREATE TABLE [dbo].[PELBEVO_RETAIL_DAY_EXT](
+	[ID] int IDENTITY(1,1) NOT NULL,
+	[CHIAVE] nvarchar(50) NULL,
+	[CODMAG] nvarchar(8) NULL,
+	[ID_LOCALE] bigint NULL,
+	[NUMCAS] int NULL,
+	[UID] uniqueidentifier NULL,
+	[VALIMG] varbinary(max) NULL,
+	[VALORE] numeric(19, 6) NULL,
+	[VALORE_SISTEMA] numeric(19, 6) NULL,
+	[VALSTR] nvarchar(254) NULL,
+	CONSTRAINT [PK_PELBEVO_RETAIL_DAY_EXT] PRIMARY KEY CLUSTERED ([ID] ASC)
+)

@@ -1,0 +1,12 @@
+CREATE TABLE [dbo].[PELBEVO_VENPAG_T](
+	[ID] int IDENTITY(1,1) NOT NULL,
+	[ID_LOCALE] int NULL,
+	[CODMAG] nvarchar(8) NULL,
+	[NUMCAS] int NULL,
+	[DATPAG] datetime NULL,
+	[CODPAG] nvarchar(10) NULL,
+	[TIPOPAG] nvarchar(10) NULL,
+	[TOTPAG] numeric(19, 6) NULL,
+	[Stato] nvarchar(1) NULL,
+	CONSTRAINT [PK_PELBEVO_VENPAG_T] PRIMARY KEY CLUSTERED ([ID] ASC)
+)

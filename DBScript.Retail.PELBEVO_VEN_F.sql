@@ -1,0 +1,10 @@
+CREATE TABLE [dbo].[PELBEVO_VEN_F](
+	[ID] int IDENTITY(1,1) NOT NULL,
+	[codmag] nvarchar(8) NULL,
+	[NUMCAS] int NULL,
+	[ID_LOCALE] int NULL,
+	[tipo] nvarchar(1) NULL,
+	[NUMFAT] int NULL,
+	[DATFAT] datetime NULL,
+	CONSTRAINT [PK_PELBEVO_VEN_F] PRIMARY KEY CLUSTERED ([ID] ASC)
+)

@@ -1,0 +1,22 @@
+CREATE TABLE [dbo].[PELBEVO_VEN_P](
+	[ID] int IDENTITY(1,1) NOT NULL,
+	[CAMDIV] numeric(19, 6) NULL,
+	[CCCircuito] nvarchar(50) NULL,
+	[CODDIV] nvarchar(3) NULL,
+	[CODMAG] nvarchar(8) NULL,
+	[CODPAG] nvarchar(10) NULL,
+	[ID_LOCALE] int NULL,
+	[ID_RIGA] int NULL,
+	[ID_Testata] int NULL,
+	[IMPDIV] numeric(19, 6) NULL,
+	[IMPORTO] numeric(19, 6) NULL,
+	[NUMCAS] int NULL,
+	[NUMSCO] int NULL,
+	[NUMTICKET] int NULL,
+	[OPNUM] nvarchar(50) NULL,
+	[POSPAM] nvarchar(50) NULL,
+	[POSTID] nvarchar(50) NULL,
+	[STAN] nvarchar(50) NULL,
+	[TipoCard] nvarchar(50) NULL,
+	CONSTRAINT [PK_PELBEVO_VEN_P] PRIMARY KEY CLUSTERED ([ID] ASC)
+)

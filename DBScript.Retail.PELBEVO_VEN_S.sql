@@ -1,0 +1,10 @@
+CREATE TABLE [dbo].[PELBEVO_VEN_S](
+	[ID] int IDENTITY(1,1) NOT NULL,
+	[ID_LOCALE] int NULL,
+	[ID_RIGA] int NULL,
+	[CODMAG] nvarchar(8) NULL,
+	[NUMCAS] int NULL,
+	[ItemCode] nvarchar(50) NULL,
+	[SERIALE] nvarchar(50) NULL,
+	CONSTRAINT [PK_PELBEVO_VEN_S] PRIMARY KEY CLUSTERED ([ID] ASC)
+)

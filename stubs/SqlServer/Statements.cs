@@ -1,0 +1,350 @@
+// Stand-in for Microsoft SQL Server: statement-level translation (queries, DML, control flow, DDL, routines).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Microsoft.SqlServer.TransactSql.ScriptDom;
+
+namespace SqlServerStandIn
+{
+    partial class Translator
+    {
+        static string Lit(string v) => v == null ? "NULL" : "'" + v.Replace("'", "''") + "'";
+        static SqlStep Sql(string sql, bool dml = false) => new SqlStep { Sql = sql, Dml = dml };
+
+        List<Step> Statement(TSqlStatement st)
+        {
+            var l = new List<Step>();
+            switch (st)
+            {
+                case SelectStatement sel when sel.Into != null:
+                    {
+                        var into = sel.Into;
+                        int i = into.FirstTokenIndex - 1;
+                        while (i > 0 && tokens[i].TokenType != TSqlTokenType.Into) i--;
+                        var cut = new Edit { Start = tokens[i].Offset, End = into.StartOffset + into.FragmentLength, Text = () => "" };
+                        edits.Add(cut);
+                        bool temp = into.BaseIdentifier.Value.StartsWith("#");
+                        l.Add(Sql("CREATE " + (temp ? "TEMPORARY " : "") + "TABLE " + Name(into) + " AS " + R(sel), true));
+                        break;
+                    }
+                case SelectStatement sel: l.Add(Sql(R(sel))); break;
+                case InsertStatement ins: l.Add(Sql(R(ins), true)); break;
+                case UpdateStatement up: l.Add(Sql(Update(up.UpdateSpecification, up), true)); break;
+                case DeleteStatement del: l.Add(Sql(Delete(del.DeleteSpecification, del), true)); break;
+                case IfStatement ifs:
+                    {
+                        var step = new IfStep { Cond = "SELECT CASE WHEN " + R(ifs.Predicate) + " THEN 1 ELSE 0 END" };
+                        step.Then.AddRange(Statement(ifs.ThenStatement));
+                        if (ifs.ElseStatement != null) step.Else.AddRange(Statement(ifs.ElseStatement));
+                        l.Add(step);
+                        break;
+                    }
+                case BeginEndBlockStatement be: foreach (var x in be.StatementList.Statements) l.AddRange(Statement(x)); break;
+                case DeclareVariableStatement dv:
+                    foreach (var d in dv.Declarations)
+                    {
+                        Declared[d.VariableName.Value] = d.DataType is SqlDataTypeReference dt ? dt.SqlDataTypeOption.ToString() : "string";
+                        l.Add(Sql("SET " + d.VariableName.Value + " = " + (d.Value != null ? R(d.Value) : "NULL")));
+                    }
+                    break;
+                case SetVariableStatement sv: l.Add(Sql("SET " + sv.Variable.Name + " = " + R(sv.Expression))); break;
+                case PredicateSetStatement ps:
+                    if (ps.Options.HasFlag(SetOptions.NoCount)) l.Add(new FlagStep { Flag = "NOCOUNT", On = ps.IsOn });
+                    if (ps.Options.HasFlag(SetOptions.FmtOnly)) l.Add(new FlagStep { Flag = "FMTONLY", On = ps.IsOn });
+                    break;
+                case SetTransactionIsolationLevelStatement ti:
+                    l.Add(Sql("SET SESSION TRANSACTION ISOLATION LEVEL " + ti.Level switch { IsolationLevel.ReadUncommitted => "READ UNCOMMITTED", IsolationLevel.RepeatableRead => "REPEATABLE READ", IsolationLevel.Serializable => "SERIALIZABLE", _ => "READ COMMITTED" }));
+                    break;
+                case SetCommandStatement: case SetIdentityInsertStatement: case SetRowCountStatement: case PrintStatement: case SetStatisticsStatement: case SetOnOffStatement: break;
+                case UseStatement us: l.Add(new UseStep { Db = us.DatabaseName.Value }); break;
+                case BeginTransactionStatement: l.Add(new TxStep { Op = "begin" }); break;
+                case CommitTransactionStatement: l.Add(new TxStep { Op = "commit" }); break;
+                case RollbackTransactionStatement: l.Add(new TxStep { Op = "rollback" }); break;
+                case CreateDatabaseStatement cd: l.Add(Sql("CREATE DATABASE " + Q(cd.DatabaseName.Value))); break;
+                case DropDatabaseStatement dd: foreach (var d in dd.Databases) l.Add(Sql("DROP DATABASE " + (dd.IsIfExists ? "IF EXISTS " : "") + Q(d.Value))); break;
+                case ExecuteStatement ex: l.AddRange(Execute(ex.ExecuteSpecification)); break;
+                case CreateTableStatement ct: l.AddRange(CreateTable(ct)); break;
+                case TSqlStatement a when a.GetType().Name.StartsWith("AlterTable"): l.AddRange(AlterTable(src.Substring(a.StartOffset, a.FragmentLength))); break;
+                case CreateIndexStatement ci:
+                    l.Add(Sql("CREATE " + (ci.Unique ? "UNIQUE " : "") + "INDEX " + Q(ci.Name.Value) + " ON " + Name(ci.OnName) + " (" + string.Join(", ", ci.Columns.Select(c => Q(c.Column.MultiPartIdentifier.Identifiers.Last().Value) + (c.SortOrder == SortOrder.Descending ? " DESC" : ""))) + ")"));
+                    break;
+                case DropIndexStatement di:
+                    foreach (var c in di.DropIndexClauses)
+                    {
+                        if (c is DropIndexClause dc) l.Add(Sql("DROP INDEX " + (di.IsIfExists ? "IF EXISTS " : "") + Q(dc.Index.Value) + " ON " + Name(dc.Object)));
+                        else if (c is BackwardsCompatibleDropIndexClause bc) l.Add(Sql("DROP INDEX " + Q(bc.Index.ChildIdentifier.Value) + " ON " + Q(bc.Index.BaseIdentifier.Value)));
+                    }
+                    break;
+                case DropTableStatement dt:
+                    foreach (var o in dt.Objects)
+                    {
+                        bool temp = o.BaseIdentifier.Value.StartsWith("#");
+                        l.Add(Sql("DROP " + (temp ? "TEMPORARY " : "") + "TABLE " + (dt.IsIfExists || temp ? "IF EXISTS " : "") + Name(o)));
+                        if (!temp) l.Add(Sql("DELETE FROM belvatro_sys.cons WHERE db = DATABASE() AND tbl = " + Lit(o.BaseIdentifier.Value.ToLowerInvariant())));
+                    }
+                    break;
+                case DropViewStatement dv2: foreach (var o in dv2.Objects) l.Add(Sql("DROP VIEW " + (dv2.IsIfExists ? "IF EXISTS " : "") + Name(o))); break;
+                case DropProcedureStatement dp: foreach (var o in dp.Objects) l.Add(Sql("DROP PROCEDURE " + (dp.IsIfExists ? "IF EXISTS " : "") + Name(o))); break;
+                case DropFunctionStatement df: foreach (var o in df.Objects) l.Add(Sql("DROP FUNCTION " + (df.IsIfExists ? "IF EXISTS " : "") + Name(o))); break;
+                case DropTriggerStatement dtr: foreach (var o in dtr.Objects) l.Add(Sql("DROP TRIGGER " + (dtr.IsIfExists ? "IF EXISTS " : "") + Name(o))); break;
+                case DropTypeStatement dty:
+                    {
+                        string n = dty.Name.BaseIdentifier.Value;
+                        l.Add(new DynStep { Make = se => se.Scalar("SELECT COUNT(*) FROM belvatro_sys.types WHERE db = DATABASE() AND name = @a0", n) is long c && c > 0 || dty.IsIfExists
+                            ? new List<Step> { Sql("DELETE FROM belvatro_sys.types WHERE db = DATABASE() AND name = " + Lit(n)) }
+                            : new List<Step> { new ErrorStep { Number = 218, Message = "Cannot find the type '" + n + "', because it does not exist or you do not have permission." } } });
+                        break;
+                    }
+                case CreateTypeStatement cty:
+                    l.Add(Sql("REPLACE INTO belvatro_sys.types (db, name, definition) VALUES (DATABASE(), " + Lit(cty.Name.BaseIdentifier.Value) + ", " + Lit(src.Substring(cty.StartOffset, cty.FragmentLength)) + ")"));
+                    break;
+                case ViewStatementBody vw:
+                    l.Add(Sql("CREATE OR REPLACE VIEW " + Name(vw.SchemaObjectName) + (vw.Columns.Count > 0 ? " (" + string.Join(", ", vw.Columns.Select(c => Q(c.Value))) + ")" : "") + " AS " + R(vw.SelectStatement)));
+                    break;
+                case ProcedureStatementBody pr: l.AddRange(Procedure(pr)); break;
+                case FunctionStatementBody fn: l.AddRange(Function(fn)); break;
+                case TriggerStatementBody tr: l.AddRange(Trigger(tr)); break;
+                case ReturnStatement: break;
+                case TruncateTableStatement tt: l.Add(Sql("TRUNCATE TABLE " + Name(tt.TableName))); break;
+                default: l.Add(Sql(R(st))); break;
+            }
+            return l;
+        }
+
+        /// <summary>UPDATE t SET ... FROM t JOIN u ... WHERE → UPDATE t JOIN u ... SET ... WHERE (MariaDB's multi-table form).</summary>
+        string Update(UpdateSpecification u, TSqlFragment whole)
+        {
+            if (u.FromClause == null) return R(whole);
+            string target = u.Target is NamedTableReference nt ? nt.SchemaObject.BaseIdentifier.Value : null;
+            string from = string.Join(", ", u.FromClause.TableReferences.Select(t => R(t)));
+            bool inFrom = target != null && tableAliases.ContainsKey(target) && FromNames(u.FromClause).Contains(target, StringComparer.OrdinalIgnoreCase);
+            var sets = u.SetClauses.Select(c => c is AssignmentSetClause a && a.Column != null && a.Column.MultiPartIdentifier.Count == 1 && target != null
+                ? Q(target) + "." + Q(a.Column.MultiPartIdentifier.Identifiers[0].Value) + " = " + R(a.NewValue) : R(c));
+            return "UPDATE " + (inFrom ? from : R(u.Target) + ", " + from) + " SET " + string.Join(", ", sets) + (u.WhereClause != null ? " " + R(u.WhereClause) : "");
+        }
+
+        static IEnumerable<string> FromNames(FromClause f)
+        {
+            var names = new List<string>();
+            void Walk(TableReference t)
+            {
+                if (t is NamedTableReference n) { names.Add(n.Alias?.Value ?? n.SchemaObject.BaseIdentifier.Value); }
+                else if (t is JoinTableReference j) { Walk(j.FirstTableReference); Walk(j.SecondTableReference); }
+            }
+            foreach (var t in f.TableReferences) Walk(t);
+            return names;
+        }
+
+        string Delete(DeleteSpecification d, TSqlFragment whole)
+        {
+            if (d.FromClause == null) return R(whole);
+            string target = d.Target is NamedTableReference nt ? nt.SchemaObject.BaseIdentifier.Value : R(d.Target);
+            bool inFrom = FromNames(d.FromClause).Contains(target, StringComparer.OrdinalIgnoreCase);
+            string from = string.Join(", ", d.FromClause.TableReferences.Select(t => R(t)));
+            return "DELETE " + Q(target) + " FROM " + (inFrom ? from : R(d.Target) + ", " + from) + (d.WhereClause != null ? " " + R(d.WhereClause) : "");
+        }
+
+        List<Step> Execute(ExecuteSpecification spec)
+        {
+            var l = new List<Step>();
+            if (spec.ExecutableEntity is ExecutableStringList sl)
+            {
+                l.Add(new DynStep { Make = se => new Translator(se).Translate(string.Concat(sl.Strings.Select(x => x is StringLiteral s ? s.Value : "")) ) });
+                return l;
+            }
+            var pr = (ExecutableProcedureReference)spec.ExecutableEntity;
+            string name = pr.ProcedureReference.ProcedureReference.Name.BaseIdentifier.Value;
+            var ps = pr.Parameters;
+            if (name.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
+            {
+                string inner = ps[0].ParameterValue is StringLiteral s ? s.Value : null;
+                if (inner == null) throw new SqlError(50000, "sp_executesql needs a literal statement in the stand-in");
+                l.Add(new DynStep { Make = se => new Translator(se).Translate(inner) });
+                return l;
+            }
+            if (name.Equals("sp_rename", StringComparison.OrdinalIgnoreCase))
+            {
+                string from = ((StringLiteral)ps[0].ParameterValue).Value, to = ((StringLiteral)ps[1].ParameterValue).Value;
+                bool column = ps.Count > 2 && ps[2].ParameterValue is StringLiteral k && k.Value.Equals("COLUMN", StringComparison.OrdinalIgnoreCase);
+                var parts = from.Split('.').Select(p => p.Trim('[', ']')).ToArray();
+                l.Add(Sql(column ? "ALTER TABLE " + Q(parts[^2]) + " RENAME COLUMN " + Q(parts[^1]) + " TO " + Q(to) : "RENAME TABLE " + Q(parts[^1]) + " TO " + Q(to)));
+                return l;
+            }
+            var args = ps.Select(p => p.Variable != null && p.IsOutput ? p.ParameterValue is VariableReference v ? v.Name : R(p.ParameterValue) : R(p.ParameterValue));
+            l.Add(Sql("CALL " + Name(pr.ProcedureReference.ProcedureReference.Name) + "(" + string.Join(", ", args) + ")"));
+            if (spec.Variable != null) l.Add(Sql("SET " + spec.Variable.Name + " = 0"));
+            return l;
+        }
+
+        // ------------------------------------------------------------ tables
+
+        string ColumnSql(ColumnDefinition c, List<Step> after, string table, ref bool identity)
+        {
+            var sb = new StringBuilder(Q(c.ColumnIdentifier.Value) + " ");
+            if (c.ComputedColumnExpression != null) return sb.Append("VARCHAR(255) AS (" + R(c.ComputedColumnExpression) + ") VIRTUAL").ToString();
+            sb.Append(ColumnTypeSql(c.DataType));
+            bool? nullable = null;
+            foreach (var k in c.Constraints) if (k is NullableConstraintDefinition nc) nullable = nc.Nullable;
+            if (c.IdentityOptions != null) { nullable = false; identity = true; }
+            sb.Append(nullable == false ? " NOT NULL" : " NULL");
+            if (c.IdentityOptions != null) sb.Append(" AUTO_INCREMENT");
+            var def = c.DefaultConstraint ?? c.Constraints.OfType<DefaultConstraintDefinition>().FirstOrDefault();
+            if (def != null)
+            {
+                sb.Append(" DEFAULT (" + R(def.Expression) + ")");
+                string dn = def.ConstraintIdentifier?.Value ?? "DF__" + table + "__" + c.ColumnIdentifier.Value;
+                after.Add(Sql("REPLACE INTO belvatro_sys.cons (db, tbl, name, type, col, definition) VALUES (DATABASE(), " + Lit(table.ToLowerInvariant()) + ", " + Lit(dn) + ", 'D', " + Lit(c.ColumnIdentifier.Value) + ", " + Lit(Definition(def.Expression)) + ")"));
+            }
+            return sb.ToString();
+        }
+
+        string Definition(ScalarExpression e) { string t = src.Substring(e.StartOffset, e.FragmentLength); return t.StartsWith("(") ? t : "(" + t + ")"; }
+
+        static string Cols(IEnumerable<ColumnWithSortOrder> cols) => string.Join(", ", cols.Select(c => Q(c.Column.MultiPartIdentifier.Identifiers.Last().Value)));
+
+        List<Step> CreateTable(CreateTableStatement ct)
+        {
+            var after = new List<Step>();
+            string table = ct.SchemaObjectName.BaseIdentifier.Value;
+            bool temp = table.StartsWith("#");
+            var parts = new List<string>();
+            bool identity = false;
+            string idCol = null;
+            foreach (var c in ct.Definition.ColumnDefinitions)
+            {
+                bool id = false;
+                parts.Add(ColumnSql(c, after, table, ref id));
+                if (id) { identity = true; idCol = c.ColumnIdentifier.Value; }
+                foreach (var u in c.Constraints.OfType<UniqueConstraintDefinition>())
+                {
+                    parts.Add((u.IsPrimaryKey ? "PRIMARY KEY" : "UNIQUE") + " (" + Q(c.ColumnIdentifier.Value) + ")");
+                    if (u.IsPrimaryKey) after.Add(PkName(table, u.ConstraintIdentifier?.Value));
+                }
+            }
+            string pkFirst = null;
+            foreach (var k in ct.Definition.TableConstraints)
+            {
+                switch (k)
+                {
+                    case UniqueConstraintDefinition u when u.IsPrimaryKey:
+                        parts.Add("PRIMARY KEY (" + Cols(u.Columns) + ")"); pkFirst = u.Columns[0].Column.MultiPartIdentifier.Identifiers.Last().Value;
+                        after.Add(PkName(table, u.ConstraintIdentifier?.Value));
+                        break;
+                    case UniqueConstraintDefinition u:
+                        parts.Add((u.ConstraintIdentifier != null ? "CONSTRAINT " + Q(u.ConstraintIdentifier.Value) + " " : "") + "UNIQUE (" + Cols(u.Columns) + ")"); break;
+                    case ForeignKeyConstraintDefinition f:
+                        parts.Add((f.ConstraintIdentifier != null ? "CONSTRAINT " + Q(f.ConstraintIdentifier.Value) + " " : "") + "FOREIGN KEY (" + string.Join(", ", f.Columns.Select(x => Q(x.Value))) + ") REFERENCES " + Name(f.ReferenceTableName) + " (" + string.Join(", ", f.ReferencedTableColumns.Select(x => Q(x.Value))) + ")"); break;
+                    case CheckConstraintDefinition ch:
+                        parts.Add((ch.ConstraintIdentifier != null ? "CONSTRAINT " + Q(ch.ConstraintIdentifier.Value) + " " : "") + "CHECK (" + R(ch.CheckCondition) + ")"); break;
+                }
+            }
+            if (identity && !string.Equals(pkFirst, idCol, StringComparison.OrdinalIgnoreCase) && !ct.Definition.ColumnDefinitions.Any(c => c.ColumnIdentifier.Value == idCol && c.Constraints.OfType<UniqueConstraintDefinition>().Any()))
+                parts.Add("KEY `bel_ai` (" + Q(idCol) + ")");
+            var l = new List<Step> { Sql("CREATE " + (temp ? "TEMPORARY " : "") + "TABLE " + Name(ct.SchemaObjectName) + " (" + string.Join(", ", parts) + ")") };
+            if (!temp) l.Insert(0, Sql("DELETE FROM belvatro_sys.cons WHERE db = DATABASE() AND tbl = " + Lit(table.ToLowerInvariant())));
+            if (!temp) l.AddRange(after);
+            return l;
+        }
+
+        static SqlStep PkName(string table, string name) =>
+            Sql("REPLACE INTO belvatro_sys.cons (db, tbl, name, type) VALUES (DATABASE(), " + Lit(table.ToLowerInvariant()) + ", " + Lit(name ?? "PK_" + table) + ", 'PK')");
+
+        // ------------------------------------------------------------ routines
+
+        string Body(IEnumerable<TSqlStatement> statements, bool function, List<string> declares)
+        {
+            var sb = new StringBuilder();
+            foreach (var st in statements) sb.Append(RoutineStatement(st, function, declares));
+            return sb.ToString();
+        }
+
+        string RoutineStatement(TSqlStatement st, bool function, List<string> declares)
+        {
+            switch (st)
+            {
+                case DeclareVariableStatement dv:
+                    var sb = new StringBuilder();
+                    foreach (var d in dv.Declarations)
+                    {
+                        declares.Add("DECLARE " + Q(d.VariableName.Value) + " " + ColumnTypeSql(d.DataType) + ";");
+                        if (d.Value != null) sb.Append("SET " + Q(d.VariableName.Value) + " = " + R(d.Value) + ";\n");
+                    }
+                    return sb.ToString();
+                case SetVariableStatement sv: return "SET " + Q(sv.Variable.Name) + " = " + R(sv.Expression) + ";\n";
+                case IfStatement ifs:
+                    return "IF " + R(ifs.Predicate) + " THEN\n" + RoutineStatement(ifs.ThenStatement, function, declares)
+                        + (ifs.ElseStatement != null ? "ELSE\n" + RoutineStatement(ifs.ElseStatement, function, declares) : "") + "END IF;\n";
+                case WhileStatement ws: return "WHILE " + R(ws.Predicate) + " DO\n" + RoutineStatement(ws.Statement, function, declares) + "END WHILE;\n";
+                case BeginEndBlockStatement be: return Body(be.StatementList.Statements, function, declares);
+                case ReturnStatement rs: return function ? "RETURN " + R(rs.Expression) + ";\n" : "LEAVE proc_body;\n";
+                case SelectStatement sel when sel.Into == null && sel.QueryExpression is QuerySpecification qs && qs.SelectElements.All(e => e is SelectSetVariable):
+                    {
+                        var vars = qs.SelectElements.Cast<SelectSetVariable>().ToList();
+                        string rest = qs.FromClause != null ? R(qs.FromClause.StartOffset, qs.StartOffset + qs.FragmentLength) : "";
+                        return "SELECT " + string.Join(", ", vars.Select(v => R(v.Expression))) + " INTO " + string.Join(", ", vars.Select(v => Q(v.Variable.Name))) + " " + rest + (qs.FromClause != null ? " LIMIT 1" : "") + ";\n";
+                    }
+                case PredicateSetStatement: case SetCommandStatement: case PrintStatement: return "";
+                default:
+                    var steps = Statement(st);
+                    return string.Concat(steps.OfType<SqlStep>().Select(x => x.Sql + ";\n"));
+            }
+        }
+
+        string Params(IList<ProcedureParameter> ps, bool proc, StringBuilder defaults)
+        {
+            return string.Join(", ", ps.Select(p =>
+            {
+                if (p.Value != null) defaults.Append("SET " + Q(p.VariableName.Value) + " = IFNULL(" + Q(p.VariableName.Value) + ", " + R(p.Value) + ");\n");
+                return (proc ? (p.Modifier == ParameterModifier.Output ? "INOUT " : "IN ") : "") + Q(p.VariableName.Value) + " " + ColumnTypeSql(p.DataType);
+            }));
+        }
+
+        List<Step> Procedure(ProcedureStatementBody pr)
+        {
+            routine = true;
+            string name = Name(pr.ProcedureReference.Name);
+            var defaults = new StringBuilder();
+            var declares = new List<string>();
+            string ps = Params(pr.Parameters, true, defaults);
+            string body = Body(pr.StatementList.Statements, false, declares);
+            routine = false;
+            return new List<Step> { Sql("DROP PROCEDURE IF EXISTS " + name), Sql("CREATE PROCEDURE " + name + "(" + ps + ")\nproc_body: BEGIN\n" + string.Join("\n", declares) + "\n" + defaults + body + "END") };
+        }
+
+        List<Step> Function(FunctionStatementBody fn)
+        {
+            if (fn.ReturnType is not ScalarFunctionReturnType rt) throw new SqlError(50000, "Only scalar functions are supported by the stand-in");
+            routine = true;
+            string name = Name(fn.Name);
+            var defaults = new StringBuilder();
+            var declares = new List<string>();
+            string ps = Params(fn.Parameters, false, defaults);
+            string body = Body(fn.StatementList.Statements, true, declares);
+            routine = false;
+            return new List<Step> { Sql("DROP FUNCTION IF EXISTS " + name), Sql("CREATE FUNCTION " + name + "(" + ps + ") RETURNS " + ColumnTypeSql(rt.DataType) + " NOT DETERMINISTIC READS SQL DATA\nBEGIN\n" + string.Join("\n", declares) + "\n" + defaults + body + "END") };
+        }
+
+        /// <summary>AFTER INSERT/UPDATE triggers that read `inserted`: a MariaDB row trigger where inserted.col is NEW.col.</summary>
+        List<Step> Trigger(TriggerStatementBody tr)
+        {
+            routine = true;
+            string name = Name(tr.Name), table = Name(tr.TriggerObject.Name);
+            var l = new List<Step> { Sql("DROP TRIGGER IF EXISTS " + name) };
+            int n = 0;
+            foreach (var a in tr.TriggerActions)
+            {
+                string ev = a.TriggerActionType.ToString().ToUpperInvariant();
+                var declares = new List<string>();
+                string body = Body(tr.StatementList.Statements, false, declares).Replace("LEAVE proc_body;", "LEAVE trg_body;");
+                body = Regex.Replace(body, @"`?\b(inserted|deleted)\b`?\s*\.", m => m.Groups[1].Value.Equals("inserted", StringComparison.OrdinalIgnoreCase) ? "NEW." : "OLD.", RegexOptions.IgnoreCase);
+                body = Regex.Replace(body, @"\b(INNER\s+)?JOIN\s+`?(inserted|deleted)`?(\s+(AS\s+)?`?(\w+)`?)?\s+ON\s+[^;]*?(?=\bWHERE\b|;)", "", RegexOptions.IgnoreCase);
+                body = Regex.Replace(body, @",\s*`?(inserted|deleted)`?\b", "", RegexOptions.IgnoreCase);
+                l.Add(Sql("CREATE TRIGGER " + (n++ == 0 ? name : Q(tr.Name.BaseIdentifier.Value + "_" + ev.ToLowerInvariant())) + " AFTER " + ev + " ON " + table + " FOR EACH ROW\ntrg_body: BEGIN\n" + string.Join("\n", declares) + "\n" + body + "END"));
+            }
+            routine = false;
+            return l;
+        }
+    }
+}
