@@ -5,7 +5,6 @@ using System.ServiceModel;
 using System.ServiceModel.Web;
 
 using BelvaTro.BusinessLayer;
-using BelvaTro.BusinessLayer.Server;
 using BelvaTro.Server;
 using System.Configuration;
 

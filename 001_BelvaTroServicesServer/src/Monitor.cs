@@ -7,7 +7,6 @@ namespace BelvaTro.Services.Server
     using System.ServiceModel.Web;
     using System.Text;
     using BelvaTro.BusinessLayer;
-    using BelvaTro.BusinessLayer.Server;
     using BelvaTro.BusinessObjects;
     using BelvaTro.Common.Business;
     using BelvaTro.Common.Data;

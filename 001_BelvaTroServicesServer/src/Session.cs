@@ -4,7 +4,6 @@ using BelvaTro.Common.SAP;
 using BelvaTro.Common;
 using BelvaTro.Common.Logging;
 using BelvaTro.Server;
-using BelvaTro.BusinessLayer.Server;
 using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Channels;
 using System.ServiceModel;

@@ -134,14 +134,20 @@ namespace BelvaTro.Services.Server
             }
         }
 
+        /// <summary>
+        /// Un SessionID sconosciuto è ignorato: l'operazione stessa decide come rispondere.
+        /// </summary>
         public void UpdateLastOperation(string sessionID, string operation, int dataLength)
         {
             lock (thisLock)
             {
-                SessionInformation session = GetSession(sessionID);
-                session.LastOperation = operation;
-                session.LastOperationDate = DateTime.Now;
-                session.LastOperationSize = dataLength;
+                SessionInformation session;
+                if (sessionID != null && sessions.TryGetValue(sessionID, out session))
+                {
+                    session.LastOperation = operation;
+                    session.LastOperationDate = DateTime.Now;
+                    session.LastOperationSize = dataLength;
+                }
             }
         }
 

@@ -14,13 +14,12 @@ namespace BelvaTro.Common
         }
 
         /// <summary>
-        /// Tipi pubblici dell'assembly che sono il tipo dato o ne derivano, le sottoclassi prima.
+        /// Tipi pubblici dell'assembly che sono il tipo dato o ne derivano.
         /// </summary>
         public static List<Type> GetImplements(Type type, string assemblyFile)
         {
             return LoadAssembly(assemblyFile).GetExportedTypes()
                 .Where(t => t.IsClass && !t.IsAbstract && type.IsAssignableFrom(t))
-                .OrderBy(t => t == type ? 1 : 0)
                 .ToList();
         }
 

@@ -1,4 +1,3 @@
-using DB47.TelnoVex.R1Engine.BL;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Data;
 using System.Data.Common;
 using BelvaTro.Common.Business;
 using BelvaTro.BusinessObjects;
-using SysDat.R1Engine.BL;
 
 namespace BelvaTro.BusinessLayer
 {

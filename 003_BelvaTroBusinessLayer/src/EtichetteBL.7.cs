@@ -5,9 +5,7 @@ using BelvaTro.Common.Business;
 using System.Data.Common;
 using System.Data;
 using BelvaTro.Common;
-using SysDat.Common.BL;
 using BelvaTro.BusinessObjects;
-using SysDat.R1Engine.BL;
 
 #endregion
 

@@ -293,7 +293,7 @@ namespace BelvaTro.BusinessLayer._prileBex
 
                 // The COM object is released explicitly so the DI API handle is not held until
                 // finalization. If an exception is thrown, the catch skips this release.
-                Marshal.ReleaseComObject(oBP);
+                if (Marshal.IsComObject(oBP)) Marshal.ReleaseComObject(oBP);
                 oBP = null;
                 GC.Collect();
             }
@@ -663,7 +663,7 @@ namespace BelvaTro.BusinessLayer._prileBex
                 base.ValidationErrors.Add(new ValidationError("BPBLERROR06", "Il business partner " + card.CardCode + " non esiste in archivio"));
             }
 
-            Marshal.ReleaseComObject(oBP);
+            if (Marshal.IsComObject(oBP)) Marshal.ReleaseComObject(oBP);
             oBP = null;
             GC.Collect();
 

@@ -10,7 +10,6 @@ using BelvaTro.Common.Business;
 using BelvaTro.Common.Data;
 using BelvaTro.Common.Logging;
 using BelvaTro.Common.SAP;
-using SuitOneBO1;
 using System.Configuration;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using Microsoft.Practices.EnterpriseLibrary.Data.Sql;

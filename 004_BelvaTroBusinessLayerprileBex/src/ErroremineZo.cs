@@ -1,7 +1,6 @@
 using System;
 using System.Data.Common;
 using Microsoft.Practices.EnterpriseLibrary.Data;
-using SuitOne.Common;
 using BelvaTro.BusinessLayer.Server;
 using BelvaTro.BusinessLayer;
 using BelvaTro.Common;

@@ -7,7 +7,6 @@ using System.Data.Common;
 using System.Data;
 using BelvaTro.Common.Logging;
 using BelvaTro.BusinessObjects;
-using SuitOne;
 using ICSharpCode.SharpZipLib.Zip;
 using BelvaTro.Common.SAP;
 using System.Data.SqlClient;

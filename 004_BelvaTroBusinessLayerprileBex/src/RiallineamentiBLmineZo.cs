@@ -11,7 +11,6 @@ using BelvaTro.Common.Logging;
 using BelvaTro.Common.SAP;
 using BelvaTro.BusinessLayer.Server;
 
-using Microsoft.Practices.EnterpriseLibrary.Common;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using Microsoft.Practices.EnterpriseLibrary.Data.Sql;
 

@@ -4,8 +4,6 @@ using System.Data.Common;
 
 using BelvaTro.BusinessLayer.Server;
 using System.Transactions;
-using SuitOne.Common;
-using SuitOne.Common.Globalization;
 
 namespace BelvaTro.BusinessLayer._prileBex
 {

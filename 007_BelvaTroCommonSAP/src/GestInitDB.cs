@@ -255,7 +255,7 @@ namespace BelvaTro.Common.SAP
             // The recordset is a COM object. It is released explicitly, and the collection runs
             // after the reference is dropped, so the DI API handle is freed before a form is
             // opened.
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(oRS);
+            if (System.Runtime.InteropServices.Marshal.IsComObject(oRS)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oRS);
             oRS = null;
             GC.Collect();
             

@@ -192,7 +192,7 @@ namespace BelvaTro.Common.SAP
             catch (Exception er)
             { BelvaTro.Common.Logging.Logger.Log(er.Message); }
             // Released outside the try, so it runs on both success and failure.
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(oRecordSet);
+            if (System.Runtime.InteropServices.Marshal.IsComObject(oRecordSet)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oRecordSet);
             oRecordSet = null;
             GC.Collect();
             return valore;
@@ -245,7 +245,7 @@ namespace BelvaTro.Common.SAP
                 esito = false;
             }
 
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(oRecordSet);
+            if (System.Runtime.InteropServices.Marshal.IsComObject(oRecordSet)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oRecordSet);
             GC.Collect();
             oRecordSet = null;
 

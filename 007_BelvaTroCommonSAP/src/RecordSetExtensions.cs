@@ -11,7 +11,7 @@ public static class RecordSetExtensions
     {
         if (oRecordSet != null)
         {
-            Marshal.ReleaseComObject(oRecordSet);
+            if (Marshal.IsComObject(oRecordSet)) Marshal.ReleaseComObject(oRecordSet);
             // This clears only the local parameter; the caller's variable still points to the
             // released wrapper.
             oRecordSet = null;
@@ -22,14 +22,13 @@ public static class RecordSetExtensions
     }
 
     /// <summary>
-    /// Applies to every object. Passing an object that is not a COM object makes ReleaseComObject
-    /// throw an ArgumentException.
+    /// Applies to every object; one that is not a COM object is only dropped.
     /// </summary>
     public static void Dispose(this object obj)
     {
         if (obj != null)
         {
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(obj);
+            if (System.Runtime.InteropServices.Marshal.IsComObject(obj)) System.Runtime.InteropServices.Marshal.ReleaseComObject(obj);
 
             obj = null;
             System.GC.Collect();

@@ -267,7 +267,7 @@ namespace BelvaTro.Common.SAP
 
             // Recordsets are COM objects; releasing them right away and forcing a collection keeps
             // DI API handles from piling up across repeated calls.
-            Marshal.ReleaseComObject(oRecordset);
+            if (Marshal.IsComObject(oRecordset)) Marshal.ReleaseComObject(oRecordset);
             oRecordset = null;
             GC.Collect();
 
@@ -380,7 +380,7 @@ namespace BelvaTro.Common.SAP
                     logger.WriteEntry("Errore in creazione Campo Utente " + fldName + ": " + iErrCode.ToString() + " - " + sErrMsg, TraceEventType.Error);
                 }
             }
-            Marshal.ReleaseComObject(oUserFieldsMD);
+            if (Marshal.IsComObject(oUserFieldsMD)) Marshal.ReleaseComObject(oUserFieldsMD);
             oUserFieldsMD = null;
             System.GC.Collect();
         }
@@ -429,7 +429,7 @@ namespace BelvaTro.Common.SAP
                     logger.WriteEntry("Errore in creazione Campo Utente " + fldName + ": " + iErrCode.ToString() + " - " + sErrMsg, TraceEventType.Error);
                 }
             }
-            Marshal.ReleaseComObject(oUserFieldsMD);
+            if (Marshal.IsComObject(oUserFieldsMD)) Marshal.ReleaseComObject(oUserFieldsMD);
             oUserFieldsMD = null;
             System.GC.Collect();
         }
@@ -496,7 +496,7 @@ namespace BelvaTro.Common.SAP
                     compa.GetLastError(out iErrCode, out sErrMsg);
                     logger.WriteEntry("Errore in creazione Chiave Utente " + tblName + " - " + keyName + " : " + iErrCode.ToString() + " - " + sErrMsg, TraceEventType.Error);
                 }
-                Marshal.ReleaseComObject(oUserKeysMD);
+                if (Marshal.IsComObject(oUserKeysMD)) Marshal.ReleaseComObject(oUserKeysMD);
                 oUserKeysMD = null;
                 System.GC.Collect();
             }
@@ -623,7 +623,7 @@ namespace BelvaTro.Common.SAP
                 }
             }
 
-            Marshal.ReleaseComObject(oUserFieldsMD);
+            if (Marshal.IsComObject(oUserFieldsMD)) Marshal.ReleaseComObject(oUserFieldsMD);
             oUserFieldsMD = null;
             System.GC.Collect();
         }
@@ -669,7 +669,7 @@ namespace BelvaTro.Common.SAP
                     logger.WriteEntry("Errore in creazione Tabella Utente " + tblName + ": " + iErrCode.ToString() + " - " + sErrMsg, TraceEventType.Error);
                 }
             }
-            Marshal.ReleaseComObject(oUserTablesMD);
+            if (Marshal.IsComObject(oUserTablesMD)) Marshal.ReleaseComObject(oUserTablesMD);
             oUserTablesMD = null;
             System.GC.Collect();
         }
@@ -708,7 +708,7 @@ namespace BelvaTro.Common.SAP
                         }
                     }
 
-                    Marshal.ReleaseComObject(mRecordset);
+                    if (Marshal.IsComObject(mRecordset)) Marshal.ReleaseComObject(mRecordset);
                     mRecordset = null;
                     GC.Collect();
                 }
@@ -764,7 +764,7 @@ namespace BelvaTro.Common.SAP
                     // succeeds.
                     if (retval == false && oUserFieldsMD != null)
                     {
-                        Marshal.ReleaseComObject(rs);
+                        if (Marshal.IsComObject(rs)) Marshal.ReleaseComObject(rs);
                         System.GC.Collect();
                         rs = null;
                         GC.Collect();
@@ -780,7 +780,7 @@ namespace BelvaTro.Common.SAP
                     else if (retval == false && oUserFieldsMD == null && Script.Trim() != "")
                     {
                         rs.DoQuery(Script);
-                        Marshal.ReleaseComObject(rs);
+                        if (Marshal.IsComObject(rs)) Marshal.ReleaseComObject(rs);
                         GC.Collect();
                         rs = null;
                     }
@@ -862,7 +862,7 @@ namespace BelvaTro.Common.SAP
 
                 }
 
-                Marshal.ReleaseComObject(mRecordset);
+                if (Marshal.IsComObject(mRecordset)) Marshal.ReleaseComObject(mRecordset);
                 GC.Collect();
                 mRecordset = null;
             }
@@ -898,7 +898,7 @@ namespace BelvaTro.Common.SAP
                     break;
                 }
 
-                Marshal.ReleaseComObject(mRecordset);
+                if (Marshal.IsComObject(mRecordset)) Marshal.ReleaseComObject(mRecordset);
                 GC.Collect();
                 mRecordset = null;
             }
@@ -948,7 +948,7 @@ namespace BelvaTro.Common.SAP
                     mRecordset.DoQuery(Script);
                 }
 
-                Marshal.ReleaseComObject(mRecordset);
+                if (Marshal.IsComObject(mRecordset)) Marshal.ReleaseComObject(mRecordset);
                 GC.Collect();
                 mRecordset = null;
             }

@@ -49,6 +49,8 @@ END",
             @"CREATE OR REPLACE FUNCTION belvatro_sys.col_name(cur VARCHAR(64), id INT, colid INT) RETURNS VARCHAR(64) READS SQL DATA
 RETURN (SELECT c.COLUMN_NAME FROM information_schema.TABLES t JOIN information_schema.COLUMNS c ON c.TABLE_SCHEMA = t.TABLE_SCHEMA AND c.TABLE_NAME = t.TABLE_NAME
         WHERE t.TABLE_SCHEMA = cur AND belvatro_sys.oid(cur, t.TABLE_NAME) = id AND c.ORDINAL_POSITION = colid LIMIT 1)",
+            // per-connection snapshot of object and column names, so OBJECT_NAME / COL_NAME are index lookups
+            "CREATE TABLE IF NOT EXISTS belvatro_sys.names (conn BIGINT NOT NULL, id INT NOT NULL, col INT NOT NULL, name VARCHAR(200), PRIMARY KEY (conn, id, col)) ENGINE=MEMORY",
             "CREATE OR REPLACE FUNCTION belvatro_sys.db_id(d VARCHAR(64)) RETURNS INT READS SQL DATA RETURN (SELECT CRC32(LOWER(SCHEMA_NAME)) & 32767 FROM information_schema.SCHEMATA WHERE SCHEMA_NAME = d)",
             // sys.* of the current database
             $@"CREATE OR REPLACE VIEW belvatro_sys.sys_objects AS

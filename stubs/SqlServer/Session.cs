@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using MySqlConnector;
+using System.Threading;
 
 namespace SqlServerStandIn
 {
@@ -35,6 +36,7 @@ namespace SqlServerStandIn
         int pendingResults;
 
         public Session(TcpClient c) { client = c; }
+        static readonly bool Debug = Environment.GetEnvironmentVariable("BELVATRO_SQL_DEBUG") == "1";
 
         public void Run()
         {
@@ -49,13 +51,15 @@ namespace SqlServerStandIn
                     {
                         case 0x12: PreLogin(); continue;
                         case 0x10: if (!Login(m.Data)) return; break;
-                        case 0x01: Reset(m); Batch(m.Data); break;
-                        case 0x03: Reset(m); Rpc(m.Data); break;
+                        case 0x01: Reset(m); fmtOnly = browse = false; Watched(() => Batch(m.Data)); break;
+                        case 0x03: Reset(m); fmtOnly = browse = false; Watched(() => Rpc(m.Data)); break;
                         case 0x0E: Reset(m); Transaction(m.Data); break;
                         case 0x06: tw.Done(TokenWriter.DoneAttn, 0); break;
                         default: tw.Error(50000, "Unsupported TDS message " + m.Type); tw.Done(TokenWriter.DoneError, 0); break;
                     }
-                    tds.Send(4, tw.Take());
+                    var outb = tw.Take();
+                    if (Debug && outb.Length < 400) Console.Error.WriteLine("OUT " + BitConverter.ToString(outb));
+                    tds.Send(4, outb);
                 }
             }
             catch (Exception e) when (e is System.IO.EndOfStreamException || e is System.IO.IOException || e is SocketException) { }
@@ -65,6 +69,36 @@ namespace SqlServerStandIn
                 try { Conn?.Dispose(); } catch { }
                 client.Dispose();
             }
+        }
+
+        volatile bool attention;
+        volatile MySqlCommand current;
+
+        /// <summary>Runs a request while watching the socket for an attention (cancel) from the client.</summary>
+        void Watched(Action run)
+        {
+            attention = false;
+            bool done = false;
+            var sock = client.Client;
+            var watcher = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (!Volatile.Read(ref done))
+                    {
+                        if (!sock.Poll(20000, SelectMode.SelectRead)) continue;
+                        if (Volatile.Read(ref done)) break;
+                        var m = tds.Read();
+                        if (m.Type == 0x06) { attention = true; try { current?.Cancel(); } catch { } break; }
+                    }
+                }
+                catch { try { current?.Cancel(); } catch { } } // the client went away: stop its query
+            }) { IsBackground = true };
+            watcher.Start();
+            try { run(); }
+            catch (MySqlException) when (attention) { }
+            finally { Volatile.Write(ref done, true); watcher.Join(); }
+            if (attention) { tw.Take(); tw.Done(TokenWriter.DoneAttn, 0); }
         }
 
         void PreLogin()
@@ -171,12 +205,20 @@ namespace SqlServerStandIn
             try
             {
                 var steps = new Translator(this).Translate(text);
+                if (Debug) Console.Error.WriteLine("T-SQL: " + text + "\n  => " + string.Join("\n  => ", Flat(steps)));
                 Run(steps, inProc);
             }
             catch (MySqlException e) { Fail(e.Number == 1146 ? 208 : e.Number == 1062 ? 2627 : 50000 + e.Number, e.Message, inProc); }
             catch (SqlError e) { Fail(e.Number, e.Message, inProc); }
             catch (Exception e) { Fail(50000, e.Message, inProc); Console.Error.WriteLine(e); }
         }
+
+        static IEnumerable<string> Flat(List<Step> steps) => steps.SelectMany(x => x switch
+        {
+            SqlStep q => new[] { q.Sql },
+            IfStep i => new[] { "IF " + i.Cond }.Concat(Flat(i.Then)).Concat(new[] { "ELSE" }).Concat(Flat(i.Else)),
+            _ => new[] { x.GetType().Name }
+        });
 
         void Fail(int number, string msg, bool inProc)
         {
@@ -322,7 +364,12 @@ namespace SqlServerStandIn
                 {
                     case SqlStep q: RunSql(q, inProc); break;
                     case IfStep i:
-                        var c = Scalar(i.Cond);
+                        object c;
+                        using (var cmd = new MySqlCommand(i.Cond, Conn) { CommandTimeout = 0 })
+                        {
+                            foreach (var kv in Params) cmd.Parameters.AddWithValue(kv.Key, kv.Value ?? DBNull.Value);
+                            c = cmd.ExecuteScalar();
+                        }
                         Run(c != null && Convert.ToInt64(c) != 0 ? i.Then : i.Else, inProc);
                         break;
                     case FlagStep f:
@@ -346,9 +393,11 @@ namespace SqlServerStandIn
             if (ddl) columnCache.Clear();
             using var cmd = new MySqlCommand(q.Sql, Conn) { CommandTimeout = 0 };
             foreach (var kv in Params) cmd.Parameters.AddWithValue(kv.Key, kv.Value ?? DBNull.Value);
+            current = cmd;
+            if (attention) return;
             using var r = cmd.ExecuteReader();
             bool any = SendResults(r, inProc);
-            if (!any && q.Dml && !noCount) tw.Done(TokenWriter.DoneMore | TokenWriter.DoneCount, Math.Max(0, r.RecordsAffected), inProc ? (byte)0xFF : (byte)0xFD);
+            if (!any && q.Dml && !noCount) tw.Done(TokenWriter.DoneMore | TokenWriter.DoneCount, Math.Max(0, r.RecordsAffected), inProc ? (byte)0xFF : (byte)0xFD, 0xC3);
         }
 
         bool SendResults(MySqlDataReader r, bool inProc)
@@ -359,6 +408,7 @@ namespace SqlServerStandIn
                 if (r.FieldCount == 0) continue;
                 any = true;
                 var cols = r.GetColumnSchema().Select(MapColumn).ToList();
+                if (Debug) Console.Error.WriteLine(string.Join(" | ", r.GetColumnSchema().Zip(cols, (d, c) => d.ColumnName + ":" + ((MySqlDbColumn)d).ProviderType + "/" + d.ColumnSize + "/" + d.NumericPrecision + "," + d.NumericScale + " base=" + d.BaseTableName + " -> " + c.Kind + "(" + c.Size + ")")));
                 tw.ColMetadata(cols);
                 if (browse)
                 {

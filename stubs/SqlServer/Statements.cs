@@ -15,6 +15,22 @@ namespace SqlServerStandIn
 
         List<Step> Statement(TSqlStatement st)
         {
+            int before = pre.Count, saved = snapshot; snapshot = 0;
+            var l = StatementSteps(st);
+            var first = pre.Skip(before).Select(p => (Step)Sql(p)).ToList();
+            if (snapshot > 1) first.Insert(0, Sql("INSERT IGNORE INTO belvatro_sys.names SELECT CONNECTION_ID(), object_id, column_id, name FROM belvatro_sys.sys_columns"));
+            if (snapshot > 0)
+            {
+                first.Insert(0, Sql("INSERT IGNORE INTO belvatro_sys.names SELECT CONNECTION_ID(), object_id, 0, name FROM belvatro_sys.sys_objects"));
+                first.Insert(0, Sql("DELETE FROM belvatro_sys.names WHERE conn = CONNECTION_ID()"));
+            }
+            snapshot = saved;
+            l.InsertRange(0, first);
+            return l;
+        }
+
+        List<Step> StatementSteps(TSqlStatement st)
+        {
             var l = new List<Step>();
             switch (st)
             {
@@ -35,7 +51,8 @@ namespace SqlServerStandIn
                 case DeleteStatement del: l.Add(Sql(Delete(del.DeleteSpecification, del), true)); break;
                 case IfStatement ifs:
                     {
-                        var step = new IfStep { Cond = "SELECT CASE WHEN " + R(ifs.Predicate) + " THEN 1 ELSE 0 END" };
+                        var ifTok = tokens[ifs.FirstTokenIndex];
+                        var step = new IfStep { Cond = "SELECT CASE WHEN " + R(ifTok.Offset + ifTok.Text.Length, ifs.Predicate.StartOffset + ifs.Predicate.FragmentLength) + " THEN 1 ELSE 0 END" };
                         step.Then.AddRange(Statement(ifs.ThenStatement));
                         if (ifs.ElseStatement != null) step.Else.AddRange(Statement(ifs.ElseStatement));
                         l.Add(step);
@@ -45,7 +62,6 @@ namespace SqlServerStandIn
                 case DeclareVariableStatement dv:
                     foreach (var d in dv.Declarations)
                     {
-                        Declared[d.VariableName.Value] = d.DataType is SqlDataTypeReference dt ? dt.SqlDataTypeOption.ToString() : "string";
                         l.Add(Sql("SET " + d.VariableName.Value + " = " + (d.Value != null ? R(d.Value) : "NULL")));
                     }
                     break;
@@ -172,7 +188,15 @@ namespace SqlServerStandIn
                 l.Add(Sql(column ? "ALTER TABLE " + Q(parts[^2]) + " RENAME COLUMN " + Q(parts[^1]) + " TO " + Q(to) : "RENAME TABLE " + Q(parts[^1]) + " TO " + Q(to)));
                 return l;
             }
-            var args = ps.Select(p => p.Variable != null && p.IsOutput ? p.ParameterValue is VariableReference v ? v.Name : R(p.ParameterValue) : R(p.ParameterValue));
+            var args = new List<string>();
+            var setup = new List<string>();
+            foreach (var p in ps)
+            {
+                if (p.IsOutput && p.ParameterValue is VariableReference v) { args.Add(v.Name); continue; }
+                string uv = "@__arg" + args.Count;
+                setup.Add(uv + " = " + R(p.ParameterValue)); args.Add(uv);
+            }
+            if (setup.Count > 0) l.Add(Sql("SET " + string.Join(", ", setup)));
             l.Add(Sql("CALL " + Name(pr.ProcedureReference.ProcedureReference.Name) + "(" + string.Join(", ", args) + ")"));
             if (spec.Variable != null) l.Add(Sql("SET " + spec.Variable.Name + " = 0"));
             return l;
@@ -274,7 +298,7 @@ namespace SqlServerStandIn
                     return sb.ToString();
                 case SetVariableStatement sv: return "SET " + Q(sv.Variable.Name) + " = " + R(sv.Expression) + ";\n";
                 case IfStatement ifs:
-                    return "IF " + R(ifs.Predicate) + " THEN\n" + RoutineStatement(ifs.ThenStatement, function, declares)
+                    return "IF " + R(tokens[ifs.FirstTokenIndex].Offset + 2, ifs.Predicate.StartOffset + ifs.Predicate.FragmentLength) + " THEN\n" + RoutineStatement(ifs.ThenStatement, function, declares)
                         + (ifs.ElseStatement != null ? "ELSE\n" + RoutineStatement(ifs.ElseStatement, function, declares) : "") + "END IF;\n";
                 case WhileStatement ws: return "WHILE " + R(ws.Predicate) + " DO\n" + RoutineStatement(ws.Statement, function, declares) + "END WHILE;\n";
                 case BeginEndBlockStatement be: return Body(be.StatementList.Statements, function, declares);

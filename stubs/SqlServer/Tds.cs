@@ -16,7 +16,7 @@ namespace SqlServerStandIn
         public int Size, Precision, Scale;
         public bool Nullable = true, Identity, Key, Updatable;
         public bool Max => (Kind == TdsKind.NVarChar && (Size > 4000 || Size <= 0)) || (Kind == TdsKind.VarBin && (Size > 8000 || Size <= 0));
-        public int DecLen => Precision <= 9 ? 5 : Precision <= 19 ? 9 : Precision <= 28 ? 13 : 17;
+        public int DecLen => 17;
     }
 
     class TdsMessage
@@ -121,7 +121,7 @@ namespace SqlServerStandIn
         public void Info(string msg) => Token(0xAB, t => { t.I32(0); t.B(1); t.B(0); t.UsVarChar(msg); t.BVarChar("belvatro"); t.BVarChar(""); t.I32(1); });
 
         public const int DoneMore = 1, DoneError = 2, DoneCount = 0x10, DoneAttn = 0x20;
-        public void Done(int status, long count, byte token = 0xFD) { B(token); U16(status); U16(0xC1); I64(count); }
+        public void Done(int status, long count, byte token = 0xFD, int curCmd = 0xC1) { B(token); U16(status); U16(curCmd); I64(count); }
 
         public void ReturnStatus(int v) { B(0x79); I32(v); }
 
@@ -131,7 +131,7 @@ namespace SqlServerStandIn
             foreach (var c in cols)
             {
                 I32(0);
-                int flags = (c.Nullable ? 1 : 0) | (c.Updatable ? 0x04 : 0) | (c.Identity ? 0x10 : 0);
+                int flags = (c.Nullable ? 1 : 0) | (c.Updatable ? 0x08 : 0) | (c.Identity ? 0x10 : 0);
                 U16(flags);
                 TypeInfo(c);
                 BVarChar(c.Name);
@@ -192,15 +192,19 @@ namespace SqlServerStandIn
         void Value(TdsColumn c, object v)
         {
             bool isNull = v == null || v is DBNull;
+            // SqlClient reads NOT NULL int/bit/float/datetime columns as the fixed-length types: no length byte then
+            bool fixedLen = !c.Nullable && c.Kind is TdsKind.Int1 or TdsKind.Int2 or TdsKind.Int4 or TdsKind.Int8 or TdsKind.Bit or TdsKind.Flt4 or TdsKind.Flt8 or TdsKind.DateTime;
+            if (fixedLen && isNull) { v = c.Kind == TdsKind.DateTime ? Base1900 : 0; isNull = false; }
+            void Len(int n) { if (!fixedLen) B((byte)n); }
             switch (c.Kind)
             {
-                case TdsKind.Int1: if (isNull) B(0); else { B(1); B(Convert.ToByte(v)); } break;
-                case TdsKind.Int2: if (isNull) B(0); else { B(2); w.Write(Convert.ToInt16(v)); } break;
-                case TdsKind.Int4: if (isNull) B(0); else { B(4); w.Write(v is ulong ul ? (int)ul : v is long l ? (int)l : Convert.ToInt32(v)); } break;
-                case TdsKind.Int8: if (isNull) B(0); else { B(8); w.Write(Convert.ToInt64(v)); } break;
-                case TdsKind.Bit: if (isNull) B(0); else { B(1); B((byte)(ToBool(v) ? 1 : 0)); } break;
-                case TdsKind.Flt4: if (isNull) B(0); else { B(4); w.Write(Convert.ToSingle(v)); } break;
-                case TdsKind.Flt8: if (isNull) B(0); else { B(8); w.Write(Convert.ToDouble(v)); } break;
+                case TdsKind.Int1: if (isNull) B(0); else { Len(1); B(Convert.ToByte(v)); } break;
+                case TdsKind.Int2: if (isNull) B(0); else { Len(2); w.Write(Convert.ToInt16(v)); } break;
+                case TdsKind.Int4: if (isNull) B(0); else { Len(4); w.Write(v is ulong ul ? (int)ul : v is long l ? (int)l : Convert.ToInt32(v)); } break;
+                case TdsKind.Int8: if (isNull) B(0); else { Len(8); w.Write(Convert.ToInt64(v)); } break;
+                case TdsKind.Bit: if (isNull) B(0); else { Len(1); B((byte)(ToBool(v) ? 1 : 0)); } break;
+                case TdsKind.Flt4: if (isNull) B(0); else { Len(4); w.Write(Convert.ToSingle(v)); } break;
+                case TdsKind.Flt8: if (isNull) B(0); else { Len(8); w.Write(Convert.ToDouble(v)); } break;
                 case TdsKind.Dec:
                     if (isNull) { B(0); break; }
                     {
@@ -223,7 +227,7 @@ namespace SqlServerStandIn
                         var days = (int)(dt.Date - Base1900).TotalDays;
                         var ticks = (long)Math.Round((dt - dt.Date).Ticks * 300.0 / TimeSpan.TicksPerSecond);
                         if (ticks >= 25920000) { days++; ticks = 0; }
-                        B(8); I32(days); w.Write((uint)ticks);
+                        Len(8); I32(days); w.Write((uint)ticks);
                     }
                     break;
                 case TdsKind.Date:

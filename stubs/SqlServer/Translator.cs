@@ -145,7 +145,12 @@ namespace SqlServerStandIn
             switch (node)
             {
                 case ProcedureStatementBody or FunctionStatementBody or TriggerStatementBody:
-                    routineRanges.Add((node.StartOffset, node.StartOffset + node.FragmentLength)); break;
+                    routineRanges.Add((node.StartOffset, node.StartOffset + node.FragmentLength));
+                    if (node is ProcedureStatementBody pb) foreach (var p in pb.Parameters) Declared[p.VariableName.Value] = TypeWord(p.DataType);
+                    if (node is FunctionStatementBody fb) foreach (var p in fb.Parameters) Declared[p.VariableName.Value] = TypeWord(p.DataType);
+                    break;
+                case DeclareVariableElement dve: Declared[dve.VariableName.Value] = TypeWord(dve.DataType); break;
+                case TopRowFilter tf when tf.Percent: Add(tf, () => ""); break;
                 case BinaryQueryExpression bq:
                     if (bq.FirstQueryExpression is QuerySpecification q1) unionParts.Add(q1);
                     if (bq.SecondQueryExpression is QuerySpecification q2) unionParts.Add(q2);
@@ -206,6 +211,8 @@ namespace SqlServerStandIn
                     break;
             }
         }
+
+        static string TypeWord(DataTypeReference d) => d is SqlDataTypeReference t ? t.SqlDataTypeOption.ToString() : IsCharType(d) ? "string" : "other";
 
         string ColumnAlias(IdentifierOrValueExpression c) => c.Identifier != null ? Q(c.Identifier.Value) : R(c);
 
@@ -366,8 +373,8 @@ namespace SqlServerStandIn
                 "square" => () => "POW(" + A(0) + ", 2)",
                 "ceiling" => () => "CEILING(" + A(0) + ")",
                 "object_id" => () => ObjectId(fc),
-                "object_name" => () => "belvatro_sys.object_name(DATABASE(), " + A(0) + ")",
-                "col_name" => () => "belvatro_sys.col_name(DATABASE(), " + A(0) + ", " + A(1) + ")",
+                "object_name" => () => { Snapshot(false); return "(SELECT name FROM belvatro_sys.names WHERE conn = CONNECTION_ID() AND id = " + A(0) + " AND col = 0)"; },
+                "col_name" => () => { Snapshot(true); return "(SELECT name FROM belvatro_sys.names WHERE conn = CONNECTION_ID() AND id = " + A(0) + " AND col = " + A(1) + ")"; },
                 "schema_name" => () => "'dbo'",
                 "schema_id" => () => "1",
                 "user_name" or "current_user" => () => "'dbo'",
@@ -388,6 +395,10 @@ namespace SqlServerStandIn
             if (r != null) Add(fc, r);
         }
 
+        readonly List<string> pre = new();
+        int snapshot; // 0 none, 1 object names, 2 object and column names
+        void Snapshot(bool cols) => snapshot = Math.Max(snapshot, cols ? 2 : 1);
+
         string DatePart(ScalarExpression e)
         {
             string p = R(e).Trim().Trim('`').ToLowerInvariant();
@@ -402,7 +413,11 @@ namespace SqlServerStandIn
                 try { s.Rows("SELECT 1 FROM " + Q(t) + " LIMIT 0"); return "belvatro_sys.oid('tempdb', '" + t.Replace("'", "''") + "')"; }
                 catch (MySqlConnector.MySqlException) { return "NULL"; }
             }
-            return "belvatro_sys.object_id(DATABASE(), " + R(fc.Parameters[0]) + ")";
+            if (InRoutine(fc) || !(fc.Parameters[0] is StringLiteral || fc.Parameters[0] is VariableReference)) return "belvatro_sys.object_id(DATABASE(), " + R(fc.Parameters[0]) + ")";
+            // a constant argument is looked up once before the statement, not for every row
+            string v = "@__oid" + pre.Count;
+            pre.Add("SET " + v + " = belvatro_sys.object_id(DATABASE(), " + R(fc.Parameters[0]) + ")");
+            return v;
         }
 
         /// <summary>STUFF((SELECT sep + x FROM ... ORDER BY ... FOR XML PATH('')), 1, n, '') → GROUP_CONCAT.</summary>

@@ -4,7 +4,7 @@ set -e
 HERE="$(cd "$(dirname "$0")" && pwd)"
 DIR="${BELVATRO_SQL_DIR:-/tmp/belvatro-sqlserver}"
 PORT="${BELVATRO_SQL_PORT:-1433}"
-MYPORT=3307
+MYPORT="${BELVATRO_SQL_MYPORT:-3307}"
 mkdir -p "$DIR"
 if ! command -v mariadbd >/dev/null 2>&1 && [ ! -x /usr/sbin/mariadbd ]; then
   apt-get update -qq >/dev/null 2>&1 || true

@@ -1,6 +1,5 @@
 using DevExpress.Utils.Win;
 using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.ViewInfo;
 using System.Drawing;
 
 namespace BelvaTro.Common.DevExUtils
