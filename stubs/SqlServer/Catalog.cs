@@ -84,7 +84,7 @@ FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE()",
             $@"CREATE OR REPLACE VIEW belvatro_sys.sys_default_constraints AS
 SELECT k.name, {Oid}(k.db, k.name) AS object_id, {Oid}(k.db, k.tbl) AS parent_object_id, CAST(c.ORDINAL_POSITION AS INT) AS parent_column_id,
   k.definition, 'D' AS type, 'DEFAULT_CONSTRAINT' AS type_desc, 1 AS schema_id, k.create_date
-FROM belvatro_sys.cons k JOIN information_schema.COLUMNS c ON c.TABLE_SCHEMA = k.db AND c.TABLE_NAME = k.tbl AND c.COLUMN_NAME = k.col
+FROM belvatro_sys.cons k JOIN (SELECT TABLE_SCHEMA, TABLE_NAME, COLUMN_NAME, ORDINAL_POSITION FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() LIMIT 100000000) c ON c.TABLE_SCHEMA = k.db AND c.TABLE_NAME = k.tbl AND c.COLUMN_NAME = k.col
 WHERE k.db = DATABASE() AND k.type = 'D'",
             $@"CREATE OR REPLACE VIEW belvatro_sys.sys_key_constraints AS SELECT name, object_id, parent_object_id, type, type_desc, schema_id, IF(type = 'PK', 1, 2) AS unique_index_id FROM belvatro_sys.sys_objects WHERE type IN ('PK', 'UQ')",
             $@"CREATE OR REPLACE VIEW belvatro_sys.sys_indexes AS
@@ -100,7 +100,7 @@ FROM information_schema.STATISTICS s WHERE s.TABLE_SCHEMA = DATABASE() AND s.IND
 SELECT {Oid}(s.TABLE_SCHEMA, s.TABLE_NAME) AS object_id, CAST(IF(s.INDEX_NAME = 'PRIMARY', 1, CRC32(LOWER(s.INDEX_NAME)) % 30000 + 2) AS INT) AS index_id,
   CAST(s.SEQ_IN_INDEX AS INT) AS index_column_id, CAST(c.ORDINAL_POSITION AS INT) AS column_id, CAST(s.SEQ_IN_INDEX AS INT) AS key_ordinal,
   0 AS is_included_column, IFNULL(s.COLLATION, 'A') = 'D' AS is_descending_key
-FROM information_schema.STATISTICS s JOIN information_schema.COLUMNS c ON c.TABLE_SCHEMA = s.TABLE_SCHEMA AND c.TABLE_NAME = s.TABLE_NAME AND c.COLUMN_NAME = s.COLUMN_NAME
+FROM information_schema.STATISTICS s JOIN (SELECT TABLE_SCHEMA, TABLE_NAME, COLUMN_NAME, ORDINAL_POSITION FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() LIMIT 100000000) c ON c.TABLE_SCHEMA = s.TABLE_SCHEMA AND c.TABLE_NAME = s.TABLE_NAME AND c.COLUMN_NAME = s.COLUMN_NAME
 WHERE s.TABLE_SCHEMA = DATABASE() AND s.INDEX_NAME <> 'bel_ai'",
             $@"CREATE OR REPLACE VIEW belvatro_sys.sys_foreign_keys AS
 SELECT r.CONSTRAINT_NAME AS name, {Oid}(r.CONSTRAINT_SCHEMA, r.CONSTRAINT_NAME) AS object_id, {Oid}(r.CONSTRAINT_SCHEMA, r.TABLE_NAME) AS parent_object_id,
@@ -112,8 +112,8 @@ SELECT {Oid}(k.CONSTRAINT_SCHEMA, k.CONSTRAINT_NAME) AS constraint_object_id, CA
   {Oid}(k.TABLE_SCHEMA, k.TABLE_NAME) AS parent_object_id, CAST(pc.ORDINAL_POSITION AS INT) AS parent_column_id,
   {Oid}(k.REFERENCED_TABLE_SCHEMA, k.REFERENCED_TABLE_NAME) AS referenced_object_id, CAST(rc.ORDINAL_POSITION AS INT) AS referenced_column_id
 FROM information_schema.KEY_COLUMN_USAGE k
-JOIN information_schema.COLUMNS pc ON pc.TABLE_SCHEMA = k.TABLE_SCHEMA AND pc.TABLE_NAME = k.TABLE_NAME AND pc.COLUMN_NAME = k.COLUMN_NAME
-JOIN information_schema.COLUMNS rc ON rc.TABLE_SCHEMA = k.REFERENCED_TABLE_SCHEMA AND rc.TABLE_NAME = k.REFERENCED_TABLE_NAME AND rc.COLUMN_NAME = k.REFERENCED_COLUMN_NAME
+JOIN (SELECT TABLE_SCHEMA, TABLE_NAME, COLUMN_NAME, ORDINAL_POSITION FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() LIMIT 100000000) pc ON pc.TABLE_SCHEMA = k.TABLE_SCHEMA AND pc.TABLE_NAME = k.TABLE_NAME AND pc.COLUMN_NAME = k.COLUMN_NAME
+JOIN (SELECT TABLE_SCHEMA, TABLE_NAME, COLUMN_NAME, ORDINAL_POSITION FROM information_schema.COLUMNS LIMIT 100000000) rc ON rc.TABLE_SCHEMA = k.REFERENCED_TABLE_SCHEMA AND rc.TABLE_NAME = k.REFERENCED_TABLE_NAME AND rc.COLUMN_NAME = k.REFERENCED_COLUMN_NAME
 WHERE k.TABLE_SCHEMA = DATABASE() AND k.REFERENCED_TABLE_NAME IS NOT NULL",
             @"CREATE OR REPLACE VIEW belvatro_sys.sys_types AS
 SELECT t.name, CAST(t.id AS INT) AS system_type_id, CAST(t.id AS INT) AS user_type_id, 4 AS schema_id, 0 AS is_user_defined, 0 AS is_table_type, 1 AS is_nullable
