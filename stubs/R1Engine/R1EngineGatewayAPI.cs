@@ -35,7 +35,7 @@ namespace TelnoVex.R1Engine.BL
             this.database = database;
         }
 
-        // Builds the contract of a card row and its SYS_CLIENTI_FIDELITY rows. onlyValue tells whether the contract
+        // Builds the contract of a card row and the SYS_CLIENTI_FIDELITY rows of its data set. onlyValue tells whether the contract
         // can go to the service: only once the gateway is configured and the card has a number.
         public ClienteContract MakeClienteContract(DataSet cardobj, DataRow card, bool nuovo, ref bool onlyValue)
         {
@@ -68,9 +68,6 @@ namespace TelnoVex.R1Engine.BL
             {
                 foreach (DataRow row in fidelities.Rows)
                 {
-                    object numCard = Get(row, "NumCard");
-                    if (numCard != null && Convert.ToInt64(numCard) != contract.NumCard)
-                        continue;
                     contract.Fidelities.Add(new FidelityContract
                     {
                         NumCard = contract.NumCard,

@@ -14,7 +14,7 @@ namespace SqlServerStandIn
             "CREATE DATABASE IF NOT EXISTS master",
             "CREATE DATABASE IF NOT EXISTS tempdb",
             // names MariaDB cannot keep: default and primary key constraint names, user types
-            "CREATE TABLE IF NOT EXISTS belvatro_sys.cons (db VARCHAR(64) NOT NULL, tbl VARCHAR(64) NOT NULL, name VARCHAR(128) NOT NULL, type CHAR(2) NOT NULL, col VARCHAR(64), definition TEXT, create_date DATETIME DEFAULT CURRENT_TIMESTAMP, PRIMARY KEY (db, name))",
+            "CREATE TABLE IF NOT EXISTS belvatro_sys.cons (db VARCHAR(64) NOT NULL, tbl VARCHAR(64) NOT NULL, name VARCHAR(128) NOT NULL, type CHAR(2) NOT NULL, col VARCHAR(64), definition TEXT, create_date DATETIME DEFAULT CURRENT_TIMESTAMP, PRIMARY KEY (db, name), KEY tc (db, tbl, col))",
             "CREATE TABLE IF NOT EXISTS belvatro_sys.types (db VARCHAR(64) NOT NULL, name VARCHAR(128) NOT NULL, definition TEXT, PRIMARY KEY (db, name))",
             "CREATE TABLE IF NOT EXISTS belvatro_sys.spt_values (name VARCHAR(35), number INT NOT NULL, type CHAR(3) NOT NULL, low INT, high INT, status INT DEFAULT 0, PRIMARY KEY (type, number))",
             "INSERT IGNORE INTO belvatro_sys.spt_values (number, type) SELECT seq, 'P' FROM belvatro_sys.seq_0_to_2047",

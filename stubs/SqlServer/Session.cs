@@ -57,9 +57,7 @@ namespace SqlServerStandIn
                         case 0x06: tw.Done(TokenWriter.DoneAttn, 0); break;
                         default: tw.Error(50000, "Unsupported TDS message " + m.Type); tw.Done(TokenWriter.DoneError, 0); break;
                     }
-                    var outb = tw.Take();
-                    if (Debug && outb.Length < 400) Console.Error.WriteLine("OUT " + BitConverter.ToString(outb));
-                    tds.Send(4, outb);
+                    tds.Send(4, tw.Take());
                 }
             }
             catch (Exception e) when (e is System.IO.EndOfStreamException || e is System.IO.IOException || e is SocketException) { }

@@ -350,22 +350,44 @@ namespace SqlServerStandIn
             return new List<Step> { Sql("DROP FUNCTION IF EXISTS " + name), Sql("CREATE FUNCTION " + name + "(" + ps + ") RETURNS " + ColumnTypeSql(rt.DataType) + " NOT DETERMINISTIC READS SQL DATA\nBEGIN\n" + string.Join("\n", declares) + "\n" + defaults + body + "END") };
         }
 
-        /// <summary>AFTER INSERT/UPDATE triggers that read `inserted`: a MariaDB row trigger where inserted.col is NEW.col.</summary>
+        /// <summary>AFTER INSERT/UPDATE triggers that read `inserted`: a MariaDB row trigger where inserted.col is NEW.col.
+        /// An UPDATE of the trigger's own table joined to `inserted` becomes SET NEW.col = ... in a BEFORE trigger
+        /// (MariaDB lets no trigger update its own table).</summary>
         List<Step> Trigger(TriggerStatementBody tr)
         {
             routine = true;
-            string name = Name(tr.Name), table = Name(tr.TriggerObject.Name);
+            string name = Name(tr.Name), table = Name(tr.TriggerObject.Name), tname = tr.TriggerObject.Name.BaseIdentifier.Value;
             var l = new List<Step> { Sql("DROP TRIGGER IF EXISTS " + name) };
+            var flat = new List<TSqlStatement>();
+            void Flatten(TSqlStatement x) { if (x is BeginEndBlockStatement be) foreach (var y in be.StatementList.Statements) Flatten(y); else flat.Add(x); }
+            foreach (var x in tr.StatementList.Statements) Flatten(x);
+            bool before = false;
+            var declares = new List<string>();
+            var body = new StringBuilder();
+            foreach (var st in flat)
+            {
+                if (st is UpdateStatement up && up.UpdateSpecification.FromClause != null && FromNames(up.UpdateSpecification.FromClause).Any(n => n.Equals("inserted", StringComparison.OrdinalIgnoreCase))
+                    && up.UpdateSpecification.Target is NamedTableReference target)
+                {
+                    string tn = target.SchemaObject.BaseIdentifier.Value;
+                    string real = tableAliases.TryGetValue(tn, out var rn) ? rn : Q(tn);
+                    if (real.Trim('`').Equals(tname, StringComparison.OrdinalIgnoreCase) || tn.Equals(tname, StringComparison.OrdinalIgnoreCase))
+                    {
+                        before = true;
+                        string refs = "inserted|" + Regex.Escape(tn) + "|" + Regex.Escape(tname);
+                        foreach (var c in up.UpdateSpecification.SetClauses.OfType<AssignmentSetClause>())
+                            body.Append("SET NEW." + Q(c.Column.MultiPartIdentifier.Identifiers.Last().Value) + " = " + Regex.Replace(R(c.NewValue), @"`?\b(" + refs + @")\b`?\s*\.", "NEW.", RegexOptions.IgnoreCase) + ";\n");
+                        continue;
+                    }
+                }
+                body.Append(RoutineStatement(st, false, declares));
+            }
+            string text = Regex.Replace(body.ToString().Replace("LEAVE proc_body;", "LEAVE trg_body;"), @"`?\b(inserted|deleted)\b`?\s*\.", m => m.Groups[1].Value.Equals("inserted", StringComparison.OrdinalIgnoreCase) ? "NEW." : "OLD.", RegexOptions.IgnoreCase);
             int n = 0;
             foreach (var a in tr.TriggerActions)
             {
                 string ev = a.TriggerActionType.ToString().ToUpperInvariant();
-                var declares = new List<string>();
-                string body = Body(tr.StatementList.Statements, false, declares).Replace("LEAVE proc_body;", "LEAVE trg_body;");
-                body = Regex.Replace(body, @"`?\b(inserted|deleted)\b`?\s*\.", m => m.Groups[1].Value.Equals("inserted", StringComparison.OrdinalIgnoreCase) ? "NEW." : "OLD.", RegexOptions.IgnoreCase);
-                body = Regex.Replace(body, @"\b(INNER\s+)?JOIN\s+`?(inserted|deleted)`?(\s+(AS\s+)?`?(\w+)`?)?\s+ON\s+[^;]*?(?=\bWHERE\b|;)", "", RegexOptions.IgnoreCase);
-                body = Regex.Replace(body, @",\s*`?(inserted|deleted)`?\b", "", RegexOptions.IgnoreCase);
-                l.Add(Sql("CREATE TRIGGER " + (n++ == 0 ? name : Q(tr.Name.BaseIdentifier.Value + "_" + ev.ToLowerInvariant())) + " AFTER " + ev + " ON " + table + " FOR EACH ROW\ntrg_body: BEGIN\n" + string.Join("\n", declares) + "\n" + body + "END"));
+                l.Add(Sql("CREATE TRIGGER " + (n++ == 0 ? name : Q(tr.Name.BaseIdentifier.Value + "_" + ev.ToLowerInvariant())) + (before ? " BEFORE " : " AFTER ") + ev + " ON " + table + " FOR EACH ROW\ntrg_body: BEGIN\n" + string.Join("\n", declares) + "\n" + text + "END"));
             }
             routine = false;
             return l;
