@@ -29,7 +29,8 @@ namespace BelvaTro.Tests
 
         public static string ConnectionString(string database)
         {
-            return "Data Source=127.0.0.1;Initial Catalog=" + database + ";User ID=sa;Password=belvatro";
+            string porta = Environment.GetEnvironmentVariable("BELVATRO_SQL_PORT");
+            return "Data Source=127.0.0.1" + (string.IsNullOrEmpty(porta) ? "" : "," + porta) + ";Initial Catalog=" + database + ";User ID=sa;Password=belvatro";
         }
 
         public Database Db()
