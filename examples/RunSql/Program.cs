@@ -1,7 +1,7 @@
 // Runs T-SQL script files on a SQL Server through System.Data.SqlClient, as sqlcmd would: each file is split
 // into batches at the lines holding only GO, and every batch runs with the values given by -v name=value as
 // parameters @name. -q "text" runs one batch given on the command line and prints the first column of its rows.
-// Usage: RunSql "<connection string>" [-v name=value]... (file.sql | -q "sql")...
+// Usage: RunSql "<connection string>" [-v name=value]... (file.sql | - | -q "sql")...   (- reads the standard input)
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -16,7 +16,7 @@ namespace RunSql
         {
             if (args.Length < 2)
             {
-                Console.Error.WriteLine("Usage: RunSql \"<connection string>\" [-v name=value]... (file.sql | -q \"sql\")...");
+                Console.Error.WriteLine("Usage: RunSql \"<connection string>\" [-v name=value]... (file.sql | - | -q \"sql\")...");
                 return 2;
             }
             var values = new Dictionary<string, string>();
@@ -37,10 +37,11 @@ namespace RunSql
                     }
                     else
                     {
-                        string[] batches = Regex.Split(File.ReadAllText(args[i]), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
+                        string text = args[i] == "-" ? Console.In.ReadToEnd() : File.ReadAllText(args[i]);
+                        string[] batches = Regex.Split(text, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
                         foreach (string batch in batches)
                         {
-                            failed += Run(conn, batch, Path.GetFileName(args[i]), values, false);
+                            failed += Run(conn, batch, args[i] == "-" ? "stdin" : Path.GetFileName(args[i]), values, false);
                         }
                     }
                 }
