@@ -37,14 +37,45 @@ sql $DB "$HERE/SAPbobsCOM/company.sql" "$HERE/SAPbobsCOM/demo-data.sql"
 if mono "$ROOT/examples/SapAddOn/bin/Debug/SapAddOn.exe" "$SERVER" $DB $SQLUSER $SQLPASS >>"$LOG" 2>&1; then
   grep -E "^(Inizializzazione|Il database)" "$LOG" || true
 else
-  echo "GestInitDB: $(grep -c '^Errore' "$LOG") errors, $(grep -o '^Oggetti non creati: [0-9]*' "$LOG" | grep -o '[0-9]*$') objects not built (see $LOG)"
+  grep -E "^(Inizializzazione|Il database)" "$LOG" || true
+  n=$(grep -o '^Oggetti non creati: [0-9]*' "$LOG" | grep -o '[0-9]*$' || true)
+  echo "GestInitDB reported $(grep -c "^Errore" "$LOG") errors${n:+, $n objects not built} (see $LOG)"
 fi
 
 # The add-on's demo data: size grids, the items' retail data and barcodes, the stores' settings.
-sql $DB "$HERE/demo-addon-data.sql" || echo "add-on demo data incomplete (the add-on's tables above are missing)"
+sql $DB - <<'SQL' || echo "add-on demo data incomplete: tables of the add-on are missing"
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_TAGLIE WHERE CodTagOpe = 'ABB')
+    INSERT INTO PELBEVO_TAGLIE (Codnaz, CODTAG, CodTagOpe, IndTag, Misura, MISURAOPE, MisuraUni, DatCre) VALUES
+        ('IT', 'ABB', 'ABB', 1, 'S', 'S', 'S', GETDATE()), ('IT', 'ABB', 'ABB', 2, 'M', 'M', 'M', GETDATE()),
+        ('IT', 'ABB', 'ABB', 3, 'L', 'L', 'L', GETDATE()), ('IT', 'ABB', 'ABB', 4, 'XL', 'XL', 'XL', GETDATE()),
+        ('IT', 'JNS', 'JNS', 1, '44', '44', '44', GETDATE()), ('IT', 'JNS', 'JNS', 2, '46', '46', '46', GETDATE()),
+        ('IT', 'JNS', 'JNS', 3, '48', '48', '48', GETDATE())
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_OITM_S1 WHERE ItemCode = 'MAGLIA01')
+    INSERT INTO PELBEVO_OITM_S1 (ItemCode, Articolo, name, CodTagOpe, COLORE, VARIANTE, REFERENZA, stato, Basico, Autoupdt) VALUES
+        ('MAGLIA01', 'MAGLIA01', 'Maglia girocollo cotone blu', 'ABB', 'BLU', 'BLU', 'MAGLIA', 'AT', 'N', 'Y'),
+        ('JEANS01', 'JEANS01', 'Jeans slim denim', 'JNS', 'DENIM', 'DENIM', 'JEANS', 'AT', 'N', 'Y'),
+        ('CINTURA01', 'CINTURA01', 'Cintura in pelle nera', NULL, 'NERO', 'NERO', 'CINTURA', 'AT', 'N', 'Y'),
+        ('SHOPPER', 'SHOPPER', 'Shopper in carta', NULL, NULL, NULL, 'SHOPPER', 'AT', 'Y', 'Y')
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_BARCODE WHERE ITEMCODE = 'MAGLIA01')
+    INSERT INTO PELBEVO_BARCODE (BARCODE, ITEMCODE, INDTAG, QTA) VALUES
+        ('8001234000011', 'MAGLIA01', 1, 1), ('8001234000028', 'MAGLIA01', 2, 1), ('8001234000035', 'MAGLIA01', 3, 1),
+        ('8001234000042', 'MAGLIA01', 4, 1), ('8001234000103', 'JEANS01', 1, 1), ('8001234000110', 'JEANS01', 2, 1),
+        ('8001234000127', 'JEANS01', 3, 1), ('8001234000202', 'CINTURA01', NULL, 1), ('8001234000301', 'SHOPPER', NULL, 1)
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_OWHS_S1 WHERE WhsCode = '01')
+    INSERT INTO PELBEVO_OWHS_S1 (WhsCode, ListPrezzi, ListPrezzi2, MainCurncy, CodeNazione, IsRtFiscal, MCE_Enabled, Priority) VALUES
+        ('01', 1, 2, 'EUR', 'IT', 'N', 'N', 0), ('02', 1, 2, 'EUR', 'IT', 'N', 'N', 1), ('03', 1, 2, 'EUR', 'IT', 'N', 'N', 2)
+SQL
 
 # BELVATRO_COMMON: the company's add-on type (2 = retail) and one client of store $STORE as the administrator enters it.
-sql BELVATRO_COMMON -v azienda=$DB -v soaid=$SOAID -v soapassword="$SOAPASSWORD" -v magazzino=$STORE "$HERE/demo-common-data.sql"
+sql BELVATRO_COMMON -v azienda=$DB -v soaid=$SOAID -v soapassword="$SOAPASSWORD" -v magazzino=$STORE - <<'SQL'
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_SYNC_AZIENDA WHERE Azienda = @azienda)
+    INSERT INTO PELBEVO_SYNC_AZIENDA (Azienda, CtgImg1, CtgImg2) VALUES (@azienda, 0, 0)
+UPDATE PELBEVO_SYNC_AZIENDA SET SuitAddOnType = 2 WHERE Azienda = @azienda
+GO
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_SYNC_T WHERE SOA_ID = @soaid)
+    INSERT INTO PELBEVO_SYNC_T (SOA_ID, Descrizione, SOAPassword, Azienda, Magazzino, Attivo, Wipe)
+    VALUES (@soaid, 'Cassa negozio ' + @magazzino, @soapassword, @azienda, @magazzino, 'Y', 'N')
+SQL
 
 for f in "$HERE"/4S/*.sql; do [ -f "$f" ] && sql master -v db=$DB "$f"; done
 echo "demo ready: company $DB on $SERVER (user $SQLUSER), client SOAID $SOAID of store $STORE with SOA password $SOAPASSWORD"

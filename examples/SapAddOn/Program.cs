@@ -5,9 +5,10 @@
 // Usage: SapAddOn.exe <server> <company db> <sql user> <sql password>
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
-using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using BelvaTro.Common;
 using BelvaTro.Common.SAP;
@@ -17,16 +18,20 @@ namespace SapAddOn
 {
     static class Program
     {
-        // Scripts GestInitDB runs as plain batches (data, the configuration table, the common database); every
-        // other DBScript.*.sql resource creates the object it is named after.
-        private static readonly string[] DataScripts =
-        {
-            "BELVATRO_COMMON", "PELBEVO_Config", "PELBEVO_OITM_S1_QRY", "PELBEVO_TABLELIST_RIGHE", "PELBEVO_RETAIL_AUT_RIGHE",
-            "PELBEVO_PROMO_DESC_RIGHE", "PELBEVO_CONDPAG_RIGHE", "PELBEVO_TXTLANGUAGE_RIGHE", "SYS_FIDELITY_CFG_RIGHE",
-            "PELBEVO_RETAIL_WHSGIAC_MIGRATION", "SYS_RT_ADV_CFG_RIGHE", "PELBEVO_GRUPPO_RIGHE", "SYS_GRUPPO_RIGHE"
-        };
-
         static int Main(string[] args)
+        {
+            try
+            {
+                return Run(args);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Errore: " + ex.Message);
+                return 1;
+            }
+        }
+
+        private static int Run(string[] args)
         {
             if (args.Length < 4)
             {
@@ -79,7 +84,7 @@ namespace SapAddOn
             {
                 // A blank password is refused and nothing is built.
                 Confirm(sbo, args[2], " ");
-                bool refused = sbo.MessageBoxTexts.LastOrDefault() == "Specificare utente e password" && Exists(company, "PELBEVO_Config2") == false;
+                bool refused = sbo.MessageBoxTexts.LastOrDefault() == "Specificare utente e password" && !Exists(Connection(args, args[1]), "PELBEVO_Config2");
                 Console.WriteLine("Password vuota: " + (refused ? "rifiutata, nessun oggetto creato" : "NON rifiutata"));
                 if (!refused) errors++;
             }
@@ -111,7 +116,7 @@ namespace SapAddOn
                     Console.WriteLine("PELBEVO_Config2 " + key + ": " + (stored ? "salvato (cifrato)" : "MANCANTE"));
                     if (!stored) errors++;
                 }
-                List<string> missing = MissingObjects(company);
+                List<string> missing = MissingObjects(args);
                 Console.WriteLine("Oggetti non creati: " + missing.Count + (missing.Count > 0 ? " (" + string.Join(", ", missing) + ")" : ""));
                 errors += missing.Count;
             }
@@ -146,34 +151,44 @@ namespace SapAddOn
             return false;
         }
 
-        private static bool? Exists(SAPbobsCOM.Company company, string name, string database = null)
+        private static string Connection(string[] args, string database)
         {
-            var rs = (SAPbobsCOM.Recordset)company.GetBusinessObject(SAPbobsCOM.BoObjectTypes.BoRecordset);
-            string catalog = database == null ? "" : "[" + database + "].";
-            try
+            return new SqlConnectionStringBuilder { DataSource = args[0], InitialCatalog = database, UserID = args[2], Password = args[3] }.ConnectionString;
+        }
+
+        private static bool Exists(string connectionString, string name)
+        {
+            using (var conn = new SqlConnection(connectionString))
+            using (var cmd = new SqlCommand("SELECT COUNT(*) FROM sys.objects WHERE name = @name", conn))
             {
-                rs.DoQuery("SELECT COUNT(*) AS n FROM " + catalog + "sys.objects WHERE name = '" + name.Replace("'", "''") + "'");
-                return Convert.ToInt32(rs.Fields.Item("n").Value) > 0;
-            }
-            catch (Exception)
-            {
-                return null;
+                cmd.Parameters.AddWithValue("@name", name);
+                conn.Open();
+                return Convert.ToInt32(cmd.ExecuteScalar()) > 0;
             }
         }
 
-        // Every object named by a DBScript resource of the add-on that is not in the company database (or, for
-        // the BelvaTroCommon scripts, in BELVATRO_COMMON) after the job.
-        private static List<string> MissingObjects(SAPbobsCOM.Company company)
+        // Every object GestInitDB checks (its CheckStructureTable calls, read from its source embedded in this
+        // example) whose script creates it and that is not in the company database, or in BELVATRO_COMMON for the common ones, after the job.
+        private static List<string> MissingObjects(string[] args)
         {
-            var missing = new List<string>();
-            foreach (string resource in typeof(GestInitDB).Assembly.GetManifestResourceNames().OrderBy(r => r))
+            string source;
+            using (Stream stream = typeof(Program).Assembly.GetManifestResourceStream("GestInitDB.cs"))
             {
-                if (!resource.StartsWith("DBScript.") || !resource.EndsWith(".sql")) continue;
-                string[] parts = resource.Substring(0, resource.Length - 4).Split('.');
-                string name = parts[parts.Length - 1];
-                if (DataScripts.Contains(name)) continue;
-                string database = parts[1] == "BelvaTroCommon" ? "BELVATRO_COMMON" : null;
-                if (Exists(company, name, database) != true) missing.Add((database != null ? database + "." : "") + name);
+                source = new StreamReader(stream).ReadToEnd();
+            }
+            var missing = new List<string>();
+            foreach (Match call in Regex.Matches(source, @"(\w+)\.CheckStructureTable\(""([^""]+)"",[^""]*""([^""]+)"""))
+            {
+                bool common = call.Groups[1].Value == "initcommondb";
+                string name = call.Groups[2].Value;
+                // A script that only adds rows (some *_RIGHE) creates no object of its name.
+                Stream script = typeof(GestInitDB).Assembly.GetManifestResourceStream(call.Groups[3].Value);
+                if (script != null && new StreamReader(script).ReadToEnd().IndexOf("CREATE ", StringComparison.OrdinalIgnoreCase) < 0) continue;
+                string database = common ? "BELVATRO_COMMON" : args[1];
+                if (!Exists(Connection(args, database), name) && !missing.Contains(database + "." + name))
+                {
+                    missing.Add(database + "." + name);
+                }
             }
             return missing;
         }

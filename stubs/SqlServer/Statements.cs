@@ -350,39 +350,58 @@ namespace SqlServerStandIn
             return new List<Step> { Sql("DROP FUNCTION IF EXISTS " + name), Sql("CREATE FUNCTION " + name + "(" + ps + ") RETURNS " + ColumnTypeSql(rt.DataType) + " NOT DETERMINISTIC READS SQL DATA\nBEGIN\n" + string.Join("\n", declares) + "\n" + defaults + body + "END") };
         }
 
-        /// <summary>AFTER INSERT/UPDATE triggers that read `inserted`: a MariaDB row trigger where inserted.col is NEW.col.
-        /// An UPDATE of the trigger's own table joined to `inserted` becomes SET NEW.col = ... in a BEFORE trigger
-        /// (MariaDB lets no trigger update its own table).</summary>
+        /// <summary>AFTER INSERT/UPDATE triggers: a MariaDB row trigger where `inserted`/`deleted` as a table source is a one-row
+        /// derived table of NEW/OLD and inserted.col is NEW.col. An UPDATE of the trigger's own table joined to `inserted`
+        /// becomes IF where THEN SET NEW.col = ... in a BEFORE trigger (MariaDB lets no trigger update its own table).</summary>
         List<Step> Trigger(TriggerStatementBody tr)
         {
             routine = true;
             string name = Name(tr.Name), table = Name(tr.TriggerObject.Name), tname = tr.TriggerObject.Name.BaseIdentifier.Value;
             var l = new List<Step> { Sql("DROP TRIGGER IF EXISTS " + name) };
+            var cols = new List<string>();
+            string identity = null;
+            try { foreach (var r in s.Rows("SHOW COLUMNS FROM " + table)) { cols.Add(r[0].ToString()); if (r[5].ToString().Contains("auto_increment")) identity = r[0].ToString(); } }
+            catch (MySqlConnector.MySqlException) { }
             var flat = new List<TSqlStatement>();
             void Flatten(TSqlStatement x) { if (x is BeginEndBlockStatement be) foreach (var y in be.StatementList.Statements) Flatten(y); else flat.Add(x); }
             foreach (var x in tr.StatementList.Statements) Flatten(x);
+            static bool Pseudo(NamedTableReference t) => t.SchemaObject.SchemaIdentifier == null && t.SchemaObject.BaseIdentifier.Value is var b && (b.Equals("inserted", StringComparison.OrdinalIgnoreCase) || b.Equals("deleted", StringComparison.OrdinalIgnoreCase));
+            foreach (var t in Tables(tr).Where(Pseudo))
+            {
+                string row = t.SchemaObject.BaseIdentifier.Value.Equals("inserted", StringComparison.OrdinalIgnoreCase) ? "NEW." : "OLD.";
+                edits.RemoveAll(e => e.Start == t.StartOffset && e.End == t.StartOffset + t.FragmentLength);
+                Add(t, () => "(SELECT " + string.Join(", ", cols.Select(c => row + Q(c) + " AS " + Q(c))) + ") AS " + Q(t.Alias?.Value ?? t.SchemaObject.BaseIdentifier.Value));
+            }
             bool before = false;
             var declares = new List<string>();
             var body = new StringBuilder();
             foreach (var st in flat)
             {
-                if (st is UpdateStatement up && up.UpdateSpecification.FromClause != null && FromNames(up.UpdateSpecification.FromClause).Any(n => n.Equals("inserted", StringComparison.OrdinalIgnoreCase))
-                    && up.UpdateSpecification.Target is NamedTableReference target)
+                var from = st is UpdateStatement u0 && u0.UpdateSpecification.FromClause != null ? Tables(u0.UpdateSpecification.FromClause).ToList() : null;
+                if (from != null && from.Any(t => Pseudo(t) && t.SchemaObject.BaseIdentifier.Value.Equals("inserted", StringComparison.OrdinalIgnoreCase))
+                    && st is UpdateStatement up && up.UpdateSpecification.Target is NamedTableReference target)
                 {
                     string tn = target.SchemaObject.BaseIdentifier.Value;
                     string real = tableAliases.TryGetValue(tn, out var rn) ? rn : Q(tn);
                     if (real.Trim('`').Equals(tname, StringComparison.OrdinalIgnoreCase) || tn.Equals(tname, StringComparison.OrdinalIgnoreCase))
                     {
                         before = true;
-                        string refs = "inserted|" + Regex.Escape(tn) + "|" + Regex.Escape(tname);
+                        var names = new[] { "inserted", tn, tname }.Concat(from.Where(t => t.Alias != null && (Pseudo(t) || t.SchemaObject.BaseIdentifier.Value.Equals(tname, StringComparison.OrdinalIgnoreCase))).Select(t => t.Alias.Value));
+                        string ToNew(TSqlFragment f) => Regex.Replace(R(f), @"`?\b(" + string.Join("|", names.Distinct().Select(Regex.Escape)) + @")\b`?\s*\.", "NEW.", RegexOptions.IgnoreCase);
+                        var where = up.UpdateSpecification.WhereClause?.SearchCondition;
+                        if (where != null) body.Append("IF " + ToNew(where) + " THEN\n");
                         foreach (var c in up.UpdateSpecification.SetClauses.OfType<AssignmentSetClause>())
-                            body.Append("SET NEW." + Q(c.Column.MultiPartIdentifier.Identifiers.Last().Value) + " = " + Regex.Replace(R(c.NewValue), @"`?\b(" + refs + @")\b`?\s*\.", "NEW.", RegexOptions.IgnoreCase) + ";\n");
+                            body.Append("SET NEW." + Q(c.Column.MultiPartIdentifier.Identifiers.Last().Value) + " = " + ToNew(c.NewValue) + ";\n");
+                        if (where != null) body.Append("END IF;\n");
                         continue;
                     }
                 }
                 body.Append(RoutineStatement(st, false, declares));
             }
             string text = Regex.Replace(body.ToString().Replace("LEAVE proc_body;", "LEAVE trg_body;"), @"`?\b(inserted|deleted)\b`?\s*\.", m => m.Groups[1].Value.Equals("inserted", StringComparison.OrdinalIgnoreCase) ? "NEW." : "OLD.", RegexOptions.IgnoreCase);
+            // before the row is written its identity is still 0: read the value the table is about to give it
+            if (before && identity != null)
+                text = Regex.Replace(text, @"(?<!SET )\bNEW\.`" + Regex.Escape(identity) + "`", m => "IF(IFNULL(" + m.Value + ", 0) = 0, (SELECT AUTO_INCREMENT FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = " + Lit(tname.ToLowerInvariant()) + "), " + m.Value + ")", RegexOptions.IgnoreCase);
             int n = 0;
             foreach (var a in tr.TriggerActions)
             {
@@ -391,6 +410,19 @@ namespace SqlServerStandIn
             }
             routine = false;
             return l;
+        }
+
+        static IEnumerable<NamedTableReference> Tables(TSqlFragment f)
+        {
+            var v = new TableCollector();
+            f.Accept(v);
+            return v.Found;
+        }
+
+        class TableCollector : TSqlFragmentVisitor
+        {
+            public readonly List<NamedTableReference> Found = new();
+            public override void Visit(NamedTableReference node) => Found.Add(node);
         }
     }
 }

@@ -1,12 +1,15 @@
 -- Counter of PELBEVO_ITM1_TG_S1: each new row whose [DocEntry] is empty gets the highest [DocEntry] + 1.
--- Rows are numbered one at a time, so an insert of several rows gets distinct values;
+-- The new rows are found in inserted by its primary key [ITEMCODE], [PriceList], [INDTAG]. The highest [DocEntry] is read
+-- once per INSERT statement, so rows without their own [DocEntry] are added one per statement;
 -- rows inserted with their own [DocEntry] (e.g. copies from a _V table) keep it.
 CREATE TRIGGER [dbo].[Contatore_PELBEVO_ITM1_TG_S1] ON [dbo].[PELBEVO_ITM1_TG_S1] AFTER INSERT
 AS
 BEGIN
     SET NOCOUNT ON
-    WHILE EXISTS (SELECT 1 FROM [dbo].[PELBEVO_ITM1_TG_S1] WHERE ISNULL([DocEntry], 0) = 0)
-        UPDATE TOP (1) [dbo].[PELBEVO_ITM1_TG_S1]
-        SET [DocEntry] = (SELECT ISNULL(MAX([DocEntry]), 0) + 1 FROM [dbo].[PELBEVO_ITM1_TG_S1])
-        WHERE ISNULL([DocEntry], 0) = 0
+    UPDATE [dbo].[PELBEVO_ITM1_TG_S1]
+    SET [DocEntry] = (SELECT ISNULL(MAX([DocEntry]), 0) + 1 FROM [dbo].[PELBEVO_ITM1_TG_S1])
+    FROM [dbo].[PELBEVO_ITM1_TG_S1] JOIN inserted ON [PELBEVO_ITM1_TG_S1].[ITEMCODE] = inserted.[ITEMCODE]
+        AND [PELBEVO_ITM1_TG_S1].[PriceList] = inserted.[PriceList]
+        AND [PELBEVO_ITM1_TG_S1].[INDTAG] = inserted.[INDTAG]
+    WHERE ISNULL([PELBEVO_ITM1_TG_S1].[DocEntry], 0) = 0
 END

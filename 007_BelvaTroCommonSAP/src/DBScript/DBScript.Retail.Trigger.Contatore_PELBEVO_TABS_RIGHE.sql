@@ -1,12 +1,13 @@
 -- Counter of PELBEVO_TABS_RIGHE: each new row whose [ID] is empty gets the highest [ID] + 1.
--- Rows are numbered one at a time, so an insert of several rows gets distinct values;
+-- The new rows are found in inserted (the table has no primary key) by [ID]. The highest [ID] is read
+-- once per INSERT statement, so rows without their own [ID] are added one per statement;
 -- rows inserted with their own [ID] (e.g. copies from a _V table) keep it.
 CREATE TRIGGER [dbo].[Contatore_PELBEVO_TABS_RIGHE] ON [dbo].[PELBEVO_TABS_RIGHE] AFTER INSERT
 AS
 BEGIN
     SET NOCOUNT ON
-    WHILE EXISTS (SELECT 1 FROM [dbo].[PELBEVO_TABS_RIGHE] WHERE ISNULL([ID], 0) = 0)
-        UPDATE TOP (1) [dbo].[PELBEVO_TABS_RIGHE]
-        SET [ID] = (SELECT ISNULL(MAX([ID]), 0) + 1 FROM [dbo].[PELBEVO_TABS_RIGHE])
-        WHERE ISNULL([ID], 0) = 0
+    UPDATE [dbo].[PELBEVO_TABS_RIGHE]
+    SET [ID] = (SELECT ISNULL(MAX([ID]), 0) + 1 FROM [dbo].[PELBEVO_TABS_RIGHE])
+    FROM [dbo].[PELBEVO_TABS_RIGHE] JOIN inserted ON [PELBEVO_TABS_RIGHE].[ID] = inserted.[ID]
+    WHERE ISNULL([PELBEVO_TABS_RIGHE].[ID], 0) = 0
 END

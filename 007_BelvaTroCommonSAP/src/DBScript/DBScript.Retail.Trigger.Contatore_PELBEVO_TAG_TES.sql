@@ -1,12 +1,13 @@
 -- Counter of PELBEVO_TAG_TES: each new row whose [ID] is empty gets the highest [ID] + 1.
--- Rows are numbered one at a time, so an insert of several rows gets distinct values;
+-- The new rows are found in inserted (the table has no primary key) by [ID]. The highest [ID] is read
+-- once per INSERT statement, so rows without their own [ID] are added one per statement;
 -- rows inserted with their own [ID] (e.g. copies from a _V table) keep it.
 CREATE TRIGGER [dbo].[Contatore_PELBEVO_TAG_TES] ON [dbo].[PELBEVO_TAG_TES] AFTER INSERT
 AS
 BEGIN
     SET NOCOUNT ON
-    WHILE EXISTS (SELECT 1 FROM [dbo].[PELBEVO_TAG_TES] WHERE ISNULL([ID], 0) = 0)
-        UPDATE TOP (1) [dbo].[PELBEVO_TAG_TES]
-        SET [ID] = (SELECT ISNULL(MAX([ID]), 0) + 1 FROM [dbo].[PELBEVO_TAG_TES])
-        WHERE ISNULL([ID], 0) = 0
+    UPDATE [dbo].[PELBEVO_TAG_TES]
+    SET [ID] = (SELECT ISNULL(MAX([ID]), 0) + 1 FROM [dbo].[PELBEVO_TAG_TES])
+    FROM [dbo].[PELBEVO_TAG_TES] JOIN inserted ON [PELBEVO_TAG_TES].[ID] = inserted.[ID]
+    WHERE ISNULL([PELBEVO_TAG_TES].[ID], 0) = 0
 END

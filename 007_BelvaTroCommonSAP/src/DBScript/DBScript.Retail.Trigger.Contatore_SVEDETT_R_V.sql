@@ -1,14 +1,15 @@
 -- Counter of PELBEVO_SVEDETT_R_V: each new row whose [ID] is empty gets the highest [ID] + 1.
 -- The highest ID is taken over PELBEVO_SVEDETT_R and its pending variations PELBEVO_SVEDETT_R_V, because a confirmed
--- variation replaces the PELBEVO_SVEDETT_R row with the same ID. Rows are numbered one at a time,
--- so an insert of several rows gets distinct values; rows inserted with their own ID keep it.
+-- variation replaces the PELBEVO_SVEDETT_R row with the same ID. The new rows are found in inserted
+-- (the table has no primary key) by [ID]. The highest ID is read once per INSERT statement, so rows without
+-- their own ID are added one per statement; rows inserted with their own ID keep it.
 CREATE TRIGGER [dbo].[Contatore_SVEDETT_R_V] ON [dbo].[PELBEVO_SVEDETT_R_V] AFTER INSERT
 AS
 BEGIN
     SET NOCOUNT ON
-    WHILE EXISTS (SELECT 1 FROM [dbo].[PELBEVO_SVEDETT_R_V] WHERE ISNULL([ID], 0) = 0)
-        UPDATE TOP (1) [dbo].[PELBEVO_SVEDETT_R_V]
-        SET [ID] = (SELECT ISNULL(MAX(m.[ID]), 0) + 1
-                    FROM (SELECT [ID] FROM [dbo].[PELBEVO_SVEDETT_R] UNION ALL SELECT [ID] FROM [dbo].[PELBEVO_SVEDETT_R_V]) m)
-        WHERE ISNULL([ID], 0) = 0
+    UPDATE [dbo].[PELBEVO_SVEDETT_R_V]
+    SET [ID] = (SELECT ISNULL(MAX(m.[ID]), 0) + 1
+                 FROM (SELECT [ID] FROM [dbo].[PELBEVO_SVEDETT_R] UNION ALL SELECT [ID] FROM [dbo].[PELBEVO_SVEDETT_R_V]) m)
+    FROM [dbo].[PELBEVO_SVEDETT_R_V] JOIN inserted ON [PELBEVO_SVEDETT_R_V].[ID] = inserted.[ID]
+    WHERE ISNULL([PELBEVO_SVEDETT_R_V].[ID], 0) = 0
 END

@@ -1,12 +1,15 @@
 -- Counter of SYS_NUMERATORI_DOC: each new row whose [DocEntry] is empty gets the highest [DocEntry] + 1.
--- Rows are numbered one at a time, so an insert of several rows gets distinct values;
+-- The new rows are found in inserted by its primary key [Code], [ObjType], [WhsCode]. The highest [DocEntry] is read
+-- once per INSERT statement, so rows without their own [DocEntry] are added one per statement;
 -- rows inserted with their own [DocEntry] (e.g. copies from a _V table) keep it.
 CREATE TRIGGER [dbo].[Contatore_SYS_NUMERATORI_DOC] ON [dbo].[SYS_NUMERATORI_DOC] AFTER INSERT
 AS
 BEGIN
     SET NOCOUNT ON
-    WHILE EXISTS (SELECT 1 FROM [dbo].[SYS_NUMERATORI_DOC] WHERE ISNULL([DocEntry], 0) = 0)
-        UPDATE TOP (1) [dbo].[SYS_NUMERATORI_DOC]
-        SET [DocEntry] = (SELECT ISNULL(MAX([DocEntry]), 0) + 1 FROM [dbo].[SYS_NUMERATORI_DOC])
-        WHERE ISNULL([DocEntry], 0) = 0
+    UPDATE [dbo].[SYS_NUMERATORI_DOC]
+    SET [DocEntry] = (SELECT ISNULL(MAX([DocEntry]), 0) + 1 FROM [dbo].[SYS_NUMERATORI_DOC])
+    FROM [dbo].[SYS_NUMERATORI_DOC] JOIN inserted ON [SYS_NUMERATORI_DOC].[Code] = inserted.[Code]
+        AND [SYS_NUMERATORI_DOC].[ObjType] = inserted.[ObjType]
+        AND [SYS_NUMERATORI_DOC].[WhsCode] = inserted.[WhsCode]
+    WHERE ISNULL([SYS_NUMERATORI_DOC].[DocEntry], 0) = 0
 END
