@@ -34,7 +34,9 @@ sql $DB "$HERE/SAPbobsCOM/company.sql" "$HERE/SAPbobsCOM/demo-data.sql"
 [ -n "$REINIT" ] && sql $DB -q "IF OBJECT_ID('PELBEVO_Config2') IS NOT NULL DROP TABLE PELBEVO_Config2"
 
 # The add-on's job: GestInitDB builds its objects in the company database and in BELVATRO_COMMON.
-if mono "$ROOT/examples/SapAddOn/bin/Debug/SapAddOn.exe" "$SERVER" $DB $SQLUSER $SQLPASS >>"$LOG" 2>&1; then
+# The add-on is a desktop program (Windows Forms): without a display it runs on a virtual one.
+XRUN=; [ -z "${DISPLAY:-}" ] && XRUN="xvfb-run -a"
+if $XRUN mono "$ROOT/examples/SapAddOn/bin/Debug/SapAddOn.exe" "$SERVER" $DB $SQLUSER $SQLPASS >>"$LOG" 2>&1; then
   grep -E "^(Inizializzazione|Il database)" "$LOG" || true
 else
   grep -E "^(Inizializzazione|Il database)" "$LOG" || true
