@@ -5,6 +5,7 @@ using System.Data.Common;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using MySqlConnector;
 using System.Threading;
 
@@ -64,6 +65,7 @@ namespace SqlServerStandIn
             catch (Exception e) { Console.Error.WriteLine(e); }
             finally
             {
+                try { if (inTx) UndoTxTables(); } catch { }
                 try { Conn?.Dispose(); } catch { }
                 client.Dispose();
             }
@@ -140,10 +142,23 @@ namespace SqlServerStandIn
             return true;
         }
 
+        // Tables created inside the open transaction: MariaDB commits DDL at once, SQL Server drops them on rollback.
+        readonly List<(string Db, string Table)> txTables = new();
+
+        void UndoTxTables()
+        {
+            foreach (var (db, table) in txTables)
+            {
+                Exec("DROP TABLE IF EXISTS `" + db + "`.`" + table + "`");
+                Exec("DELETE FROM belvatro_sys.cons WHERE db = '" + db.Replace("'", "''") + "' AND tbl = '" + table.ToLowerInvariant().Replace("'", "''") + "'");
+            }
+            txTables.Clear();
+        }
+
         void Reset(TdsMessage m)
         {
             if ((m.Status & 0x08) == 0) return;
-            if (inTx) { Exec("ROLLBACK"); inTx = false; }
+            if (inTx) { Exec("ROLLBACK"); UndoTxTables(); inTx = false; }
             fmtOnly = browse = noCount = false;
             if (!string.Equals(Database, LoginDatabase, StringComparison.OrdinalIgnoreCase)) { Exec("USE `" + LoginDatabase + "`"); Database = LoginDatabase; }
             Conn.ResetConnectionAsync().GetAwaiter().GetResult();
@@ -346,9 +361,10 @@ namespace SqlServerStandIn
                     Exec("START TRANSACTION"); inTx = true; txId++;
                     tw.EnvChangeBytes(8, BitConverter.GetBytes(txId), new byte[0]); break;
                 case "commit":
+                    txTables.Clear();
                     Exec("COMMIT"); if (inTx) tw.EnvChangeBytes(9, new byte[0], id); inTx = false; break;
                 case "rollback":
-                    Exec("ROLLBACK"); if (inTx) tw.EnvChangeBytes(10, new byte[0], id); inTx = false; break;
+                    Exec("ROLLBACK"); UndoTxTables(); if (inTx) tw.EnvChangeBytes(10, new byte[0], id); inTx = false; break;
             }
         }
 
@@ -389,6 +405,8 @@ namespace SqlServerStandIn
             if (fmtOnly && q.Dml) return;
             bool ddl = !q.Dml && !Translator.IsQuery(q.Sql);
             if (ddl) columnCache.Clear();
+            var created = inTx && ddl ? Regex.Match(q.Sql, @"^CREATE TABLE (?:`([^`]+)`\.)?`([^`]+)`") : Match.Empty;
+            if (created.Success) txTables.Add((created.Groups[1].Success ? created.Groups[1].Value : Database, created.Groups[2].Value));
             using var cmd = new MySqlCommand(q.Sql, Conn) { CommandTimeout = 0 };
             foreach (var kv in Params) cmd.Parameters.AddWithValue(kv.Key, kv.Value ?? DBNull.Value);
             current = cmd;
