@@ -1,3 +1,0 @@
-INSERT INTO [dbo].[PELBEVO_GRUPPO] ([Code], [Descrizione])
-SELECT N'DEFAULT', N'Gruppo predefinito'
-WHERE NOT EXISTS (SELECT 1 FROM [dbo].[PELBEVO_GRUPPO] WHERE [Code] = N'DEFAULT')

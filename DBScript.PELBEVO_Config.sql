@@ -1,6 +1,0 @@
-IF OBJECT_ID(N'[dbo].[PELBEVO_Config2]') IS NULL
-CREATE TABLE [dbo].[PELBEVO_Config2] (
-    [CHIAVE] nvarchar(100) NOT NULL,
-    [VALORE] nvarchar(max) NULL,
-    CONSTRAINT [PK_PELBEVO_Config2] PRIMARY KEY CLUSTERED ([CHIAVE] ASC)
-)

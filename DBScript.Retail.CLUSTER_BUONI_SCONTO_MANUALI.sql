@@ -1,7 +1,0 @@
-CREATE TABLE [dbo].[CLUSTER_BUONI_SCONTO_MANUALI] (
-    [ID] int IDENTITY(1,1) NOT NULL,
-    [ID_ClusterBuoni] int NOT NULL,
-    [Descrizione] nvarchar(100) NULL,
-    [Sconto] numeric(19, 6) NULL,
-    CONSTRAINT [PK_CLUSTER_BUONI_SCONTO_MANUALI] PRIMARY KEY CLUSTERED ([ID] ASC)
-)

@@ -1,6 +1,0 @@
-CREATE TABLE [dbo].[CLUSTER_PREZZI] (
-    [ID] int IDENTITY(1,1) NOT NULL,
-    [ID_Promo] int NOT NULL,
-    [Descrizione] nvarchar(100) NULL,
-    CONSTRAINT [PK_CLUSTER_PREZZI] PRIMARY KEY CLUSTERED ([ID] ASC)
-)

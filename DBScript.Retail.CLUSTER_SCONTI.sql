@@ -1,6 +1,0 @@
-CREATE TABLE [dbo].[CLUSTER_SCONTI] (
-    [ID] int IDENTITY(1,1) NOT NULL,
-    [ID_Promo] int NOT NULL,
-    [Sconto] numeric(19, 6) NULL,
-    CONSTRAINT [PK_CLUSTER_SCONTI] PRIMARY KEY CLUSTERED ([ID] ASC)
-)

@@ -1,5 +1,0 @@
-CREATE TABLE [dbo].[PELBEVO_CAUSALI_ANN](
-	[Codice] nvarchar(50) NOT NULL,
-	[Descrizione] nvarchar(254) NULL,
-	CONSTRAINT [PK_PELBEVO_CAUSALI_ANN] PRIMARY KEY CLUSTERED ([Codice] ASC)
-)

@@ -1,7 +1,0 @@
-CREATE TABLE [dbo].[PELBEVO_DOC_S1_DRF] (
-    [DocEntry] int NOT NULL,
-    [ObjType] int NOT NULL,
-    [CAMPACQU] nvarchar(20) NULL,
-    [SOA_PROVENIENZA] int NULL,
-    CONSTRAINT [PK_PELBEVO_DOC_S1_DRF] PRIMARY KEY CLUSTERED ([DocEntry] ASC, [ObjType] ASC)
-)

@@ -1,5 +1,0 @@
-CREATE TABLE [dbo].[PELBEVO_GIFTCARD_CFG] (
-    [Tipo] nvarchar(20) NOT NULL,
-    [ModPag_GiftCard] nvarchar(20) NULL,
-    CONSTRAINT [PK_PELBEVO_GIFTCARD_CFG] PRIMARY KEY CLUSTERED ([Tipo] ASC)
-)

@@ -1,5 +1,0 @@
-CREATE TABLE [dbo].[PELBEVO_LISTE_COLLI](
-	[Collo] int NULL,
-	[NumLista] nvarchar(50) NULL,
-	[UserSign] int NULL
-)

@@ -1,4 +1,0 @@
-INSERT INTO [dbo].[PELBEVO_OITM_S1] ([ItemCode])
-SELECT T0.[ItemCode]
-FROM [dbo].[OITM] T0
-WHERE NOT EXISTS (SELECT 1 FROM [dbo].[PELBEVO_OITM_S1] T1 WHERE T1.[ItemCode] = T0.[ItemCode])

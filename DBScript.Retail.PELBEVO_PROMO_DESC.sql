@@ -1,5 +1,0 @@
-CREATE TABLE [dbo].[PELBEVO_PROMO_DESC](
-	[TipoPromo] int NOT NULL,
-	[Descrizione] nvarchar(254) NULL,
-	CONSTRAINT [PK_PELBEVO_PROMO_DESC] PRIMARY KEY CLUSTERED ([TipoPromo] ASC)
-)

@@ -1,7 +1,0 @@
-CREATE TABLE [dbo].[PELBEVO_PROMO_MULTIBUONO](
-	[ID] int NOT NULL CONSTRAINT [DF_PELBEVO_PROMO_MULTIBUONO_ID] DEFAULT (0),
-	[ID_PROMO] int NULL,
-	[Soglia] numeric(19, 6) NULL,
-	[NumBuoni] int NULL,
-	[ImportoBuono] numeric(19, 6) NULL
-)

@@ -1,6 +1,0 @@
-CREATE TABLE [dbo].[PELBEVO_RETAIL_DEPARTMENT](
-	[Code] nvarchar(50) NOT NULL,
-	[Name] nvarchar(100) NULL,
-	[Autorizzazioni] varbinary(max) NULL,
-	CONSTRAINT [PK_PELBEVO_RETAIL_DEPARTMENT] PRIMARY KEY CLUSTERED ([Code] ASC)
-)

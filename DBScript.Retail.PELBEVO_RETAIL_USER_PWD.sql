@@ -1,7 +1,0 @@
-CREATE TABLE [dbo].[PELBEVO_RETAIL_USER_PWD](
-	[ID] int IDENTITY(1,1) NOT NULL,
-	[UserCode] nvarchar(50) NULL,
-	[Password] nvarchar(254) NULL,
-	[DataPwd] datetime NULL,
-	CONSTRAINT [PK_PELBEVO_RETAIL_USER_PWD] PRIMARY KEY CLUSTERED ([ID] ASC)
-)

@@ -1,5 +1,0 @@
-CREATE TABLE [dbo].[PELBEVO_SOFTONE](
-	[Chiave] nvarchar(50) NOT NULL,
-	[Valore] nvarchar(254) NULL,
-	CONSTRAINT [PK_PELBEVO_SOFTONE] PRIMARY KEY CLUSTERED ([Chiave] ASC)
-)

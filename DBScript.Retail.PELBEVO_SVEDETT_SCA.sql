@@ -1,9 +1,0 @@
-CREATE TABLE [dbo].[PELBEVO_SVEDETT_SCA](
-	[ID] int NOT NULL CONSTRAINT [DF_PELBEVO_SVEDETT_SCA_ID] DEFAULT (0),
-	[ID_TESTATA] int NULL,
-	[ITEMCODE] nvarchar(50) NULL,
-	[QTASCA] numeric(19, 6) NULL,
-	[SCO1] numeric(19, 6) NULL,
-	[SCO2] numeric(19, 6) NULL,
-	[PrzNetto] numeric(19, 6) NULL
-)

@@ -1,5 +1,0 @@
-CREATE TABLE [dbo].[PELBEVO_TABS_IMG](
-	[ID] int NOT NULL CONSTRAINT [DF_PELBEVO_TABS_IMG_ID] DEFAULT (0),
-	[ID_RIGA] int NULL,
-	[Immagine] varbinary(max) NULL
-)

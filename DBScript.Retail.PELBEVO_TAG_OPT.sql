@@ -1,8 +1,0 @@
-CREATE TABLE [dbo].[PELBEVO_TAG_OPT](
-	[ID] int NOT NULL CONSTRAINT [DF_PELBEVO_TAG_OPT_ID] DEFAULT (0),
-	[CODNAZ] nvarchar(50) NULL,
-	[CODTAG] nvarchar(50) NULL,
-	[CODTAGOPE] nvarchar(50) NULL,
-	[DatCre] datetime NULL,
-	[DESTAGOPE] nvarchar(254) NULL
-)

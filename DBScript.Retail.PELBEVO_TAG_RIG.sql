@@ -1,7 +1,0 @@
-CREATE TABLE [dbo].[PELBEVO_TAG_RIG](
-	[ID] int NOT NULL CONSTRAINT [DF_PELBEVO_TAG_RIG_ID] DEFAULT (0),
-	[CODNAZ] nvarchar(50) NULL,
-	[CODTAG] nvarchar(50) NULL,
-	[INDTAG] int NULL,
-	[MISURA] nvarchar(50) NULL
-)

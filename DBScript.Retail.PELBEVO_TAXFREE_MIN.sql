@@ -1,5 +1,0 @@
-CREATE TABLE [dbo].[PELBEVO_TAXFREE_MIN](
-	[CodeNazione] nvarchar(3) NOT NULL,
-	[ImportoMin] numeric(19, 6) NULL,
-	CONSTRAINT [PK_PELBEVO_TAXFREE_MIN] PRIMARY KEY CLUSTERED ([CodeNazione] ASC)
-)

@@ -1,5 +1,0 @@
-CREATE TABLE [dbo].[SYS_CLIENTI_NEGOZI] (
-    [NumCard] bigint NOT NULL,
-    [CodMag] nvarchar(8) NOT NULL,
-    CONSTRAINT [PK_SYS_CLIENTI_NEGOZI] PRIMARY KEY CLUSTERED ([NumCard] ASC, [CodMag] ASC)
-)

@@ -1,6 +1,0 @@
-CREATE TABLE [dbo].[SYS_CLUSTER_FIDELITY] (
-    [ID] int IDENTITY(1,1) NOT NULL,
-    [Descrizione] nvarchar(100) NULL,
-    [Attivo] nvarchar(1) NULL,
-    CONSTRAINT [PK_SYS_CLUSTER_FIDELITY] PRIMARY KEY CLUSTERED ([ID] ASC)
-)

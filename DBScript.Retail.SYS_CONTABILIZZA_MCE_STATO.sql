@@ -1,5 +1,0 @@
-CREATE TABLE [dbo].[SYS_CONTABILIZZA_MCE_STATO] (
-    [Code] nvarchar(1) NOT NULL,
-    [Descrizione] nvarchar(100) NULL,
-    CONSTRAINT [PK_SYS_CONTABILIZZA_MCE_STATO] PRIMARY KEY CLUSTERED ([Code] ASC)
-)

@@ -1,6 +1,0 @@
-CREATE TABLE [dbo].[SYS_RT_ADV_CFG] (
-    [Code] nvarchar(50) NOT NULL,
-    [Descrizione] nvarchar(100) NULL,
-    [Valore] nvarchar(254) NULL,
-    CONSTRAINT [PK_SYS_RT_ADV_CFG] PRIMARY KEY CLUSTERED ([Code] ASC)
-)

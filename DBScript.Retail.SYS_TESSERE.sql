@@ -1,8 +1,0 @@
-CREATE TABLE [dbo].[SYS_TESSERE] (
-    [NumTessera] nvarchar(50) NOT NULL,
-    [Tipo] nvarchar(20) NULL,
-    [NumCard] bigint NULL,
-    [DataEmissione] datetime NULL,
-    [Attiva] nvarchar(1) NULL,
-    CONSTRAINT [PK_SYS_TESSERE] PRIMARY KEY CLUSTERED ([NumTessera] ASC)
-)
