@@ -235,6 +235,7 @@ namespace SqlServerStandIn
 
         void Fail(int number, string msg, bool inProc)
         {
+            if (Debug) Console.Error.WriteLine("ERROR " + number + ": " + msg);
             tw.Error(number, msg);
             tw.Done(TokenWriter.DoneError | TokenWriter.DoneMore, 0, inProc ? (byte)0xFF : (byte)0xFD);
         }
