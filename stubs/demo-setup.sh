@@ -79,5 +79,8 @@ IF NOT EXISTS (SELECT 1 FROM PELBEVO_SYNC_T WHERE SOA_ID = @soaid)
     VALUES (@soaid, 'Cassa negozio ' + @magazzino, @soapassword, @azienda, @magazzino, 'Y', 'N')
 SQL
 
+# What a store has entered before a job can run (one file per area): stubs/demo/*.sql on the company database.
+for f in "$HERE"/demo/*.sql; do [ -f "$f" ] && sql $DB "$f"; done
+
 for f in "$HERE"/4S/*.sql; do [ -f "$f" ] && sql master -v db=$DB "$f"; done
 echo "demo ready: company $DB on $SERVER (user $SQLUSER), client SOAID $SOAID of store $STORE with SOA password $SOAPASSWORD"

@@ -5,6 +5,8 @@ using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Threading;
+using BelvaTro.Common;
+using BelvaTro.Services.Server;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -47,6 +49,28 @@ namespace BelvaTro.Tests
         {
             BasicHttpBinding binding = new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue };
             return new ChannelFactory<T>(binding, new EndpointAddress(Indirizzo + servizio + "/")).CreateChannel();
+        }
+
+        public static string Risposta(int[] sequenza, string codice)
+        {
+            string testo = SysUtils.GetIndexedString(sequenza, codice);
+            return EncryptionUtils.EncryptString(testo, testo);
+        }
+
+        /// <summary>
+        /// Registra il client con un nuovo codice e lo fa entrare; restituisce il token della sessione.
+        /// </summary>
+        public string Entra(int soaid = Soaid, string passwordSoa = PasswordSoa)
+        {
+            BelvaTro.Services.Server.ISession session = Canale<BelvaTro.Services.Server.ISession>("Session");
+            IRegistration registration = Canale<IRegistration>("Registration");
+            IConnection connection = Canale<IConnection>("Connection");
+            string codice = "REG-" + Guid.NewGuid().ToString("N");
+            string token = session.OpenSession(soaid);
+            ConToken(registration, token, () => { registration.SetRegistrationCode(soaid, passwordSoa, codice); return 0; });
+            int[] sequenza = ConToken(connection, token, () => connection.ConnectionRequest(soaid));
+            Assert.True(ConToken(connection, token, () => connection.Login(Risposta(sequenza, codice))).Result);
+            return token;
         }
 
         /// <summary>

@@ -19,31 +19,14 @@ namespace BelvaTro.Tests
         private readonly ISession session;
         private readonly IConnection connection;
         private readonly IRegistration registration;
+        private readonly ServerFixture server;
 
         public ServerTests(ServerFixture server)
         {
+            this.server = server;
             session = server.Canale<ISession>("Session");
             connection = server.Canale<IConnection>("Connection");
             registration = server.Canale<IRegistration>("Registration");
-        }
-
-        private static string Risposta(int[] sequenza, string codice)
-        {
-            string testo = SysUtils.GetIndexedString(sequenza, codice);
-            return EncryptionUtils.EncryptString(testo, testo);
-        }
-
-        /// <summary>
-        /// Registra il client con un nuovo codice e lo fa entrare; restituisce il token della sessione.
-        /// </summary>
-        private string Entra(int soaid, string passwordSoa)
-        {
-            string codice = "REG-" + Guid.NewGuid().ToString("N");
-            string token = session.OpenSession(soaid);
-            ConToken(registration, token, () => { registration.SetRegistrationCode(soaid, passwordSoa, codice); return 0; });
-            int[] sequenza = ConToken(connection, token, () => connection.ConnectionRequest(soaid));
-            Assert.True(ConToken(connection, token, () => connection.Login(Risposta(sequenza, codice))).Result);
-            return token;
         }
 
         [Fact]
@@ -60,7 +43,7 @@ namespace BelvaTro.Tests
             Assert.False(sbagliata.Result);
             Assert.Contains("Utente non loggato", Errore(() => ConToken(connection, token, () => connection.ChkConnection())));
 
-            LoginInfo giusta = ConToken(connection, token, () => connection.Login(Risposta(sequenza, codice)));
+            LoginInfo giusta = ConToken(connection, token, () => connection.Login(ServerFixture.Risposta(sequenza, codice)));
             Assert.True(giusta.Result, giusta.Message);
             Assert.True(ConToken(connection, token, () => connection.ChkConnection()));
         }
@@ -81,14 +64,14 @@ namespace BelvaTro.Tests
             Assert.Contains("Password SOA errata", Errore(() => ConToken(registration, token, () => { registration.SetRegistrationCode(Soaid, "sbagliata", "X"); return 0; })));
             Assert.False(ConToken(connection, token, () => connection.CheckNewRegistrationRequest(Soaid)));
 
-            token = Entra(Soaid, PasswordSoa);
+            token = server.Entra(Soaid, PasswordSoa);
             string utente = "cassa-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             int nuovo = ConToken(registration, token, () => registration.RegisterUser(utente, "pwd-cassa", "SBODEMO", "02", "BelvaTro"));
             Assert.NotEqual(Soaid, nuovo);
             Assert.Equal(nuovo, ConToken(registration, token, () => registration.RegisterUser(utente, "pwd-cassa", "SBODEMO", "02", "BelvaTro")));
             string tokenNuovo = session.OpenSession(nuovo);
             Assert.Contains("non è stato registrato", Errore(() => ConToken(connection, tokenNuovo, () => connection.ConnectionRequest(nuovo))));
-            Entra(nuovo, "pwd-cassa");
+            server.Entra(nuovo, "pwd-cassa");
 
             // L'amministratore chiede una nuova registrazione: il client la fa senza password SOA.
             using (SqlConnection cn = new SqlConnection(SqlServerFixture.ConnectionString("BELVATRO_COMMON")))
@@ -102,13 +85,13 @@ namespace BelvaTro.Tests
             string codice = "REG2-" + Guid.NewGuid().ToString("N");
             ConToken(registration, tokenNuovo, () => { registration.SetNewRegistrationCode(nuovo, codice); return 0; });
             int[] sequenza = ConToken(connection, tokenNuovo, () => connection.ConnectionRequest(nuovo));
-            Assert.True(ConToken(connection, tokenNuovo, () => connection.Login(Risposta(sequenza, codice))).Result);
+            Assert.True(ConToken(connection, tokenNuovo, () => connection.Login(ServerFixture.Risposta(sequenza, codice))).Result);
         }
 
         [Fact]
         public void ConfigurazioneDelClient()
         {
-            string token = Entra(Soaid, PasswordSoa);
+            string token = server.Entra(Soaid, PasswordSoa);
             DBConfiguration cfg = ConToken(connection, token, () => connection.GetDBConfiguration());
             Assert.Equal(Soaid, cfg.SOAID);
             Assert.Equal("SBODEMO", cfg.Azienda);
@@ -120,7 +103,7 @@ namespace BelvaTro.Tests
         [Fact]
         public void MonitorElencaLeSessioniELogoutLeChiude()
         {
-            string token = Entra(Soaid, PasswordSoa);
+            string token = server.Entra(Soaid, PasswordSoa);
             string pagina = new WebClient().DownloadString(Indirizzo + "monitor/View");
             Assert.Matches(@"<td>" + Soaid + @"</td>\s*<td>True</td>", pagina);
 
