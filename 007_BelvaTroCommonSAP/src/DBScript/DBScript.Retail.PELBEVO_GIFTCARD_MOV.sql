@@ -6,5 +6,12 @@ CREATE TABLE [dbo].[PELBEVO_GIFTCARD_MOV] (
     [AGGCONT] int NULL,
     [MAGAZZINO] nvarchar(8) NULL,
     [NUMCASSA] int NULL,
+    [NOTE] nvarchar(254) NULL,
+    [CASSCODE] nvarchar(50) NULL,
+    [CASSNAME] nvarchar(100) NULL,
+    [TIPOUTILIZZO] nvarchar(20) NULL,
+    [UID_UTILIZZO] nvarchar(50) NULL,
+    [UID] nvarchar(50) NULL,
+    [ULTERIOREABBUONO] numeric(19, 6) NULL,
     CONSTRAINT [PK_PELBEVO_GIFTCARD_MOV] PRIMARY KEY CLUSTERED ([ID] ASC)
 )

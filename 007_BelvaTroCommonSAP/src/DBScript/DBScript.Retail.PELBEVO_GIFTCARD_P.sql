@@ -8,5 +8,18 @@ CREATE TABLE [dbo].[PELBEVO_GIFTCARD_P] (
     [NUMCASSA] int NULL,
     [TipoAcconto] nvarchar(1) NULL,
     [TipoVoucher] nvarchar(1) NULL,
+    [CodDivisa] nvarchar(3) NULL,
+    [CambioInDivisa] numeric(19, 6) NULL,
+    [ImportoInDivisa] numeric(19, 6) NULL,
+    [TipPag] nvarchar(1) NULL,
+    [PosSTAN] nvarchar(50) NULL,
+    [PosTid] nvarchar(50) NULL,
+    [PosOpn] nvarchar(50) NULL,
+    [PosCardId] nvarchar(50) NULL,
+    [PosPAN] nvarchar(50) NULL,
+    [PosAcqid] nvarchar(50) NULL,
+    [PosOpnV] nvarchar(50) NULL,
+    [PosSTANV] nvarchar(50) NULL,
+    [VoidDate] nvarchar(50) NULL,
     CONSTRAINT [PK_PELBEVO_GIFTCARD_P] PRIMARY KEY CLUSTERED ([ID] ASC)
 )
