@@ -402,7 +402,7 @@ namespace BelvaTro.BusinessLayer.Server
                 cmd.CommandText = sql + " ORDER BY g.ID DESC";
                 List<ElencoVoucher> elenco = LeggiElenco(cmd);
                 if (elenco.Count == 0)
-                    throw new Exception(nome + " con codice " + codice + " non trovato");
+                    throw new Exception(nome + " con codice " + codice + " inesistente");
                 return elenco[0];
             }
         }
@@ -678,7 +678,7 @@ namespace BelvaTro.BusinessLayer.Server
                     dt.Load(dr);
                 }
                 if (dt.Rows.Count == 0)
-                    throw new Exception(nome + " " + id + " non trovato");
+                    throw new Exception(nome + " " + id + " inesistente");
                 dt.TableName = "GIFT_INFO";
                 return dt;
             }
@@ -825,11 +825,11 @@ namespace BelvaTro.BusinessLayer.Server
                 using (IDataReader dr = database.ExecuteReader(cmd, trans))
                 {
                     if (!dr.Read())
-                        return nome + " " + id + " non trovato";
+                        return nome + " " + id + " inesistente";
                     if (DataUtils.ReadString(dr["Stato"]) == StatoAnnullato)
-                        return nome + " " + id + " annullato";
+                        return nome + " " + id + ": annullamento registrato, non più utilizzabile";
                     if (!(dr["DataScadenza"] is DBNull) && ((DateTime)dr["DataScadenza"]).Date < DateTime.Today)
-                        return nome + " " + id + " scaduto il " + ((DateTime)dr["DataScadenza"]).ToString("dd/MM/yyyy");
+                        return nome + " " + id + ": scadenza superata il " + ((DateTime)dr["DataScadenza"]).ToString("dd/MM/yyyy");
                 }
             }
             residuo = Residuo(id, trans);

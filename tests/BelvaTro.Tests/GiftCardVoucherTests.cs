@@ -178,7 +178,7 @@ namespace BelvaTro.Tests
             DataTable perCodice = Richiesta.Risposta(Chiama(() => gift.GetGiftCardByCodPredef(Richiesta.Tabella(new[] { "GIFT_ID" }, new object[] { codice }))));
             Assert.Equal(primo, (int)perCodice.Rows[0]["ID"]);
             Assert.Equal(100m, (decimal)perCodice.Rows[0]["Residuo"]);
-            Assert.Contains("non trovat", Errore(() => Chiama(() => gift.GetGiftCardByCodPredef(Richiesta.Tabella(new[] { "GIFT_ID" }, new object[] { "SCONOSCIUTO-" + codice })))));
+            Assert.Contains("inesistente", Errore(() => Chiama(() => gift.GetGiftCardByCodPredef(Richiesta.Tabella(new[] { "GIFT_ID" }, new object[] { "SCONOSCIUTO-" + codice })))));
         }
 
         [Fact]
@@ -261,7 +261,7 @@ namespace BelvaTro.Tests
             Assert.False((bool)Richiesta.Risposta(Chiama(() => gift.AnnullaGiftCardByID(richiesta))).Rows[0]["RESULT"]);
 
             Assert.Equal(new[] { resta }, Elenco(numCard).Select(e => e.ID));
-            Assert.Contains("annullat", Errore(() => Usa(annullata, 1m, "V")));
+            Assert.Contains("annullamento registrato", Errore(() => Usa(annullata, 1m, "V")));
         }
 
         [Fact]
@@ -366,7 +366,7 @@ namespace BelvaTro.Tests
             Assert.Equal(TipoVoucher.VOUCHER, info.TipoVoucher);
             Assert.Equal(acconto, info.ID);
             Assert.Equal(200d, info.Importo);
-            Assert.Contains("non trovato", Errore(() => Chiama(() => voucher.GetVoucherInfoById(acconto, (int)TipoVoucher.GiftCard))));
+            Assert.Contains("inesistente", Errore(() => Chiama(() => voucher.GetVoucherInfoById(acconto, (int)TipoVoucher.GiftCard))));
             Assert.False(Chiama(() => voucher.IsContabilizzata(acconto)));
         }
 
@@ -408,14 +408,14 @@ namespace BelvaTro.Tests
 
             DataTable perCodice = Tabella(Chiama(() => voucher.GetVoucherByCodPredef(Richiesta.Tabella(new[] { "GIFT_ID", "WHSCODE" }, new object[] { codice, "02" }))));
             Assert.Equal(id, (int)perCodice.Rows[0]["ID"]);
-            Assert.Contains("non trovato", Errore(() => Chiama(() => voucher.GetVoucherByCodPredef(Richiesta.Tabella(new[] { "GIFT_ID", "WHSCODE" }, new object[] { codice, "01" })))));
+            Assert.Contains("inesistente", Errore(() => Chiama(() => voucher.GetVoucherByCodPredef(Richiesta.Tabella(new[] { "GIFT_ID", "WHSCODE" }, new object[] { codice, "01" })))));
 
             Assert.True(Chiama(() => voucher.EliminaUtilizzoVoucherByUIDUtilizzo(Richiesta.Tabella(new[] { "UIDUtilizzo" }, new object[] { vendita }))));
             Assert.Equal(65m, Residuo(id));
 
             Assert.True((bool)Tabella(Chiama(() => voucher.AnnullaVoucherByID(Richiesta.Tabella(new[] { "ID" }, new object[] { id })))).Rows[0]["RESULT"]);
             Assert.Empty(Elenco(numCard, TipoAccontoFinanziario.Nessuno));
-            Assert.Contains("annullato", Errore(() => Chiama(() => voucher.UsaVoucher(DataUtils.GetZipFromDS(conv.GetDSFromUtilizzoVoucher(uso))))));
+            Assert.Contains("annullamento registrato", Errore(() => Chiama(() => voucher.UsaVoucher(DataUtils.GetZipFromDS(conv.GetDSFromUtilizzoVoucher(uso))))));
         }
 
         [Fact]
