@@ -5,7 +5,6 @@ using System.Data.Common;
 using BelvaTro.BusinessObjects;
 using BelvaTro.Common.Business;
 using BelvaTro.Common.Data;
-using BelvaTro.Common.Logging;
 
 namespace BelvaTro.BusinessLayer.Server
 {
@@ -708,6 +707,7 @@ namespace BelvaTro.BusinessLayer.Server
         private decimal UtilizzabileDaCodice(string giftId, string tipoVoucher, decimal amount, bool getInactive)
         {
             int id = IdDaCodice(giftId, tipoVoucher, getInactive);
+            // Solo letture: la transazione serve a leggere stato e residuo sulla stessa connessione, poi si scarta.
             using (DbConnection conn = database.CreateConnection())
             {
                 conn.Open();
