@@ -10,6 +10,8 @@ namespace SqlServerStandIn
 
         static readonly string[] Script =
         {
+            // SQL Server refuses over-long strings and missing NOT NULL values (also on a MariaDB started before this setting)
+            "SET GLOBAL sql_mode = 'STRICT_ALL_TABLES,NO_ENGINE_SUBSTITUTION,NO_BACKSLASH_ESCAPES'",
             "CREATE DATABASE IF NOT EXISTS belvatro_sys",
             "CREATE DATABASE IF NOT EXISTS master",
             "CREATE DATABASE IF NOT EXISTS tempdb",
@@ -18,6 +20,9 @@ namespace SqlServerStandIn
             "CREATE TABLE IF NOT EXISTS belvatro_sys.types (db VARCHAR(64) NOT NULL, name VARCHAR(128) NOT NULL, definition TEXT, PRIMARY KEY (db, name))",
             "CREATE TABLE IF NOT EXISTS belvatro_sys.spt_values (name VARCHAR(35), number INT NOT NULL, type CHAR(3) NOT NULL, low INT, high INT, status INT DEFAULT 0, PRIMARY KEY (type, number))",
             "INSERT IGNORE INTO belvatro_sys.spt_values (number, type) SELECT seq, 'P' FROM belvatro_sys.seq_0_to_2047",
+            // result types MariaDB widens: ISNULL of a smallint/tinyint column keeps its type
+            "CREATE OR REPLACE FUNCTION belvatro_sys.to_smallint(v BIGINT) RETURNS SMALLINT DETERMINISTIC RETURN v",
+            "CREATE OR REPLACE FUNCTION belvatro_sys.to_tinyint(v BIGINT) RETURNS TINYINT UNSIGNED DETERMINISTIC RETURN v",
             "CREATE OR REPLACE FUNCTION belvatro_sys.oid(d VARCHAR(64), n VARCHAR(200)) RETURNS INT DETERMINISTIC RETURN CRC32(LOWER(CONCAT(d, '.', n))) & 2147483647",
             "CREATE OR REPLACE FUNCTION belvatro_sys.pk_name(d VARCHAR(64), t VARCHAR(64)) RETURNS VARCHAR(128) READS SQL DATA RETURN IFNULL((SELECT name FROM belvatro_sys.cons WHERE db = d AND tbl = t AND type = 'PK' LIMIT 1), CONCAT('PK_', t))",
             @"CREATE OR REPLACE FUNCTION belvatro_sys.object_id(cur VARCHAR(64), spec VARCHAR(400)) RETURNS INT READS SQL DATA
@@ -75,11 +80,27 @@ FROM information_schema.TABLE_CONSTRAINTS WHERE CONSTRAINT_SCHEMA = DATABASE()",
             $@"CREATE OR REPLACE VIEW belvatro_sys.sys_views AS SELECT name, object_id, principal_id, schema_id, parent_object_id, type, type_desc, create_date, modify_date, is_ms_shipped FROM belvatro_sys.sys_objects WHERE type = 'V'",
             $@"CREATE OR REPLACE VIEW belvatro_sys.sys_procedures AS SELECT name, object_id, principal_id, schema_id, parent_object_id, type, type_desc, create_date, modify_date, is_ms_shipped FROM belvatro_sys.sys_objects WHERE type = 'P'",
             $@"CREATE OR REPLACE VIEW belvatro_sys.sys_triggers AS SELECT name, object_id, parent_object_id, type, type_desc, create_date, modify_date FROM belvatro_sys.sys_objects WHERE type = 'TR'",
+            // system_type_id and max_length (bytes, -1 for MAX) as SQL Server gives them for the type the column was declared with
             $@"CREATE OR REPLACE VIEW belvatro_sys.sys_columns AS
-SELECT {Oid}(TABLE_SCHEMA, TABLE_NAME) AS object_id, COLUMN_NAME AS name, CAST(ORDINAL_POSITION AS INT) AS column_id,
-  DATA_TYPE AS type_name, CAST(IFNULL(CHARACTER_MAXIMUM_LENGTH, 8) AS INT) AS max_length, CAST(IFNULL(NUMERIC_PRECISION, 0) AS INT) AS `precision`,
-  CAST(IFNULL(NUMERIC_SCALE, 0) AS INT) AS scale, IS_NULLABLE = 'YES' AS is_nullable, EXTRA LIKE '%auto_increment%' AS is_identity, 0 AS is_computed
-FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE()",
+SELECT object_id, name, column_id, type_name, CAST(system_type_id AS INT) AS system_type_id, CAST(system_type_id AS INT) AS user_type_id,
+  CAST(CASE WHEN system_type_id IN (231, 239) AND chars IS NOT NULL AND chars <= 4000 THEN chars * 2
+    WHEN system_type_id = 165 AND chars IS NOT NULL AND chars <= 8000 THEN chars
+    WHEN system_type_id IN (231, 239, 165, 99) THEN -1
+    WHEN system_type_id = 106 THEN CASE WHEN num_precision <= 9 THEN 5 WHEN num_precision <= 19 THEN 9 WHEN num_precision <= 28 THEN 13 ELSE 17 END
+    ELSE CASE system_type_id WHEN 56 THEN 4 WHEN 127 THEN 8 WHEN 52 THEN 2 WHEN 48 THEN 1 WHEN 104 THEN 1 WHEN 62 THEN 8 WHEN 59 THEN 4
+      WHEN 61 THEN 8 WHEN 42 THEN 8 WHEN 40 THEN 3 WHEN 41 THEN 5 WHEN 36 THEN 16 ELSE 8 END END AS INT) AS max_length,
+  CAST(IFNULL(num_precision, 0) AS INT) AS `precision`, CAST(IFNULL(num_scale, 0) AS INT) AS scale, is_nullable, is_identity, 0 AS is_computed
+FROM (SELECT {Oid}(TABLE_SCHEMA, TABLE_NAME) AS object_id, COLUMN_NAME AS name, CAST(ORDINAL_POSITION AS INT) AS column_id, DATA_TYPE AS type_name,
+  CASE WHEN DATA_TYPE = 'varchar' THEN 231 WHEN DATA_TYPE IN ('longtext', 'mediumtext', 'text') THEN 231
+    WHEN DATA_TYPE = 'char' AND CHARACTER_MAXIMUM_LENGTH = 36 AND IFNULL(COLLATION_NAME, '') <> 'utf8mb4_bin' THEN 36 WHEN DATA_TYPE = 'char' THEN 239
+    WHEN DATA_TYPE = 'int' THEN 56 WHEN DATA_TYPE = 'bigint' THEN 127 WHEN DATA_TYPE = 'smallint' THEN 52
+    WHEN DATA_TYPE = 'tinyint' THEN IF(COLUMN_TYPE = 'tinyint(1)', 104, 48) WHEN DATA_TYPE = 'decimal' THEN 106
+    WHEN DATA_TYPE = 'double' THEN 62 WHEN DATA_TYPE = 'float' THEN 59 WHEN DATA_TYPE = 'date' THEN 40 WHEN DATA_TYPE = 'time' THEN 41
+    WHEN DATA_TYPE IN ('datetime', 'timestamp') THEN IF(DATETIME_PRECISION > 3, 42, 61)
+    WHEN DATA_TYPE IN ('longblob', 'blob', 'mediumblob', 'varbinary', 'binary') THEN 165 ELSE 231 END AS system_type_id,
+  IF(DATA_TYPE IN ('varchar', 'char', 'varbinary', 'binary'), CHARACTER_MAXIMUM_LENGTH, NULL) AS chars,
+  NUMERIC_PRECISION AS num_precision, NUMERIC_SCALE AS num_scale, IS_NULLABLE = 'YES' AS is_nullable, EXTRA LIKE '%auto_increment%' AS is_identity
+FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE()) c",
             $@"CREATE OR REPLACE VIEW belvatro_sys.sys_syscolumns AS SELECT object_id AS id, column_id AS colid, name, max_length AS length FROM belvatro_sys.sys_columns",
             $@"CREATE OR REPLACE VIEW belvatro_sys.sys_default_constraints AS
 SELECT k.name, {Oid}(k.db, k.name) AS object_id, {Oid}(k.db, k.tbl) AS parent_object_id, CAST(c.ORDINAL_POSITION AS INT) AS parent_column_id,

@@ -19,7 +19,7 @@ namespace SqlServerStandIn
             {
                 UserID = "root", CharacterSet = "utf8mb4", AllowUserVariables = true, ConvertZeroDateTime = true,
                 DefaultCommandTimeout = 0, GuidFormat = MySqlGuidFormat.Char36, TreatTinyAsBoolean = true,
-                IgnoreCommandTransaction = true, AllowPublicKeyRetrieval = true, SslMode = MySqlSslMode.None, MaximumPoolSize = 400,
+                IgnoreCommandTransaction = true, NoBackslashEscapes = true, AllowPublicKeyRetrieval = true, SslMode = MySqlSslMode.None, MaximumPoolSize = 400,
             };
             if (!string.IsNullOrEmpty(sock)) { b.Server = sock; b.ConnectionProtocol = MySqlConnectionProtocol.UnixSocket; }
             else { b.Server = "127.0.0.1"; b.Port = 3307; }

@@ -221,6 +221,12 @@ namespace SqlServerStandIn
                 if (Debug) Console.Error.WriteLine("T-SQL: " + text + "\n  => " + string.Join("\n  => ", Flat(steps)));
                 Run(steps, inProc);
             }
+            catch (MySqlException e) when (e.Number == 1406) { Fail(8152, "String or binary data would be truncated. (" + e.Message + ")", inProc); }
+            catch (MySqlException e) when (e.Number == 1048 || e.Number == 1364)
+            {
+                string col = Regex.Match(e.Message, "'([^']*)'").Groups[1].Value;
+                Fail(515, "Cannot insert the value NULL into column '" + col + "'; column does not allow nulls. The statement has been terminated.", inProc);
+            }
             catch (MySqlException e) { Fail(e.Number == 1146 ? 208 : e.Number == 1062 ? 2627 : 50000 + e.Number, e.Message, inProc); }
             catch (SqlError e) { Fail(e.Number, e.Message, inProc); }
             catch (Exception e) { Fail(50000, e.Message, inProc); Console.Error.WriteLine(e); }
@@ -467,7 +473,8 @@ namespace SqlServerStandIn
                 case MySqlDbType.Int16: c.Kind = TdsKind.Int2; break;
                 case MySqlDbType.UInt16: case MySqlDbType.Int24: case MySqlDbType.UInt24: case MySqlDbType.Int32: case MySqlDbType.Year: c.Kind = TdsKind.Int4; break;
                 case MySqlDbType.UInt32: c.Kind = TdsKind.Int8; break;
-                case MySqlDbType.Int64: case MySqlDbType.UInt64: c.Kind = expr ? TdsKind.Int4 : TdsKind.Int8; break;
+                // an expression is int (COUNT, literals: MariaDB says BIGINT) unless it comes from a bigint column (display width 20)
+                case MySqlDbType.Int64: case MySqlDbType.UInt64: c.Kind = expr && c.Size != 20 ? TdsKind.Int4 : TdsKind.Int8; break;
                 case MySqlDbType.Bit: c.Kind = c.Size <= 1 ? TdsKind.Bit : TdsKind.Int8; break;
                 case MySqlDbType.Decimal: case MySqlDbType.NewDecimal:
                     c.Precision = Math.Min(38, Math.Max(1, dc.NumericPrecision ?? 18)); c.Scale = Math.Min(c.Precision, dc.NumericScale ?? 0);

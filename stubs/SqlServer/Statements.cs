@@ -391,7 +391,12 @@ namespace SqlServerStandIn
                         var where = up.UpdateSpecification.WhereClause?.SearchCondition;
                         if (where != null) body.Append("IF " + ToNew(where) + " THEN\n");
                         foreach (var c in up.UpdateSpecification.SetClauses.OfType<AssignmentSetClause>())
-                            body.Append("SET NEW." + Q(c.Column.MultiPartIdentifier.Identifiers.Last().Value) + " = " + ToNew(c.NewValue) + ";\n");
+                        {
+                            if (c.Column == null) { body.Append("SET " + R(c.Variable) + " = " + ToNew(c.NewValue) + ";\n"); continue; }
+                            string col = "NEW." + Q(c.Column.MultiPartIdentifier.Identifiers.Last().Value);
+                            body.Append("SET " + col + " = " + ToNew(c.NewValue) + ";\n");
+                            if (c.Variable != null) body.Append("SET " + R(c.Variable) + " = " + col + ";\n"); // SET @v = col = expr
+                        }
                         if (where != null) body.Append("END IF;\n");
                         continue;
                     }

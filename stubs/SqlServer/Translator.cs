@@ -17,6 +17,7 @@ namespace SqlServerStandIn
         IList<TSqlParserToken> tokens;
         readonly List<Edit> edits = new();
         readonly HashSet<QuerySpecification> unionParts = new();
+        readonly HashSet<QueryExpression> listSubqueries = new();
         Dictionary<string, string> tableAliases = new(StringComparer.OrdinalIgnoreCase);
         bool routine; // translating a procedure/function/trigger body: @x are local variables
         readonly List<(int start, int end)> routineRanges = new();
@@ -128,6 +129,7 @@ namespace SqlServerStandIn
                 }
                 else if (t.TokenType == TSqlTokenType.Identifier && t.Text.StartsWith("#")) rep = Q(t.Text);
                 else if (t.TokenType == TSqlTokenType.UnicodeStringLiteral) rep = t.Text.Substring(1);
+                else if (t.TokenType == TSqlTokenType.SingleLineComment) rep = ""; // MariaDB wants a blank after "--"
                 if (rep != null) { var r = rep; edits.Add(new Edit { Start = t.Offset, End = t.Offset + t.Text.Length, Text = () => r }); }
             }
             root.Accept(new Collector(this));
@@ -155,6 +157,9 @@ namespace SqlServerStandIn
                     if (bq.FirstQueryExpression is QuerySpecification q1) unionParts.Add(q1);
                     if (bq.SecondQueryExpression is QuerySpecification q2) unionParts.Add(q2);
                     break;
+                case InPredicate ip when ip.Subquery != null: listSubqueries.Add(ip.Subquery.QueryExpression); break;
+                case SubqueryComparisonPredicate sp when sp.Subquery != null && sp.SubqueryComparisonPredicateType != SubqueryComparisonPredicateType.None:
+                    listSubqueries.Add(sp.Subquery.QueryExpression); break;
                 case NamedTableReference nt:
                     if (nt.Alias != null) tableAliases[nt.Alias.Value] = Name(nt.SchemaObject);
                     else tableAliases[nt.SchemaObject.BaseIdentifier.Value] = Name(nt.SchemaObject);
@@ -177,6 +182,8 @@ namespace SqlServerStandIn
                         string lim = R(qs.TopRowFilter.Expression);
                         if (qs.ForClause != null) return R(qs, e);
                         string body = R(qs, e) + " LIMIT " + lim.Trim().TrimStart('(').TrimEnd(')');
+                        // MariaDB refuses LIMIT in an IN/ANY/ALL subquery, not in a derived table
+                        if (listSubqueries.Contains(qs)) return "SELECT * FROM (" + body + ") AS `__top`";
                         return unionParts.Contains(qs) ? "(" + body + ")" : body;
                     });
                     break;
@@ -361,7 +368,7 @@ namespace SqlServerStandIn
             string All() => string.Join(", ", fc.Parameters.Select(p => R(p)));
             Func<string> r = n switch
             {
-                "isnull" => () => "IFNULL(" + All() + ")",
+                "isnull" => () => IsNull(fc),
                 "getdate" or "sysdatetime" or "current_timestamp" => () => "NOW(3)",
                 "getutcdate" or "sysutcdatetime" => () => "UTC_TIMESTAMP(3)",
                 "len" => () => "CHAR_LENGTH(RTRIM(" + A(0) + "))",
@@ -394,6 +401,27 @@ namespace SqlServerStandIn
             if (r == null && fc.CallTarget == null && fc.UniqueRowFilter == UniqueRowFilter.NotSpecified && fc.OverClause == null) return;
             if (r != null) Add(fc, r);
         }
+
+        /// <summary>ISNULL(x, y) has the type of x: a date for '' (1900-01-01), smallint/tinyint kept (MariaDB widens them to int).</summary>
+        string IsNull(FunctionCall fc)
+        {
+            string t = fc.Parameters.Count == 2 ? ExprColumnType(fc.Parameters[0]) : null;
+            string b = fc.Parameters.Count == 2 ? R(fc.Parameters[1]) : null;
+            if (t != null && t.StartsWith("date") && fc.Parameters[1] is StringLiteral sl)
+                b = "CAST('" + (sl.Value.Trim().Length == 0 ? "1900-01-01" : sl.Value.Replace("'", "''")) + "' AS " + (t == "date" ? "DATE" : "DATETIME(3)") + ")";
+            string r = b == null ? "IFNULL(" + string.Join(", ", fc.Parameters.Select(p => R(p))) + ")" : "IFNULL(" + R(fc.Parameters[0]) + ", " + b + ")";
+            if (t != null && t.StartsWith("smallint")) return "belvatro_sys.to_smallint(" + r + ")";
+            if (t != null && t.StartsWith("tinyint") && t.Contains("unsigned")) return "belvatro_sys.to_tinyint(" + r + ")";
+            return r;
+        }
+
+        string ExprColumnType(ScalarExpression e) => e switch
+        {
+            ParenthesisExpression p => ExprColumnType(p.Expression),
+            ColumnReferenceExpression cr => ColumnType(cr),
+            FunctionCall f when f.Parameters.Count == 1 && Regex.IsMatch(f.FunctionName.Value, "^(max|min)$", RegexOptions.IgnoreCase) => ExprColumnType(f.Parameters[0]),
+            _ => null
+        };
 
         readonly List<string> pre = new();
         int snapshot; // 0 none, 1 object names, 2 object and column names

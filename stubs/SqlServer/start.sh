@@ -20,7 +20,7 @@ if ! alive "$DIR/mariadb.pid"; then
   "$MARIADBD" --no-defaults --user=root --datadir="$DIR/data" --socket="$DIR/mariadb.sock" --port=$MYPORT \
     --bind-address=127.0.0.1 --pid-file="$DIR/mariadb.pid" --log-error="$DIR/mariadb.err" \
     --lower-case-table-names=1 --character-set-server=utf8mb4 --collation-server=utf8mb4_general_ci \
-    --sql-mode=NO_ENGINE_SUBSTITUTION,NO_BACKSLASH_ESCAPES --group-concat-max-len=4194304 --innodb-buffer-pool-size=256M --max-connections=500 \
+    --sql-mode=STRICT_ALL_TABLES,NO_ENGINE_SUBSTITUTION,NO_BACKSLASH_ESCAPES --group-concat-max-len=4194304 --innodb-buffer-pool-size=256M --max-connections=500 \
     --innodb-strict-mode=OFF --log-bin-trust-function-creators=1 --innodb-autoinc-lock-mode=0 >/dev/null 2>&1 &
   for i in $(seq 1 60); do
     mariadb-admin --socket="$DIR/mariadb.sock" -uroot ping >/dev/null 2>&1 && break; sleep 0.5
