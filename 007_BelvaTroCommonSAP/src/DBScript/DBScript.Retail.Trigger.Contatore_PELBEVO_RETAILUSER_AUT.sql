@@ -1,13 +1,16 @@
--- Counter of PELBEVO_RETAILUSER_AUT: each new row whose [ID] is empty gets the highest [ID] + 1.
+-- Counter of PELBEVO_RETAILUSER_AUT: each new row whose [ID] is empty gets the next number after the highest [ID].
 -- The new rows are found in inserted (the table has no primary key) by [ID]. The highest [ID] is read
--- once per INSERT statement, so rows without their own [ID] are added one per statement;
+-- once per INSERT statement and counted on row by row (SET @ID = [ID] = @ID + 1), so every row of a
+-- multi-row INSERT gets its own number;
 -- rows inserted with their own [ID] (e.g. copies from a _V table) keep it.
 CREATE TRIGGER [dbo].[Contatore_PELBEVO_RETAILUSER_AUT] ON [dbo].[PELBEVO_RETAILUSER_AUT] AFTER INSERT
 AS
 BEGIN
     SET NOCOUNT ON
+    DECLARE @ID int
+    SELECT @ID = ISNULL(MAX([ID]), 0) FROM [dbo].[PELBEVO_RETAILUSER_AUT]
     UPDATE [dbo].[PELBEVO_RETAILUSER_AUT]
-    SET [ID] = (SELECT ISNULL(MAX([ID]), 0) + 1 FROM [dbo].[PELBEVO_RETAILUSER_AUT])
+    SET @ID = [ID] = @ID + 1
     FROM [dbo].[PELBEVO_RETAILUSER_AUT] JOIN inserted ON [PELBEVO_RETAILUSER_AUT].[ID] = inserted.[ID]
     WHERE ISNULL([PELBEVO_RETAILUSER_AUT].[ID], 0) = 0
 END

@@ -1,13 +1,16 @@
--- Counter of PELBEVO_TAG_OPR: each new row whose [ID] is empty gets the highest [ID] + 1.
+-- Counter of PELBEVO_TAG_OPR: each new row whose [ID] is empty gets the next number after the highest [ID].
 -- The new rows are found in inserted (the table has no primary key) by [ID]. The highest [ID] is read
--- once per INSERT statement, so rows without their own [ID] are added one per statement;
+-- once per INSERT statement and counted on row by row (SET @ID = [ID] = @ID + 1), so every row of a
+-- multi-row INSERT gets its own number;
 -- rows inserted with their own [ID] (e.g. copies from a _V table) keep it.
 CREATE TRIGGER [dbo].[Contatore_PELBEVO_TAG_OPR] ON [dbo].[PELBEVO_TAG_OPR] AFTER INSERT
 AS
 BEGIN
     SET NOCOUNT ON
+    DECLARE @ID int
+    SELECT @ID = ISNULL(MAX([ID]), 0) FROM [dbo].[PELBEVO_TAG_OPR]
     UPDATE [dbo].[PELBEVO_TAG_OPR]
-    SET [ID] = (SELECT ISNULL(MAX([ID]), 0) + 1 FROM [dbo].[PELBEVO_TAG_OPR])
+    SET @ID = [ID] = @ID + 1
     FROM [dbo].[PELBEVO_TAG_OPR] JOIN inserted ON [PELBEVO_TAG_OPR].[ID] = inserted.[ID]
     WHERE ISNULL([PELBEVO_TAG_OPR].[ID], 0) = 0
 END

@@ -1,13 +1,16 @@
--- Counter of PELBEVO_VARIAZIONI_T: each new row whose [ID] is empty gets the highest [ID] + 1.
+-- Counter of PELBEVO_VARIAZIONI_T: each new row whose [ID] is empty gets the next number after the highest [ID].
 -- The new rows are found in inserted (the table has no primary key) by [ID]. The highest [ID] is read
--- once per INSERT statement, so rows without their own [ID] are added one per statement;
+-- once per INSERT statement and counted on row by row (SET @ID = [ID] = @ID + 1), so every row of a
+-- multi-row INSERT gets its own number;
 -- rows inserted with their own [ID] (e.g. copies from a _V table) keep it.
 CREATE TRIGGER [dbo].[Contatore_PELBEVO_VARIAZIONI_T] ON [dbo].[PELBEVO_VARIAZIONI_T] AFTER INSERT
 AS
 BEGIN
     SET NOCOUNT ON
+    DECLARE @ID int
+    SELECT @ID = ISNULL(MAX([ID]), 0) FROM [dbo].[PELBEVO_VARIAZIONI_T]
     UPDATE [dbo].[PELBEVO_VARIAZIONI_T]
-    SET [ID] = (SELECT ISNULL(MAX([ID]), 0) + 1 FROM [dbo].[PELBEVO_VARIAZIONI_T])
+    SET @ID = [ID] = @ID + 1
     FROM [dbo].[PELBEVO_VARIAZIONI_T] JOIN inserted ON [PELBEVO_VARIAZIONI_T].[ID] = inserted.[ID]
     WHERE ISNULL([PELBEVO_VARIAZIONI_T].[ID], 0) = 0
 END
