@@ -43,14 +43,11 @@ namespace BelvaTro.Tests
             }
         }
 
-        private T Leggi<T>(BaseBLFactory<T> crea) where T : BelvaTro.Common.Business.BaseBL
+        private T SulDemo<T>(T bl) where T : BelvaTro.Common.Business.BaseBL
         {
-            T bl = crea();
             bl.SetDatabase(db);
             return bl;
         }
-
-        private delegate T BaseBLFactory<T>();
 
         [Fact]
         public void IlLavoroDellAddOnRieseguitoSulDatabaseGiaInizializzato()
@@ -94,7 +91,7 @@ namespace BelvaTro.Tests
             Assert.Contains("8001234000011", testo);
             Assert.Contains("8001234000028", testo);
 
-            List<PaymentSummary> riepilogo = Leggi(() => new RetailDayBL()).GetPaymentSummary(DateTime.Today, "02", 1);
+            List<PaymentSummary> riepilogo = SulDemo(new RetailDayBL()).GetPaymentSummary(DateTime.Today, "02", 1);
             Assert.Contains(riepilogo, r => r.CodTipo == "V" && r.Importo == 0m);
         }
 
@@ -105,7 +102,7 @@ namespace BelvaTro.Tests
             int soaid = 900000 + caso.Next(99999);
             long da = 7000000000L + soaid * 1000L;
             Esegui("INSERT INTO pelbevo_card_range (soaid, codefrom, codeto) VALUES (@p0, @p1, @p2)", soaid, da, da + 999);
-            CardBL card = Leggi(() => new CardBL());
+            CardBL card = SulDemo(new CardBL());
             Assert.Equal(da, card.GetNextCardNumber(soaid));
             Esegui("INSERT INTO PELBEVO_CARD (numCard) VALUES (@p0)", da);
             Assert.Equal(da + 1, card.GetNextCardNumber(soaid));
@@ -125,7 +122,7 @@ namespace BelvaTro.Tests
 
             string attivita = Codice("MK");
             Esegui("INSERT INTO PELBEVO_MKTG_T (MKTGCODE, MKTGDESC, ACTIVDATE, PeriodFrom) VALUES (@p0, 'Campagna di prova', @p1, @p1)", attivita, new DateTime(2026, 3, 1));
-            MarketingActivity letta = Leggi(() => new MarketingBL()).LoadActivity(attivita, new MarketingActivity());
+            MarketingActivity letta = SulDemo(new MarketingBL()).LoadActivity(attivita, new MarketingActivity());
             Assert.Equal(new DateTime(2026, 3, 1), letta.PeriodFromDate);
             Assert.Equal(new DateTime(1900, 1, 1), letta.PeriodToDate);
             Assert.Equal(-1, letta.AgeFrom);
@@ -200,7 +197,7 @@ namespace BelvaTro.Tests
             string codice = Codice("P");
             ModPagamento pag = new ModPagamento { CodPag = codice, DescPag = "Contanti di prova", TipPag = "C", Attivo = "Y", Standard = "N", Fidelity = "N", Divisa = "EUR", Cambio = 1m, AttivoPPU = "N", CCCircuito = "-1" };
             pag.Conti.Add(new ContiModPagamento { WhsCode = "02", Attivo = "Y", Conto = "C100", CodPag = codice });
-            ModPagamentoBL bl = Leggi(() => new ModPagamentoBL());
+            ModPagamentoBL bl = SulDemo(new ModPagamentoBL());
             Assert.True(bl.AddModPag(pag), string.Join("; ", bl.GetLastValidationErrors().Select(e => e.ErrorDescription)));
 
             pag.DescPag = "Descrizione cambiata";
