@@ -129,7 +129,7 @@ namespace BelvaTro.Tests
         }
 
         [Fact]
-        public void IlListinoValidoSiTrovaConIlCommentoNellaQuery()
+        public void LeQueryConUnCommentoSenzaSpazioDopoITrattini()
         {
             // La query di GetListinoValido ha un commento "--and" attaccato ai trattini.
             short lista = (short)(20000 + caso.Next(10000));
@@ -139,6 +139,11 @@ namespace BelvaTro.Tests
             ConfigurationBL configurazione = new ConfigurationBL(db);
             Assert.Equal(lista, configurazione.GetListinoValido(master));
             Assert.Equal(-1, configurazione.GetListinoValido(Codice("N")));
+
+            // Anche la statistica della giornata ha un "--and" nella query.
+            string negozio = Codice("G").Substring(0, 8);
+            SulDemo(new RetailDayBL()).RegistraDatiGiornata(negozio, 3, 12, DateTime.Today);
+            Assert.Equal(12, Convert.ToInt32(db.ExecuteScalar(CommandType.Text, "SELECT Persone FROM PELBEVO_ANALISI_GIORNATA WHERE Magazzino = '" + negozio + "' AND Cassa = 3")));
         }
 
         private List<Autorizzazione> PermessiSalvati(string utente)
