@@ -294,10 +294,16 @@ namespace BelvaTro.BusinessLayer
                 //trasformo in byte da ripristinare poi nel campo tipo image
                 byte[] oAut = SerializzaAut(lista);
 
-                // An existing row with NULL or empty permissions also gives Count 0, so an INSERT
-                // is attempted on a code that already exists. If the lookup failed and returned
-                // null, this line throws and the error is caught below.
-                if (listaAutAttuale.Count == 0){
+                // An existing row with NULL or empty permissions also gives Count 0: it is updated,
+                // not inserted again. If the lookup failed and returned null, this line throws and
+                // the error is caught below.
+                bool esiste;
+                using (var chk = database.GetSqlStringCommand("select count(*) from pelbevo_retail_department where Code = @code"))
+                {
+                    database.AddInParameter(chk, "code", DbType.String, repCode);
+                    esiste = Convert.ToInt32(database.ExecuteScalar(chk)) > 0;
+                }
+                if (listaAutAttuale.Count == 0 && !esiste){
                     string strsql = " INSERT INTO pelbevo_retail_department (Code,Autorizzazioni) VALUES (@code, @aut)";
                     using (var dbc = database.GetSqlStringCommand(strsql))
                     {

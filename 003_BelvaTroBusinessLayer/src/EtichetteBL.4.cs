@@ -66,8 +66,7 @@ namespace BelvaTro.BusinessLayer
 
                         database.AddInParameter(dbcmd, "listnum", DbType.Int32, ListNum1);
                         database.AddInParameter(dbcmd, "listnum2", DbType.Int32, ListNum2);
-                        // ticks is a long but is bound as Int32.
-                        database.AddInParameter(dbcmd, "ticks", DbType.Int32, ticks);
+                        database.AddInParameter(dbcmd, "ticks", DbType.Int64, ticks);
                         // This must match the test that built tabellamisure: the parameters are
                         // bound only when the joins that reference them are in the SQL.
                         if (tabellamisure != "")

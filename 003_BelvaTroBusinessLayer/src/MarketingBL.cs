@@ -184,7 +184,7 @@ namespace BelvaTro.BusinessLayer
 							if(s!="")strNameList += s + ",";
 						}
 
-						if(strNameList.Length >=3) strNameList.Substring(0, strNameList.Length -2);
+						if(strNameList.Length > 0) strNameList = strNameList.Substring(0, strNameList.Length - 1);
 						database.AddInParameter(cmd, "@NamesList", DbType.String, strNameList);
 						database.AddInParameter(cmd, "@Sesso", DbType.String, omkt.Sesso);
 						if(omkt.BirthFrom>Convert.ToDateTime("01/01/1900"))
@@ -213,7 +213,7 @@ namespace BelvaTro.BusinessLayer
 							strDayPrchYes += k.ToString() + ",";
 						}
 
-						if(strDayPrchYes.Length >=3) strDayPrchYes.Substring(0, strDayPrchYes.Length -2);
+						if(strDayPrchYes.Length > 0) strDayPrchYes = strDayPrchYes.Substring(0, strDayPrchYes.Length - 1);
 						database.AddInParameter(cmd, "@DayWeekPrc", DbType.String, strDayPrchYes);
 
 						string strDayPrchNo = "";
@@ -222,7 +222,7 @@ namespace BelvaTro.BusinessLayer
 							strDayPrchNo += k.ToString() + ",";
 						}
 
-						if(strDayPrchNo.Length >=3) strDayPrchNo.Substring(0, strDayPrchNo.Length -2);
+						if(strDayPrchNo.Length > 0) strDayPrchNo = strDayPrchNo.Substring(0, strDayPrchNo.Length - 1);
 						database.AddInParameter(cmd, "@DayWeekNotprc", DbType.String, strDayPrchNo);
 
 						database.AddInParameter(cmd, "CARDLOGGED", DbType.String, omkt.CardLogged ? "Y" : "N");
@@ -375,7 +375,7 @@ namespace BelvaTro.BusinessLayer
 							if(s!="")strNameList += s + ",";
 						}
 
-						if(strNameList.Length >=3) strNameList.Substring(0, strNameList.Length -2);
+						if(strNameList.Length > 0) strNameList = strNameList.Substring(0, strNameList.Length - 1);
 						database.AddInParameter(cmd, "@NamesList", DbType.String, strNameList);
 						database.AddInParameter(cmd, "@Sesso", DbType.String, omkt.Sesso);
 						if(omkt.BirthFrom>Convert.ToDateTime("01/01/1900"))
@@ -404,7 +404,7 @@ namespace BelvaTro.BusinessLayer
 							strDayPrchYes += k.ToString() + ",";
 						}
 
-						if(strDayPrchYes.Length >=3) strDayPrchYes.Substring(0, strDayPrchYes.Length -2);
+						if(strDayPrchYes.Length > 0) strDayPrchYes = strDayPrchYes.Substring(0, strDayPrchYes.Length - 1);
 						database.AddInParameter(cmd, "@DayWeekPrc", DbType.String, strDayPrchYes);
 
 						string strDayPrchNo = "";
@@ -413,7 +413,7 @@ namespace BelvaTro.BusinessLayer
 							strDayPrchNo += k.ToString() + ",";
 						}
 
-						if(strDayPrchNo.Length >=3) strDayPrchNo.Substring(0, strDayPrchNo.Length -2);
+						if(strDayPrchNo.Length > 0) strDayPrchNo = strDayPrchNo.Substring(0, strDayPrchNo.Length - 1);
 						database.AddInParameter(cmd, "@DayWeekNotprc", DbType.String, strDayPrchNo);
 
 						database.AddInParameter(cmd, "CARDLOGGED", DbType.String, omkt.CardLogged ? "Y" : "N");
@@ -679,7 +679,7 @@ namespace BelvaTro.BusinessLayer
 		public bool SetYesDayList(List<string> yesday)
 		{
 			oMarketing.oItmFilter.WeekDayPurchase.Clear();
-			for (int i = 0; i < yesday.Count-1; i++)
+			for (int i = 0; i < yesday.Count; i++)
 			{
 					oMarketing.oItmFilter.WeekDayPurchase.Add(Convert.ToInt32(yesday[i]), "");
 			}
@@ -700,7 +700,7 @@ namespace BelvaTro.BusinessLayer
 		public bool SetNoDayList(List<string> noday)
 		{
 			oMarketing.oItmFilter.WeekDayNotPurchase.Clear();
-			for (int i = 0; i < noday.Count - 1; i++)
+			for (int i = 0; i < noday.Count; i++)
 			{
 				oMarketing.oItmFilter.WeekDayNotPurchase.Add(Convert.ToInt32 (noday[i]), "");
 			}

@@ -45,6 +45,7 @@ namespace BelvaTro.Common.SAP
             // Registers this instance for item events of the "init" form, so ItemEventManager only
             // sees that form's events.
             eventmngr.AddItemEvent("init", this);
+            createMenu();
         }
         
         /// <summary>

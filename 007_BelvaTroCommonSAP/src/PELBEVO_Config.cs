@@ -62,6 +62,7 @@ namespace BelvaTro.Common.SAP
             oEventManager.AddFilterEvent(SAPbouiCOM.BoEventTypes.et_MENU_CLICK, "PELBEVO_Config");
             oEventManager.AddFilterEvent(SAPbouiCOM.BoEventTypes.et_ITEM_PRESSED, "PELBEVO_Config");
             oEventManager.AddFilterEvent(SAPbouiCOM.BoEventTypes.et_VALIDATE, "PELBEVO_Config");
+            createMenu();
 
         }
         /// <summary>

@@ -64,7 +64,7 @@ namespace SapAddOn
             // reads it from there. Client and add-on are one process here, so the client registers under that string.
             SboGuiApi.Register(Environment.GetCommandLineArgs()[1], sbo);
 
-            // The add-on's start: its event manager, the classes it registers, its menu entry.
+            // The add-on's start: its event manager and the classes it registers (each adds its own menu entry).
             var eventManager = new EventManager();
             if (eventManager.SBO_app == null || eventManager.company == null)
             {
@@ -75,7 +75,6 @@ namespace SapAddOn
             var gestInitDB = new GestInitDB();
             gestInitDB.SetDatiGenerali(ref eventManager);
             eventManager.AddMenuEvent("GestInitDB", gestInitDB);
-            sbo.Menus.Item("8192").SubMenus.Add("GestInitDB", "Inizializzatore DB per Add-On BelvaTro", BoMenuType.mt_STRING, sbo.Menus.Item("8192").SubMenus.Count + 1);
             // Without its configuration table the add-on opens the "init" form for a SQL login.
             bool initialised = gestInitDB.ChkConfigExist();
 

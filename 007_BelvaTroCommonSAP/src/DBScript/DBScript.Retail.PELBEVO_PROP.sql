@@ -4,5 +4,6 @@ CREATE TABLE [dbo].[PELBEVO_PROP](
 	[WhsCode] nvarchar(8) NULL,
 	[Chiave] nvarchar(100) NULL,
 	[Valore] nvarchar(254) NULL,
-	[ValoreBlob] varbinary(max) NULL
+	[ValoreBlob] varbinary(max) NULL,
+	CONSTRAINT [PK_PELBEVO_PROP] PRIMARY KEY CLUSTERED ([ID] ASC)
 )
