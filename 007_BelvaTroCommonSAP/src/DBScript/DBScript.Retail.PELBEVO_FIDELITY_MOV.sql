@@ -7,5 +7,14 @@ CREATE TABLE [dbo].[PELBEVO_FIDELITY_MOV] (
     [Data] datetime NULL,
     [Punti] numeric(19, 6) NULL,
     [Valore] numeric(19, 6) NULL,
+    [TipoMov] nvarchar(1) NULL,
+    [CauMov] nvarchar(20) NULL,
+    [Note] nvarchar(254) NULL,
+    [NumCas] int NULL,
+    [UID] nvarchar(50) NULL,
+    [Barcode] nvarchar(50) NULL,
+    [Stato] nvarchar(1) NULL,
+    [Stampato] nvarchar(1) NULL,
+    [FineValidita] datetime NULL,
     CONSTRAINT [PK_PELBEVO_FIDELITY_MOV] PRIMARY KEY CLUSTERED ([ID] ASC)
 )

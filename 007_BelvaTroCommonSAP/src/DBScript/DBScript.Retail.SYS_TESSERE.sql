@@ -4,5 +4,7 @@ CREATE TABLE [dbo].[SYS_TESSERE] (
     [NumCard] bigint NULL,
     [DataEmissione] datetime NULL,
     [Attiva] nvarchar(1) NULL,
+    [WhsCode] nvarchar(8) NULL,
+    [DataPrimoUtilizzo] datetime NULL,
     CONSTRAINT [PK_SYS_TESSERE] PRIMARY KEY CLUSTERED ([NumTessera] ASC)
 )
