@@ -50,7 +50,7 @@ namespace SAPbobsCOM
         }
     }
 
-    public class BusinessPartners : BusinessObject
+    public partial class BusinessPartners : BusinessObject
     {
         internal BusinessPartners(Company company) : base(company, "business partner")
         {
@@ -72,11 +72,6 @@ namespace SAPbobsCOM
         public string IPACodeForPA { get { return Get(""); } set { Set(value); } }
         public BPAddresses Addresses { get; private set; }
         public ContactEmployees ContactEmployees { get; private set; }
-
-        public bool GetByKey(string CardCode)
-        {
-            return NotRead();
-        }
     }
 
     public class BPAddresses : LineCollection
