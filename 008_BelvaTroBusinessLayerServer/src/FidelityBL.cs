@@ -231,7 +231,7 @@ namespace BelvaTro.BusinessLayer.Server
         /// </summary>
         public long GetCapoFamiglia(Card obj)
         {
-            string sql = "SELECT ISNULL(linkedCard, 0) AS linkedCard FROM PELBEVO_CARD WHERE numCard = @numcard";
+            string sql = "SELECT linkedCard FROM PELBEVO_CARD WHERE numCard = @numcard";
             using (DbCommand cmd = database.GetSqlStringCommand(sql))
             {
                 database.AddInParameter(cmd, "numcard", DbType.Int64, obj.NumCard);
@@ -429,7 +429,7 @@ namespace BelvaTro.BusinessLayer.Server
                     while (dr.Read())
                     {
                         FidelityCardInfoFP buono = new FidelityCardInfoFP();
-                        buono.IdLocale = DataUtils.ReadInt64(dr["ID_LOCALE"]);
+                        buono.IdLocale = Convert.ToInt64(dr["ID_LOCALE"]);
                         buono.TipoMov = DataUtils.ReadString(dr["TipoMov"]);
                         buono.Punti = DataUtils.ReadDecimal(dr["Punti"]);
                         buono.Valore = Math.Round(buono.Punti * valorePunto, 2);
