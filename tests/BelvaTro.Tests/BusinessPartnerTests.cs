@@ -1,7 +1,10 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using BelvaTro.BusinessLayer.Server;
 using BelvaTro.BusinessObjects;
+using BelvaTro.Common.SAP;
+using Microsoft.Practices.EnterpriseLibrary.Data.Sql;
 using BelvaTro.Common.Data;
 using BelvaTro.Services.Server;
 using Xunit;
@@ -212,6 +215,59 @@ namespace BelvaTro.Tests
 
             string scaduta = NuovaTessera(durata: 4, emissione: DateTime.Today.AddYears(-1));
             Assert.Contains("scaduta", Errore(() => Con(() => bp.AssociaTessera(scaduta, NuovaCard()))));
+        }
+
+        /// <summary>
+        /// La card con il suo business partner SAP, scritto con la DI API dalla classe del cliente: come la crea e
+        /// l'aggiorna la vendita quando l'azienda ha Card2BP (qui il BL con le company del file INI del server DI).
+        /// </summary>
+        [Fact]
+        public void CardCreataEAggiornataConIlBusinessPartnerSAP()
+        {
+            lock (typeof(CompanyManager))
+            {
+                if (!CompanyManager.GetInstance().Initialized)
+                {
+                    string ini = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "belvatro-di.ini");
+                    System.IO.File.WriteAllText(ini, "[PELBEVO_DI_SERVER]\nSQLSERVER=" + new SqlConnectionStringBuilder(SqlServerFixture.ConnectionString("SBODEMO")).DataSource
+                        + "\nSQLUSER=sa\nSQLPASS=belvatro\nSAP_COMPANY=SBODEMO\nSAPUSER=manager\nSAPPASSW=manager\n");
+                    CompanyManager.GetInstance().Inizialize(ini);
+                }
+            }
+            BusinessPartnerBL bl = BLManagerTests.Manager().GetBusinessManager<BusinessPartnerBL>();
+            Assert.Equal("BusinessPartnerBLmineZo", bl.GetType().Name);
+            bl.SetDatabase(new SqlDatabase(SqlServerFixture.ConnectionString("SBODEMO")));
+
+            DataTable dt = new DataTable("PELBEVO_CARD");
+            using (SqlDataAdapter da = new SqlDataAdapter("SELECT * FROM PELBEVO_CARD WHERE numCard = 1000001", SqlServerFixture.ConnectionString("SBODEMO")))
+                da.Fill(dt);
+            DataRow row = dt.Rows[0];
+            long numCard = 7000000000L + new Random().Next(1, int.MaxValue);
+            row["numCard"] = numCard;
+            row["CardCode"] = "";
+            row["nome"] = "Giulia";
+            row["cognome"] = "Bianchi";
+            row["CoFi"] = "";
+            row["via"] = "Corso Como";
+            row["email"] = "giulia@example.com";
+
+            Assert.True(bl.CreaCard(row, Soaid, true, false, false, false), string.Join("; ", bl.GetLastValidationErrors().ConvertAll(e => e.ErrorCode + " " + e.ErrorDescription)));
+            string cardCode = bl.GetCardCode(numCard);
+            Assert.Equal("C" + numCard, cardCode);
+            Assert.True(bl.BPExists(cardCode));
+            DataTable ocrd = DataUtils.GetDataTableFromZipBytes(Con(() => bp.GetBP(cardCode)));
+            Assert.Equal("Bianchi Giulia", ocrd.Rows[0]["CardName"]);
+            Assert.Equal("giulia@example.com", ocrd.Rows[0]["E_Mail"]);
+            Assert.Equal("Corso Como", DataUtils.GetDataTableFromZipBytes(Con(() => bp.GetIndirizzi(cardCode, 'B'))).Rows[0]["Street"]);
+            Assert.True((bool)DataUtils.GetDataTableFromZipBytes(Con(() => bp.IsBpValid(CardCode(cardCode)))).Rows[0]["ISVALID"]);
+
+            row["CardCode"] = cardCode;
+            row["email"] = "giulia.bianchi@example.com";
+            Assert.True(bl.AggiornaCard(row, false, false, false), string.Join("; ", bl.GetLastValidationErrors().ConvertAll(e => e.ErrorCode + " " + e.ErrorDescription)));
+            Assert.Equal("giulia.bianchi@example.com", DataUtils.GetDataTableFromZipBytes(Con(() => bp.GetBP(cardCode))).Rows[0]["E_Mail"]);
+
+            // Una seconda card con lo stesso numero non si crea (il BP c'è già, la card pure).
+            Assert.False(bl.CreaCard(row, Soaid, true, false, false, false));
         }
     }
 }
