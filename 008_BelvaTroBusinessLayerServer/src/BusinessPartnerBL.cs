@@ -111,14 +111,14 @@ namespace BelvaTro.BusinessLayer.Server
         }
 
         /// <summary>
-        /// Aggiorna la card e il suo business partner SAP (creato se la card non ne aveva uno).
+        /// Aggiorna la card e il suo business partner SAP (creato se non c'è ancora).
         /// </summary>
         public bool AggiornaCard(DataRow row, bool p1, bool p2, bool p3)
         {
             ValidationErrors.Clear();
             CardBL cardBL = GetCardBL();
-            bool nuovoBP = DataUtils.ReadString(row["CardCode"]).Trim() == "";
             Card c = PreparaCard(cardBL, row);
+            bool nuovoBP = !BPExists(c.CardCode);
 
             if (!cardBL.ValidaCard(c, p1, p2, p3))
             {
@@ -145,8 +145,8 @@ namespace BelvaTro.BusinessLayer.Server
             ValidationErrors.Clear();
             CardBL cardBL = GetCardBL();
             DataRow row = cardDS.Tables["PELBEVO_CARD"].Rows[0];
-            bool nuovoBP = DataUtils.ReadString(row["CardCode"]).Trim() == "";
             Card c = PreparaCard(cardBL, row);
+            bool nuovoBP = !BPExists(c.CardCode);
 
             if (!cardBL.ValidaCard(c, p1, p2, p3))
             {

@@ -1,6 +1,7 @@
 // Stand-in for SAP Business One DI API (SAPbobsCOM): business partners, marketing and inventory documents,
 // stock transfers and incoming payments. Every property and line given is kept in memory; writing them to
-// (and reading them from) the SAP tables is not in this stand-in yet, so Add/Update/GetByKey report that.
+// (and reading them from) the SAP tables is not in this stand-in yet, so Add/Update/GetByKey report that
+// (business partners do: BusinessPartnersSql.cs).
 using System;
 
 namespace SAPbobsCOM

@@ -283,6 +283,8 @@ namespace BelvaTro.Tests
             Assert.Equal(315m, bl.GetPuntiRaggiunti(FidelityBL.SemestreAccumulo.Corrente, card));
             // 315 punti a 0,01 euro.
             Assert.Equal(3.15m, bl.GetBuonoApplicabile(card, FidelityBL.SemestreAccumulo.Corrente));
+            Assert.Equal(2, bl.GetSituazioneCard(new Card { NumCard = card }).Rows.Count);
+            Assert.Equal("MAGLIA01", bl.GetDettaglioVendSituazioneCard(new Card { NumCard = card }).Rows.Cast<DataRow>().Single()["ItemCode"]);
         }
     }
 }
