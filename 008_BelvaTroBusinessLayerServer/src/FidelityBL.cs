@@ -93,6 +93,7 @@ namespace BelvaTro.BusinessLayer.Server
                     u.Punti = -1 * Math.Round(abbuono / GetValorePunto(), 2);
                     u.Valore = 0;
                     valid = InsertMovFidelity(u) && valid;
+                    SegnaBuoniUtilizzati(vendita);
                 }
             }
             catch (Exception ex)
@@ -493,6 +494,24 @@ namespace BelvaTro.BusinessLayer.Server
         #endregion
 
         #region supporto
+
+        // I buoni fidelity letti alle righe della vendita non si possono più usare.
+        private void SegnaBuoniUtilizzati(Vendita vendita)
+        {
+            string sql = "UPDATE PELBEVO_FIDELITY_MOV SET Stato = 'U', DataUtilizzo = @data WHERE Barcode = @barcode";
+            foreach (RigaVendita riga in vendita.Righe)
+            {
+                if (riga.BuonoFidelity == "Y" && !string.IsNullOrEmpty(riga.BarcodeFidelity))
+                {
+                    using (DbCommand cmd = database.GetSqlStringCommand(sql))
+                    {
+                        database.AddInParameter(cmd, "data", DbType.DateTime, vendita.DatSco);
+                        database.AddInParameter(cmd, "barcode", DbType.String, riga.BarcodeFidelity);
+                        database.ExecuteNonQuery(cmd);
+                    }
+                }
+            }
+        }
 
         private ObjFidelity NuovoMovimento(Vendita vendita, string tipoMov, string cauMov)
         {

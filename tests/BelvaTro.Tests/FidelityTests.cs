@@ -257,6 +257,7 @@ namespace BelvaTro.Tests
         public void RegoleDiBaseDiLivelliSemestriEPunti()
         {
             // La classe base (senza le regole del cliente): i semestri contano separatamente.
+            BLManagerTests.Manager();
             FidelityBL bl = new FidelityBL();
             bl.SetDatabase(new SqlDatabase(SqlServerFixture.ConnectionString("SBODEMO")));
             long card = NuovaCard();
@@ -285,6 +286,16 @@ namespace BelvaTro.Tests
             Assert.Equal(3.15m, bl.GetBuonoApplicabile(card, FidelityBL.SemestreAccumulo.Corrente));
             Assert.Equal(2, bl.GetSituazioneCard(new Card { NumCard = card }).Rows.Count);
             Assert.Equal("MAGLIA01", bl.GetDettaglioVendSituazioneCard(new Card { NumCard = card }).Rows.Cast<DataRow>().Single()["ItemCode"]);
+
+            // Un buono letto alla riga di una vendita è usato: 20 euro a 0,01 tolgono 2000 punti.
+            Assert.True(bl.InsertBuonoManuale(new ObjFidelity { Punti = 2000, NumCard = card, Data = DateTime.Now }));
+            string barcode = (string)bl.GetSituazioneCard(new Card { NumCard = card }).Rows.Cast<DataRow>().Last()["Barcode"];
+            Assert.Equal(20m, bl.GetBuonoByBarcode(barcode));
+            Vendita conBuono = NuovaVendita(card, 100, buonoFidelity: true);
+            conBuono.Righe[1].BarcodeFidelity = barcode;
+            Salva(bl, conBuono);
+            Assert.Contains("già stato utilizzato", Assert.ThrowsAny<Exception>(() => bl.GetBuonoByBarcode(barcode)).Message);
+            Assert.Equal(315m + 2000m + 90m - 2000m, bl.GetPuntiRaggiunti(FidelityBL.SemestreAccumulo.Corrente, card));
         }
     }
 }

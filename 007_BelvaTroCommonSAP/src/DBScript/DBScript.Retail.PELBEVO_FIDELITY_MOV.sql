@@ -16,5 +16,6 @@ CREATE TABLE [dbo].[PELBEVO_FIDELITY_MOV] (
     [Stato] nvarchar(1) NULL,
     [Stampato] nvarchar(1) NULL,
     [FineValidita] datetime NULL,
+    [DataUtilizzo] datetime NULL,
     CONSTRAINT [PK_PELBEVO_FIDELITY_MOV] PRIMARY KEY CLUSTERED ([ID] ASC)
 )
