@@ -1,6 +1,7 @@
 // Stand-in for SAP Business One DI API (SAPbobsCOM): business partners, marketing and inventory documents,
 // stock transfers and incoming payments. Every property and line given is kept in memory; writing them to
-// (and reading them from) the SAP tables is not in this stand-in yet, so Add/Update/GetByKey report that.
+// (and reading them from) the SAP tables is not in this stand-in yet, so Add/Update/GetByKey report that
+// (business partners do: BusinessPartnersSql.cs).
 using System;
 
 namespace SAPbobsCOM
@@ -50,7 +51,7 @@ namespace SAPbobsCOM
         }
     }
 
-    public class BusinessPartners : BusinessObject
+    public partial class BusinessPartners : BusinessObject
     {
         internal BusinessPartners(Company company) : base(company, "business partner")
         {
@@ -72,11 +73,6 @@ namespace SAPbobsCOM
         public string IPACodeForPA { get { return Get(""); } set { Set(value); } }
         public BPAddresses Addresses { get; private set; }
         public ContactEmployees ContactEmployees { get; private set; }
-
-        public bool GetByKey(string CardCode)
-        {
-            return NotRead();
-        }
     }
 
     public class BPAddresses : LineCollection
