@@ -198,7 +198,7 @@ namespace SqlServerStandIn
             }
             if (setup.Count > 0) l.Add(Sql("SET " + string.Join(", ", setup)));
             l.Add(Sql("CALL " + Name(pr.ProcedureReference.ProcedureReference.Name) + "(" + string.Join(", ", args) + ")"));
-            if (spec.Variable != null) l.Add(Sql("SET " + spec.Variable.Name + " = 0"));
+            if (spec.Variable != null) l.Add(Sql("SET " + spec.Variable.Name + " = IFNULL(@__ret, 0)"));
             return l;
         }
 
@@ -302,7 +302,7 @@ namespace SqlServerStandIn
                         + (ifs.ElseStatement != null ? "ELSE\n" + RoutineStatement(ifs.ElseStatement, function, declares) : "") + "END IF;\n";
                 case WhileStatement ws: return "WHILE " + R(ws.Predicate) + " DO\n" + RoutineStatement(ws.Statement, function, declares) + "END WHILE;\n";
                 case BeginEndBlockStatement be: return Body(be.StatementList.Statements, function, declares);
-                case ReturnStatement rs: return function ? "RETURN " + R(rs.Expression) + ";\n" : "LEAVE proc_body;\n";
+                case ReturnStatement rs: return function ? "RETURN " + R(rs.Expression) + ";\n" : (rs.Expression != null ? "SET @__ret = " + R(rs.Expression) + ";\n" : "") + "LEAVE proc_body;\n";
                 case SelectStatement sel when sel.Into == null && sel.QueryExpression is QuerySpecification qs && qs.SelectElements.All(e => e is SelectSetVariable):
                     {
                         var vars = qs.SelectElements.Cast<SelectSetVariable>().ToList();
@@ -334,7 +334,7 @@ namespace SqlServerStandIn
             string ps = Params(pr.Parameters, true, defaults);
             string body = Body(pr.StatementList.Statements, false, declares);
             routine = false;
-            return new List<Step> { Sql("DROP PROCEDURE IF EXISTS " + name), Sql("CREATE PROCEDURE " + name + "(" + ps + ")\nproc_body: BEGIN\n" + string.Join("\n", declares) + "\n" + defaults + body + "END") };
+            return new List<Step> { Sql("DROP PROCEDURE IF EXISTS " + name), Sql("CREATE PROCEDURE " + name + "(" + ps + ")\nproc_body: BEGIN\n" + string.Join("\n", declares) + "\nSET @__ret = NULL;\n" + defaults + body + "END") };
         }
 
         List<Step> Function(FunctionStatementBody fn)
