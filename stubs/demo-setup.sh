@@ -36,10 +36,12 @@ sql $DB "$HERE/SAPbobsCOM/company.sql" "$HERE/SAPbobsCOM/demo-data.sql"
 # The add-on's job: GestInitDB builds its objects in the company database and in BELVATRO_COMMON.
 # The add-on is a desktop program (Windows Forms): without a display it runs on a virtual one.
 XRUN=; [ -z "${DISPLAY:-}" ] && XRUN="xvfb-run -a"
-if $XRUN mono "$ROOT/examples/SapAddOn/bin/Debug/SapAddOn.exe" "$SERVER" $DB $SQLUSER $SQLPASS >>"$LOG" 2>&1; then
+# The administrator enters the connections of the 4S stock system in the add-on's settings (PELBEVO_Config2).
+if $XRUN mono "$ROOT/examples/SapAddOn/bin/Debug/SapAddOn.exe" "$SERVER" $DB $SQLUSER $SQLPASS \
+    "MINEZO$DB=$(conn MINEZO_$DB)" "MINEZOMOV$DB=$(conn MINEZOMOV_$DB)" >>"$LOG" 2>&1; then
   grep -E "^(Inizializzazione|Il database)" "$LOG" || true
 else
-  grep -E "^(Inizializzazione|Il database)" "$LOG" || true
+  grep -E "^(Inizializzazione|Il database|PELBEVO_Config2 MINEZO)" "$LOG" || true
   n=$(grep -o '^Oggetti non creati: [0-9]*' "$LOG" | grep -o '[0-9]*$' || true)
   echo "GestInitDB reported $(grep -c "^Errore" "$LOG") errors${n:+, $n objects not built} (see $LOG)"
 fi

@@ -1,6 +1,7 @@
 // Runs T-SQL script files on a SQL Server through System.Data.SqlClient, as sqlcmd would: each file is split
 // into batches at the lines holding only GO, and every batch runs with the values given by -v name=value as
-// parameters @name. -q "text" runs one batch given on the command line and prints the first column of its rows.
+// parameters @name and, as sqlcmd's scripting variables, with $(name) replaced by the value in the text (for
+// names a parameter cannot give, such as a database's). -q "text" runs one batch given on the command line and prints the first column of its rows.
 // Usage: RunSql "<connection string>" [-v name=value]... (file.sql | - | -q "sql")...   (- reads the standard input)
 using System;
 using System.Collections.Generic;
@@ -38,6 +39,7 @@ namespace RunSql
                     else
                     {
                         string text = args[i] == "-" ? Console.In.ReadToEnd() : File.ReadAllText(args[i]);
+                        text = Regex.Replace(text, @"\$\((\w+)\)", m => values.TryGetValue(m.Groups[1].Value, out string v) ? v : m.Value);
                         string[] batches = Regex.Split(text, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
                         foreach (string batch in batches)
                         {

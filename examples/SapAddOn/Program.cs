@@ -1,8 +1,9 @@
 // Example: plays SAP Business One's part around the add-on classes of 007 and runs the add-on's
 // "initialise the database" job (GestInitDB). The client logs into the company database through the DI API,
 // starts the add-on (its EventManager, the classes it registers, its configuration check), and the user opens
-// the GestInitDB menu, answers "Si", and confirms the "init" form with a SQL login.
-// Usage: SapAddOn.exe <server> <company db> <sql user> <sql password>
+// the GestInitDB menu, answers "Si", and confirms the "init" form with a SQL login. Settings given as key=value are
+// then entered as in the add-on's settings form (PELBEVO_Config.setValue, stored encrypted in PELBEVO_Config2).
+// Usage: SapAddOn.exe <server> <company db> <sql user> <sql password> [key=value]...
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -119,6 +120,14 @@ namespace SapAddOn
                 List<string> missing = MissingObjects(args);
                 Console.WriteLine("Oggetti non creati: " + missing.Count + (missing.Count > 0 ? " (" + string.Join(", ", missing) + ")" : ""));
                 errors += missing.Count;
+            }
+
+            foreach (string setting in args.Skip(4))
+            {
+                string[] kv = setting.Split(new[] { '=' }, 2);
+                bool stored = kv.Length == 2 && PELBEVO_Config.GetInstance().setValue(kv[0], kv[1]);
+                Console.WriteLine("PELBEVO_Config2 " + kv[0] + ": " + (stored ? "salvato (cifrato)" : "NON salvato"));
+                if (!stored) errors++;
             }
 
             foreach (string text in sbo.MessageBoxTexts) Console.WriteLine("MessageBox: " + text);

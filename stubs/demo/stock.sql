@@ -1,0 +1,25 @@
+-- Demo data of the stock area (company database): two items of the 4S customer, whose item codes are the numeric
+-- codes the 4S stock system knows them by (100001 sweater with the ABB sizes, 100002 jeans with the JNS sizes), with
+-- prices, SAP stock, the add-on's retail data and barcodes. Runs again without harm.
+IF NOT EXISTS (SELECT 1 FROM OITM WHERE ItemCode = '100001')
+    INSERT INTO OITM (ItemCode, ItemName, ItmsGrpCod, CardCode, FirmCode, VatGourpSa, VatGroupPu, InvntItem, SalUnitMsr, InvntryUom, CreateDate) VALUES
+        ('100001', 'Maglia scollo V lana grigia', 100, 'F00001', 1, 'S22', 'A22', 'Y', 'PZ', 'PZ', GETDATE()),
+        ('100002', 'Jeans regular denim chiaro', 100, 'F00001', 1, 'S22', 'A22', 'Y', 'PZ', 'PZ', GETDATE())
+IF NOT EXISTS (SELECT 1 FROM ITM1 WHERE ItemCode = '100001')
+    INSERT INTO ITM1 (ItemCode, PriceList, Price, Currency, Factor, BasePLNum) VALUES
+        ('100001', 1, 59.00, 'EUR', 1, 1), ('100001', 2, 18.00, 'EUR', 1, 2),
+        ('100002', 1, 89.00, 'EUR', 1, 1), ('100002', 2, 28.00, 'EUR', 1, 2)
+IF NOT EXISTS (SELECT 1 FROM OITW WHERE ItemCode = '100001')
+    INSERT INTO OITW (ItemCode, WhsCode, OnHand, AvgPrice) VALUES
+        ('100001', '01', 40, 18.00), ('100001', '02', 14, 18.00), ('100001', '03', 3, 18.00),
+        ('100002', '01', 18, 28.00), ('100002', '02', 6, 28.00), ('100002', '03', 2, 28.00)
+UPDATE OITM SET OnHand = (SELECT SUM(w.OnHand) FROM OITW w WHERE w.ItemCode = OITM.ItemCode) WHERE ItemCode IN ('100001', '100002')
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_OITM_S1 WHERE ItemCode = '100001')
+    INSERT INTO PELBEVO_OITM_S1 (ItemCode, Articolo, name, CodTagOpe, COLORE, VARIANTE, REFERENZA, stato, Basico, Autoupdt) VALUES
+        ('100001', '100001', 'Maglia scollo V lana grigia', 'ABB', 'GRIGIO', 'GRIGIO', 'MAGLIAV', 'AT', 'N', 'Y'),
+        ('100002', '100002', 'Jeans regular denim chiaro', 'JNS', 'DENIM', 'DENIM', 'JEANSR', 'AT', 'N', 'Y')
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_BARCODE WHERE ITEMCODE = '100001')
+    INSERT INTO PELBEVO_BARCODE (BARCODE, ITEMCODE, INDTAG, QTA) VALUES
+        ('8001234100011', '100001', 1, 1), ('8001234100028', '100001', 2, 1), ('8001234100035', '100001', 3, 1),
+        ('8001234100042', '100001', 4, 1), ('8001234100103', '100002', 1, 1), ('8001234100110', '100002', 2, 1),
+        ('8001234100127', '100002', 3, 1)
