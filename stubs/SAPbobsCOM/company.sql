@@ -1334,3 +1334,30 @@ IF OBJECT_ID('DPO1') IS NULL CREATE TABLE DPO1 (
     NumPerMsr numeric(19,6) NULL,
     PRIMARY KEY (DocEntry, LineNum)
 )
+
+-- Stock area: batches (OIBT, quantity per batch and warehouse) and serial numbers (OSRN, with their quantity per
+-- warehouse in OSRQ)
+IF OBJECT_ID('OIBT') IS NULL CREATE TABLE OIBT (
+    ItemCode nvarchar(50) NOT NULL,
+    BatchNum nvarchar(36) NOT NULL,
+    WhsCode nvarchar(8) NOT NULL,
+    Quantity numeric(19,6) NULL DEFAULT 0,
+    InDate datetime NULL,
+    ExpDate datetime NULL,
+    CreateDate datetime NULL,
+    PRIMARY KEY (ItemCode, BatchNum, WhsCode)
+)
+IF OBJECT_ID('OSRN') IS NULL CREATE TABLE OSRN (
+    ItemCode nvarchar(50) NOT NULL,
+    SysNumber int NOT NULL,
+    DistNumber nvarchar(36) NOT NULL,
+    CreateDate datetime NULL,
+    PRIMARY KEY (ItemCode, SysNumber)
+)
+IF OBJECT_ID('OSRQ') IS NULL CREATE TABLE OSRQ (
+    ItemCode nvarchar(50) NOT NULL,
+    SysNumber int NOT NULL,
+    WhsCode nvarchar(8) NOT NULL,
+    Quantity numeric(19,6) NULL DEFAULT 0,
+    PRIMARY KEY (ItemCode, SysNumber, WhsCode)
+)
