@@ -48,24 +48,14 @@ CREATE TABLE RiassortimentiRetail (
         DEFAULT 0, Tg28 int NOT NULL DEFAULT 0, Tg29 int NOT NULL DEFAULT 0, Tg30 int NOT NULL DEFAULT 0,
     DataWrite datetime NULL, Trattato nvarchar(1) NULL)
 GO
--- Pieces of the restocking lists 4S has not taken in yet, by item, warehouse and size: they leave the sending
--- warehouse (Cd_MagCap) and reach the store (Cd_MagNeg).
+-- Pieces of the restocking lists 4S has not taken in yet, by item, store they restock (Cd_MagNeg) and size.
 CREATE VIEW VS_RiassortimentiRetail AS
-SELECT r.Id_BarCode AS ItemCode, r.Cd_MagCap AS Magazzino, n.number AS Indtag, -(CASE n.number WHEN 1 THEN Tg1 WHEN 2
+SELECT r.Id_BarCode AS ItemCode, r.Cd_MagNeg AS Magazzino, n.number AS Indtag, CASE n.number WHEN 1 THEN Tg1 WHEN 2
     THEN Tg2 WHEN 3 THEN Tg3 WHEN 4 THEN Tg4 WHEN 5 THEN Tg5 WHEN 6 THEN Tg6 WHEN 7 THEN Tg7 WHEN 8 THEN Tg8 WHEN 9
     THEN Tg9 WHEN 10 THEN Tg10 WHEN 11 THEN Tg11 WHEN 12 THEN Tg12 WHEN 13 THEN Tg13 WHEN 14 THEN Tg14 WHEN 15 THEN
     Tg15 WHEN 16 THEN Tg16 WHEN 17 THEN Tg17 WHEN 18 THEN Tg18 WHEN 19 THEN Tg19 WHEN 20 THEN Tg20 WHEN 21 THEN Tg21
     WHEN 22 THEN Tg22 WHEN 23 THEN Tg23 WHEN 24 THEN Tg24 WHEN 25 THEN Tg25 WHEN 26 THEN Tg26 WHEN 27 THEN Tg27 WHEN
-    28 THEN Tg28 WHEN 29 THEN Tg29 WHEN 30 THEN Tg30 END) AS qta
-FROM RiassortimentiRetail r CROSS JOIN master..spt_values n
-WHERE n.type = 'P' AND n.number BETWEEN 1 AND 30 AND ISNULL(r.Trattato, '') = ''
-UNION ALL
-SELECT r.Id_BarCode, r.Cd_MagNeg, n.number, CASE n.number WHEN 1 THEN Tg1 WHEN 2 THEN Tg2 WHEN 3 THEN Tg3 WHEN 4 THEN
-    Tg4 WHEN 5 THEN Tg5 WHEN 6 THEN Tg6 WHEN 7 THEN Tg7 WHEN 8 THEN Tg8 WHEN 9 THEN Tg9 WHEN 10 THEN Tg10 WHEN 11 THEN
-    Tg11 WHEN 12 THEN Tg12 WHEN 13 THEN Tg13 WHEN 14 THEN Tg14 WHEN 15 THEN Tg15 WHEN 16 THEN Tg16 WHEN 17 THEN Tg17
-    WHEN 18 THEN Tg18 WHEN 19 THEN Tg19 WHEN 20 THEN Tg20 WHEN 21 THEN Tg21 WHEN 22 THEN Tg22 WHEN 23 THEN Tg23 WHEN
-    24 THEN Tg24 WHEN 25 THEN Tg25 WHEN 26 THEN Tg26 WHEN 27 THEN Tg27 WHEN 28 THEN Tg28 WHEN 29 THEN Tg29 WHEN 30
-    THEN Tg30 END
+    28 THEN Tg28 WHEN 29 THEN Tg29 WHEN 30 THEN Tg30 END AS qta
 FROM RiassortimentiRetail r CROSS JOIN master..spt_values n
 WHERE n.type = 'P' AND n.number BETWEEN 1 AND 30 AND ISNULL(r.Trattato, '') = ''
 GO

@@ -22,6 +22,7 @@ CREATE TABLE MagCap (
         int NOT NULL DEFAULT 0, Tg21 int NOT NULL DEFAULT 0, Tg22 int NOT NULL DEFAULT 0, Tg23 int NOT NULL DEFAULT 0,
         Tg24 int NOT NULL DEFAULT 0, Tg25 int NOT NULL DEFAULT 0, Tg26 int NOT NULL DEFAULT 0, Tg27 int NOT NULL
         DEFAULT 0, Tg28 int NOT NULL DEFAULT 0, Tg29 int NOT NULL DEFAULT 0, Tg30 int NOT NULL DEFAULT 0,
+    TotaleCapi int NOT NULL DEFAULT 0,
     PRIMARY KEY (Id_BarCode, Cd_MagCap))
 GO
 IF OBJECT_ID('MagCapMov') IS NULL
@@ -38,7 +39,8 @@ CREATE TABLE MagCapMov (
         NULL DEFAULT 0, Tg17 int NOT NULL DEFAULT 0, Tg18 int NOT NULL DEFAULT 0, Tg19 int NOT NULL DEFAULT 0, Tg20
         int NOT NULL DEFAULT 0, Tg21 int NOT NULL DEFAULT 0, Tg22 int NOT NULL DEFAULT 0, Tg23 int NOT NULL DEFAULT 0,
         Tg24 int NOT NULL DEFAULT 0, Tg25 int NOT NULL DEFAULT 0, Tg26 int NOT NULL DEFAULT 0, Tg27 int NOT NULL
-        DEFAULT 0, Tg28 int NOT NULL DEFAULT 0, Tg29 int NOT NULL DEFAULT 0, Tg30 int NOT NULL DEFAULT 0)
+        DEFAULT 0, Tg28 int NOT NULL DEFAULT 0, Tg29 int NOT NULL DEFAULT 0, Tg30 int NOT NULL DEFAULT 0,
+    TotaleCapi int NOT NULL DEFAULT 0)
 GO
 -- Types of the store movements: the direction for the store (Segno) and whether the pieces go on to a destination
 -- warehouse (ConDestinazione: the destination gets the opposite direction).
@@ -68,6 +70,7 @@ CREATE TABLE OrdAfo (
         int NOT NULL DEFAULT 0, Tg21 int NOT NULL DEFAULT 0, Tg22 int NOT NULL DEFAULT 0, Tg23 int NOT NULL DEFAULT 0,
         Tg24 int NOT NULL DEFAULT 0, Tg25 int NOT NULL DEFAULT 0, Tg26 int NOT NULL DEFAULT 0, Tg27 int NOT NULL
         DEFAULT 0, Tg28 int NOT NULL DEFAULT 0, Tg29 int NOT NULL DEFAULT 0, Tg30 int NOT NULL DEFAULT 0,
+    TotaleCapi int NOT NULL DEFAULT 0,
     PRIMARY KEY (NumOrd, NRiga, Frazio))
 GO
 IF OBJECT_ID('Log_RetailFashion') IS NULL
@@ -84,18 +87,14 @@ GO
 -- Stock by item and warehouse.
 CREATE VIEW VS_MagCapB1 AS
 SELECT Id_BarCode, Cd_MagCap, Tg1, Tg2, Tg3, Tg4, Tg5, Tg6, Tg7, Tg8, Tg9, Tg10, Tg11, Tg12, Tg13, Tg14, Tg15, Tg16,
-    Tg17, Tg18, Tg19, Tg20, Tg21, Tg22, Tg23, Tg24, Tg25, Tg26, Tg27, Tg28, Tg29, Tg30, Tg1 + Tg2 + Tg3 + Tg4 + Tg5 +
-    Tg6 + Tg7 + Tg8 + Tg9 + Tg10 + Tg11 + Tg12 + Tg13 + Tg14 + Tg15 + Tg16 + Tg17 + Tg18 + Tg19 + Tg20 + Tg21 + Tg22 +
-    Tg23 + Tg24 + Tg25 + Tg26 + Tg27 + Tg28 + Tg29 + Tg30 AS TotaleCapi
+    Tg17, Tg18, Tg19, Tg20, Tg21, Tg22, Tg23, Tg24, Tg25, Tg26, Tg27, Tg28, Tg29, Tg30, TotaleCapi
 FROM MagCap
 GO
 -- Stock movements by warehouse.
 CREATE VIEW VS_MagCapMovB1 AS
 SELECT ID, Id_BarCode, Cd_MagCap, Cd_MagNeg, Cd_TipDoc, DesCau, NumDoc, DataDoc, segno, Tg1, Tg2, Tg3, Tg4, Tg5, Tg6,
     Tg7, Tg8, Tg9, Tg10, Tg11, Tg12, Tg13, Tg14, Tg15, Tg16, Tg17, Tg18, Tg19, Tg20, Tg21, Tg22, Tg23, Tg24, Tg25,
-    Tg26, Tg27, Tg28, Tg29, Tg30,
-    Tg1 + Tg2 + Tg3 + Tg4 + Tg5 + Tg6 + Tg7 + Tg8 + Tg9 + Tg10 + Tg11 + Tg12 + Tg13 + Tg14 + Tg15 + Tg16 + Tg17 + Tg18
-        + Tg19 + Tg20 + Tg21 + Tg22 + Tg23 + Tg24 + Tg25 + Tg26 + Tg27 + Tg28 + Tg29 + Tg30 AS TotaleCapi
+    Tg26, Tg27, Tg28, Tg29, Tg30, TotaleCapi
 FROM MagCapMov
 GO
 -- Stock movements with their package (Collo), the warehouse they come from (NoteRetail) and whether they are a
@@ -103,18 +102,14 @@ GO
 CREATE VIEW VS_MagCapMovB1Collo AS
 SELECT ID, Id_Barcode, Cd_MagCap, Cd_TipDoc, NumDoc, DataDoc, Collo, NoteRetail, segno, abTrasfNeg, Tg1, Tg2, Tg3,
     Tg4, Tg5, Tg6, Tg7, Tg8, Tg9, Tg10, Tg11, Tg12, Tg13, Tg14, Tg15, Tg16, Tg17, Tg18, Tg19, Tg20, Tg21, Tg22, Tg23,
-    Tg24, Tg25, Tg26, Tg27, Tg28, Tg29, Tg30,
-    Tg1 + Tg2 + Tg3 + Tg4 + Tg5 + Tg6 + Tg7 + Tg8 + Tg9 + Tg10 + Tg11 + Tg12 + Tg13 + Tg14 + Tg15 + Tg16 + Tg17 + Tg18
-        + Tg19 + Tg20 + Tg21 + Tg22 + Tg23 + Tg24 + Tg25 + Tg26 + Tg27 + Tg28 + Tg29 + Tg30 AS TotaleCapi
+    Tg24, Tg25, Tg26, Tg27, Tg28, Tg29, Tg30, TotaleCapi
 FROM MagCapMov
 GO
 -- Supplier orders by delivery warehouse.
 CREATE VIEW VS_OrdAfoB1 AS
 SELECT NumOrd, NRiga, Frazio, DataOrd, Cd_ana, RagSoc, Cd_MagCap, Id_Barcode, Tg1, Tg2, Tg3, Tg4, Tg5, Tg6, Tg7, Tg8,
     Tg9, Tg10, Tg11, Tg12, Tg13, Tg14, Tg15, Tg16, Tg17, Tg18, Tg19, Tg20, Tg21, Tg22, Tg23, Tg24, Tg25, Tg26, Tg27,
-    Tg28, Tg29, Tg30, Tg1 + Tg2 + Tg3 + Tg4 + Tg5 + Tg6 + Tg7 + Tg8 + Tg9 + Tg10 + Tg11 + Tg12 + Tg13 + Tg14 + Tg15 +
-    Tg16 + Tg17 + Tg18 + Tg19 + Tg20 + Tg21 + Tg22 + Tg23 + Tg24 + Tg25 + Tg26 + Tg27 + Tg28 + Tg29 + Tg30 AS
-    TotaleCapi
+    Tg28, Tg29, Tg30, TotaleCapi
 FROM OrdAfo
 GO
 -- Pieces the stores have ordered for their customers and 4S has not taken in yet, by item, store and size.
@@ -159,7 +154,7 @@ CREATE PROCEDURE sp4s_MovMagCF_Retail
     @DataMov datetime, @NumOA int, @NRigaOA int, @FrazOA int, @Collo int
 AS
 BEGIN
-    DECLARE @Segno nvarchar(1), @ConDest int, @DesCau nvarchar(100), @Verso int
+    DECLARE @Segno nvarchar(1), @ConDest int, @DesCau nvarchar(100), @Verso int, @Pezzi int
     SELECT @Segno = Segno, @ConDest = ConDestinazione, @DesCau = DesCau FROM TipiMovRetail WHERE Cd_MovR = @Cd_MovR
     IF @Segno IS NULL RETURN -1
     IF ISNULL(@Cd_MagNeg, '') = '' RETURN -2
@@ -176,6 +171,12 @@ BEGIN
         0) < 0 OR ISNULL(@Tg20, 0) < 0 OR ISNULL(@Tg21, 0) < 0 OR ISNULL(@Tg22, 0) < 0 OR ISNULL(@Tg23, 0) < 0 OR
         ISNULL(@Tg24, 0) < 0 OR ISNULL(@Tg25, 0) < 0 OR ISNULL(@Tg26, 0) < 0 OR ISNULL(@Tg27, 0) < 0 OR ISNULL(@Tg28,
         0) < 0 OR ISNULL(@Tg29, 0) < 0 OR ISNULL(@Tg30, 0) < 0 RETURN -6
+    SET @Pezzi = ISNULL(@Tg1, 0) + ISNULL(@Tg2, 0) + ISNULL(@Tg3, 0) + ISNULL(@Tg4, 0) + ISNULL(@Tg5, 0) +
+        ISNULL(@Tg6, 0) + ISNULL(@Tg7, 0) + ISNULL(@Tg8, 0) + ISNULL(@Tg9, 0) + ISNULL(@Tg10, 0) + ISNULL(@Tg11, 0) +
+        ISNULL(@Tg12, 0) + ISNULL(@Tg13, 0) + ISNULL(@Tg14, 0) + ISNULL(@Tg15, 0) + ISNULL(@Tg16, 0) + ISNULL(@Tg17,
+        0) + ISNULL(@Tg18, 0) + ISNULL(@Tg19, 0) + ISNULL(@Tg20, 0) + ISNULL(@Tg21, 0) + ISNULL(@Tg22, 0) +
+        ISNULL(@Tg23, 0) + ISNULL(@Tg24, 0) + ISNULL(@Tg25, 0) + ISNULL(@Tg26, 0) + ISNULL(@Tg27, 0) + ISNULL(@Tg28,
+        0) + ISNULL(@Tg29, 0) + ISNULL(@Tg30, 0)
     SET @Verso = 1
     IF @Segno = '-' SET @Verso = -1
     IF NOT EXISTS (SELECT 1 FROM MagCap WHERE Id_BarCode = @Id_BarCode AND Cd_MagCap = @Cd_MagNeg)
@@ -201,20 +202,21 @@ BEGIN
         Tg22 + @Verso * ISNULL(@Tg22, 0), Tg23 = Tg23 + @Verso * ISNULL(@Tg23, 0), Tg24 = Tg24 + @Verso *
         ISNULL(@Tg24, 0), Tg25 = Tg25 + @Verso * ISNULL(@Tg25, 0), Tg26 = Tg26 + @Verso * ISNULL(@Tg26, 0), Tg27 =
         Tg27 + @Verso * ISNULL(@Tg27, 0), Tg28 = Tg28 + @Verso * ISNULL(@Tg28, 0), Tg29 = Tg29 + @Verso *
-        ISNULL(@Tg29, 0), Tg30 = Tg30 + @Verso * ISNULL(@Tg30, 0)
+        ISNULL(@Tg29, 0), Tg30 = Tg30 + @Verso * ISNULL(@Tg30, 0),
+        TotaleCapi = TotaleCapi + @Verso * @Pezzi
     WHERE Id_BarCode = @Id_BarCode AND Cd_MagCap = @Cd_MagNeg
     INSERT INTO MagCapMov (Cd_MagCap, Cd_MagNeg, Id_BarCode, segno, Cd_TipDoc, DesCau, NumDoc, RifRiga, DataDoc,
         DataMov,
-        NumOA, NRigaOA, FrazOA, Collo, abTrasfNeg, NoteRetail, Tg1, Tg2, Tg3, Tg4, Tg5, Tg6, Tg7, Tg8, Tg9, Tg10,
-            Tg11, Tg12, Tg13, Tg14, Tg15, Tg16, Tg17, Tg18, Tg19, Tg20, Tg21, Tg22, Tg23, Tg24, Tg25, Tg26, Tg27,
-            Tg28, Tg29, Tg30)
+        NumOA, NRigaOA, FrazOA, Collo, abTrasfNeg, NoteRetail, TotaleCapi, Tg1, Tg2, Tg3, Tg4, Tg5, Tg6, Tg7, Tg8,
+            Tg9, Tg10, Tg11, Tg12, Tg13, Tg14, Tg15, Tg16, Tg17, Tg18, Tg19, Tg20, Tg21, Tg22, Tg23, Tg24, Tg25, Tg26,
+            Tg27, Tg28, Tg29, Tg30)
     VALUES (@Cd_MagNeg, @Cd_MagNeg, @Id_BarCode, @Segno, @Cd_TipDoc, @DesCau, @NumDoc, @RifRiga, @DataDoc, @DataMov,
-        @NumOA, @NRigaOA, @FrazOA, @Collo, 0, @Nota, ISNULL(@Tg1, 0), ISNULL(@Tg2, 0), ISNULL(@Tg3, 0), ISNULL(@Tg4,
-            0), ISNULL(@Tg5, 0), ISNULL(@Tg6, 0), ISNULL(@Tg7, 0), ISNULL(@Tg8, 0), ISNULL(@Tg9, 0), ISNULL(@Tg10, 0),
-            ISNULL(@Tg11, 0), ISNULL(@Tg12, 0), ISNULL(@Tg13, 0), ISNULL(@Tg14, 0), ISNULL(@Tg15, 0), ISNULL(@Tg16,
-            0), ISNULL(@Tg17, 0), ISNULL(@Tg18, 0), ISNULL(@Tg19, 0), ISNULL(@Tg20, 0), ISNULL(@Tg21, 0),
-            ISNULL(@Tg22, 0), ISNULL(@Tg23, 0), ISNULL(@Tg24, 0), ISNULL(@Tg25, 0), ISNULL(@Tg26, 0), ISNULL(@Tg27,
-            0), ISNULL(@Tg28, 0), ISNULL(@Tg29, 0), ISNULL(@Tg30, 0))
+        @NumOA, @NRigaOA, @FrazOA, @Collo, 0, @Nota, @Pezzi, ISNULL(@Tg1, 0), ISNULL(@Tg2, 0), ISNULL(@Tg3, 0),
+            ISNULL(@Tg4, 0), ISNULL(@Tg5, 0), ISNULL(@Tg6, 0), ISNULL(@Tg7, 0), ISNULL(@Tg8, 0), ISNULL(@Tg9, 0),
+            ISNULL(@Tg10, 0), ISNULL(@Tg11, 0), ISNULL(@Tg12, 0), ISNULL(@Tg13, 0), ISNULL(@Tg14, 0), ISNULL(@Tg15,
+            0), ISNULL(@Tg16, 0), ISNULL(@Tg17, 0), ISNULL(@Tg18, 0), ISNULL(@Tg19, 0), ISNULL(@Tg20, 0),
+            ISNULL(@Tg21, 0), ISNULL(@Tg22, 0), ISNULL(@Tg23, 0), ISNULL(@Tg24, 0), ISNULL(@Tg25, 0), ISNULL(@Tg26,
+            0), ISNULL(@Tg27, 0), ISNULL(@Tg28, 0), ISNULL(@Tg29, 0), ISNULL(@Tg30, 0))
     IF @ConDest = 1
     BEGIN
         IF NOT EXISTS (SELECT 1 FROM MagCap WHERE Id_BarCode = @Id_BarCode AND Cd_MagCap = @Cd_MagDest)
@@ -241,16 +243,17 @@ BEGIN
             ISNULL(@Tg21, 0), Tg22 = Tg22 - @Verso * ISNULL(@Tg22, 0), Tg23 = Tg23 - @Verso * ISNULL(@Tg23, 0), Tg24 =
             Tg24 - @Verso * ISNULL(@Tg24, 0), Tg25 = Tg25 - @Verso * ISNULL(@Tg25, 0), Tg26 = Tg26 - @Verso *
             ISNULL(@Tg26, 0), Tg27 = Tg27 - @Verso * ISNULL(@Tg27, 0), Tg28 = Tg28 - @Verso * ISNULL(@Tg28, 0), Tg29 =
-            Tg29 - @Verso * ISNULL(@Tg29, 0), Tg30 = Tg30 - @Verso * ISNULL(@Tg30, 0)
+            Tg29 - @Verso * ISNULL(@Tg29, 0), Tg30 = Tg30 - @Verso * ISNULL(@Tg30, 0),
+            TotaleCapi = TotaleCapi - @Verso * @Pezzi
         WHERE Id_BarCode = @Id_BarCode AND Cd_MagCap = @Cd_MagDest
         INSERT INTO MagCapMov (Cd_MagCap, Cd_MagNeg, Id_BarCode, segno, Cd_TipDoc, DesCau, NumDoc, RifRiga, DataDoc,
-            DataMov, NumOA, NRigaOA, FrazOA, Collo, abTrasfNeg, NoteRetail, Tg1, Tg2, Tg3, Tg4, Tg5, Tg6, Tg7, Tg8,
-                Tg9, Tg10, Tg11, Tg12, Tg13, Tg14, Tg15, Tg16, Tg17, Tg18, Tg19, Tg20, Tg21, Tg22, Tg23, Tg24, Tg25,
-                Tg26, Tg27, Tg28, Tg29, Tg30)
+            DataMov, NumOA, NRigaOA, FrazOA, Collo, abTrasfNeg, NoteRetail, TotaleCapi, Tg1, Tg2, Tg3, Tg4, Tg5, Tg6,
+                Tg7, Tg8, Tg9, Tg10, Tg11, Tg12, Tg13, Tg14, Tg15, Tg16, Tg17, Tg18, Tg19, Tg20, Tg21, Tg22, Tg23,
+                Tg24, Tg25, Tg26, Tg27, Tg28, Tg29, Tg30)
         VALUES (@Cd_MagDest, @Cd_MagNeg, @Id_BarCode, CASE WHEN @Verso = 1 THEN '-' ELSE '+' END, @Cd_TipDoc, @DesCau,
             @NumDoc, @RifRiga, @DataDoc, @DataMov, @NumOA, @NRigaOA, @FrazOA, @Collo, CASE WHEN @Verso = 1 THEN 0 ELSE
                 1 END,
-            @Cd_MagNeg, ISNULL(@Tg1, 0), ISNULL(@Tg2, 0), ISNULL(@Tg3, 0), ISNULL(@Tg4, 0), ISNULL(@Tg5, 0),
+            @Cd_MagNeg, @Pezzi, ISNULL(@Tg1, 0), ISNULL(@Tg2, 0), ISNULL(@Tg3, 0), ISNULL(@Tg4, 0), ISNULL(@Tg5, 0),
                 ISNULL(@Tg6, 0), ISNULL(@Tg7, 0), ISNULL(@Tg8, 0), ISNULL(@Tg9, 0), ISNULL(@Tg10, 0), ISNULL(@Tg11,
                 0), ISNULL(@Tg12, 0), ISNULL(@Tg13, 0), ISNULL(@Tg14, 0), ISNULL(@Tg15, 0), ISNULL(@Tg16, 0),
                 ISNULL(@Tg17, 0), ISNULL(@Tg18, 0), ISNULL(@Tg19, 0), ISNULL(@Tg20, 0), ISNULL(@Tg21, 0),

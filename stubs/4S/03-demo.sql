@@ -4,7 +4,7 @@
 USE MINEZO_$(db)
 GO
 IF NOT EXISTS (SELECT 1 FROM MagCap WHERE Id_BarCode IN (100001, 100002))
-    INSERT INTO MagCap (Id_BarCode, Cd_MagCap, Tg1, Tg2, Tg3, Tg4) VALUES
-        (100001, '01', 10, 10, 10, 10), (100001, '02', 3, 5, 4, 2), (100001, '03', 1, 2, 0, 0),
-        (100002, '01', 6, 6, 6, 0), (100002, '02', 2, 3, 1, 0), (100002, '03', 0, 1, 1, 0)
+    INSERT INTO MagCap (Id_BarCode, Cd_MagCap, Tg1, Tg2, Tg3, Tg4, TotaleCapi) VALUES
+        (100001, '01', 10, 10, 10, 10, 40), (100001, '02', 3, 5, 4, 2, 14), (100001, '03', 1, 2, 0, 0, 3),
+        (100002, '01', 6, 6, 6, 0, 18), (100002, '02', 2, 3, 1, 0, 6), (100002, '03', 0, 1, 1, 0, 2)
 GO
