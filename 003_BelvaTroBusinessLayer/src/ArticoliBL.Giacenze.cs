@@ -352,6 +352,15 @@ namespace BelvaTro.BusinessLayer
         /// </summary>
         public virtual string GetQueryGiacenzaDettaglio()
         {
+            return QueryDettaglioSAP();
+        }
+
+        /// <summary>
+        /// Movimenti SAP e di cassa di un articolo in un magazzino (la query di GetQueryGiacenzaDettaglio di questa
+        /// classe, usata così com'è per gli articoli senza taglie).
+        /// </summary>
+        private static string QueryDettaglioSAP()
+        {
             return @" select * from (
                         select m.ItemCode, 'Documento SAP' as TipoDoc, cast(m.TransType as nvarchar(20)) as objtype,
                             isnull(m.Comments, '') as Causale, m.BASE_REF as Num_Doc, isnull(m.CardCode, '') as CodiceBP,
@@ -721,7 +730,7 @@ namespace BelvaTro.BusinessLayer
         private DataTable SituazioneStock(string itemcode, string whscode, DateTime dataDa, DateTime dataA, bool conTaglie)
         {
             DataTable movimenti = new DataTable();
-            using (DbCommand cmd = database.GetSqlStringCommand(GetQueryGiacenzaDettaglio()))
+            using (DbCommand cmd = database.GetSqlStringCommand(conTaglie ? GetQueryGiacenzaDettaglio() : QueryDettaglioSAP()))
             {
                 database.AddInParameter(cmd, "Item", DbType.String, itemcode);
                 database.AddInParameter(cmd, "WhsCode", DbType.String, whscode);

@@ -107,6 +107,7 @@ namespace BelvaTro.Tests
         {
             ConAddOn(AddOnTaglie, () =>
             {
+                Assert.Equal(0, Movimento4S("RP", "01", "", 100001, 4, 2, DateTime.Today));
                 decimal prima = Giacenza("100001", "01", 4), primaDest = Giacenza("100001", "03", 4);
                 Assert.Equal(0, Movimento4S("TF", "01", "03", 100001, 4, 2, DateTime.Today));
                 Assert.Equal(prima - 2, Giacenza("100001", "01", 4));
@@ -137,11 +138,14 @@ namespace BelvaTro.Tests
             DateTime oggi = DateTime.Today;
             DataTable dt = ConAddOn(AddOnTaglie, () =>
             {
+                Assert.Equal(0, Movimento4S("RP", "02", "", 100002, 2, 1, oggi));
                 Assert.Equal(0, Movimento4S("VE", "02", "", 100002, 2, 1, oggi));
                 return DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTSituazStockDate("100002", "02", false, oggi, oggi)));
             });
             Assert.Equal("STOCK", dt.TableName);
             Assert.Contains(dt.Rows.Cast<DataRow>(), r => (string)r["Misura"] == "46" && Convert.ToDecimal(r["Uscite"]) == 1
+                && ((DateTime)r["Data_reg"]).Date == oggi);
+            Assert.Contains(dt.Rows.Cast<DataRow>(), r => (string)r["Misura"] == "46" && Convert.ToDecimal(r["Entrate"]) == 1
                 && ((DateTime)r["Data_reg"]).Date == oggi);
         }
 
@@ -195,12 +199,47 @@ namespace BelvaTro.Tests
         }
 
         [Fact]
+        public void GiacenzaDelMagazzinoESituazioneSenzaTaglie()
+        {
+            DataTable magazzino = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTGiacenzaMagazzino(
+                Tabella(new[] { "WhsCode" }, new object[] { "02" }))));
+            Assert.Equal(9m, magazzino.Rows.Cast<DataRow>().Where(r => (string)r["ItemCode"] == "PROFUMO01").Sum(r => (decimal)r["Giacenza"]));
+            Assert.Equal(2m, magazzino.Rows.Cast<DataRow>().Where(r => (string)r["ItemCode"] == "OROLOGIO01").Sum(r => (decimal)r["Giacenza"]));
+
+            // Un carico SAP di ieri nel giornale di magazzino: la situazione di oggi lo porta nel saldo, quella
+            // senza date lo mostra come entrata
+            int trans = 900000 + new Random().Next(99999);
+            Sql("SBODEMO", "INSERT INTO OINM (TransNum, TransType, BASE_REF, DocDate, ItemCode, InQty, OutQty, Price, Warehouse) VALUES (@p0, 59, @p1, @p2, 'OROLOGIO01', 1, 0, 90, '03')",
+                trans, "E" + trans, DateTime.Today.AddDays(-1));
+            try
+            {
+                DataTable oggi = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTSituazStockDate("OROLOGIO01", "03", false, DateTime.Today, DateTime.Today)));
+                DataRow saldo = oggi.Rows.Cast<DataRow>().Single();
+                Assert.Equal("Saldo", saldo["Tipo_Doc"]);
+                Assert.Equal(1m, (decimal)saldo["Entrate"]);
+                DataTable tutto = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTSituazStock("OROLOGIO01", "03", false)));
+                Assert.Contains(tutto.Rows.Cast<DataRow>(), r => (string)r["Num_Doc"] == "E" + trans && (decimal)r["Entrate"] == 1m);
+            }
+            finally
+            {
+                Sql("SBODEMO", "DELETE FROM OINM WHERE TransNum = @p0", trans);
+            }
+        }
+
+        [Fact]
         public void GiacenzaNeiMagazziniDellUtente()
         {
             DataTable dt = ConAddOn(AddOnTaglie, () => DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTGiacenzaArticoloOrizzontaleUsr(
                 Tabella(new[] { "ItemCodes", "user" }, new object[] { new[] { "100002" }, "MAGAZZINO" })))));
             Assert.Equal(new[] { "02", "03" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["Warehouse"]).ToArray());
             Assert.Equal(Stock4S(100002, "03", 2), Convert.ToDecimal(dt.Rows[1]["46"]));
+
+            DataTable articolo = ConAddOn(AddOnTaglie, () => DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTGiacenzaArticoloUsr(
+                Tabella(new[] { "ItemCode", "user" }, new object[] { "100001", "MAGAZZINO" })))));
+            Assert.Equal(Stock4S(100001, "02", 1), Convert.ToDecimal(articolo.Rows.Cast<DataRow>().Single(r => (string)r["Warehouse"] == "02")["S"]));
+            // Senza taglie la giacenza per utente dell'articolo non c'è
+            Assert.Equal(0, DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTGiacenzaArticoloUsr(
+                Tabella(new[] { "ItemCode", "user" }, new object[] { "100001", "MAGAZZINO" })))).Columns.Count);
         }
 
         [Fact]
