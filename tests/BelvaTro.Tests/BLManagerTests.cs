@@ -35,7 +35,10 @@ namespace BelvaTro.Tests
             Assert.Equal("ReportGiacenzamineZo", report.GetType().Name);
 
             ArticoliBL articoli = Manager().GetBusinessManager<ArticoliBL>();
-            Assert.Equal(typeof(ArticoliBL), articoli.GetType());
+            Assert.Equal("ArticoliBLmineZo", articoli.GetType().Name);
+
+            TaglieBL taglie = Manager().GetBusinessManager<TaglieBL>();
+            Assert.Equal(typeof(TaglieBL), taglie.GetType());
         }
     }
 }
