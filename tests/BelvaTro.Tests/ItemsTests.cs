@@ -120,6 +120,26 @@ namespace BelvaTro.Tests
         }
 
         [Fact]
+        public void LaGiacenzaContaIMovimentiScrittiPer4SNonAncoraRegistrati()
+        {
+            string doc = "V" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            ConAddOn(AddOnTaglie, () =>
+            {
+                decimal prima = Giacenza("100002", "02", 3);
+                Sql("MINEZOMOV_SBODEMO", "INSERT INTO MovimentiRetail (Cd_MovR, Cd_MagNeg, Cd_MagDest, ObjType, NumDoc, NumRiga, DataDoc, Id_BarCode, Tg3) VALUES ('VE', '02', '', '15', @p0, '0', GETDATE(), 100002, 1)", doc);
+                try
+                {
+                    Assert.Equal(prima - 1, Giacenza("100002", "02", 3));
+                }
+                finally
+                {
+                    Sql("MINEZOMOV_SBODEMO", "DELETE FROM MovimentiRetail WHERE NumDoc = @p0", doc);
+                }
+                return 0;
+            });
+        }
+
+        [Fact]
         public void GiacenzaOrizzontalePerTaglia()
         {
             DataTable dt = ConAddOn(AddOnTaglie, () => DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTGiacenzaArticoloOrizzontale(new[] { "100001" }))));
