@@ -7,7 +7,6 @@ namespace BelvaTro.BusinessLayer
     using System.Linq;
 
     using Common.Data;
-    using Common.Logging;
     using BusinessObjects;
 
     /// <summary>
