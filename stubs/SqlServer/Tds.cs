@@ -363,7 +363,7 @@ namespace SqlServerStandIn
                 case 0x63: case 0x23: case 0x22:
                     {
                         I32(); if (t != 0x22) P += 5; sqlType = t == 0x22 ? "varbinary" : "nvarchar";
-                        int tp = B(); if (tp == 0) return null; P += tp + 8; int n = I32();
+                        int n = I32(); if (n == -1) return null; // RPC values of text types: length and data, no text pointer
                         var b = Bytes(n);
                         return t == 0x22 ? b : t == 0x63 ? Encoding.Unicode.GetString(b) : Encoding.Latin1.GetString(b);
                     }
