@@ -415,6 +415,12 @@ namespace SqlServerStandIn
             using var r = cmd.ExecuteReader();
             bool any = SendResults(r, inProc);
             if (!any && q.Dml && !noCount) tw.Done(TokenWriter.DoneMore | TokenWriter.DoneCount, Math.Max(0, r.RecordsAffected), inProc ? (byte)0xFF : (byte)0xFD, 0xC3);
+            else if (!any && !noCount && q.Sql.StartsWith("CALL ", StringComparison.Ordinal))
+            {
+                r.Close();
+                using var rows = new MySqlCommand("SELECT IFNULL(@__rows, 0)", Conn);
+                tw.Done(TokenWriter.DoneMore | TokenWriter.DoneCount, Convert.ToInt64(rows.ExecuteScalar()), inProc ? (byte)0xFF : (byte)0xFD, 0xE0);
+            }
         }
 
         bool SendResults(MySqlDataReader r, bool inProc)

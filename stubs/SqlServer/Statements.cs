@@ -196,6 +196,7 @@ namespace SqlServerStandIn
                 string uv = "@__arg" + args.Count;
                 setup.Add(uv + " = " + R(p.ParameterValue)); args.Add(uv);
             }
+            if (!routine) setup.Add("@__rows = 0");
             if (setup.Count > 0) l.Add(Sql("SET " + string.Join(", ", setup)));
             l.Add(Sql("CALL " + Name(pr.ProcedureReference.ProcedureReference.Name) + "(" + string.Join(", ", args) + ")"));
             if (spec.Variable != null) l.Add(Sql("SET " + spec.Variable.Name + " = 0"));
@@ -312,7 +313,8 @@ namespace SqlServerStandIn
                 case PredicateSetStatement: case SetCommandStatement: case PrintStatement: return "";
                 default:
                     var steps = Statement(st);
-                    return string.Concat(steps.OfType<SqlStep>().Select(x => x.Sql + ";\n"));
+                    // rows a procedure's statements touch add up, as SQL Server counts them for EXEC (@__rows)
+                    return string.Concat(steps.OfType<SqlStep>().Select(x => x.Sql + ";\n" + (x.Dml && !function ? "SET @__rows = IFNULL(@__rows, 0) + ROW_COUNT();\n" : "")));
             }
         }
 
