@@ -46,6 +46,9 @@ namespace SqlServerStandIn
                         break;
                     }
                 case SelectStatement sel: l.Add(Sql(R(sel))); break;
+                // WITH cte AS (...) INSERT INTO t (...) SELECT ...  is  INSERT INTO t (...) WITH cte AS (...) SELECT ... in MariaDB
+                case InsertStatement ins when ins.WithCtesAndXmlNamespaces != null && ins.InsertSpecification.InsertSource is SelectInsertSource sis:
+                    l.Add(Sql(R(ins.InsertSpecification.StartOffset, sis.StartOffset) + R(ins.WithCtesAndXmlNamespaces) + "\n" + R(sis), true)); break;
                 case InsertStatement ins: l.Add(Sql(R(ins), true)); break;
                 case UpdateStatement up: l.Add(Sql(Update(up.UpdateSpecification, up), true)); break;
                 case DeleteStatement del: l.Add(Sql(Delete(del.DeleteSpecification, del), true)); break;

@@ -164,6 +164,11 @@ namespace SqlServerStandIn
                         Add(nt, () => Name(nt.SchemaObject) + (nt.Alias != null ? " AS " + Q(nt.Alias.Value) : sys ? " AS " + Q(nt.SchemaObject.BaseIdentifier.Value) : ""));
                     }
                     break;
+                // SQL Server ignores the qualifier of a column in an INSERT column list
+                case InsertSpecification ins:
+                    foreach (var c in ins.Columns.Where(c => c.MultiPartIdentifier != null && c.MultiPartIdentifier.Count > 1))
+                        Add(c, () => Q(c.MultiPartIdentifier.Identifiers.Last().Value));
+                    break;
                 case ColumnReferenceExpression cr when cr.MultiPartIdentifier != null && cr.MultiPartIdentifier.Count >= 3:
                     {
                         var ids = cr.MultiPartIdentifier.Identifiers;
