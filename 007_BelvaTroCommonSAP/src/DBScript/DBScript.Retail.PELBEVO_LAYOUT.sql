@@ -1,7 +1,7 @@
 CREATE TABLE [dbo].[PELBEVO_LAYOUT](
 	[ID] int IDENTITY(1,1) NOT NULL,
 	[Descrizione] nvarchar(254) NULL,
-	[Group15] nvarchar(1) NULL,
+	[Group15] nvarchar(10) NULL,
 	[Nome] nvarchar(254) NULL,
 	[tipo] nvarchar(10) NULL,
 	[TipoLayout] nvarchar(10) NULL,
