@@ -110,6 +110,34 @@ namespace BelvaTro.Tests
         }
 
         [Fact]
+        public void Giacenza()
+        {
+            RichiestaStampaGiacenza rich = new RichiestaStampaGiacenza { Referenza = "MAGLIAV" };
+            rich.Filtro.Magazzini.Add("02");
+            rich.Filtro.Listino = 1;
+            List<string> righe = Righe(Chiama(() => bi.StampaGiacenza(Serializza(rich))));
+            Assert.Equal("Giacenza di magazzino", righe[0]);
+            Assert.Contains("WhsCode: 02", righe[1]);
+            Assert.Equal(4, RigheDi(righe, "100001").Count);
+            Contiene(righe, "02 | 100001 | Maglia scollo V lana grigia | S | 3");
+            Contiene(righe, "02 | 100001 | Maglia scollo V lana grigia | M | 5");
+            Assert.Empty(RigheDi(righe, "100002"));
+        }
+
+        [Fact]
+        public void EtichetteInFormatoDevExpressEInFormatoSTPETI()
+        {
+            foreach (string formato in new[] { "ETICHETTA_PREZZO", "SCAFFALE_STPETI" })
+            {
+                RichiestaStampaEtichette rich = new RichiestaStampaEtichette { Formato = formato, Listino1 = 1, Listino2 = 2 };
+                rich.Filtro.GruppiArt.Add("100");
+                List<string> righe = Righe(Chiama(() => bi.StampaEtichette(Serializza(rich))));
+                Assert.NotEmpty(RigheDi(righe, "100001"));
+                Assert.NotEmpty(RigheDi(righe, "100002"));
+            }
+        }
+
+        [Fact]
         public void GiacenzaEAvanzamentoContoRiparazione()
         {
             List<string> righe = Righe(Chiama(() => bi.StampaGiacenzaCRiparazione(Serializza(new RichiestaStampaCRiparazione()))));
