@@ -35,6 +35,12 @@ namespace SAPbobsCOM
 
         public int Add()
         {
+            return Write();
+        }
+
+        // What Add() does for this kind of object: objects that the stand-in does not store yet report it.
+        internal virtual int Write()
+        {
             return Company.NotAvailable("Adding a " + objectName);
         }
 
@@ -165,7 +171,7 @@ namespace SAPbobsCOM
         public UserFields UserFields { get { return Row.UserFields; } }
     }
 
-    public class StockTransfer : BusinessObject
+    public partial class StockTransfer : BusinessObject
     {
         internal StockTransfer(Company company) : base(company, "stock transfer")
         {

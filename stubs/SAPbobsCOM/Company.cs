@@ -146,6 +146,8 @@ namespace SAPbobsCOM
                     return new BusinessPartners(this);
                 case BoObjectTypes.oStockTransfer:
                     return new StockTransfer(this);
+                case BoObjectTypes.oInventoryTransferRequest:
+                    return new StockTransfer(this, Object);
                 case BoObjectTypes.oIncomingPayments:
                     return new Payments(this, Object);
                 case BoObjectTypes.oInvoices:

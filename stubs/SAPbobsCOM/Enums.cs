@@ -21,6 +21,7 @@ namespace SAPbobsCOM
         oInventoryGenExit = 60,
         oStockTransfer = 67,
         oUserFields = 152,
+        oInventoryTransferRequest = 1250000001,
         oUserTables = 153,
         oUserKeys = 155,
         oUserObjectsMD = 206,

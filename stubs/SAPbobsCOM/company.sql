@@ -1334,3 +1334,98 @@ IF OBJECT_ID('DPO1') IS NULL CREATE TABLE DPO1 (
     NumPerMsr numeric(19,6) NULL,
     PRIMARY KEY (DocEntry, LineNum)
 )
+
+-- Warehouse (goods-in checks, transfers, packing lists): inventory transfer requests ("ordini di trasferimento",
+-- object 1250000001) with their approval and base document, the size of the lines (U_INDTAG) of transfers and
+-- requests, and the packages of stock transfers and deliveries (x7 packages, x8 contents by item and size).
+IF OBJECT_ID('OWTQ') IS NULL CREATE TABLE OWTQ (
+    DocEntry int NOT NULL PRIMARY KEY,
+    DocNum int NULL,
+    ObjType nvarchar(20) NULL DEFAULT '1250000001',
+    DocStatus nvarchar(1) NULL DEFAULT 'O',
+    DocDate datetime NULL,
+    DocDueDate datetime NULL,
+    TaxDate datetime NULL,
+    CardCode nvarchar(15) NULL,
+    CardName nvarchar(100) NULL,
+    Filler nvarchar(8) NULL,
+    ToWhsCode nvarchar(8) NULL,
+    Comments nvarchar(254) NULL,
+    JrnlMemo nvarchar(50) NULL,
+    CreateDate datetime NULL,
+    U_Approvato nvarchar(1) NULL DEFAULT 'N',
+    U_BaseType nvarchar(20) NULL,
+    U_BaseEntry int NULL
+)
+IF OBJECT_ID('WTQ1') IS NULL CREATE TABLE WTQ1 (
+    DocEntry int NOT NULL,
+    LineNum int NOT NULL,
+    ObjType nvarchar(20) NULL DEFAULT '1250000001',
+    LineStatus nvarchar(1) NULL DEFAULT 'O',
+    ItemCode nvarchar(50) NULL,
+    Dscription nvarchar(100) NULL,
+    Quantity numeric(19,6) NULL,
+    OpenQty numeric(19,6) NULL,
+    Price numeric(19,6) NULL,
+    WhsCode nvarchar(8) NULL,
+    FromWhsCod nvarchar(8) NULL,
+    BaseType int NULL DEFAULT -1,
+    BaseEntry int NULL,
+    BaseLine int NULL,
+    DocDate datetime NULL,
+    U_INDTAG int NULL,
+    PRIMARY KEY (DocEntry, LineNum)
+)
+IF COL_LENGTH('WTR1', 'U_INDTAG') IS NULL ALTER TABLE WTR1 ADD U_INDTAG int NULL
+IF OBJECT_ID('WTR7') IS NULL CREATE TABLE WTR7 (
+    DocEntry int NOT NULL,
+    PackageNum int NOT NULL,
+    PackageTyp nvarchar(30) NULL,
+    Weight numeric(19,6) NULL,
+    WeightUnit smallint NULL,
+    Height1 numeric(19,6) NULL,
+    Hght1Unit smallint NULL,
+    Width1 numeric(19,6) NULL,
+    Wdth1Unit smallint NULL,
+    Length1 numeric(19,6) NULL,
+    Len1Unit smallint NULL,
+    ObjType nvarchar(20) NULL,
+    LogInstanc int NULL DEFAULT 0,
+    PRIMARY KEY (DocEntry, PackageNum)
+)
+IF OBJECT_ID('WTR8') IS NULL CREATE TABLE WTR8 (
+    DocEntry int NOT NULL,
+    PackageNum int NOT NULL,
+    ItemCode nvarchar(50) NOT NULL,
+    U_INDTAG int NOT NULL DEFAULT 0,
+    Quantity numeric(19,6) NULL,
+    ObjType nvarchar(20) NULL,
+    LogInstanc int NULL DEFAULT 0,
+    PRIMARY KEY (DocEntry, PackageNum, ItemCode, U_INDTAG)
+)
+IF OBJECT_ID('DLN7') IS NULL CREATE TABLE DLN7 (
+    DocEntry int NOT NULL,
+    PackageNum int NOT NULL,
+    PackageTyp nvarchar(30) NULL,
+    Weight numeric(19,6) NULL,
+    WeightUnit smallint NULL,
+    Height1 numeric(19,6) NULL,
+    Hght1Unit smallint NULL,
+    Width1 numeric(19,6) NULL,
+    Wdth1Unit smallint NULL,
+    Length1 numeric(19,6) NULL,
+    Len1Unit smallint NULL,
+    ObjType nvarchar(20) NULL,
+    LogInstanc int NULL DEFAULT 0,
+    PRIMARY KEY (DocEntry, PackageNum)
+)
+IF OBJECT_ID('DLN8') IS NULL CREATE TABLE DLN8 (
+    DocEntry int NOT NULL,
+    PackageNum int NOT NULL,
+    ItemCode nvarchar(50) NOT NULL,
+    U_INDTAG int NOT NULL DEFAULT 0,
+    Quantity numeric(19,6) NULL,
+    ObjType nvarchar(20) NULL,
+    LogInstanc int NULL DEFAULT 0,
+    PRIMARY KEY (DocEntry, PackageNum, ItemCode, U_INDTAG)
+)
