@@ -1337,7 +1337,7 @@ IF OBJECT_ID('DPO1') IS NULL CREATE TABLE DPO1 (
 
 -- Warehouse (goods-in checks, transfers, packing lists): inventory transfer requests ("ordini di trasferimento",
 -- object 1250000001) with their approval and base document, the size of the lines (U_INDTAG) of transfers and
--- requests, and the packages of stock transfers and deliveries (x7 packages, x8 contents by item and size).
+-- requests, the retail document number and reason of a transfer, and the packages of stock transfers and deliveries (x7 packages, x8 contents by item and size).
 IF OBJECT_ID('OWTQ') IS NULL CREATE TABLE OWTQ (
     DocEntry int NOT NULL PRIMARY KEY,
     DocNum int NULL,
@@ -1377,6 +1377,8 @@ IF OBJECT_ID('WTQ1') IS NULL CREATE TABLE WTQ1 (
     PRIMARY KEY (DocEntry, LineNum)
 )
 IF COL_LENGTH('WTR1', 'U_INDTAG') IS NULL ALTER TABLE WTR1 ADD U_INDTAG int NULL
+IF COL_LENGTH('OWTR', 'U_NumDocRetail') IS NULL ALTER TABLE OWTR ADD U_NumDocRetail nvarchar(50) NULL
+IF COL_LENGTH('OWTR', 'U_Causale') IS NULL ALTER TABLE OWTR ADD U_Causale nvarchar(50) NULL
 IF OBJECT_ID('WTR7') IS NULL CREATE TABLE WTR7 (
     DocEntry int NOT NULL,
     PackageNum int NOT NULL,
