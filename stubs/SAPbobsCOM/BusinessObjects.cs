@@ -35,6 +35,12 @@ namespace SAPbobsCOM
 
         public int Add()
         {
+            return AddObject();
+        }
+
+        // Writes the object into the SAP tables (in the object's own file); objects without a writer report that.
+        internal virtual int AddObject()
+        {
             return Company.NotAvailable("Adding a " + objectName);
         }
 
@@ -109,7 +115,7 @@ namespace SAPbobsCOM
         public UserFields UserFields { get { return Row.UserFields; } }
     }
 
-    public class Documents : BusinessObject
+    public partial class Documents : BusinessObject
     {
         internal Documents(Company company, BoObjectTypes type) : base(company, "document of type " + type)
         {
@@ -205,7 +211,7 @@ namespace SAPbobsCOM
         public UserFields UserFields { get { return Row.UserFields; } }
     }
 
-    public class Payments : BusinessObject
+    public partial class Payments : BusinessObject
     {
         internal Payments(Company company, BoObjectTypes type) : base(company, "payment of type " + type)
         {

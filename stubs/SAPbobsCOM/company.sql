@@ -1334,3 +1334,35 @@ IF OBJECT_ID('DPO1') IS NULL CREATE TABLE DPO1 (
     NumPerMsr numeric(19,6) NULL,
     PRIMARY KEY (DocEntry, LineNum)
 )
+-- Warehouse part 2 (supplier returns, SAP documents, payments): incoming payments and the invoices they pay;
+-- the borrowed flag of a delivery (a customer order written as a delivery on loan).
+IF OBJECT_ID('ORCT') IS NULL CREATE TABLE ORCT (
+    DocEntry int NOT NULL PRIMARY KEY,
+    DocNum int NULL,
+    Series int NULL,
+    ObjType nvarchar(20) NULL DEFAULT '24',
+    Canceled nvarchar(1) NULL DEFAULT 'N',
+    DocDate datetime NULL,
+    CardCode nvarchar(15) NULL,
+    CardName nvarchar(100) NULL,
+    DocCurr nvarchar(3) NULL,
+    DocTotal numeric(19,6) NULL,
+    CashSum numeric(19,6) NULL,
+    CashAcct nvarchar(15) NULL,
+    TrsfrSum numeric(19,6) NULL,
+    TrsfrAcct nvarchar(15) NULL,
+    TrsfrRef nvarchar(27) NULL,
+    TrsfrDate datetime NULL,
+    Comments nvarchar(254) NULL,
+    JrnlMemo nvarchar(50) NULL,
+    CreateDate datetime NULL
+)
+IF OBJECT_ID('RCT2') IS NULL CREATE TABLE RCT2 (
+    DocNum int NOT NULL,
+    InvoiceId int NOT NULL,
+    DocEntry int NULL,
+    InvType nvarchar(20) NULL,
+    SumApplied numeric(19,6) NULL,
+    PRIMARY KEY (DocNum, InvoiceId)
+)
+IF COL_LENGTH('ODLN', 'Borrowed') IS NULL ALTER TABLE ODLN ADD Borrowed nvarchar(1) NULL

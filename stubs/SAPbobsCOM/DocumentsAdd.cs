@@ -1,0 +1,170 @@
+// Stand-in for SAP Business One DI API (SAPbobsCOM): Documents.Add writes a marketing or inventory document
+// into its SAP tables (header O???, lines ???1 by object type): new DocEntry/DocNum, card name and item
+// descriptions from OCRD/OITM, line totals, user fields as U_ columns; GetNewObjectKey gives the DocEntry.
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Globalization;
+
+namespace SAPbobsCOM
+{
+    public partial class Documents
+    {
+        private static readonly Dictionary<BoObjectTypes, string> Tables = new Dictionary<BoObjectTypes, string>
+        {
+            { BoObjectTypes.oInvoices, "INV" },
+            { BoObjectTypes.oCreditNotes, "RIN" },
+            { BoObjectTypes.oDeliveryNotes, "DLN" },
+            { BoObjectTypes.oReturns, "RDN" },
+            { BoObjectTypes.oOrders, "RDR" },
+            { BoObjectTypes.oPurchaseInvoices, "PCH" },
+            { BoObjectTypes.oPurchaseCreditNotes, "RPC" },
+            { BoObjectTypes.oPurchaseDeliveryNotes, "PDN" },
+            { BoObjectTypes.oPurchaseReturns, "RPD" },
+            { BoObjectTypes.oPurchaseOrders, "POR" },
+            { BoObjectTypes.oQuotations, "QUT" },
+            { BoObjectTypes.oInventoryGenEntry, "IGN" },
+            { BoObjectTypes.oInventoryGenExit, "IGE" }
+        };
+
+        internal override int AddObject()
+        {
+            Company.ClearError();
+            string t = Tables[DocObjectCode];
+            bool conPartner = DocObjectCode != BoObjectTypes.oInventoryGenEntry && DocObjectCode != BoObjectTypes.oInventoryGenExit;
+            try
+            {
+                string cardName = CardName;
+                if (conPartner)
+                {
+                    if (CardCode == "")
+                    {
+                        return Company.SetError(-5002, "Codice business partner mancante");
+                    }
+                    object name = Company.Scalar("SELECT CardName FROM OCRD WHERE CardCode = @c", "@c", CardCode);
+                    if (name == null && Company.Scalar("SELECT COUNT(*) FROM OCRD WHERE CardCode = @c", "@c", CardCode).ToString() == "0")
+                    {
+                        return Company.SetError(-10, "Business partner " + CardCode + " non trovato (OCRD)");
+                    }
+                    if (cardName == "") cardName = Convert.ToString(name);
+                }
+                var righe = new List<Row>();
+                foreach (Row r in Lines.Rows)
+                {
+                    if (Lines.Text(r, "ItemCode") != "") righe.Add(r);
+                }
+                if (righe.Count == 0)
+                {
+                    return Company.SetError(-5002, "Il documento non ha righe");
+                }
+                int docEntry = Convert.ToInt32(Company.Scalar("SELECT ISNULL(MAX(DocEntry), 0) + 1 FROM O" + t));
+                int docNum = DocNum > 0 ? DocNum : Convert.ToInt32(Company.Scalar("SELECT ISNULL(MAX(DocNum), 0) + 1 FROM O" + t));
+                DateTime oggi = DateTime.Today;
+                DateTime docDate = DocDate == default(DateTime) ? oggi : DocDate;
+                double totale = 0;
+                int lineNum = 0;
+                foreach (Row r in righe)
+                {
+                    string item = Lines.Text(r, "ItemCode");
+                    object nome = Company.Scalar("SELECT ItemName FROM OITM WHERE ItemCode = @i", "@i", item);
+                    if (nome == null && Company.Scalar("SELECT COUNT(*) FROM OITM WHERE ItemCode = @i", "@i", item).ToString() == "0")
+                    {
+                        return Company.SetError(-10, "Articolo " + item + " non trovato (OITM)");
+                    }
+                    double qta = Num(r, "Quantity");
+                    double prezzo = r.Values.ContainsKey("UnitPrice") ? Num(r, "UnitPrice") : Num(r, "Price");
+                    double sconto = Num(r, "DiscountPercent");
+                    double prezzoNetto = prezzo * (1 - sconto / 100);
+                    double totRiga = r.Values.ContainsKey("LineTotal") ? Num(r, "LineTotal") : qta * prezzoNetto;
+                    totale += totRiga;
+                    string descr = Lines.Text(r, "ItemDescription");
+                    var valori = new List<object>
+                    {
+                        "DocEntry", docEntry, "LineNum", lineNum, "ObjType", ((int)DocObjectCode).ToString(),
+                        "ItemCode", item, "Dscription", descr != "" ? descr : Convert.ToString(nome),
+                        "Quantity", qta, "OpenQty", qta, "Price", prezzoNetto, "PriceBefDi", prezzo,
+                        "PriceAfVAT", Num(r, "PriceAfterVAT"), "DiscPrcnt", sconto, "LineTotal", totRiga,
+                        "Currency", Lines.Text(r, "Currency"), "WhsCode", Lines.Text(r, "WarehouseCode"),
+                        "VatGroup", Lines.Text(r, "VatGroup"), "AcctCode", Lines.Text(r, "AccountCode"),
+                        "BaseType", r.Values.ContainsKey("BaseType") ? r.Values["BaseType"] : -1,
+                        "BaseEntry", r.Values.ContainsKey("BaseEntry") ? r.Values["BaseEntry"] : null,
+                        "BaseLine", r.Values.ContainsKey("BaseLine") ? r.Values["BaseLine"] : null,
+                        "DocDate", docDate, "FreeTxt", Lines.Text(r, "FreeText")
+                    };
+                    AddUserFields(r.UserFields, valori);
+                    Insert(t + "1", valori);
+                    lineNum++;
+                }
+                var testata = new List<object>
+                {
+                    "DocEntry", docEntry, "DocNum", docNum, "Series", Series, "ObjType", ((int)DocObjectCode).ToString(),
+                    "DocDate", docDate, "DocDueDate", DocDueDate == default(DateTime) ? docDate : DocDueDate,
+                    "TaxDate", TaxDate == default(DateTime) ? docDate : TaxDate,
+                    "CardCode", CardCode, "CardName", cardName, "NumAtCard", NumAtCard, "ShipToCode", ShipToCode,
+                    "PayToCode", PayToCode, "SlpCode", SalesPersonCode, "DocCur", DocCurrency,
+                    "DiscPrcnt", DiscountPercent, "DocTotal", totale * (1 - DiscountPercent / 100),
+                    "Comments", Comments, "JrnlMemo", JournalMemo, "CreateDate", oggi, "UpdateDate", oggi
+                };
+                if (DocObjectCode == BoObjectTypes.oDeliveryNotes)
+                {
+                    testata.Add("Borrowed");
+                    testata.Add(Borrowed == BoYesNoEnum.tYES ? "Y" : "N");
+                }
+                AddUserFields(UserFields, testata);
+                Insert("O" + t, testata);
+                Company.NewObjectKey = docEntry.ToString(CultureInfo.InvariantCulture);
+                DocEntry = docEntry;
+                DocNum = docNum;
+                return 0;
+            }
+            catch (SqlException ex)
+            {
+                return Company.SetError(ex);
+            }
+        }
+
+        private double Num(Row r, string name)
+        {
+            object v;
+            return r.Values.TryGetValue(name, out v) && v != null ? Convert.ToDouble(v, CultureInfo.InvariantCulture) : 0;
+        }
+
+        internal static void AddUserFields(UserFields campi, List<object> valori)
+        {
+            for (int i = 0; i < campi.Fields.Count; i++)
+            {
+                Field f = campi.Fields.Item(i);
+                valori.Add(f.Name);
+                valori.Add(f.Value);
+            }
+        }
+
+        // INSERT of the given column/value pairs (a column given twice keeps its last value).
+        internal static void Insert(Company company, string table, List<object> valori)
+        {
+            var colonne = new List<string>();
+            var parametri = new List<object>();
+            for (int i = 0; i + 1 < valori.Count; i += 2)
+            {
+                string col = (string)valori[i];
+                int gia = colonne.FindIndex(c => string.Equals(c, col, StringComparison.OrdinalIgnoreCase));
+                if (gia >= 0)
+                {
+                    parametri[gia * 2 + 1] = valori[i + 1];
+                    continue;
+                }
+                colonne.Add(col);
+                parametri.Add("@p" + colonne.Count);
+                parametri.Add(valori[i + 1]);
+            }
+            var nomi = new List<string>();
+            for (int i = 0; i < parametri.Count; i += 2) nomi.Add((string)parametri[i]);
+            company.Execute("INSERT INTO " + table + " (" + string.Join(", ", colonne) + ") VALUES (" + string.Join(", ", nomi) + ")", parametri.ToArray());
+        }
+
+        private void Insert(string table, List<object> valori)
+        {
+            Insert(Company, table, valori);
+        }
+    }
+}
