@@ -145,7 +145,7 @@ namespace SAPbobsCOM
 
         public bool GetByKey(int DocEntry)
         {
-            return NotRead();
+            return LoadByKey(DocEntry);
         }
     }
 

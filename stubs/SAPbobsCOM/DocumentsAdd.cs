@@ -1,6 +1,7 @@
 // Stand-in for SAP Business One DI API (SAPbobsCOM): Documents.Add writes a marketing or inventory document
 // into its SAP tables (header O???, lines ???1 by object type): new DocEntry/DocNum, card name and item
 // descriptions from OCRD/OITM, line totals, user fields as U_ columns; GetNewObjectKey gives the DocEntry.
+// GetByKey reads the header of a document (key, number, partner, dates, comments); Close closes it and its lines.
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -115,6 +116,58 @@ namespace SAPbobsCOM
                 Company.NewObjectKey = docEntry.ToString(CultureInfo.InvariantCulture);
                 DocEntry = docEntry;
                 DocNum = docNum;
+                return 0;
+            }
+            catch (SqlException ex)
+            {
+                return Company.SetError(ex);
+            }
+        }
+
+        private int caricato = -1;
+
+        private bool LoadByKey(int docEntry)
+        {
+            Company.ClearError();
+            string t = Tables[DocObjectCode];
+            using (SqlCommand cmd = Company.CreateCommand("SELECT DocEntry, DocNum, CardCode, CardName, DocDate, DocDueDate, TaxDate, NumAtCard, Comments FROM O" + t + " WHERE DocEntry = @e", "@e", docEntry))
+            using (SqlDataReader r = cmd.ExecuteReader())
+            {
+                if (!r.Read())
+                {
+                    Company.SetError(-2028, "Documento " + docEntry + " non trovato (O" + t + ")");
+                    return false;
+                }
+                DocEntry = r.GetInt32(0);
+                DocNum = r.IsDBNull(1) ? 0 : r.GetInt32(1);
+                CardCode = r.IsDBNull(2) ? "" : r.GetString(2);
+                CardName = r.IsDBNull(3) ? "" : r.GetString(3);
+                if (!r.IsDBNull(4)) DocDate = r.GetDateTime(4);
+                if (!r.IsDBNull(5)) DocDueDate = r.GetDateTime(5);
+                if (!r.IsDBNull(6)) TaxDate = r.GetDateTime(6);
+                NumAtCard = r.IsDBNull(7) ? "" : r.GetString(7);
+                Comments = r.IsDBNull(8) ? "" : r.GetString(8);
+            }
+            caricato = docEntry;
+            return true;
+        }
+
+        public int Close()
+        {
+            Company.ClearError();
+            if (caricato < 0)
+            {
+                return Company.SetError(-1, "Nessun documento letto (GetByKey)");
+            }
+            string t = Tables[DocObjectCode];
+            try
+            {
+                if (Convert.ToString(Company.Scalar("SELECT DocStatus FROM O" + t + " WHERE DocEntry = @e", "@e", caricato)) == "C")
+                {
+                    return Company.SetError(-5006, "Documento " + caricato + " già chiuso");
+                }
+                Company.Execute("UPDATE O" + t + " SET DocStatus = 'C', UpdateDate = @d WHERE DocEntry = @e", "@d", DateTime.Today, "@e", caricato);
+                Company.Execute("UPDATE " + t + "1 SET LineStatus = 'C', OpenQty = 0 WHERE DocEntry = @e", "@e", caricato);
                 return 0;
             }
             catch (SqlException ex)
