@@ -449,6 +449,7 @@ namespace BelvaTro.Common.SAP
                 
                 initdb.CheckStructureTable("PELBEVO_DOC_S1", DataUtils.LoadScriptDB(Assembly.GetExecutingAssembly(), "DBScript.Retail.PELBEVO_DOC_S1.sql"));
                 initdb.CheckStructureTable("PELBEVO_DOC_S1_DRF", DataUtils.LoadScriptDB(Assembly.GetExecutingAssembly(), "DBScript.Retail.PELBEVO_DOC_S1_DRF.sql"));
+                initdb.CheckStructureTable("PELBEVO_ORDERS_QUEUE", DataUtils.LoadScriptDB(Assembly.GetExecutingAssembly(), "DBScript.Retail.PELBEVO_ORDERS_QUEUE.sql"));
                 initdb.CheckStructureTable("PELBEVO_AggMagAutoCfg", DataUtils.LoadScriptDB(Assembly.GetExecutingAssembly(), "DBScript.Retail.PELBEVO_AggMagAutoCfg.sql"));
                 //per retail 2.0
                 initdb.CheckStructureTable("PELBEVO_VARIAZIONI_T", DataUtils.LoadScriptDB(Assembly.GetExecutingAssembly(), "DBScript.Retail.PELBEVO_VARIAZIONI_T.sql"));

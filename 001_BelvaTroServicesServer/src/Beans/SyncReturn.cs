@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 namespace BelvaTro.Services.Beans
 {
     /// <summary>
-    /// Stato di un ordine accodato: esito, messaggio e dati restituiti.
+    /// Stato di un ordine accodato: esito, messaggio, dati e numero SAP (-1 finché l'ordine non è stato eseguito).
     /// </summary>
     [DataContract]
     public class SyncReturn
@@ -16,5 +16,8 @@ namespace BelvaTro.Services.Beans
 
         [DataMember]
         public byte[] Dati { get; set; }
+
+        [DataMember]
+        public int NumSAP { get; set; }
     }
 }
