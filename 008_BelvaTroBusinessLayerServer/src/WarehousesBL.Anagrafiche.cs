@@ -187,23 +187,5 @@ namespace BelvaTro.BusinessLayer.Server
             whExtBL.SetDatabase(database);
             return whExtBL.GetWarehouseExt(whsCode);
         }
-
-        /// <summary>
-        /// Esegue una select con parametri (nome, valore, ...) e restituisce la tabella col nome dato.
-        /// </summary>
-        protected DataTable LeggiTabella(string query, string nomeTabella, params object[] parametri)
-        {
-            DataTable dt = new DataTable(nomeTabella);
-            using (DbCommand cmd = database.GetSqlStringCommand(query))
-            {
-                AggiungiParametri(cmd, parametri);
-                using (IDataReader dr = database.ExecuteReader(cmd))
-                {
-                    dt.Load(dr);
-                }
-            }
-            dt.TableName = nomeTabella;
-            return dt;
-        }
     }
 }

@@ -35,11 +35,11 @@ namespace SAPbobsCOM
 
         public int Add()
         {
-            return Write();
+            return AddObject();
         }
 
-        // What Add() does for this kind of object: objects that the stand-in does not store yet report it.
-        internal virtual int Write()
+        // Writes the object into the SAP tables (in the object's own file); objects without a writer report that.
+        internal virtual int AddObject()
         {
             return Company.NotAvailable("Adding a " + objectName);
         }
@@ -115,7 +115,7 @@ namespace SAPbobsCOM
         public UserFields UserFields { get { return Row.UserFields; } }
     }
 
-    public class Documents : BusinessObject
+    public partial class Documents : BusinessObject
     {
         internal Documents(Company company, BoObjectTypes type) : base(company, "document of type " + type)
         {
@@ -145,7 +145,7 @@ namespace SAPbobsCOM
 
         public bool GetByKey(int DocEntry)
         {
-            return NotRead();
+            return LoadByKey(DocEntry);
         }
     }
 
@@ -211,7 +211,7 @@ namespace SAPbobsCOM
         public UserFields UserFields { get { return Row.UserFields; } }
     }
 
-    public class Payments : BusinessObject
+    public partial class Payments : BusinessObject
     {
         internal Payments(Company company, BoObjectTypes type) : base(company, "payment of type " + type)
         {

@@ -16,7 +16,7 @@ namespace SAPbobsCOM
             objectType = type;
         }
 
-        internal override int Write()
+        internal override int AddObject()
         {
             Company.ClearError();
             string table = objectType == BoObjectTypes.oStockTransfer ? "WTR" : "WTQ";
