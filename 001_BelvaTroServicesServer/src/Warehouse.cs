@@ -982,10 +982,10 @@ namespace BelvaTro.Services.Server
                 var wExt = dataBL.GetWarehouseExtFromSOAID(soaid);
 
                 var whBL = BLManager.GetInstance().GetBusinessManager<WarehousesBL>();
+                whBL.SetDatabase(Utils.GetDataBase(azienda));
 
                 // The query table is passed to the BL as it is, to be matched against the session
-                // store's warehouse code. SetDatabase is not called on whBL in this method, so the
-                // BL uses whatever database it was last set to.
+                // store's warehouse code.
                 var query = DataUtils.GetDataTableFromZipBytes(dati);
 
                 result = whBL.CheckTransfRecordExists(query, wExt.WhsCode);
