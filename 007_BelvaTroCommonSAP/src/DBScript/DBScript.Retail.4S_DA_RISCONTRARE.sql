@@ -1,5 +1,5 @@
 CREATE TABLE [dbo].[4S_DA_RISCONTRARE](
-	[ID] int NOT NULL,
+	[ID] int IDENTITY(1,1) NOT NULL,
 	[cd_ana] nvarchar(50) NULL,
 	[cd_magcap] nvarchar(50) NULL,
 	[cd_magDes] nvarchar(50) NULL,
