@@ -35,11 +35,11 @@ namespace SAPbobsCOM
 
         public int Add()
         {
-            return AddObject();
+            return Write();
         }
 
-        // Writes the object into the SAP tables (in the object's own file); objects without a writer report that.
-        internal virtual int AddObject()
+        // What Add() does for this kind of object: objects that the stand-in does not store yet report it.
+        internal virtual int Write()
         {
             return Company.NotAvailable("Adding a " + objectName);
         }
@@ -171,7 +171,7 @@ namespace SAPbobsCOM
         public UserFields UserFields { get { return Row.UserFields; } }
     }
 
-    public class StockTransfer : BusinessObject
+    public partial class StockTransfer : BusinessObject
     {
         internal StockTransfer(Company company) : base(company, "stock transfer")
         {

@@ -28,7 +28,7 @@ namespace SAPbobsCOM
             { BoObjectTypes.oInventoryGenExit, "IGE" }
         };
 
-        internal override int AddObject()
+        internal override int Write()
         {
             Company.ClearError();
             string t = Tables[DocObjectCode];

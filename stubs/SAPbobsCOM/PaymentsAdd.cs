@@ -9,7 +9,7 @@ namespace SAPbobsCOM
 {
     public partial class Payments
     {
-        internal override int AddObject()
+        internal override int Write()
         {
             Company.ClearError();
             try
