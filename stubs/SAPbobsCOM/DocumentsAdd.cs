@@ -1,7 +1,8 @@
 // Stand-in for SAP Business One DI API (SAPbobsCOM): Documents.Add writes a marketing or inventory document
 // into its SAP tables (header O???, lines ???1 by object type): new DocEntry/DocNum, card name and item
 // descriptions from OCRD/OITM, line totals, user fields as U_ columns; GetNewObjectKey gives the DocEntry.
-// GetByKey reads the header of a document (key, number, partner, dates, comments); Close closes it and its lines.
+// Receipts (59, 20, 16) add the stock of each line to OITW.OnHand, issues (60, 21, 15) take it away; the whole
+// document is written in one transaction. GetByKey reads the header of a document (key, number, partner, dates, comments); Close closes it and its lines.
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -33,6 +34,7 @@ namespace SAPbobsCOM
             Company.ClearError();
             string t = Tables[DocObjectCode];
             bool conPartner = DocObjectCode != BoObjectTypes.oInventoryGenEntry && DocObjectCode != BoObjectTypes.oInventoryGenExit;
+            bool propriaTransazione = false;
             try
             {
                 string cardName = CardName;
@@ -58,6 +60,12 @@ namespace SAPbobsCOM
                 {
                     return Company.SetError(-5002, "Il documento non ha righe");
                 }
+                if (!Company.InTransaction)
+                {
+                    Company.StartTransaction();
+                    propriaTransazione = true;
+                }
+                int segno = Segno();
                 int docEntry = Convert.ToInt32(Company.Scalar("SELECT ISNULL(MAX(DocEntry), 0) + 1 FROM O" + t));
                 int docNum = DocNum > 0 ? DocNum : Convert.ToInt32(Company.Scalar("SELECT ISNULL(MAX(DocNum), 0) + 1 FROM O" + t));
                 DateTime oggi = DateTime.Today;
@@ -94,6 +102,10 @@ namespace SAPbobsCOM
                     };
                     AddUserFields(r.UserFields, valori);
                     Insert(t + "1", valori);
+                    if (segno != 0)
+                    {
+                        MuoviGiacenza(item, Lines.Text(r, "WarehouseCode"), segno * qta);
+                    }
                     lineNum++;
                 }
                 var testata = new List<object>
@@ -113,6 +125,10 @@ namespace SAPbobsCOM
                 }
                 AddUserFields(UserFields, testata);
                 Insert("O" + t, testata);
+                if (propriaTransazione)
+                {
+                    Company.EndTransaction(BoWfTransOpt.wf_Commit);
+                }
                 Company.NewObjectKey = docEntry.ToString(CultureInfo.InvariantCulture);
                 DocEntry = docEntry;
                 DocNum = docNum;
@@ -121,6 +137,39 @@ namespace SAPbobsCOM
             catch (SqlException ex)
             {
                 return Company.SetError(ex);
+            }
+            finally
+            {
+                if (propriaTransazione && Company.InTransaction)
+                {
+                    Company.EndTransaction(BoWfTransOpt.wf_RollBack);
+                }
+            }
+        }
+
+        private int Segno()
+        {
+            switch (DocObjectCode)
+            {
+                case BoObjectTypes.oInventoryGenEntry:
+                case BoObjectTypes.oPurchaseDeliveryNotes:
+                case BoObjectTypes.oReturns:
+                    return 1;
+                case BoObjectTypes.oInventoryGenExit:
+                case BoObjectTypes.oPurchaseReturns:
+                case BoObjectTypes.oDeliveryNotes:
+                    return -1;
+                default:
+                    return 0;
+            }
+        }
+
+        private void MuoviGiacenza(string itemCode, string whsCode, double quantita)
+        {
+            if (Company.Execute("UPDATE OITW SET OnHand = ISNULL(OnHand, 0) + @q WHERE ItemCode = @i AND WhsCode = @w",
+                "@q", quantita, "@i", itemCode, "@w", whsCode) == 0)
+            {
+                Company.Execute("INSERT INTO OITW (ItemCode, WhsCode, OnHand) VALUES (@i, @w, @q)", "@i", itemCode, "@w", whsCode, "@q", quantita);
             }
         }
 
