@@ -35,11 +35,11 @@ namespace SAPbobsCOM
 
         public int Add()
         {
-            return Write();
+            return AddObject();
         }
 
-        // What Add() does for this kind of object: objects that the stand-in does not store yet report it.
-        internal virtual int Write()
+        // Writes the object into the SAP tables (in the object's own file); objects without a writer report that.
+        internal virtual int AddObject()
         {
             return Company.NotAvailable("Adding a " + objectName);
         }

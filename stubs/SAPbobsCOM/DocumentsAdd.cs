@@ -29,7 +29,7 @@ namespace SAPbobsCOM
             { BoObjectTypes.oInventoryGenExit, "IGE" }
         };
 
-        internal override int Write()
+        internal override int AddObject()
         {
             Company.ClearError();
             string t = Tables[DocObjectCode];

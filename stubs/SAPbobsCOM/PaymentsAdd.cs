@@ -9,7 +9,7 @@ namespace SAPbobsCOM
 {
     public partial class Payments
     {
-        internal override int Write()
+        internal override int AddObject()
         {
             Company.ClearError();
             try
