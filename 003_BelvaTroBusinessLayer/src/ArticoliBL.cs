@@ -15,7 +15,7 @@ namespace BelvaTro.BusinessLayer
     using BusinessLayer.Client;
     using Common.Retail;
 
-    public class ArticoliBL : BaseBL
+    public partial class ArticoliBL : BaseBL
     {
         #region METODI PUBBLICI
 
