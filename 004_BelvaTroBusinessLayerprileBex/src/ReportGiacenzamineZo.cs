@@ -510,7 +510,7 @@ namespace BelvaTro.BusinessLayer._prileBex
                 "	variante,campacqu,brand,fornitore,TempGiac.itemcode,grparticolo,Magazzino, DesMagazzino,\r\n" +
                 "	ItemName, WhsName, IndTag, CODTAGOPE, Misura,\r\n" +
                 "[C01],[C02],[C03],[C04],[C05],[C06],[C07],[C08],[C09],[C10],[C11],[C12],[C13],[C14],[C15],[C16] \r\n" +
-                "Having SUM(Giacenza) <> 0\r\n" +
+                (orich.SoloNegative ? "Having SUM(Giacenza) < 0\r\n" : "Having SUM(Giacenza) <> 0\r\n") +
                 "order by referenza, colore, ItemName, TempGiac.Magazzino, DesMagazzino";
 
             string filtro = "";

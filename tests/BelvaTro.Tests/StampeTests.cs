@@ -125,6 +125,32 @@ namespace BelvaTro.Tests
         }
 
         [Fact]
+        public void GiacenzaSoloNegativa()
+        {
+            // Una vendita in cassa del negozio 03 non ancora passata a 4S porta i jeans 44 sotto zero.
+            int id = new Random().Next(900000000, int.MaxValue);
+            Esegui("INSERT INTO PELBEVO_VEN_R (ID, ID_TESTATA, ID_Riga, ItemCode, INDTAG, Qta, TipRiga, AGGMAG, CODMAG) VALUES (@id, @id, 1, '100002', 1, 2, 'V', -1, '03')", "@id", id);
+            try
+            {
+                RichiestaStampaGiacenza rich = new RichiestaStampaGiacenza { Referenza = "JEANSR" };
+                rich.Filtro.Magazzini.Add("03");
+                rich.Filtro.Listino = 1;
+                List<string> tutte = Righe(Chiama(() => bi.StampaGiacenza(Serializza(rich))));
+                Contiene(tutte, "03 | 100002 | Jeans regular denim chiaro | 44 | -2");
+                Contiene(tutte, "03 | 100002 | Jeans regular denim chiaro | 46 | 1");
+
+                rich.SoloNegative = true;
+                List<string> negative = Righe(Chiama(() => bi.StampaGiacenza(Serializza(rich))));
+                Assert.Contains("SoloNegative: True", negative[1]);
+                Assert.Equal(new[] { "03 | 100002 | Jeans regular denim chiaro | 44 | -2" }, negative.Skip(3).ToArray());
+            }
+            finally
+            {
+                Esegui("DELETE FROM PELBEVO_VEN_R WHERE ID = @id", "@id", id);
+            }
+        }
+
+        [Fact]
         public void EtichetteInFormatoDevExpressEInFormatoSTPETI()
         {
             foreach (string formato in new[] { "ETICHETTA_PREZZO", "SCAFFALE_STPETI" })
@@ -132,8 +158,11 @@ namespace BelvaTro.Tests
                 RichiestaStampaEtichette rich = new RichiestaStampaEtichette { Formato = formato, Listino1 = 1, Listino2 = 2 };
                 rich.Filtro.GruppiArt.Add("100");
                 List<string> righe = Righe(Chiama(() => bi.StampaEtichette(Serializza(rich))));
-                Assert.NotEmpty(RigheDi(righe, "100001"));
-                Assert.NotEmpty(RigheDi(righe, "100002"));
+                // Un'etichetta per capo in giacenza nel negozio 02 (4S): maglia S 3, M 5, L 4, XL 2; jeans 44 2, 46 3, 48 1.
+                Assert.Equal(14, RigheDi(righe, " | 100001 | Maglia scollo V lana grigia | ").Count);
+                Assert.Equal(6, RigheDi(righe, " | 100002 | Jeans regular denim chiaro | ").Count);
+                Assert.Equal(5, righe.Count(r => r.StartsWith("8001234100028 | 100001 | ")));
+                Assert.Equal(3, righe.Count(r => r.StartsWith("8001234100110 | 100002 | ")));
             }
         }
 
@@ -200,6 +229,10 @@ namespace BelvaTro.Tests
             RichiestaStampaMovimenti nessunMovimento = new RichiestaStampaMovimenti { Datada = new DateTime(2001, 1, 1), Dataa = new DateTime(2001, 12, 31) };
             Assert.Contains("Con le selezioni effettuate non esistono referenze",
                 Errore(() => Chiama(() => bi.StampaMovimenti(Serializza(nessunMovimento)))));
+            RichiestaStampaGiacenza nessunArticolo = new RichiestaStampaGiacenza();
+            nessunArticolo.Filtro.GruppiArt.Add("999");
+            Assert.Contains("Con le selezioni effettuate non esistono referenze",
+                Errore(() => Chiama(() => bi.StampaGiacenza(Serializza(nessunArticolo)))));
             // La situazione articoli di un gruppo senza articoli è un report senza righe.
             RichiestaSitArticoli vuota = new RichiestaSitArticoli { Datada = new DateTime(2026, 11, 1), Dataa = DateTime.Today, listino = 1 };
             vuota.Filtro.GruppiArt.Add("999");
