@@ -90,9 +90,9 @@ namespace BelvaTro.Tests
             rich.Filtro.Magazzini.Add("02");
             List<string> righe = Righe(Chiama(() => bi.StampaSituazioneArticoli(Serializza(rich))));
             Assert.Equal("Situazione articoli", righe[0]);
-            Assert.Single(RigheDi(righe, "MAGLIA01"));
-            Assert.StartsWith("02 | MAGLIA01 | Maglia girocollo cotone blu", RigheDi(righe, "MAGLIA01")[0]);
-            Assert.Single(RigheDi(righe, "JEANS01"));
+            // Giacenza all'inizio e alla fine del periodo, carichi da fornitore e vendite del periodo.
+            Assert.Equal(new[] { "02 | MAGLIA01 | Maglia girocollo cotone blu | 0 | 8 | 10 | 2" }, RigheDi(righe, "MAGLIA01").ToArray());
+            Assert.Equal(new[] { "02 | JEANS01 | Jeans slim denim | 0 | 6 | 6 | 0" }, RigheDi(righe, "JEANS01").ToArray());
             Assert.Empty(RigheDi(righe, "CINTURA01"));
         }
 

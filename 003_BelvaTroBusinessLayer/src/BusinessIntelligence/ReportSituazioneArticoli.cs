@@ -281,8 +281,8 @@ namespace BelvaTro.BusinessLayer.BusinessIntelligence
 
                   string query_filtro = mRepoBL.GetQueryFiltro(orich.Filtro);
 
-                  string strdata_init=orich.Datada.ToShortDateString();
-                  string strdata_end=orich.Dataa.ToShortDateString();  
+                  string strdata_init=orich.Datada.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                  string strdata_end=orich.Dataa.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);  
 
                   strdata_init = strdata_init.Substring(6, 4) + strdata_init.Substring(3, 2) + strdata_init.Substring(0, 2);
                   strdata_end = strdata_end.Substring(6, 4) + strdata_end.Substring(3, 2) + strdata_end.Substring(0, 2);
