@@ -36,6 +36,12 @@ namespace SAPbobsCOM
 
         public int Add()
         {
+            return AddObject();
+        }
+
+        // Writes the object into the SAP tables (in the object's own file); objects without a writer report that.
+        internal virtual int AddObject()
+        {
             return Company.NotAvailable("Adding a " + objectName);
         }
 
@@ -105,7 +111,7 @@ namespace SAPbobsCOM
         public UserFields UserFields { get { return Row.UserFields; } }
     }
 
-    public class Documents : BusinessObject
+    public partial class Documents : BusinessObject
     {
         internal Documents(Company company, BoObjectTypes type) : base(company, "document of type " + type)
         {
@@ -135,7 +141,7 @@ namespace SAPbobsCOM
 
         public bool GetByKey(int DocEntry)
         {
-            return NotRead();
+            return LoadByKey(DocEntry);
         }
     }
 
@@ -161,7 +167,7 @@ namespace SAPbobsCOM
         public UserFields UserFields { get { return Row.UserFields; } }
     }
 
-    public class StockTransfer : BusinessObject
+    public partial class StockTransfer : BusinessObject
     {
         internal StockTransfer(Company company) : base(company, "stock transfer")
         {
@@ -201,7 +207,7 @@ namespace SAPbobsCOM
         public UserFields UserFields { get { return Row.UserFields; } }
     }
 
-    public class Payments : BusinessObject
+    public partial class Payments : BusinessObject
     {
         internal Payments(Company company, BoObjectTypes type) : base(company, "payment of type " + type)
         {

@@ -1,0 +1,50 @@
+-- Demo data of the warehouse jobs (goods-in checks, transfers, requests, intercompany) as the store's staff would
+-- have entered it: the business partners of the stores, the store settings (BP, type, arrival and consignment
+-- warehouses of store 02),
+-- reasons, a carrier, the warehouses a user may use and the intercompany configuration. Runs again without harm.
+IF NOT EXISTS (SELECT 1 FROM OCRD WHERE CardCode = 'NEG01')
+    INSERT INTO OCRD (CardCode, CardName, CardType, GroupCode, City, Country, Currency, CreateDate) VALUES
+        ('NEG01', 'BelvaTro Sede Milano', 'C', 120, 'Milano', 'IT', 'EUR', GETDATE()),
+        ('NEG02', 'BelvaTro Negozio Milano Centro', 'C', 120, 'Milano', 'IT', 'EUR', GETDATE()),
+        ('NEG03', 'BelvaTro Negozio Roma', 'C', 120, 'Roma', 'IT', 'EUR', GETDATE()),
+        ('V00001', 'Corriere Espresso Nord S.r.l.', 'S', 110, 'Milano', 'IT', 'EUR', GETDATE()),
+        ('IC0001', 'BelvaTro Retail Roma S.r.l.', 'C', 120, 'Roma', 'IT', 'EUR', GETDATE()),
+        ('NEG02VI', 'BelvaTro Milano Centro (viaggiante)', 'C', 120, 'Milano', 'IT', 'EUR', GETDATE()),
+        ('NEG02CV', 'BelvaTro Milano Centro (conto vendita)', 'C', 120, 'Milano', 'IT', 'EUR', GETDATE()),
+        ('NEG02VCV', 'BelvaTro Milano Centro (viaggiante c/vendita)', 'C', 120, 'Milano', 'IT', 'EUR', GETDATE())
+
+IF NOT EXISTS (SELECT 1 FROM OWHS WHERE WhsCode = 'CV02')
+    INSERT INTO OWHS (WhsCode, WhsName, City, Country, FedTaxID) VALUES
+        ('CV02', 'Conto vendita Milano Centro', 'Milano', 'IT', '01234567890'),
+        ('VCV02', 'Viaggiante conto vendita Milano Centro', 'Milano', 'IT', '01234567890'),
+        ('TRIC', 'Transito intercompany', 'Milano', 'IT', '01234567890'),
+        ('VI02', 'Viaggiante Milano Centro', 'Milano', 'IT', '01234567890')
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_OWHS_S1 WHERE WhsCode = 'CV02')
+    INSERT INTO PELBEVO_OWHS_S1 (WhsCode, BpAssociato, TipoMagazzino, ListPrezzi, ListPrezzi2, MainCurncy, CodeNazione, Priority) VALUES
+        ('CV02', 'NEG02CV', 5, 1, 2, 'EUR', 'IT', 3), ('VCV02', 'NEG02VCV', 3, 1, 2, 'EUR', 'IT', 4),
+        ('VI02', 'NEG02VI', 3, 1, 2, 'EUR', 'IT', 5)
+UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG01', TipoMagazzino = 9 WHERE WhsCode = '01' AND BpAssociato IS NULL
+UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG02', TipoMagazzino = 1, MagArrivo = 'VI02', MagContoVend = 'CV02', MagViaggContoVend = 'VCV02'
+    WHERE WhsCode = '02' AND BpAssociato IS NULL
+UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG03', TipoMagazzino = 1 WHERE WhsCode = '03' AND BpAssociato IS NULL
+
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_CAUSALI_DOC WHERE CAUSALECOD = 'TF')
+    INSERT INTO PELBEVO_CAUSALI_DOC (CAUSALECOD, CAUSALEDES, IMPONI) VALUES
+        ('TF', 'Trasferimento tra negozi', 'N'), ('RF', 'Reso a fornitore', 'N'), ('RR', 'Riassortimento', 'N')
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_CAUSALI_TRASF WHERE Code = 'TF')
+    INSERT INTO PELBEVO_CAUSALI_TRASF (Code, Descrizione, Attivo) VALUES
+        ('TF', 'Trasferimento tra negozi', 'Y'), ('RR', 'Riassortimento', 'Y'), ('XX', 'Causale dismessa', 'N')
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_RIPARAZIONI_CFG WHERE PDV = '02')
+    INSERT INTO PELBEVO_RIPARAZIONI_CFG (PDV, grpvet) VALUES ('02', 110)
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_RETAIL_WHS WHERE UserCode = 'demo')
+    INSERT INTO PELBEVO_RETAIL_WHS (UserCode, WhsCode) VALUES ('demo', '02'), ('demo', '03')
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_RETAIL_WHSGIAC WHERE WhsCode = '02')
+    INSERT INTO PELBEVO_RETAIL_WHSGIAC (WhsCode, WhsGiac) VALUES ('02', '01'), ('02', '02'), ('03', '03')
+
+-- Intercompany: a warehouse of the group's other company and the transit warehouse its goods go through.
+IF NOT EXISTS (SELECT 1 FROM SYS_INTERCOMPANY WHERE DBSAP = 'SBODEMO2')
+    INSERT INTO SYS_INTERCOMPANY (DBSAP, CardCode, WhsCode, Attivo) VALUES ('SBODEMO2', 'IC0001', 'TRIC', 'Y')
+IF NOT EXISTS (SELECT 1 FROM BELVATRO_COMMON..SYS_AZIEINTERCOMP WHERE DBSAP = 'SBODEMO2')
+    INSERT INTO BELVATRO_COMMON..SYS_AZIEINTERCOMP (DBSAP, Descrizione, CardCode, Attivo) VALUES ('SBODEMO2', 'BelvaTro Retail Roma', 'IC0001', 'Y')
+IF NOT EXISTS (SELECT 1 FROM BELVATRO_COMMON..SYS_WHSINTERCOMP WHERE DBSAP = 'SBODEMO2')
+    INSERT INTO BELVATRO_COMMON..SYS_WHSINTERCOMP (DBSAP, WhsCode, Descrizione) VALUES ('SBODEMO2', 'R01', 'Negozio Roma Termini')
