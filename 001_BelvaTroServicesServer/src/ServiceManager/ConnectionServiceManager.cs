@@ -68,13 +68,13 @@ namespace BelvaTro.Services.ServiceManager
         }
 
         /// <summary>
-        /// Configurazione del client sull'azienda dbName. AccettaDati e ModificaCard non sono
-        /// registrati per client in BELVATRO_COMMON: valgono i default del client ("Y").
+        /// Configurazione del client sull'azienda dbName. AccettaDati e ModificaCard si leggono dalla
+        /// riga del client in BELVATRO_COMMON (se non valorizzati valgono "Y").
         /// </summary>
         public DBConfiguration GetDBConfiguration(int SOAID, string dbName)
         {
             DBConfiguration cfg = null;
-            string sql = @"Select Magazzino 
+            string sql = @"Select Magazzino, IsNull(AccettaDati, 'Y') as AccettaDati, IsNull(ModificaCard, 'Y') as ModificaCard 
                            from PELBEVO_SYNC_T 
                            where SOA_ID = @soaid";
             using (DbCommand cmd = coreDatabase.GetSqlStringCommand(sql))
@@ -90,8 +90,8 @@ namespace BelvaTro.Services.ServiceManager
                     cfg.SOAID = SOAID;
                     cfg.Azienda = dbName;
                     cfg.Magazzino = reader["Magazzino"] == DBNull.Value ? "" : (string)reader["Magazzino"];
-                    cfg.AccettaDati = true;
-                    cfg.ModificaCard = "Y";
+                    cfg.AccettaDati = (string)reader["AccettaDati"] == "Y";
+                    cfg.ModificaCard = (string)reader["ModificaCard"];
                 }
             }
             return cfg;

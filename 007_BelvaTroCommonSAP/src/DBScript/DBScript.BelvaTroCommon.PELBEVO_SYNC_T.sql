@@ -11,5 +11,7 @@ CREATE TABLE [dbo].[PELBEVO_SYNC_T] (
     [DataRegistrazione] datetime NULL,
     [UltimoAccesso] datetime NULL,
     [Wipe] nvarchar(1) NULL,
+    [AccettaDati] nvarchar(1) NULL CONSTRAINT [DF_PELBEVO_SYNC_T_AccettaDati] DEFAULT ('Y'),
+    [ModificaCard] nvarchar(1) NULL CONSTRAINT [DF_PELBEVO_SYNC_T_ModificaCard] DEFAULT ('Y'),
     CONSTRAINT [PK_PELBEVO_SYNC_T] PRIMARY KEY CLUSTERED ([SOA_ID] ASC)
 )
