@@ -116,7 +116,7 @@ namespace SqlServerStandIn
 
         void Collect(TSqlFragment root)
         {
-            // token level: [x] and "x" → `x`, #t → `#t`, N'..' → '..'
+            // token level: [x] and "x" → `x`, #t → `#t`, N'..' → '..', -- comments dropped
             for (int i = 0; i < tokens.Count; i++)
             {
                 var t = tokens[i];
@@ -128,6 +128,8 @@ namespace SqlServerStandIn
                 }
                 else if (t.TokenType == TSqlTokenType.Identifier && t.Text.StartsWith("#")) rep = Q(t.Text);
                 else if (t.TokenType == TSqlTokenType.UnicodeStringLiteral) rep = t.Text.Substring(1);
+                // "--x" is a comment in T-SQL; MariaDB wants a blank after "--"
+                else if (t.TokenType == TSqlTokenType.SingleLineComment) rep = " ";
                 if (rep != null) { var r = rep; edits.Add(new Edit { Start = t.Offset, End = t.Offset + t.Text.Length, Text = () => r }); }
             }
             root.Accept(new Collector(this));
