@@ -316,6 +316,7 @@ namespace BelvaTro.Tests
             DataTable quote = DataUtils.GetDataTableFromObjects(new[] {
                 new BuonoPromozioneDetail { ID_T = id, Importo = 5, Id_locale_Emissione = 321, ValMinimoScontrApplicazione = 20, ApplicaSoloSuArtNonPromo = "N" },
                 new BuonoPromozioneDetail { ID_T = id, Importo = 10, Id_locale_Emissione = 321, ValMinimoScontrApplicazione = 40, ApplicaSoloSuArtNonPromo = "Y" } });
+            quote.TableName = "BUONI_PROMO";
             Assert.True(ConToken(retail, token, () => retail.InsertBuonoPromoDetail(321, id, DataUtils.GetZipFromTable(quote))));
             DataTable utilizzabili = DataUtils.GetDataTableFromZipBytes(ConToken(promozioni, token, () => promozioni.GetBuoniUtilizzabiliByID(Tabella("BUONI", ("ID_T", id)))));
             Assert.Equal("BUONI_PROMO", utilizzabili.TableName);
