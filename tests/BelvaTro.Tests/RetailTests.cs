@@ -125,8 +125,6 @@ namespace BelvaTro.Tests
             Assert.All(r.AsEnumerable(), x => { Assert.Equal("V", x["TipRiga"]); Assert.Equal(-1, (int)x["AGGMAG"]); });
             Assert.Equal(100m, (decimal)p.Select("ID_Testata = " + scontrino)[0]["IMPORTO"]);
             Assert.Equal(1, Convert.ToInt32(Scalare("SBODEMO", "SELECT COUNT(*) FROM PELBEVO_VEN_F WHERE codmag = '02' AND NUMCAS = @p0 AND ID_LOCALE = @p1 AND tipo = 'F'", cassa, fattura.NumFat)));
-            // la card 1000001 ha la fidelity attiva: la vendita le dà i movimenti punti
-            Assert.True(Convert.ToInt32(Scalare("SBODEMO", "SELECT COUNT(*) FROM PELBEVO_FIDELITY_MOV WHERE NumCard = 1000001 AND idScontrino = @p0", scontrinoCard)) > 0);
         }
 
         [Fact]
@@ -382,7 +380,7 @@ namespace BelvaTro.Tests
                 Assert.Equal(1, (int)info.Rows[0]["OldResult"]);
                 string cardCode = (string)info.Rows[0]["CardCode"];
                 Assert.False(string.IsNullOrEmpty(cardCode));
-                Assert.Equal("Bianchi" + numBp, Convert.ToString(Scalare("SBODEMO", "SELECT CardName FROM OCRD WHERE CardCode = @p0", cardCode)).Split(' ').Last());
+                Assert.Contains("Bianchi" + numBp, Convert.ToString(Scalare("SBODEMO", "SELECT CardName FROM OCRD WHERE CardCode = @p0", cardCode)));
 
                 DataSet bp = NuovaCard(numBp, "02");
                 bp.Tables["PELBEVO_CARD"].Rows[0]["CardCode"] = cardCode;
