@@ -125,6 +125,13 @@ namespace BelvaTro.Tests
             Assert.All(r.AsEnumerable(), x => { Assert.Equal("V", x["TipRiga"]); Assert.Equal(-1, (int)x["AGGMAG"]); });
             Assert.Equal(100m, (decimal)p.Select("ID_Testata = " + scontrino)[0]["IMPORTO"]);
             Assert.Equal(1, Convert.ToInt32(Scalare("SBODEMO", "SELECT COUNT(*) FROM PELBEVO_VEN_F WHERE codmag = '02' AND NUMCAS = @p0 AND ID_LOCALE = @p1 AND tipo = 'F'", cassa, fattura.NumFat)));
+
+            // la stessa vendita letta come magazzino intercompany (negozio, ID locale, cassa)
+            Scalare("BELVATRO_COMMON", "IF NOT EXISTS (SELECT 1 FROM SYS_WHSINTERCOMP WHERE DBSAP = 'SBODEMO' AND WhsCode = '02') INSERT INTO SYS_WHSINTERCOMP (DBSAP, WhsCode, Descrizione) VALUES ('SBODEMO', '02', 'Negozio 02')");
+            int idIc = Convert.ToInt32(Scalare("BELVATRO_COMMON", "SELECT MIN(id) FROM SYS_WHSINTERCOMP WHERE DBSAP = 'SBODEMO' AND WhsCode = '02'"));
+            DataSet ic = DataUtils.GetDSFromZipBytes(ConToken(retail, token, () => retail.GetVenditaIC(idIc, idLocale + 1, cassa)));
+            Assert.Equal(scontrinoCard, (int)ic.Tables["PELBEVO_VEN_T"].Rows[0]["ID"]);
+            Assert.Single(ic.Tables["PELBEVO_VEN_R"].Rows);
         }
 
         [Fact]
