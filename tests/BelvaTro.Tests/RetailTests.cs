@@ -125,6 +125,8 @@ namespace BelvaTro.Tests
             Assert.All(r.AsEnumerable(), x => { Assert.Equal("V", x["TipRiga"]); Assert.Equal(-1, (int)x["AGGMAG"]); });
             Assert.Equal(100m, (decimal)p.Select("ID_Testata = " + scontrino)[0]["IMPORTO"]);
             Assert.Equal(1, Convert.ToInt32(Scalare("SBODEMO", "SELECT COUNT(*) FROM PELBEVO_VEN_F WHERE codmag = '02' AND NUMCAS = @p0 AND ID_LOCALE = @p1 AND tipo = 'F'", cassa, fattura.NumFat)));
+            // la card 1000001 ha la fidelity attiva: la sua vendita le dà i punti (FidelityBL)
+            Assert.Equal(50m, Convert.ToDecimal(Scalare("SBODEMO", "SELECT SUM(Punti) FROM PELBEVO_FIDELITY_MOV WHERE NumCard = 1000001 AND idScontrino = @p0 AND TipoMov = 'E'", scontrinoCard)));
 
             // la stessa vendita letta come magazzino intercompany (negozio, ID locale, cassa)
             Scalare("BELVATRO_COMMON", "IF NOT EXISTS (SELECT 1 FROM SYS_WHSINTERCOMP WHERE DBSAP = 'SBODEMO' AND WhsCode = '02') INSERT INTO SYS_WHSINTERCOMP (DBSAP, WhsCode, Descrizione) VALUES ('SBODEMO', '02', 'Negozio 02')");
