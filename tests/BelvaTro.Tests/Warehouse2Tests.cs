@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using BelvaTro.Common.Data;
+using BelvaTro.Server.Services.Beans;
+using BelvaTro.Services.Server;
+using Xunit;
+using static BelvaTro.Tests.ServerFixture;
+
+namespace BelvaTro.Tests
+{
+    /// <summary>
+    /// Richieste e letture comuni ai test del magazzino (parte 2): documenti PELBEVO_DOCUMENT, tabelle zippate, SQL sul
+    /// database della company.
+    /// </summary>
+    public static class Magazzino2
+    {
+        public static DataSet Documento(int objType, string cardCode, params object[] righe)
+        {
+            DataTable t = new DataTable("PELBEVO_DOCUMENT");
+            t.Columns.Add("CardCode", typeof(string));
+            t.Columns.Add("ObjType", typeof(int));
+            t.Columns.Add("TaxDate", typeof(DateTime));
+            t.Columns.Add("Comments", typeof(string));
+            t.Rows.Add(cardCode, objType, DateTime.Today, "test " + Guid.NewGuid().ToString("N").Substring(0, 8));
+            DataTable r = new DataTable("PELBEVO_DOCUMENT_LINE");
+            r.Columns.Add("ItemCode", typeof(string));
+            r.Columns.Add("Quantity", typeof(decimal));
+            r.Columns.Add("UnitePrice", typeof(decimal));
+            r.Columns.Add("WhsCode", typeof(string));
+            r.Columns.Add("BaseType", typeof(int));
+            r.Columns.Add("BaseEntry", typeof(int));
+            r.Columns.Add("BaseLine", typeof(int));
+            for (int i = 0; i + 3 < righe.Length; i += 4)
+                r.Rows.Add(righe[i], Convert.ToDecimal(righe[i + 1]), Convert.ToDecimal(righe[i + 2]), righe[i + 3]);
+            DataSet ds = new DataSet();
+            ds.Tables.Add(t);
+            ds.Tables.Add(r);
+            return ds;
+        }
+
+        public static DataTable Tabella(string nome, params object[] colonneValori)
+        {
+            DataTable t = new DataTable(nome);
+            for (int i = 0; i + 1 < colonneValori.Length; i += 2)
+                t.Columns.Add((string)colonneValori[i], colonneValori[i + 1].GetType());
+            DataRow r = t.NewRow();
+            for (int i = 0; i + 1 < colonneValori.Length; i += 2)
+                r[(string)colonneValori[i]] = colonneValori[i + 1];
+            t.Rows.Add(r);
+            return t;
+        }
+
+        public static byte[] Zip(params DataTable[] tabelle)
+        {
+            DataSet ds = new DataSet();
+            foreach (DataTable t in tabelle) ds.Tables.Add(t);
+            return DataUtils.GetZipFromDS(ds);
+        }
+
+        public static DataTable Leggi(byte[] zip)
+        {
+            return DataUtils.GetDataTableFromZipBytes(zip);
+        }
+
+        public static object Valore(string sql, params object[] parametri)
+        {
+            using (SqlConnection cn = new SqlConnection(SqlServerFixture.ConnectionString("SBODEMO")))
+            {
+                cn.Open();
+                SqlCommand cmd = new SqlCommand(sql, cn);
+                for (int i = 0; i + 1 < parametri.Length; i += 2)
+                    cmd.Parameters.AddWithValue((string)parametri[i], parametri[i + 1]);
+                object v = cmd.ExecuteScalar();
+                return v == DBNull.Value ? null : v;
+            }
+        }
+
+        public static DocServiceResult Scrivi(IWarehouse wh, string token, DataSet documento)
+        {
+            return ConToken(wh, token, () => wh.WriteSAPDocument(DataUtils.GetZipFromDS(documento)));
+        }
+    }
+
+    /// <summary>
+    /// Documenti SAP scritti dal negozio (S40): un documento per tipo oggetto, visto nelle tabelle SAP; tipo sconosciuto
+    /// rifiutato; merce da consegnare dalle pro-forma, righe aperte degli ordini fornitore, regola della campagna acquisti.
+    /// </summary>
+    [Collection("server")]
+    public class SapDocumentTests
+    {
+        private readonly IWarehouse wh;
+        private readonly string token;
+
+        public SapDocumentTests(ServerFixture server)
+        {
+            wh = server.Canale<IWarehouse>("Warehouse");
+            token = server.Entra();
+        }
+
+        [Theory]
+        [InlineData(13, "C00001", "OINV")]
+        [InlineData(14, "C00001", "ORIN")]
+        [InlineData(15, "C00001", "ODLN")]
+        [InlineData(20, "F00001", "OPDN")]
+        [InlineData(21, "F00001", "ORPD")]
+        [InlineData(17, "C00001", "ORDR")]
+        public void DocumentoScrittoNelleTabelleSap(int objType, string cardCode, string tabella)
+        {
+            DataSet doc = Magazzino2.Documento(objType, cardCode, "100001", 2, 18.5, "02");
+            DocServiceResult res = Magazzino2.Scrivi(wh, token, doc);
+
+            Assert.True(res.Result > 0, string.Join("; ", res.ValidationErrors.Select(e => e.ErrorDescription)));
+            Assert.Equal(cardCode, Magazzino2.Valore("SELECT CardCode FROM " + tabella + " WHERE DocEntry = @e AND Comments = @c",
+                "@e", res.Result, "@c", doc.Tables[0].Rows[0]["Comments"]));
+            Assert.Equal(37m, Convert.ToDecimal(Magazzino2.Valore("SELECT LineTotal FROM " + tabella.Substring(1) + "1 WHERE DocEntry = @e", "@e", res.Result)));
+            Assert.Equal(res.OutDocEntry, Convert.ToInt32(Magazzino2.Valore("SELECT DocNum FROM " + tabella + " WHERE DocEntry = @e", "@e", res.Result)));
+        }
+
+        [Fact]
+        public void TipoSconosciutoRifiutatoEPartnerInesistenteSegnalato()
+        {
+            DocServiceResult sconosciuto = Magazzino2.Scrivi(wh, token, Magazzino2.Documento(99, "C00001", "100001", 1, 10, "02"));
+            Assert.Equal("WHSSRV", sconosciuto.ValidationErrors.Single().ErrorCode);
+            Assert.Contains("99", sconosciuto.ValidationErrors[0].ErrorDescription);
+
+            DocServiceResult senzaPartner = Magazzino2.Scrivi(wh, token, Magazzino2.Documento(13, "NONESISTE", "100001", 1, 10, "02"));
+            Assert.Equal(-1, senzaPartner.Result);
+            Assert.Contains("NONESISTE", senzaPartner.ValidationErrors.Single().ErrorDescription);
+        }
+
+        [Fact]
+        public void OrdineClienteOConsegnaInPrestito()
+        {
+            DataSet doc = Magazzino2.Documento(17, "C00001", "100002", 1, 30, "");
+            doc.Tables[0].Columns.Add("objFinale", typeof(string));
+            doc.Tables[0].Rows[0]["objFinale"] = "15";
+            DocServiceResult prestito = Magazzino2.Scrivi(wh, token, doc);
+            Assert.True(prestito.Result > 0);
+            Assert.Equal("Y", Magazzino2.Valore("SELECT Borrowed FROM ODLN WHERE DocEntry = @e", "@e", prestito.Result));
+            // il magazzino delle righe è quello del negozio della sessione
+            Assert.Equal("02", Magazzino2.Valore("SELECT WhsCode FROM DLN1 WHERE DocEntry = @e", "@e", prestito.Result));
+        }
+
+        [Fact]
+        public void MerceDaConsegnareDallaProForma()
+        {
+            DocServiceResult proforma = Magazzino2.Scrivi(wh, token, Magazzino2.Documento(13, "C00001", "100001", 3, 20, "02"));
+            Assert.True(proforma.Result > 0);
+            Func<decimal?> daConsegnare = () =>
+            {
+                DataTable t = Magazzino2.Leggi(ConToken(wh, token, () => wh.GetListMerceDaConsegnareDaProforma("C00001")));
+                DataRow r = t.Select("DocEntry = " + proforma.Result).SingleOrDefault();
+                return r == null ? (decimal?)null : Convert.ToDecimal(r["QtaDaConsegnare"]);
+            };
+            Assert.Equal(3m, daConsegnare());
+
+            DataSet consegna = Magazzino2.Documento(15, "C00001", "100001", 2, 20, "02");
+            DataRow riga = consegna.Tables[1].Rows[0];
+            riga["BaseType"] = 13;
+            riga["BaseEntry"] = proforma.Result;
+            riga["BaseLine"] = 0;
+            Assert.True(Magazzino2.Scrivi(wh, token, consegna).Result > 0);
+            Assert.Equal(1m, daConsegnare());
+
+            riga["Quantity"] = 1m;
+            Assert.True(Magazzino2.Scrivi(wh, token, consegna).Result > 0);
+            Assert.Null(daConsegnare());
+        }
+
+        [Fact]
+        public void RigheAperteOrdiniFornitoreEEntrataMerce()
+        {
+            Func<DataTable> righe = () => Magazzino2.Leggi(ConToken(wh, token, () => wh.GetListRigheOrdiniFornitore("F00001")));
+            DataTable prima = righe();
+            decimal aperta = Convert.ToDecimal(prima.Select("DocEntry = 900001 AND LineNum = 1").Single()["QtaAperta"]);
+
+            DataSet entrata = Magazzino2.Documento(20, "F00001", "100002", 2, 30, "02");
+            entrata.Tables[1].Rows[0]["BaseType"] = 22;
+            entrata.Tables[1].Rows[0]["BaseEntry"] = 900001;
+            entrata.Tables[1].Rows[0]["BaseLine"] = 1;
+            decimal giacenza = Convert.ToDecimal(Magazzino2.Valore("SELECT OnHand FROM OITW WHERE ItemCode = '100002' AND WhsCode = '02'"));
+            Assert.True(Magazzino2.Scrivi(wh, token, entrata).Result > 0);
+
+            Assert.Equal(aperta - 2, Convert.ToDecimal(righe().Select("DocEntry = 900001 AND LineNum = 1").Single()["QtaAperta"]));
+            Assert.Equal(giacenza + 2, Convert.ToDecimal(Magazzino2.Valore("SELECT OnHand FROM OITW WHERE ItemCode = '100002' AND WhsCode = '02'")));
+        }
+
+        [Fact]
+        public void CampagnaAcquistiRichiestaPerGliOrdini()
+        {
+            using (SqlConnection cn = new SqlConnection(SqlServerFixture.ConnectionString("BELVATRO_COMMON")))
+            {
+                cn.Open();
+                new SqlCommand("UPDATE PELBEVO_SYNC_AZIENDA SET SuitAddOnType = 5 WHERE Azienda = 'SBODEMO'", cn).ExecuteNonQuery();
+                try
+                {
+                    DataSet fuori = Magazzino2.Documento(17, "C00001", "100001", 1, 10, "");
+                    fuori.Tables[0].Rows[0]["TaxDate"] = new DateTime(2020, 3, 1);
+                    DocServiceResult rifiutato = Magazzino2.Scrivi(wh, token, fuori);
+                    Assert.Equal("WHSSD", rifiutato.ValidationErrors.Single().ErrorCode);
+                    Assert.Equal(-1, rifiutato.Result);
+
+                    DataSet dentro = Magazzino2.Documento(17, "C00001", "100001", 1, 10, "");
+                    dentro.Tables[0].Rows[0]["TaxDate"] = new DateTime(2026, 9, 1);
+                    DocServiceResult scritto = Magazzino2.Scrivi(wh, token, dentro);
+                    Assert.True(scritto.Result > 0);
+                    Assert.Equal("AI2026", Magazzino2.Valore("SELECT CAMPACQU FROM PELBEVO_DOC_S1 WHERE ObjType = 17 AND DocEntry = @e", "@e", scritto.Result));
+                }
+                finally
+                {
+                    new SqlCommand("UPDATE PELBEVO_SYNC_AZIENDA SET SuitAddOnType = 2 WHERE Azienda = 'SBODEMO'", cn).ExecuteNonQuery();
+                }
+            }
+        }
+    }
+}
