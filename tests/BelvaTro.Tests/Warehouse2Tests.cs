@@ -56,7 +56,7 @@ namespace BelvaTro.Tests
         public static byte[] Zip(params DataTable[] tabelle)
         {
             DataSet ds = new DataSet();
-            foreach (DataTable t in tabelle) ds.Tables.Add(t);
+            foreach (DataTable t in tabelle) ds.Tables.Add(t.Copy());
             return DataUtils.GetZipFromDS(ds);
         }
 
@@ -214,6 +214,163 @@ namespace BelvaTro.Tests
                     new SqlCommand("UPDATE PELBEVO_SYNC_AZIENDA SET SuitAddOnType = 2 WHERE Azienda = 'SBODEMO'", cn).ExecuteNonQuery();
                 }
             }
+        }
+    }
+}
+
+namespace BelvaTro.Tests
+{
+    /// <summary>
+    /// Incassi delle fatture, movimenti di cassa, partite aperte e clienti card (S41).
+    /// </summary>
+    [Collection("server")]
+    public class PaymentTests
+    {
+        private readonly IWarehouse wh;
+        private readonly string token;
+
+        public PaymentTests(ServerFixture server)
+        {
+            wh = server.Canale<IWarehouse>("Warehouse");
+            token = server.Entra();
+        }
+
+        private decimal? Residuo(int docEntry)
+        {
+            DataTable t = Magazzino2.Leggi(ConToken(wh, token, () => wh.GetDTPagamentiAperti(new[] { "C00001" }, DateTime.Today.AddDays(-1))));
+            DataRow r = t.Select("ObjType = 13 AND DocEntry = " + docEntry).SingleOrDefault();
+            return r == null ? (decimal?)null : Convert.ToDecimal(r["Residuo"]);
+        }
+
+        private IntServiceResult Paga(int objType, int fattura, decimal? importo)
+        {
+            DataTable m = importo.HasValue
+                ? Magazzino2.Tabella("PELBEVO_PAYMENT_M", "ObjType_Doc", objType, "FatturaDocEntry", fattura, "Importo", importo.Value)
+                : Magazzino2.Tabella("PELBEVO_PAYMENT_M", "ObjType_Doc", objType, "FatturaDocEntry", fattura);
+            return ConToken(wh, token, () => wh.WriteSAPInPayment(Magazzino2.Zip(m)));
+        }
+
+        [Fact]
+        public void FatturaPagataInDueVolte()
+        {
+            int fattura = Magazzino2.Scrivi(wh, token, Magazzino2.Documento(13, "C00001", "100001", 2, 50, "02")).Result;
+            Assert.Equal(100m, Residuo(fattura));
+
+            IntServiceResult acconto = Paga(13, fattura, 40m);
+            Assert.True(acconto.Result > 0, string.Join("; ", acconto.ValidationErrors.Select(e => e.ErrorDescription)));
+            Assert.Equal(40m, Convert.ToDecimal(Magazzino2.Valore("SELECT SumApplied FROM RCT2 WHERE DocNum = @p AND DocEntry = @f", "@p", acconto.Result, "@f", fattura)));
+            Assert.Equal(60m, Residuo(fattura));
+
+            IntServiceResult troppo = Paga(13, fattura, 61m);
+            Assert.Equal(-1, troppo.Result);
+            Assert.Equal("WHSPYM02", troppo.ValidationErrors.Single().ErrorCode);
+
+            IntServiceResult saldo = Paga(13, fattura, null);
+            Assert.True(saldo.Result > acconto.Result);
+            Assert.Null(Residuo(fattura));
+        }
+
+        [Fact]
+        public void RateETipiDocumentoNonValidi()
+        {
+            int f1 = Magazzino2.Scrivi(wh, token, Magazzino2.Documento(13, "C00001", "100001", 1, 30, "02")).Result;
+            int f2 = Magazzino2.Scrivi(wh, token, Magazzino2.Documento(13, "C00001", "100002", 1, 70, "02")).Result;
+            DataTable m = Magazzino2.Tabella("PELBEVO_PAYMENT_M", "ObjType_Doc", 13, "FatturaDocEntry", f1, "CardCode", "C00001");
+            DataTable rate = new DataTable("PELBEVO_PAYM_ROW");
+            rate.Columns.Add("TransType", typeof(string));
+            rate.Columns.Add("DocEntry", typeof(int));
+            rate.Columns.Add("SumApplied", typeof(decimal));
+            rate.Rows.Add("FC", f1, 30m);
+            rate.Rows.Add("FC", f2, 20m);
+            IntServiceResult pagato = ConToken(wh, token, () => wh.WriteSAPInPayment(Magazzino2.Zip(m, rate)));
+            Assert.True(pagato.Result > 0);
+            Assert.Equal(50m, Convert.ToDecimal(Magazzino2.Valore("SELECT DocTotal FROM ORCT WHERE DocEntry = @p", "@p", pagato.Result)));
+            Assert.Null(Residuo(f1));
+            Assert.Equal(50m, Residuo(f2));
+
+            rate.Rows.Add("NC", f2, 1m);
+            Assert.Equal("WHSPYM", ConToken(wh, token, () => wh.WriteSAPInPayment(Magazzino2.Zip(Magazzino2.Tabella("PELBEVO_PAYMENT_M", "ObjType_Doc", 13, "FatturaDocEntry", f2), rate))).ValidationErrors.Single().ErrorCode);
+            Assert.Equal("WHSPYM", Paga(14, f2, 1m).ValidationErrors.Single().ErrorCode);
+            Assert.Equal(50m, Residuo(f2));
+        }
+
+        [Fact]
+        public void MovimentoDiCassaDelNegozio()
+        {
+            int numcas = new Random().Next(100000, 999999);
+            DataTable t = Magazzino2.Tabella("PELBEVO_VENPAG_T", "ID_LOCALE", 7, "NUMCAS", numcas, "DATPAG", DateTime.Today, "CODPAG", "CONT", "TIPOPAG", "VERS", "TOTPAG", 125.5m);
+            DataTable p = Magazzino2.Tabella("PELBEVO_VENPAG_P", "ID_LOCALE", 7, "NUMCAS", numcas, "CODPAG", "CONT", "IMPORTO", 125.5m);
+            IntServiceResult res = ConToken(wh, token, () => wh.WriteR1MoneyMovement(Magazzino2.Zip(t, p)));
+
+            Assert.True(res.Result > 0);
+            Assert.Equal("02", Magazzino2.Valore("SELECT CODMAG FROM PELBEVO_VENPAG_T WHERE ID = @id AND NUMCAS = @n", "@id", res.Result, "@n", numcas));
+            Assert.Equal(125.5m, Convert.ToDecimal(Magazzino2.Valore("SELECT IMPORTO FROM PELBEVO_VENPAG_P WHERE NUMCAS = @n", "@n", numcas)));
+        }
+
+        [Fact]
+        public void ClientiCardDelNegozioPerOpzione()
+        {
+            DataTable tutti = Magazzino2.Leggi(ConToken(wh, token, () => wh.GetClientiCard("02", new[] { "2" })));
+            Assert.Contains(tutti.Rows.Cast<DataRow>(), r => r["NUMCARD"].ToString() == "2000000001" || r["numCard"].ToString() == "2000000001");
+            Assert.Equal(tutti.Rows.Count, Magazzino2.Leggi(ConToken(wh, token, () => wh.GetClientiCard("02", new[] { "1" }))).Rows.Count);
+            Assert.Equal(0, Magazzino2.Leggi(ConToken(wh, token, () => wh.GetClientiCard("02", new[] { "0" }))).Rows.Count);
+            Assert.Equal(0, Magazzino2.Leggi(ConToken(wh, token, () => wh.GetClientiCard("03", new[] { "2" }))).Rows.Count);
+        }
+    }
+
+    /// <summary>
+    /// Elenco documenti di back-office e ordini clienti iRetail (S42).
+    /// </summary>
+    [Collection("server")]
+    public class BackOfficeTests
+    {
+        private readonly IWarehouse wh;
+        private readonly string token;
+
+        public BackOfficeTests(ServerFixture server)
+        {
+            wh = server.Canale<IWarehouse>("Warehouse");
+            token = server.Entra();
+        }
+
+        [Fact]
+        public void ElencoDocumentiDelNegozio()
+        {
+            int fattura = Magazzino2.Scrivi(wh, token, Magazzino2.Documento(13, "C00001", "100001", 1, 10, "02")).Result;
+            int altroNegozio = Magazzino2.Scrivi(wh, token, Magazzino2.Documento(13, "C00001", "100001", 1, 10, "03")).Result;
+            Func<string, DataTable> elenco = tipo => Magazzino2.Leggi(ConToken(wh, token, () => wh.GetElencoDocBackOffice(Magazzino2.Zip(
+                Magazzino2.Tabella("FILTRO", "OBJTYPE", tipo, "DATADA", DateTime.Today.AddDays(-1), "DATAA", DateTime.Today)))));
+
+            DataTable fatture = elenco("FATTURA");
+            Assert.Single(fatture.Select("DocEntry = " + fattura));
+            Assert.Empty(fatture.Select("DocEntry = " + altroNegozio));
+            Assert.Empty(elenco("NOTACREDITO").Select("DocEntry = " + fattura));
+            Assert.Contains("EMISSGIFT", Errore(() => elenco("EMISSGIFT")));
+            Assert.Contains(Magazzino2.Valore("SELECT DocNum FROM OINV WHERE DocEntry = @e", "@e", fattura).ToString(),
+                ConToken(wh, token, () => wh.GetToBeCreBackOffice("02", "13")).Split(','));
+        }
+
+        [Fact]
+        public void OrdineIRetailLettoEChiuso()
+        {
+            int ordine = Magazzino2.Scrivi(wh, token, Magazzino2.Documento(17, "C00001", "100002", 2, 45, "")).Result;
+            Func<DataTable> elenco = () => Magazzino2.Leggi(ConToken(wh, token, () => wh.GetElencoOrdiniIRetail(Magazzino2.Zip(
+                Magazzino2.Tabella("FILTRO", "CardCode", "C00001", "ObjType", "17")))));
+            Assert.Single(elenco().Select("DocEntry = " + ordine));
+
+            byte[] chiave = Magazzino2.Zip(Magazzino2.Tabella("ORDINE", "DocEntry", ordine, "ObjType", "17"));
+            DataTable righe = Magazzino2.Leggi(ConToken(wh, token, () => wh.GetRigheOrdiniIRetail(chiave)));
+            Assert.Equal("100002", righe.Rows.Cast<DataRow>().Single()["ItemCode"]);
+            DataTable prop = Magazzino2.Leggi(ConToken(wh, token, () => wh.GetPropOrdiniIRetail(chiave)));
+            Assert.Equal("C00001", prop.Rows[0]["CardCode"]);
+            Assert.Equal("O", prop.Rows[0]["DocStatus"]);
+
+            byte[] chiudi = Magazzino2.Zip(Magazzino2.Tabella("CHIUDI", "DocEntry", ordine, "ObjType", "17", "ID_Locale", 42));
+            Assert.True(ConToken(wh, token, () => wh.ChiudiOrdineIRetail(chiudi)));
+            Assert.Equal("C", Magazzino2.Valore("SELECT DocStatus FROM ORDR WHERE DocEntry = @e", "@e", ordine));
+            Assert.Empty(elenco().Select("DocEntry = " + ordine));
+            // un ordine già chiuso non si chiude di nuovo
+            Assert.False(ConToken(wh, token, () => wh.ChiudiOrdineIRetail(chiudi)));
         }
     }
 }
