@@ -49,14 +49,22 @@ namespace BelvaTro.BusinessLayer.Server
         }
 
         /// <summary>
-        /// Trasferimento della merce rientrata dal fornitore: dal magazzino del negozio (wExt) al magazzino whsCode,
-        /// intestato al fornitore (TESTATA.CardCode) o al business partner del magazzino di arrivo.
+        /// Trasferimento della merce rientrata dal fornitore: dal magazzino whsCode dove era stata mandata (TESTATA.WhsTo)
+        /// al magazzino del negozio (wExt), intestato al fornitore (TESTATA.CardCode) o al business partner di whsCode.
         /// </summary>
         public int WriteTrasferimentoResoDaFornitore(WarehouseExt wExt, string bpAssociato, string whsCode, DataTable testata, DataTable righe, string azienda, out int outDocEntry, AddOnType addonType, out Dictionary<string, int> listIndtag)
         {
+            WareHouseExtBL extBL = BLManager.GetInstance().GetBusinessManager<WareHouseExtBL>();
+            extBL.SetDatabase(database);
+            WarehouseExt wExtReso = extBL.GetWarehouseExt(whsCode);
+            if (wExtReso == null)
+                throw new Exception("Nessuna informazione estesa trovata per il magazzino " + whsCode);
+            if (wExt == null || whsCode.Equals(wExt.WhsCode))
+                throw new Exception("Il magazzino di rientro " + whsCode + " coincide con il magazzino del negozio");
+
             object v = Valore(testata.Rows[0], "CardCode");
             string cardCode = v != null && !v.ToString().Trim().Equals("") ? v.ToString() : bpAssociato;
-            return WrtiteStockTransfer(wExt, cardCode, whsCode, testata, righe, azienda, out outDocEntry, addonType, out listIndtag, "", "", "", -1);
+            return WrtiteStockTransfer(wExtReso, cardCode, wExt.WhsCode, testata, righe, azienda, out outDocEntry, addonType, out listIndtag, "", "", "", -1);
         }
 
         // parametri: [0] codice fornitore ("" o assente = tutti), [1] data da (assente = tutte)

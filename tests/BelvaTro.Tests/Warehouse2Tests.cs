@@ -374,3 +374,116 @@ namespace BelvaTro.Tests
         }
     }
 }
+
+namespace BelvaTro.Tests
+{
+    /// <summary>
+    /// Merce resa ai fornitori e riparazioni (S38) e carichi/scarichi generici (S39): con il layer cliente i trasferimenti
+    /// e i carichi/scarichi vanno al sistema 4S (MagCap del database MINEZO_SBODEMO), i resi fornitore in SAP (ORPD).
+    /// </summary>
+    [Collection("server")]
+    public class SupplierReturnTests
+    {
+        private readonly IWarehouse wh;
+        private readonly string token;
+
+        public SupplierReturnTests(ServerFixture server)
+        {
+            wh = server.Canale<IWarehouse>("Warehouse");
+            token = server.Entra();
+        }
+
+        private static int Giacenza4S(string magazzino, int taglia)
+        {
+            object v = Magazzino2.Valore("SELECT Tg" + taglia + " FROM MINEZO_SBODEMO..MagCap WHERE Id_BarCode = 100001 AND Cd_MagCap = @m", "@m", magazzino);
+            return v == null ? 0 : Convert.ToInt32(v);
+        }
+
+        private static byte[] Trasferimento(string whsTo, int qta)
+        {
+            DataTable t = Magazzino2.Tabella("TESTATA", "DocNum", "RF" + new Random().Next(100000, 999999), "DataDoc", DateTime.Today, "CardCode", "F00001");
+            if (whsTo != null)
+            {
+                t.Columns.Add("WhsTo", typeof(string));
+                t.Rows[0]["WhsTo"] = whsTo;
+            }
+            return Magazzino2.Zip(t, Magazzino2.Tabella("RIGHE", "ItemCode", "100001", "INDTAG", 1, "Qta", qta));
+        }
+
+        // Documento per il 4S: la colonna di testata sceglie il movimento (CARICOINTERNO entrata, CONSINTERNO uscita).
+        private static byte[] Movimento4S(string tipo, int objType, string whsCode, int qta)
+        {
+            DataSet doc = Magazzino2.Documento(objType, "", "100001", qta, 0, whsCode);
+            doc.Tables[0].Columns.Add(tipo, typeof(string));
+            doc.Tables[1].Columns.Add("U_INDTAG", typeof(int));
+            doc.Tables[1].Rows[0]["U_INDTAG"] = 2;
+            return DataUtils.GetZipFromDS(doc);
+        }
+
+        [Fact]
+        public void MerceMandataAlFornitoreERipresa()
+        {
+            int negozio = Giacenza4S("02", 1), deposito = Giacenza4S("01", 1);
+
+            DocServiceResult andata = ConToken(wh, token, () => wh.WriteTrasferimentoResoAFornitore(Trasferimento(null, 1)));
+            Assert.Equal(1, andata.Result);
+            Assert.Equal(negozio - 1, Giacenza4S("02", 1));
+            Assert.Equal(deposito + 1, Giacenza4S("01", 1));
+
+            DocServiceResult ritorno = ConToken(wh, token, () => wh.WriteTrasferimentoResoDaFornitore(Trasferimento("01", 1)));
+            Assert.Equal(1, ritorno.Result);
+            Assert.Equal(negozio, Giacenza4S("02", 1));
+            Assert.Equal(deposito, Giacenza4S("01", 1));
+
+            Assert.Contains("coincide", Errore(() => ConToken(wh, token, () => wh.WriteTrasferimentoResoAFornitore(Trasferimento("02", 1)))));
+        }
+
+        [Fact]
+        public void ResoAlFornitoreEResoDaRiparazioneInSap()
+        {
+            decimal giacenza = Convert.ToDecimal(Magazzino2.Valore("SELECT OnHand FROM OITW WHERE ItemCode = '100001' AND WhsCode = '02'"));
+            DocServiceResult reso = ConToken(wh, token, () => wh.WriteResoFornitore(DataUtils.GetZipFromDS(Magazzino2.Documento(21, "F00001", "100001", 1, 18, "02"))));
+            Assert.True(reso.Result > 0);
+            Assert.Equal("F00001", Magazzino2.Valore("SELECT CardCode FROM ORPD WHERE DocEntry = @e", "@e", reso.Result));
+            Assert.Equal(1, Convert.ToInt32(Magazzino2.Valore("SELECT SOA_PROVENIENZA FROM PELBEVO_DOC_S1 WHERE ObjType = 21 AND DocEntry = @e", "@e", reso.Result)));
+            Assert.Equal(giacenza - 1, Convert.ToDecimal(Magazzino2.Valore("SELECT OnHand FROM OITW WHERE ItemCode = '100001' AND WhsCode = '02'")));
+
+            DocServiceResult riparato = ConToken(wh, token, () => wh.WriteResoFornitoreDaRiparazione(DataUtils.GetZipFromDS(Magazzino2.Documento(21, "F00001", "100002", 1, 28, "02"))));
+            Assert.True(riparato.Result > reso.Result);
+            Assert.Equal("100002", Magazzino2.Valore("SELECT ItemCode FROM RPD1 WHERE DocEntry = @e", "@e", riparato.Result));
+        }
+
+        [Fact]
+        public void CaricoEUscitaGenericiNel4S()
+        {
+            int prima = Giacenza4S("02", 2);
+            Assert.Equal(1, ConToken(wh, token, () => wh.WriteCaricoGenerico(Movimento4S("CARICOINTERNO", 59, "02", 3))).Result);
+            Assert.Equal(prima + 3, Giacenza4S("02", 2));
+            Assert.Equal(1, ConToken(wh, token, () => wh.WriteUscitaGenerica(Movimento4S("CONSINTERNO", 60, "02", 2))).Result);
+            Assert.Equal(prima + 1, Giacenza4S("02", 2));
+            // lo stesso attraverso la scrittura generica per tipo oggetto
+            Assert.Equal(1, ConToken(wh, token, () => wh.WriteSAPDocument(Movimento4S("CONSINTERNO", 60, "02", 1))).Result);
+            Assert.Equal(prima, Giacenza4S("02", 2));
+        }
+
+        [Fact]
+        public void RiparazioneNelMagazzinoDelNegozio()
+        {
+            int prima = Giacenza4S("02", 2);
+            Assert.Equal(1, ConToken(wh, token, () => wh.WriteCaricoGenericoPerRiparazione(Movimento4S("CARICOINTERNO", 59, "", 2))).Result);
+            Assert.Equal(prima + 2, Giacenza4S("02", 2));
+            Assert.Equal(1, ConToken(wh, token, () => wh.WriteUscitaGenericaPerRiparazione(Movimento4S("CONSINTERNO", 60, "", 2))).Result);
+            Assert.Equal(prima, Giacenza4S("02", 2));
+        }
+
+        [Fact]
+        public void MerceInviataAFornitoriEMerceDiTerzi()
+        {
+            DataTable inviata = Magazzino2.Leggi((byte[])ConToken(wh, token, () => wh.GetMerceInviataAFornitore(new object[] { "F00001" })));
+            DataTable terzi = Magazzino2.Leggi((byte[])ConToken(wh, token, () => wh.GetMerceTerzi(new object[] { "F00001", DateTime.Today })));
+            Assert.True(inviata.Columns.Contains("ItemCode") && inviata.Columns.Contains("ToWhsCode"));
+            Assert.All(inviata.Rows.Cast<DataRow>(), r => Assert.Equal("02", r["Filler"]));
+            Assert.All(terzi.Rows.Cast<DataRow>(), r => Assert.Equal("02", r["ToWhsCode"]));
+        }
+    }
+}
