@@ -47,7 +47,7 @@ namespace BelvaTro.Services.Server
                     db.AddInParameter(comm, "soa", DbType.Int32, soaid);
                     db.AddInParameter(comm, "dati", DbType.Binary, dati);
                     db.AddInParameter(comm, "data", DbType.DateTime, DateTime.Now);
-                    result = DataUtils.ReadInt(db.ExecuteScalar(comm));
+                    result = Convert.ToInt32(db.ExecuteScalar(comm));
                 }
             }
             catch (Exception ex)

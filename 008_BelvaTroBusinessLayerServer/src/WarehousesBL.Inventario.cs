@@ -55,7 +55,7 @@ namespace BelvaTro.BusinessLayer.Server
                 database.AddInParameter(cmd, "AllChecked", DbType.String, (v = Valore(t, "AllChecked")) != null ? v.ToString() : "N");
                 database.AddInParameter(cmd, "filtro", DbType.Binary, Valore(t, "filtro") ?? DBNull.Value);
                 database.AddInParameter(cmd, "InvRepDiff", DbType.String, (v = Valore(t, "InvRepDiff")) != null ? v.ToString() : "N");
-                return DataUtils.ReadInt(database.ExecuteScalar(cmd));
+                return Convert.ToInt32(database.ExecuteScalar(cmd));
             }
         }
 
@@ -242,7 +242,8 @@ namespace BelvaTro.BusinessLayer.Server
                 db4s.AddInParameter(cmd, "ItemCode", DbType.String, itemcode);
                 db4s.AddInParameter(cmd, "magazzino", DbType.String, whscode);
                 db4s.AddInParameter(cmd, "data", DbType.DateTime, DateTime.ParseExact(dtr, "yyyyMMdd", null));
-                return DataUtils.ReadDecimal(db4s.ExecuteScalar(cmd));
+                object giacenza = db4s.ExecuteScalar(cmd);
+                return giacenza == null || giacenza == DBNull.Value ? 0 : Convert.ToDecimal(giacenza);
             }
         }
 
@@ -253,7 +254,11 @@ namespace BelvaTro.BusinessLayer.Server
         public void GetGiacenzaDettaglio4S(string[] itemCodes, string sMag, long tICKS, string dataInv)
         {
             Database db4s = GetDatabase4S();
-            DateTime data = string.IsNullOrEmpty(dataInv) ? DateTime.Today : DateTime.Parse(dataInv);
+            DateTime data;
+            if (string.IsNullOrEmpty(dataInv))
+                data = DateTime.Today;
+            else if (!DateTime.TryParseExact(dataInv, "yyyyMMdd", null, System.Globalization.DateTimeStyles.None, out data))
+                data = DateTime.Parse(dataInv);
             string query4s = @"SELECT * FROM VS_MagCapMovB1 WITH (NOLOCK) WHERE Id_BarCode = @ItemCode AND Cd_MagCap = @magazzino AND DataDoc <= @data";
             string insert = @"INSERT INTO PELBEVO_TMPGIACDETERP (Tick, ItemCode, TipoDoc, ObjType, Causale, Num_Doc, Data_reg, Magazzino, Indtag, Qta, Segno, PrezzoUni, Docentry)
                               VALUES (@Tick, @ItemCode, @TipoDoc, '0', @Causale, @Num_Doc, @Data_reg, @Magazzino, @Indtag, @Qta, @Segno, 0, 0)";

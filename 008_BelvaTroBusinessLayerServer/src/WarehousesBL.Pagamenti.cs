@@ -38,7 +38,7 @@ namespace BelvaTro.BusinessLayer.Server
                     if (reader.Read())
                     {
                         cardCode = DataUtils.ReadString(reader["CardCode"]);
-                        residuo = DataUtils.ReadDecimal(reader["Residuo"]);
+                        residuo = Convert.ToDecimal(reader["Residuo"]);
                     }
                 }
             }
@@ -168,7 +168,7 @@ namespace BelvaTro.BusinessLayer.Server
                         InserisciRiga("PELBEVO_VENPAG_T", r, codMag, trans, "ID_LOCALE", "CODMAG", "NUMCAS", "DATPAG", "CODPAG", "TIPOPAG", "TOTPAG", "Stato");
                         using (DbCommand cmd = database.GetSqlStringCommand("SELECT MAX(ID) FROM PELBEVO_VENPAG_T"))
                         {
-                            if (id < 0) id = DataUtils.ReadInt(database.ExecuteScalar(cmd, trans));
+                            if (id < 0) id = Convert.ToInt32(database.ExecuteScalar(cmd, trans));
                         }
                     }
                     foreach (DataRow r in righe.Rows)

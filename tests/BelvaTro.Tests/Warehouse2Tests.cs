@@ -5,6 +5,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using BelvaTro.Common.Data;
 using BelvaTro.Server.Services.Beans;
+using BelvaTro.Services.Beans;
 using BelvaTro.Services.Server;
 using Xunit;
 using static BelvaTro.Tests.ServerFixture;
@@ -484,6 +485,79 @@ namespace BelvaTro.Tests
             Assert.True(inviata.Columns.Contains("ItemCode") && inviata.Columns.Contains("ToWhsCode"));
             Assert.All(inviata.Rows.Cast<DataRow>(), r => Assert.Equal("02", r["Filler"]));
             Assert.All(terzi.Rows.Cast<DataRow>(), r => Assert.Equal("02", r["ToWhsCode"]));
+        }
+    }
+}
+
+namespace BelvaTro.Tests
+{
+    /// <summary>
+    /// Inventario del negozio dalla testata al report differenze (S43), con le giacenze del 4S alla data.
+    /// </summary>
+    [Collection("server")]
+    public class InventoryTests
+    {
+        private readonly IWarehouse wh;
+        private readonly string token;
+
+        public InventoryTests(ServerFixture server)
+        {
+            wh = server.Canale<IWarehouse>("Warehouse");
+            token = server.Entra();
+        }
+
+        private static byte[] Filtro(params string[] articoli)
+        {
+            BelvaTro.BusinessObjects.Filtro f = new BelvaTro.BusinessObjects.Filtro();
+            f.Articoli.AddRange(articoli);
+            using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
+            {
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(ms, f);
+                return ms.ToArray();
+            }
+        }
+
+        [Fact]
+        public void InventarioDallaTestataAlReportDifferenze()
+        {
+            string descrizione = "Inventario " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            byte[] filtro = Filtro("100001");
+            IntServiceResult testata = ConToken(wh, token, () => wh.WriteTestataInventario(Magazzino2.Zip(Magazzino2.Tabella("TESTATA",
+                "Description", descrizione, "DataInv", DateTime.Today, "filtro", filtro))));
+            int id = testata.Result;
+            Assert.True(id > 0);
+            DataTable testate = Magazzino2.Leggi(ConToken(wh, token, () => wh.GetGestioneInventario()));
+            Assert.Equal(descrizione, testate.Select("ID = " + id).Single()["Description"]);
+
+            DataTable t = Magazzino2.Tabella("TESTATA", "ID", id, "whscode", "02", "DataInv", DateTime.Today, "Description", descrizione, "stato", "O",
+                "filtro", filtro, "AllChecked", "N", "InvRepDiff", "N");
+            t.Columns.Add("DataChiusura", typeof(DateTime));
+            DataTable r = new DataTable("RIGHE_R");
+            foreach (string c in new[] { "Itemcode", "WhsCode", "Contato", "ItemName", "ItmsGrpNam" }) r.Columns.Add(c, typeof(string));
+            foreach (string c in new[] { "IndTag", "IDInv", "ItmsGrpCod" }) r.Columns.Add(c, typeof(int));
+            r.Columns.Add("Rilevato", typeof(decimal));
+            r.Columns.Add("DataInv", typeof(DateTime));
+            r.Rows.Add("100001", "02", "Y", "Maglia scollo V lana grigia", "Maglieria", 1, id, 100, 7m, DateTime.Today);
+            r.Rows.Add("100001", "02", "Y", "Maglia scollo V lana grigia", "Maglieria", 2, id, 100, 0m, DateTime.Today);
+            DataTable d = Magazzino2.Tabella("RIGHE_D", "Barcode", "8001234100011", "Operatore", "op1", "Rilevato", 7m, "Ubicazione", "A1", "WhsCode", "02");
+            DataTable imp = Magazzino2.Tabella("IMP", "IdImp", 100000 + id, "IdInv", id, "Barcode", "8001234100011", "Contato", "Y", "DataImp", DateTime.Now,
+                "Descrizione", "lettore", "NonImp", "N", "Operatore", "op1", "Rilevato", 7m, "Ubicazione", "A1", "WhsCode", "02");
+            BoolServiceResult scritto = ConToken(wh, token, () => wh.WriteInventario(Magazzino2.Zip(t, r, d, imp)));
+            Assert.True(scritto.Result);
+            decimal giacenza = Convert.ToDecimal(Magazzino2.Valore("SELECT OnHandBefRett FROM PELBEVO_INVENTARIO_R WHERE IDInv = @i AND IndTag = 1", "@i", id));
+            Assert.Equal(Convert.ToDecimal(Magazzino2.Valore("SELECT SUM(CASE WHEN segno = '-' THEN -Tg1 ELSE Tg1 END) FROM MINEZO_SBODEMO..MagCapMov WHERE Id_BarCode = 100001 AND Cd_MagCap = '02'")), giacenza);
+
+            // la seconda scrittura aggiorna le righe, non le ripete
+            r.Rows[0]["Rilevato"] = 8m;
+            Assert.True(ConToken(wh, token, () => wh.WriteInventario(Magazzino2.Zip(t, r, d, imp))).Result);
+            Assert.Equal(2, Convert.ToInt32(Magazzino2.Valore("SELECT COUNT(*) FROM PELBEVO_INVENTARIO_R WHERE IDInv = @i", "@i", id)));
+
+            long ticks = ConToken(wh, token, () => wh.creaReportDifferenze(id, "1", DateTime.Today.ToString("yyyyMMdd")));
+            Assert.True(ticks > 0);
+            DataTable rep = Magazzino2.Leggi(ConToken(wh, token, () => wh.GetRep_INVENTARIO(ticks)));
+            DataRow taglia1 = rep.Select("ItemCode = '100001' AND INDTAG = 1").Single();
+            Assert.Equal(8m, Convert.ToDecimal(taglia1["QtyInvnt"]));
+            Assert.Equal(8m - giacenza, Convert.ToDecimal(taglia1["QtyDiff"]));
         }
     }
 }
