@@ -46,6 +46,13 @@ namespace SqlServerStandIn
                         break;
                     }
                 case SelectStatement sel: l.Add(Sql(R(sel))); break;
+                case InsertStatement ins when ins.WithCtesAndXmlNamespaces != null:
+                    {
+                        // WITH cte AS (...) INSERT INTO t (cols) SELECT ...: MariaDB takes the WITH after the column list.
+                        var source = ins.InsertSpecification.InsertSource;
+                        l.Add(Sql(R(ins.InsertSpecification.StartOffset, source.StartOffset) + R(ins.WithCtesAndXmlNamespaces) + " " + R(source), true));
+                        break;
+                    }
                 case InsertStatement ins: l.Add(Sql(R(ins), true)); break;
                 case UpdateStatement up: l.Add(Sql(Update(up.UpdateSpecification, up), true)); break;
                 case DeleteStatement del: l.Add(Sql(Delete(del.DeleteSpecification, del), true)); break;
