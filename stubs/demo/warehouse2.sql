@@ -1,6 +1,8 @@
 -- Demo data of the warehouse jobs of part 2 (supplier documents, customer orders, payments) as the head office and
 -- the store would have entered them: a purchase campaign (second half of 2026), an open order to the supplier F00001
--- for store 02 (SAP purchase order 900001) and a card customer of store 02 with a credit limit. Runs again without harm.
+-- for store 02 (SAP purchase order 900001), a card customer of store 02 with a credit limit, and the size grids ABB
+-- (S-XL) and JNS (44-48) of the items in the add-on's size tables (PELBEVO_TAG_*), which the inventory report reads.
+-- Runs again without harm.
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_CAMPACQU WHERE CODE = 'AI2026')
     INSERT INTO PELBEVO_CAMPACQU (CODE, NAME, DESCRIZIONE, ANNO, PERIODO, DAL, AL, ID) VALUES
         ('AI2026', 'Autunno-Inverno 2026', 'Campagna acquisti autunno-inverno 2026', 2026, 'AI', '20260701', '20261231', 1)
@@ -17,3 +19,23 @@ END
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_CARD WHERE numCard = 2000000001)
     INSERT INTO PELBEVO_CARD (numCard, CardCode, tipoCard, nome, cognome, email, cellulare, dataRegistrazione, dataScadenza, WhsCode, Fido, FidoStandard, FidelityAttiva)
         VALUES (2000000001, 'C00001', 'STD', 'Mario', 'Rossi', 'mario.rossi@example.com', '333 1234567', '20250101', '20271231', '02', 500, 'N', 'Y')
+
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_TAG_OPT WHERE CODTAGOPE = 'ABB')
+BEGIN
+    INSERT INTO PELBEVO_TAG_OPT (CODNAZ, CODTAG, CODTAGOPE, DESTAGOPE, DatCre) VALUES ('IT', 'ABB', 'ABB', 'Abbigliamento S-XL', GETDATE())
+    INSERT INTO PELBEVO_TAG_OPT (CODNAZ, CODTAG, CODTAGOPE, DESTAGOPE, DatCre) VALUES ('IT', 'JNS', 'JNS', 'Jeans 44-48', GETDATE())
+    INSERT INTO PELBEVO_TAG_OPR (CODNAZ, CODTAGOPE, INDTAG, MISURAOPE) VALUES ('IT', 'ABB', 1, 'S')
+    INSERT INTO PELBEVO_TAG_OPR (CODNAZ, CODTAGOPE, INDTAG, MISURAOPE) VALUES ('IT', 'ABB', 2, 'M')
+    INSERT INTO PELBEVO_TAG_OPR (CODNAZ, CODTAGOPE, INDTAG, MISURAOPE) VALUES ('IT', 'ABB', 3, 'L')
+    INSERT INTO PELBEVO_TAG_OPR (CODNAZ, CODTAGOPE, INDTAG, MISURAOPE) VALUES ('IT', 'ABB', 4, 'XL')
+    INSERT INTO PELBEVO_TAG_OPR (CODNAZ, CODTAGOPE, INDTAG, MISURAOPE) VALUES ('IT', 'JNS', 1, '44')
+    INSERT INTO PELBEVO_TAG_OPR (CODNAZ, CODTAGOPE, INDTAG, MISURAOPE) VALUES ('IT', 'JNS', 2, '46')
+    INSERT INTO PELBEVO_TAG_OPR (CODNAZ, CODTAGOPE, INDTAG, MISURAOPE) VALUES ('IT', 'JNS', 3, '48')
+    INSERT INTO PELBEVO_TAG_RIG (CODNAZ, CODTAG, INDTAG, MISURA) VALUES ('IT', 'ABB', 1, 'S')
+    INSERT INTO PELBEVO_TAG_RIG (CODNAZ, CODTAG, INDTAG, MISURA) VALUES ('IT', 'ABB', 2, 'M')
+    INSERT INTO PELBEVO_TAG_RIG (CODNAZ, CODTAG, INDTAG, MISURA) VALUES ('IT', 'ABB', 3, 'L')
+    INSERT INTO PELBEVO_TAG_RIG (CODNAZ, CODTAG, INDTAG, MISURA) VALUES ('IT', 'ABB', 4, 'XL')
+    INSERT INTO PELBEVO_TAG_RIG (CODNAZ, CODTAG, INDTAG, MISURA) VALUES ('IT', 'JNS', 1, '44')
+    INSERT INTO PELBEVO_TAG_RIG (CODNAZ, CODTAG, INDTAG, MISURA) VALUES ('IT', 'JNS', 2, '46')
+    INSERT INTO PELBEVO_TAG_RIG (CODNAZ, CODTAG, INDTAG, MISURA) VALUES ('IT', 'JNS', 3, '48')
+END
