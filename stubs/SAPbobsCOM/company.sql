@@ -1464,3 +1464,30 @@ IF OBJECT_ID('RCT2') IS NULL CREATE TABLE RCT2 (
     PRIMARY KEY (DocNum, InvoiceId)
 )
 IF NOT EXISTS (SELECT 1 FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'ODLN' AND COLUMN_NAME = 'Borrowed') ALTER TABLE ODLN ADD Borrowed nvarchar(1) NULL
+
+-- Stock area: batches (OIBT, quantity per batch and warehouse) and serial numbers (OSRN, with their quantity per
+-- warehouse in OSRQ)
+IF OBJECT_ID('OIBT') IS NULL CREATE TABLE OIBT (
+    ItemCode nvarchar(50) NOT NULL,
+    BatchNum nvarchar(36) NOT NULL,
+    WhsCode nvarchar(8) NOT NULL,
+    Quantity numeric(19,6) NULL DEFAULT 0,
+    InDate datetime NULL,
+    ExpDate datetime NULL,
+    CreateDate datetime NULL,
+    PRIMARY KEY (ItemCode, BatchNum, WhsCode)
+)
+IF OBJECT_ID('OSRN') IS NULL CREATE TABLE OSRN (
+    ItemCode nvarchar(50) NOT NULL,
+    SysNumber int NOT NULL,
+    DistNumber nvarchar(36) NOT NULL,
+    CreateDate datetime NULL,
+    PRIMARY KEY (ItemCode, SysNumber)
+)
+IF OBJECT_ID('OSRQ') IS NULL CREATE TABLE OSRQ (
+    ItemCode nvarchar(50) NOT NULL,
+    SysNumber int NOT NULL,
+    WhsCode nvarchar(8) NOT NULL,
+    Quantity numeric(19,6) NULL DEFAULT 0,
+    PRIMARY KEY (ItemCode, SysNumber, WhsCode)
+)
