@@ -43,8 +43,8 @@ IF NOT EXISTS (SELECT 1 FROM OITM WHERE ItemCode = '100001')
         ('100002', 'Pantalone chino beige', 100, 'F00001', 1, 'S22', 'A22', 'Y', 'PZ', 'PZ', GETDATE())
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_OITM_S1 WHERE ItemCode = '100001')
     INSERT INTO PELBEVO_OITM_S1 (ItemCode, Articolo, name, CodTagOpe, COLORE, VARIANTE, REFERENZA, stato, Basico, Autoupdt) VALUES
-        ('100001', 'POLO01', 'Polo piquet bianca', 'ABB', 'BIANCO', 'BIANCO', 'POLO', 'AT', 'N', 'Y'),
-        ('100002', 'CHINO01', 'Pantalone chino beige', 'JNS', 'BEIGE', 'BEIGE', 'CHINO', 'AT', 'N', 'Y')
+        ('100001', 'POLO01', 'Polo piquet bianca', 'ABB', 'BIANCO', 'BIANCO', 'POLO', 'A', 'N', 'Y'),
+        ('100002', 'CHINO01', 'Pantalone chino beige', 'JNS', 'BEIGE', 'BEIGE', 'CHINO', 'A', 'N', 'Y')
 IF NOT EXISTS (SELECT 1 FROM ITM1 WHERE ItemCode = '100001')
     INSERT INTO ITM1 (ItemCode, PriceList, Price, Currency, Factor, BasePLNum) VALUES
         ('100001', 1, 49.00, 'EUR', 1, 1), ('100001', 2, 15.00, 'EUR', 1, 2),
