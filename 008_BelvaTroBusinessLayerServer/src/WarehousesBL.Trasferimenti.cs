@@ -333,15 +333,6 @@ namespace BelvaTro.BusinessLayer.Server
             WareHouseExtBL whExtBL = BLManager.GetInstance().GetBusinessManager<WareHouseExtBL>();
             whExtBL.SetDatabase(database);
             WarehouseExt partenza = whExtBL.GetWarehouseExt(whsCode);
-            if (!testata.Columns.Contains("Causale"))
-            {
-                testata.Columns.Add("Causale", typeof(string));
-            }
-            if (testata.Rows[0]["Causale"] == DBNull.Value || (string)testata.Rows[0]["Causale"] == "")
-            {
-                testata.Rows[0]["Causale"] = "INTERCOMPANY " + dbDestinazione + " " + whsTo;
-            }
-
             Dictionary<string, int> righeScritte;
             int docNum;
             int res = WrtiteStockTransfer(partenza, transito.Rows[0]["CardCode"] as string, (string)transito.Rows[0]["WhsCode"], testata, righe, azienda,

@@ -9,7 +9,6 @@ IF NOT EXISTS (SELECT 1 FROM OCRD WHERE CardCode = 'NEG01')
         ('NEG03', 'BelvaTro Negozio Roma', 'C', 120, 'Roma', 'IT', 'EUR', GETDATE()),
         ('V00001', 'Corriere Espresso Nord S.r.l.', 'S', 110, 'Milano', 'IT', 'EUR', GETDATE()),
         ('IC0001', 'BelvaTro Retail Roma S.r.l.', 'C', 120, 'Roma', 'IT', 'EUR', GETDATE()),
-        ('NEG02VI', 'BelvaTro Milano Centro (viaggiante)', 'C', 120, 'Milano', 'IT', 'EUR', GETDATE()),
         ('NEG02CV', 'BelvaTro Milano Centro (conto vendita)', 'C', 120, 'Milano', 'IT', 'EUR', GETDATE()),
         ('NEG02VCV', 'BelvaTro Milano Centro (viaggiante c/vendita)', 'C', 120, 'Milano', 'IT', 'EUR', GETDATE())
 
@@ -17,16 +16,24 @@ IF NOT EXISTS (SELECT 1 FROM OWHS WHERE WhsCode = 'CV02')
     INSERT INTO OWHS (WhsCode, WhsName, City, Country, FedTaxID) VALUES
         ('CV02', 'Conto vendita Milano Centro', 'Milano', 'IT', '01234567890'),
         ('VCV02', 'Viaggiante conto vendita Milano Centro', 'Milano', 'IT', '01234567890'),
-        ('TRIC', 'Transito intercompany', 'Milano', 'IT', '01234567890'),
-        ('VI02', 'Viaggiante Milano Centro', 'Milano', 'IT', '01234567890')
+        ('TRIC', 'Transito intercompany', 'Milano', 'IT', '01234567890')
+IF NOT EXISTS (SELECT 1 FROM OWHS WHERE WhsCode = 'VI02')
+    INSERT INTO OWHS (WhsCode, WhsName, City, Country, FedTaxID) VALUES ('VI02', 'Viaggiante Milano Centro', 'Milano', 'IT', '01234567890')
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_OWHS_S1 WHERE WhsCode = 'CV02')
     INSERT INTO PELBEVO_OWHS_S1 (WhsCode, BpAssociato, TipoMagazzino, ListPrezzi, ListPrezzi2, MainCurncy, CodeNazione, Priority) VALUES
-        ('CV02', 'NEG02CV', 5, 1, 2, 'EUR', 'IT', 3), ('VCV02', 'NEG02VCV', 3, 1, 2, 'EUR', 'IT', 4),
+        ('CV02', 'NEG02CV', 5, 1, 2, 'EUR', 'IT', 3), ('VCV02', 'NEG02VCV', 3, 1, 2, 'EUR', 'IT', 4)
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_OWHS_S1 WHERE WhsCode = 'VI02')
+    INSERT INTO PELBEVO_OWHS_S1 (WhsCode, BpAssociato, TipoMagazzino, ListPrezzi, ListPrezzi2, MainCurncy, CodeNazione, Priority) VALUES
         ('VI02', 'NEG02VI', 3, 1, 2, 'EUR', 'IT', 5)
 UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG01', TipoMagazzino = 9 WHERE WhsCode = '01' AND BpAssociato IS NULL
-UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG02', TipoMagazzino = 1, MagArrivo = 'VI02', MagContoVend = 'CV02', MagViaggContoVend = 'VCV02'
+UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG02', TipoMagazzino = 1, MagContoVend = 'CV02', MagViaggContoVend = 'VCV02'
     WHERE WhsCode = '02' AND BpAssociato IS NULL
+UPDATE PELBEVO_OWHS_S1 SET MagArrivo = 'VI02' WHERE WhsCode = '02' AND MagArrivo IS NULL
 UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG03', TipoMagazzino = 1 WHERE WhsCode = '03' AND BpAssociato IS NULL
+
+IF NOT EXISTS (SELECT 1 FROM OCRD WHERE CardCode = 'NEG02VI')
+    INSERT INTO OCRD (CardCode, CardName, CardType, GroupCode, City, Country, Currency, CreateDate) VALUES
+        ('NEG02VI', 'BelvaTro Milano Centro (viaggiante)', 'C', 120, 'Milano', 'IT', 'EUR', GETDATE())
 
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_CAUSALI_DOC WHERE CAUSALECOD = 'TF')
     INSERT INTO PELBEVO_CAUSALI_DOC (CAUSALECOD, CAUSALEDES, IMPONI) VALUES
