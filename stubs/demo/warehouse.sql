@@ -19,12 +19,17 @@ IF NOT EXISTS (SELECT 1 FROM OWHS WHERE WhsCode = 'CV02')
         ('TRIC', 'Transito intercompany', 'Milano', 'IT', '01234567890')
 IF NOT EXISTS (SELECT 1 FROM OWHS WHERE WhsCode = 'VI02')
     INSERT INTO OWHS (WhsCode, WhsName, City, Country, FedTaxID) VALUES ('VI02', 'Viaggiante Milano Centro', 'Milano', 'IT', '01234567890')
-IF NOT EXISTS (SELECT 1 FROM PELBEVO_OWHS_S1 WHERE WhsCode = 'CV02')
-    INSERT INTO PELBEVO_OWHS_S1 (WhsCode, BpAssociato, TipoMagazzino, ListPrezzi, ListPrezzi2, MainCurncy, CodeNazione, Priority) VALUES
-        ('CV02', 'NEG02CV', 5, 1, 2, 'EUR', 'IT', 3), ('VCV02', 'NEG02VCV', 3, 1, 2, 'EUR', 'IT', 4)
-IF NOT EXISTS (SELECT 1 FROM PELBEVO_OWHS_S1 WHERE WhsCode = 'VI02')
-    INSERT INTO PELBEVO_OWHS_S1 (WhsCode, BpAssociato, TipoMagazzino, ListPrezzi, ListPrezzi2, MainCurncy, CodeNazione, Priority) VALUES
-        ('VI02', 'NEG02VI', 3, 1, 2, 'EUR', 'IT', 5)
+-- The add-on's trigger on OWHS gives each new warehouse an empty settings row: the settings are filled in.
+INSERT INTO PELBEVO_OWHS_S1 (WhsCode) SELECT WhsCode FROM OWHS w
+    WHERE w.WhsCode IN ('CV02', 'VCV02', 'VI02', 'TRIC') AND NOT EXISTS (SELECT 1 FROM PELBEVO_OWHS_S1 s WHERE s.WhsCode = w.WhsCode)
+UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG02CV', TipoMagazzino = 5, ListPrezzi = 1, ListPrezzi2 = 2, MainCurncy = 'EUR', CodeNazione = 'IT', Priority = 3
+    WHERE WhsCode = 'CV02' AND BpAssociato IS NULL
+UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG02VCV', TipoMagazzino = 3, ListPrezzi = 1, ListPrezzi2 = 2, MainCurncy = 'EUR', CodeNazione = 'IT', Priority = 4
+    WHERE WhsCode = 'VCV02' AND BpAssociato IS NULL
+UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG02VI', TipoMagazzino = 3, ListPrezzi = 1, ListPrezzi2 = 2, MainCurncy = 'EUR', CodeNazione = 'IT', Priority = 5
+    WHERE WhsCode = 'VI02' AND BpAssociato IS NULL
+UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'IC0001', TipoMagazzino = 3, ListPrezzi = 1, ListPrezzi2 = 2, MainCurncy = 'EUR', CodeNazione = 'IT', Priority = 6
+    WHERE WhsCode = 'TRIC' AND BpAssociato IS NULL
 UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG01', TipoMagazzino = 9 WHERE WhsCode = '01' AND BpAssociato IS NULL
 UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG02', TipoMagazzino = 1, MagContoVend = 'CV02', MagViaggContoVend = 'VCV02'
     WHERE WhsCode = '02' AND BpAssociato IS NULL
