@@ -363,7 +363,8 @@ namespace SqlServerStandIn
                 case 0x63: case 0x23: case 0x22:
                     {
                         I32(); if (t != 0x22) P += 5; sqlType = t == 0x22 ? "varbinary" : "nvarchar";
-                        int tp = B(); if (tp == 0) return null; P += tp + 8; int n = I32();
+                        // An RPC parameter of these types is sent as its length and data, without a text pointer.
+                        int n = I32(); if (n == -1) return null;
                         var b = Bytes(n);
                         return t == 0x22 ? b : t == 0x63 ? Encoding.Unicode.GetString(b) : Encoding.Latin1.GetString(b);
                     }
