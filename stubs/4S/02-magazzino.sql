@@ -58,7 +58,7 @@ IF NOT EXISTS (SELECT 1 FROM TipiMovRetail WHERE Cd_MovR = 'VE')
 GO
 IF OBJECT_ID('OrdAfo') IS NULL
 CREATE TABLE OrdAfo (
-    NumOrd int NOT NULL, NRiga int NOT NULL, Frazio int NOT NULL DEFAULT 0, DataOrd datetime NOT NULL,
+    NumOrd int NOT NULL, NRiga smallint NOT NULL, Frazio smallint NOT NULL DEFAULT 0, DataOrd datetime NOT NULL,
     Cd_ana nvarchar(20) NOT NULL, RagSoc nvarchar(100) NULL, Cd_MagCap nvarchar(20) NOT NULL, Id_Barcode int NOT NULL,
     Tg1 int NOT NULL DEFAULT 0, Tg2 int NOT NULL DEFAULT 0, Tg3 int NOT NULL DEFAULT 0, Tg4 int NOT NULL DEFAULT 0,
         Tg5 int NOT NULL DEFAULT 0, Tg6 int NOT NULL DEFAULT 0, Tg7 int NOT NULL DEFAULT 0, Tg8 int NOT NULL DEFAULT

@@ -2,7 +2,7 @@
 -- it: the reason "RR" (restocking transfer) as a store movement type; the movements read by their document row
 -- ("<NumDoc>|<RifRiga>", as CheckTransfRecordExists looks them up); and the demo goods on their way to store 02 -
 -- one incoming transfer from 01 to its arrival warehouse VI02 (package 1), one to its consignment travelling
--- warehouse VCV02 - and one supplier order to store 02, read with smallint row numbers. Run on master by the demo setup with -v db=<company db>,
+-- warehouse VCV02 - and one supplier order to store 02. Run on master by the demo setup with -v db=<company db>,
 -- after the other 4S files; runs again without harm.
 USE MINEZO_$(db)
 GO
@@ -34,15 +34,4 @@ GO
 IF NOT EXISTS (SELECT 1 FROM OrdAfo WHERE NumOrd = 5001)
     INSERT INTO OrdAfo (NumOrd, NRiga, Frazio, DataOrd, Cd_ana, RagSoc, Cd_MagCap, Id_Barcode, Tg1, Tg2, Tg3) VALUES
         (5001, 1, 0, '2026-12-01', 'F00001', 'Tessuti Lombardi S.p.A.', '02', 100002, 2, 2, 1)
-GO
--- Supplier orders with their row and split numbers as 4S gives them (smallint), as the customer layer reads them.
-IF OBJECT_ID('VS_OrdAfoB1') IS NOT NULL DROP VIEW VS_OrdAfoB1
-GO
-CREATE VIEW VS_OrdAfoB1 AS
-SELECT NumOrd, CAST(NRiga AS smallint) AS NRiga, CAST(Frazio AS smallint) AS Frazio, DataOrd, Cd_ana, RagSoc, Cd_MagCap,
-    Id_Barcode, Tg1, Tg2, Tg3, Tg4, Tg5, Tg6, Tg7, Tg8, Tg9, Tg10, Tg11, Tg12, Tg13, Tg14, Tg15, Tg16, Tg17, Tg18, Tg19,
-    Tg20, Tg21, Tg22, Tg23, Tg24, Tg25, Tg26, Tg27, Tg28, Tg29, Tg30, Tg1 + Tg2 + Tg3 + Tg4 + Tg5 + Tg6 + Tg7 + Tg8 + Tg9 +
-    Tg10 + Tg11 + Tg12 + Tg13 + Tg14 + Tg15 + Tg16 + Tg17 + Tg18 + Tg19 + Tg20 + Tg21 + Tg22 + Tg23 + Tg24 + Tg25 + Tg26 +
-    Tg27 + Tg28 + Tg29 + Tg30 AS TotaleCapi
-FROM OrdAfo
 GO
