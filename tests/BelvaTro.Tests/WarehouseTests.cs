@@ -253,7 +253,12 @@ namespace BelvaTro.Tests
             DataTable dettaglio = Tabella(W(() => warehouse.GetDettaglioOrdDaRiscontrareWithObjType(Richiesta("DocEntry", docEntry, "ObjType", "22"))));
             Assert.Equal(2, dettaglio.Rows.Count);
 
-            DocServiceResult esito = W(() => warehouse.WriteRiscontroOrdWithObjType(Documento(TestataRiscontro("02", docEntry, "22"), RigheRiscontro(dettaglio, r => Convert.ToInt32(r["Qta"])))));
+            DataTable testata = TestataRiscontro("02", docEntry, "22");
+            testata.Columns.Add("NUMDDT", typeof(string));
+            testata.Columns.Add("TaxDate", typeof(DateTime));
+            testata.Rows[0]["NUMDDT"] = "DDT-" + numOrd;
+            testata.Rows[0]["TaxDate"] = DateTime.Today;
+            DocServiceResult esito = W(() => warehouse.WriteRiscontroOrdWithObjType(Documento(testata, RigheRiscontro(dettaglio, r => Convert.ToInt32(r["Qta"])))));
             Assert.Equal(1, esito.Result);
             Assert.Equal(prima + 1, Giacenza4S("02", 100002, 3));
         }
