@@ -373,5 +373,34 @@ namespace BelvaTro.Tests
                 return warehouse.WriteMovIntercompany(Documento(testata.Copy(), RigaTrasferimento("100002", 1, 1)));
             })));
         }
+
+        [Fact]
+        public void CompanySAPRaggiungibile()
+        {
+            Assert.True(W(() => warehouse.CheckSAPCompany()));
+        }
+
+        [Fact]
+        public void RiscontroOrdineB2CDiventaConsegna()
+        {
+            // Un ordine cliente B2C da ritirare nel negozio (scritto come lo scriverebbe SAP).
+            int docEntry = Convert.ToInt32(Sql("SBODEMO", "SELECT ISNULL(MAX(DocEntry), 0) + 1 FROM ORDR"));
+            Sql("SBODEMO", @"INSERT INTO ORDR (DocEntry, DocNum, DocDate, CardCode, CardName) VALUES (@e, @e, @d, 'C00001', 'Mario Rossi');
+                             INSERT INTO RDR1 (DocEntry, LineNum, ItemCode, Dscription, Quantity, OpenQty, Price, WhsCode) VALUES
+                                 (@e, 0, 'CINTURA01', 'Cintura in pelle nera', 2, 2, 29.9, '02'), (@e, 1, 'MAGLIA01', 'Maglia', 1, 1, 39.9, '01')",
+                "@e", docEntry, "@d", DateTime.Today);
+
+            DataRow ordine = Tabella(W(() => warehouse.GetAllOrdB2C("17"))).AsEnumerable().Single(r => Convert.ToInt32(r["DocEntry"]) == docEntry);
+            Assert.Equal(2m, Convert.ToDecimal(ordine["TotQta"]));
+            Assert.Empty(Tabella(W(() => warehouse.GetAllResiB2C("15"))).AsEnumerable().Where(r => Convert.ToInt32(r["DocEntry"]) == docEntry && (string)r["ObjType"] == "17"));
+            DataTable dettaglio = Tabella(W(() => warehouse.GetDettaglioOrdB2CDaRiscontrareWithObjType(Richiesta("DocEntry", docEntry, "ObjType", "17"))));
+            Assert.Equal("CINTURA01", dettaglio.AsEnumerable().Single()["ItemCode"]);
+
+            DocServiceResult esito = W(() => warehouse.WriteRiscontroOrdB2CWithObjType(Documento(TestataRiscontro("02", docEntry, "17"), RigheRiscontro(dettaglio, r => 1))));
+            Assert.True(esito.Result > 0);
+            Assert.Equal("C00001", Sql("SBODEMO", "SELECT CardCode FROM ODLN WHERE DocEntry = @e", "@e", esito.Result));
+            Assert.Equal(1m, Convert.ToDecimal(Sql("SBODEMO", "SELECT SUM(Quantity) FROM DLN1 WHERE DocEntry = @e AND BaseEntry = @b AND WhsCode = '02'", "@e", esito.Result, "@b", docEntry)));
+            Assert.Contains("non gestito", Errore(() => W(() => warehouse.WriteRiscontroOrdB2CWithObjType(Documento(TestataRiscontro("02", docEntry, "99"), RigheRiscontro(dettaglio, r => 1))))));
+        }
     }
 }
