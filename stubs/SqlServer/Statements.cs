@@ -46,6 +46,13 @@ namespace SqlServerStandIn
                         break;
                     }
                 case SelectStatement sel: l.Add(Sql(R(sel))); break;
+                case InsertStatement ins when ins.WithCtesAndXmlNamespaces != null:
+                    {
+                        // WITH cte AS (...) INSERT INTO t (cols) SELECT ...: MariaDB takes the WITH after the column list.
+                        var source = ins.InsertSpecification.InsertSource;
+                        l.Add(Sql(R(ins.InsertSpecification.StartOffset, source.StartOffset) + R(ins.WithCtesAndXmlNamespaces) + " " + R(source), true));
+                        break;
+                    }
                 case InsertStatement ins: l.Add(Sql(R(ins), true)); break;
                 case UpdateStatement up: l.Add(Sql(Update(up.UpdateSpecification, up), true)); break;
                 case DeleteStatement del: l.Add(Sql(Delete(del.DeleteSpecification, del), true)); break;
@@ -391,7 +398,12 @@ namespace SqlServerStandIn
                         var where = up.UpdateSpecification.WhereClause?.SearchCondition;
                         if (where != null) body.Append("IF " + ToNew(where) + " THEN\n");
                         foreach (var c in up.UpdateSpecification.SetClauses.OfType<AssignmentSetClause>())
-                            body.Append("SET NEW." + Q(c.Column.MultiPartIdentifier.Identifiers.Last().Value) + " = " + ToNew(c.NewValue) + ";\n");
+                        {
+                            if (c.Column == null) { body.Append("SET " + R(c.Variable) + " = " + ToNew(c.NewValue) + ";\n"); continue; }
+                            string col = "NEW." + Q(c.Column.MultiPartIdentifier.Identifiers.Last().Value);
+                            body.Append("SET " + col + " = " + ToNew(c.NewValue) + ";\n");
+                            if (c.Variable != null) body.Append("SET " + R(c.Variable) + " = " + col + ";\n"); // SET @v = col = expr
+                        }
                         if (where != null) body.Append("END IF;\n");
                         continue;
                     }

@@ -362,6 +362,7 @@ namespace SqlServerStandIn
                     }
                 case 0x63: case 0x23: case 0x22:
                     {
+                        // TYPE_INFO: LONGLEN max length, collation (text types); the value of a parameter is a LONGLEN length and the bytes
                         I32(); if (t != 0x22) P += 5; sqlType = t == 0x22 ? "varbinary" : "nvarchar";
                         int n = I32(); if (n == -1) return null; // RPC values of text types: length and data, no text pointer
                         var b = Bytes(n);
