@@ -70,10 +70,10 @@ namespace BelvaTro.Tests
         /// </summary>
         private static void MerceInArrivo(string whs, string numDoc, int item, int tg1, int tg2)
         {
-            Sql("MINEZO_SBODEMO", @"INSERT INTO MagCapMov (Cd_MagCap, Cd_MagNeg, Id_BarCode, segno, Cd_TipDoc, DesCau, NumDoc, RifRiga, DataDoc, DataMov, Collo, abTrasfNeg, NoteRetail, Tg1, Tg2)
-                                     VALUES (@w, '01', @i, '+', 'SV', 'Spedizione al negozio', @n, '1', @d, @d, 1, 1, '01', @t1, @t2);
+            Sql("MINEZO_SBODEMO", @"INSERT INTO MagCapMov (Cd_MagCap, Cd_MagNeg, Id_BarCode, segno, Cd_TipDoc, DesCau, NumDoc, RifRiga, DataDoc, DataMov, Collo, abTrasfNeg, NoteRetail, Tg1, Tg2, TotaleCapi)
+                                     VALUES (@w, '01', @i, '+', 'SV', 'Spedizione al negozio', @n, '1', @d, @d, 1, 1, '01', @t1, @t2, @t1 + @t2);
                                      IF NOT EXISTS (SELECT 1 FROM MagCap WHERE Id_BarCode = @i AND Cd_MagCap = @w) INSERT INTO MagCap (Id_BarCode, Cd_MagCap) VALUES (@i, @w);
-                                     UPDATE MagCap SET Tg1 = Tg1 + @t1, Tg2 = Tg2 + @t2 WHERE Id_BarCode = @i AND Cd_MagCap = @w",
+                                     UPDATE MagCap SET Tg1 = Tg1 + @t1, Tg2 = Tg2 + @t2, TotaleCapi = TotaleCapi + @t1 + @t2 WHERE Id_BarCode = @i AND Cd_MagCap = @w",
                 "@w", whs, "@i", item, "@n", numDoc, "@d", DateTime.Today, "@t1", tg1, "@t2", tg2);
         }
 
@@ -243,7 +243,7 @@ namespace BelvaTro.Tests
         public void RiscontroOrdineFornitore()
         {
             int numOrd = 600000 + (int)(DateTime.Now.Ticks % 100000);
-            Sql("MINEZO_SBODEMO", "INSERT INTO OrdAfo (NumOrd, NRiga, Frazio, DataOrd, Cd_ana, RagSoc, Cd_MagCap, Id_Barcode, Tg1, Tg3) VALUES (@n, 1, 0, @d, 'F00001', 'Tessuti Lombardi S.p.A.', '02', 100002, 2, 1)",
+            Sql("MINEZO_SBODEMO", "INSERT INTO OrdAfo (NumOrd, NRiga, Frazio, DataOrd, Cd_ana, RagSoc, Cd_MagCap, Id_Barcode, Tg1, Tg3, TotaleCapi) VALUES (@n, 1, 0, @d, 'F00001', 'Tessuti Lombardi S.p.A.', '02', 100002, 2, 1, 3)",
                 "@n", numOrd, "@d", DateTime.Today);
             int prima = Giacenza4S("02", 100002, 3);
 
