@@ -352,6 +352,13 @@ namespace BelvaTro.Tests
         }
 
         [Fact]
+        public void MetodiPersonalizzabiliSenzaPersonalizzazione()
+        {
+            Assert.Contains("nessuna personalizzazione", Errore(() => ConToken(wh, token, () => wh.CustomMethod1(new object[] { "x" }))));
+            Assert.Contains("CustomMethod4", Errore(() => ConToken(wh, token, () => wh.CustomMethod4(new object[0]))));
+        }
+
+        [Fact]
         public void OrdineIRetailLettoEChiuso()
         {
             int ordine = Magazzino2.Scrivi(wh, token, Magazzino2.Documento(17, "C00001", "100002", 2, 45, "")).Result;
