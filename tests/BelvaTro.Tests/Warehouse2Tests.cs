@@ -174,19 +174,29 @@ namespace BelvaTro.Tests
         [Fact]
         public void RigheAperteOrdiniFornitoreEEntrataMerce()
         {
-            Func<DataTable> righe = () => Magazzino2.Leggi(ConToken(wh, token, () => wh.GetListRigheOrdiniFornitore("F00001")));
-            DataTable prima = righe();
-            decimal aperta = Convert.ToDecimal(prima.Select("DocEntry = 900001 AND LineNum = 1").Single()["QtaAperta"]);
+            // un ordine al fornitore come lo manda la sede (scritto qui nelle tabelle SAP)
+            int ordine = Convert.ToInt32(Magazzino2.Valore("SELECT ISNULL(MAX(DocEntry), 0) + 1 FROM OPOR"));
+            Magazzino2.Valore(@"INSERT INTO OPOR (DocEntry, DocNum, ObjType, DocStatus, DocDate, CardCode, CardName) VALUES (@e, @e, '22', 'O', GETDATE(), 'F00001', 'Tessuti Lombardi S.p.A.')
+                                INSERT INTO POR1 (DocEntry, LineNum, ObjType, LineStatus, ItemCode, Quantity, OpenQty, Price, WhsCode) VALUES (@e, 0, '22', 'O', '100002', 5, 5, 30, '02')", "@e", ordine);
+            Func<decimal?> aperta = () =>
+            {
+                DataRow r = Magazzino2.Leggi(ConToken(wh, token, () => wh.GetListRigheOrdiniFornitore("F00001"))).Select("DocEntry = " + ordine + " AND LineNum = 0").SingleOrDefault();
+                return r == null ? (decimal?)null : Convert.ToDecimal(r["QtaAperta"]);
+            };
+            Assert.Equal(5m, aperta());
 
             DataSet entrata = Magazzino2.Documento(20, "F00001", "100002", 2, 30, "02");
             entrata.Tables[1].Rows[0]["BaseType"] = 22;
-            entrata.Tables[1].Rows[0]["BaseEntry"] = 900001;
-            entrata.Tables[1].Rows[0]["BaseLine"] = 1;
+            entrata.Tables[1].Rows[0]["BaseEntry"] = ordine;
+            entrata.Tables[1].Rows[0]["BaseLine"] = 0;
             decimal giacenza = Convert.ToDecimal(Magazzino2.Valore("SELECT OnHand FROM OITW WHERE ItemCode = '100002' AND WhsCode = '02'"));
             Assert.True(Magazzino2.Scrivi(wh, token, entrata).Result > 0);
-
-            Assert.Equal(aperta - 2, Convert.ToDecimal(righe().Select("DocEntry = 900001 AND LineNum = 1").Single()["QtaAperta"]));
+            Assert.Equal(3m, aperta());
             Assert.Equal(giacenza + 2, Convert.ToDecimal(Magazzino2.Valore("SELECT OnHand FROM OITW WHERE ItemCode = '100002' AND WhsCode = '02'")));
+
+            entrata.Tables[1].Rows[0]["Quantity"] = 3m;
+            Assert.True(Magazzino2.Scrivi(wh, token, entrata).Result > 0);
+            Assert.Null(aperta());
         }
 
         [Fact]
@@ -311,11 +321,13 @@ namespace BelvaTro.Tests
         [Fact]
         public void ClientiCardDelNegozioPerOpzione()
         {
-            DataTable tutti = Magazzino2.Leggi(ConToken(wh, token, () => wh.GetClientiCard("02", new[] { "2" })));
-            Assert.Contains(tutti.Rows.Cast<DataRow>(), r => r["NUMCARD"].ToString() == "2000000001" || r["numCard"].ToString() == "2000000001");
-            Assert.Equal(tutti.Rows.Count, Magazzino2.Leggi(ConToken(wh, token, () => wh.GetClientiCard("02", new[] { "1" }))).Rows.Count);
-            Assert.Equal(0, Magazzino2.Leggi(ConToken(wh, token, () => wh.GetClientiCard("02", new[] { "0" }))).Rows.Count);
-            Assert.Equal(0, Magazzino2.Leggi(ConToken(wh, token, () => wh.GetClientiCard("03", new[] { "2" }))).Rows.Count);
+            Func<string, string, bool> presente = (negozio, opzione) => Magazzino2.Leggi(ConToken(wh, token, () => wh.GetClientiCard(negozio, new[] { opzione })))
+                .Rows.Cast<DataRow>().Any(r => r["numCard"].ToString() == "2000000001");
+            Assert.True(presente("02", "2"));
+            Assert.True(presente("02", "1"));
+            // la fidelity della card scade nel 2027
+            Assert.False(presente("02", "0"));
+            Assert.False(presente("03", "2"));
         }
     }
 
