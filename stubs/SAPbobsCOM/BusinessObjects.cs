@@ -1,6 +1,7 @@
 // Stand-in for SAP Business One DI API (SAPbobsCOM): business partners, marketing and inventory documents,
-// stock transfers and incoming payments. Every property and line given is kept in memory; writing them to
-// (and reading them from) the SAP tables is not in this stand-in yet, so Add/Update/GetByKey report that.
+// stock transfers and incoming payments. Every property and line given is kept in memory; Add writes documents,
+// stock transfers and payments to the SAP tables (in their own files), Documents.GetByKey reads a document header;
+// the other objects' Add, Update and GetByKey report that the stand-in does not do them yet.
 using System;
 
 namespace SAPbobsCOM
