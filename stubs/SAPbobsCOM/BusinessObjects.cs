@@ -1,7 +1,7 @@
 // Stand-in for SAP Business One DI API (SAPbobsCOM): business partners, marketing and inventory documents,
 // stock transfers and incoming payments. Every property and line given is kept in memory; Add writes documents,
-// stock transfers and payments to the SAP tables (in their own files), Documents.GetByKey reads a document header;
-// the other objects' Add, Update and GetByKey report that the stand-in does not do them yet.
+// stock transfers, payments and business partners to the SAP tables (in their own files, BusinessPartnersSql.cs for
+// business partners), Documents.GetByKey reads a document header; the rest reports that the stand-in does not do it yet.
 using System;
 
 namespace SAPbobsCOM
@@ -57,7 +57,7 @@ namespace SAPbobsCOM
         }
     }
 
-    public class BusinessPartners : BusinessObject
+    public partial class BusinessPartners : BusinessObject
     {
         internal BusinessPartners(Company company) : base(company, "business partner")
         {
@@ -79,11 +79,6 @@ namespace SAPbobsCOM
         public string IPACodeForPA { get { return Get(""); } set { Set(value); } }
         public BPAddresses Addresses { get; private set; }
         public ContactEmployees ContactEmployees { get; private set; }
-
-        public bool GetByKey(string CardCode)
-        {
-            return NotRead();
-        }
     }
 
     public class BPAddresses : LineCollection

@@ -117,7 +117,7 @@ namespace SqlServerStandIn
 
         void Collect(TSqlFragment root)
         {
-            // token level: [x] and "x" → `x`, #t → `#t`, N'..' → '..'
+            // token level: [x] and "x" → `x`, #t → `#t`, N'..' → '..', -- comments dropped
             for (int i = 0; i < tokens.Count; i++)
             {
                 var t = tokens[i];
@@ -129,7 +129,8 @@ namespace SqlServerStandIn
                 }
                 else if (t.TokenType == TSqlTokenType.Identifier && t.Text.StartsWith("#")) rep = Q(t.Text);
                 else if (t.TokenType == TSqlTokenType.UnicodeStringLiteral) rep = t.Text.Substring(1);
-                else if (t.TokenType == TSqlTokenType.SingleLineComment) rep = ""; // MariaDB wants a blank after "--"
+                // "--x" is a comment in T-SQL; MariaDB wants a blank after "--"
+                else if (t.TokenType == TSqlTokenType.SingleLineComment) rep = " ";
                 if (rep != null) { var r = rep; edits.Add(new Edit { Start = t.Offset, End = t.Offset + t.Text.Length, Text = () => r }); }
             }
             root.Accept(new Collector(this));
@@ -168,6 +169,11 @@ namespace SqlServerStandIn
                         bool sys = sch != null && (sch.Equals("sys", StringComparison.OrdinalIgnoreCase) || sch.Equals("INFORMATION_SCHEMA", StringComparison.OrdinalIgnoreCase));
                         Add(nt, () => Name(nt.SchemaObject) + (nt.Alias != null ? " AS " + Q(nt.Alias.Value) : sys ? " AS " + Q(nt.SchemaObject.BaseIdentifier.Value) : ""));
                     }
+                    break;
+                // SQL Server ignores the qualifier of a column in an INSERT column list
+                case InsertSpecification ins:
+                    foreach (var c in ins.Columns.Where(c => c.MultiPartIdentifier != null && c.MultiPartIdentifier.Count > 1))
+                        Add(c, () => Q(c.MultiPartIdentifier.Identifiers.Last().Value));
                     break;
                 case ColumnReferenceExpression cr when cr.MultiPartIdentifier != null && cr.MultiPartIdentifier.Count >= 3:
                     {
