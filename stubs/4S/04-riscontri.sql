@@ -22,11 +22,11 @@ IF NOT EXISTS (SELECT 1 FROM MagCapMov WHERE NumDoc = 'SV1001')
 BEGIN
     INSERT INTO MagCapMov (Cd_MagCap, Cd_MagNeg, Id_BarCode, segno, Cd_TipDoc, DesCau, NumDoc, RifRiga, DataDoc, DataMov, Collo,
         abTrasfNeg, NoteRetail, Tg1, Tg2, Tg3, TotaleCapi) VALUES
-        ('01', '01', 100001, '-', 'SV', 'Spedizione al negozio', 'SV1001', '1', '2026-12-01', '2026-12-01', 1, 0, '01', 2, 3, 0, 5),
-        ('VI02', '01', 100001, '+', 'SV', 'Spedizione al negozio', 'SV1001', '1', '2026-12-01', '2026-12-01', 1, 1, '01', 2, 3, 0, 5),
+        ('01', '01', 100002, '-', 'SV', 'Spedizione al negozio', 'SV1001', '1', '2026-12-01', '2026-12-01', 1, 0, '01', 2, 3, 0, 5),
+        ('VI02', '01', 100002, '+', 'SV', 'Spedizione al negozio', 'SV1001', '1', '2026-12-01', '2026-12-01', 1, 1, '01', 2, 3, 0, 5),
         ('01', '01', 100002, '-', 'SV', 'Spedizione al negozio', 'SV1002', '1', '2026-12-01', '2026-12-01', 1, 0, '01', 0, 2, 0, 2),
         ('VCV02', '01', 100002, '+', 'SV', 'Spedizione al negozio', 'SV1002', '1', '2026-12-01', '2026-12-01', 1, 1, '01', 0, 2, 0, 2)
-    INSERT INTO MagCap (Id_BarCode, Cd_MagCap, Tg1, Tg2, Tg3, TotaleCapi) VALUES (100001, 'VI02', 2, 3, 0, 5), (100002, 'VCV02', 0, 2, 0, 2)
+    INSERT INTO MagCap (Id_BarCode, Cd_MagCap, Tg1, Tg2, Tg3, TotaleCapi) VALUES (100002, 'VI02', 2, 3, 0, 5), (100002, 'VCV02', 0, 2, 0, 2)
 END
 GO
 IF NOT EXISTS (SELECT 1 FROM OrdAfo WHERE NumOrd = 5001)

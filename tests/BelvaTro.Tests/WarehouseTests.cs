@@ -182,8 +182,8 @@ namespace BelvaTro.Tests
         public void RiscontroTrasferimentoConUnaRigaCorta()
         {
             string numDoc = Unico("SV");
-            MerceInArrivo("VI02", numDoc, 100001, 2, 3);
-            int negozioPrima = Giacenza4S("02", 100001, 2);
+            MerceInArrivo("VI02", numDoc, 100002, 2, 3);
+            int negozioPrima = Giacenza4S("02", 100002, 2);
 
             DataRow doc = Tabella(W(() => warehouse.GetAllDocDaRiscontrare())).AsEnumerable().Single(r => (string)r["DocNum"] == numDoc);
             Assert.Equal(5, Convert.ToInt32(doc["TotQta"]));
@@ -198,13 +198,13 @@ namespace BelvaTro.Tests
 
             Assert.DoesNotContain(numDoc, Tabella(W(() => warehouse.GetAllDocDaRiscontrare())).AsEnumerable().Select(r => (string)r["DocNum"]));
             Assert.Contains(numDoc, Tabella(W(() => warehouse.GetAllDocRiscontrati(Richiesta("Data", DateTime.Today)))).AsEnumerable().Select(r => (string)r["DocNum"]));
-            Assert.Equal(negozioPrima + 3, Giacenza4S("02", 100001, 2));
+            Assert.Equal(negozioPrima + 3, Giacenza4S("02", 100002, 2));
 
             // La differenza diventa un ordine di trasferimento da approvare: il pezzo mancante torna dal negozio al viaggiante.
             DataRow ordine = Tabella(W(() => warehouse.GetOrdiniTrasferimento(false))).AsEnumerable().Last();
             Assert.Equal("NEG02VI", ordine["CardCode"]);
             DataRow riga = Tabella(W(() => warehouse.GetDettaglioOrdiniTrasferimento(Convert.ToInt32(ordine["DocEntry"])))).AsEnumerable().Single();
-            Assert.Equal("100001", riga["ItemCode"]);
+            Assert.Equal("100002", riga["ItemCode"]);
             Assert.Equal(2, Convert.ToInt32(riga["INDTAG"]));
             Assert.Equal(1m, Convert.ToDecimal(riga["Qta"]));
         }
