@@ -201,12 +201,23 @@ namespace BelvaTro.Tests
             Assert.Equal(negozioPrima + 3, Giacenza4S("02", 100002, 2));
 
             // La differenza diventa un ordine di trasferimento da approvare: il pezzo mancante torna dal negozio al viaggiante.
-            DataRow ordine = Tabella(W(() => warehouse.GetOrdiniTrasferimento(false))).AsEnumerable().Last();
+            DataRow ordine = Tabella(W(() => warehouse.GetOrdiniTrasferimento(false))).AsEnumerable().OrderBy(r => Convert.ToInt32(r["DocEntry"])).Last();
             Assert.Equal("NEG02VI", ordine["CardCode"]);
             DataRow riga = Tabella(W(() => warehouse.GetDettaglioOrdiniTrasferimento(Convert.ToInt32(ordine["DocEntry"])))).AsEnumerable().Single();
             Assert.Equal("100002", riga["ItemCode"]);
             Assert.Equal(2, Convert.ToInt32(riga["INDTAG"]));
             Assert.Equal(1m, Convert.ToDecimal(riga["Qta"]));
+
+            // Il negozio evade l'ordine: il pezzo torna al viaggiante e l'ordine si chiude.
+            int negozioOra = Giacenza4S("02", 100002, 2);
+            var testata = new DataTable("TESTATA");
+            testata.Columns.Add("DocEntry", typeof(int));
+            testata.Rows.Add(Convert.ToInt32(ordine["DocEntry"]));
+            DocServiceResult evaso = W(() => warehouse.WriteStockTransferDaOrdine(Documento(testata, RigaTrasferimento("100002", 2, 1))));
+            Assert.Equal(1, evaso.Result);
+            Assert.Equal(negozioOra - 1, Giacenza4S("02", 100002, 2));
+            Assert.DoesNotContain(Tabella(W(() => warehouse.GetOrdiniTrasferimento(false))).AsEnumerable(), r => Convert.ToInt32(r["DocEntry"]) == Convert.ToInt32(ordine["DocEntry"]));
+            Assert.Contains("già evaso", Errore(() => W(() => warehouse.WriteStockTransferDaOrdine(Documento(testata.Copy(), RigaTrasferimento("100002", 2, 1))))));
         }
 
         [Fact]
