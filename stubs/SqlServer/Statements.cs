@@ -46,13 +46,9 @@ namespace SqlServerStandIn
                         break;
                     }
                 case SelectStatement sel: l.Add(Sql(R(sel))); break;
-                case InsertStatement ins when ins.WithCtesAndXmlNamespaces != null:
-                    {
-                        // WITH cte AS (...) INSERT INTO t (cols) SELECT ...: MariaDB takes the WITH after the column list.
-                        var source = ins.InsertSpecification.InsertSource;
-                        l.Add(Sql(R(ins.InsertSpecification.StartOffset, source.StartOffset) + R(ins.WithCtesAndXmlNamespaces) + " " + R(source), true));
-                        break;
-                    }
+                // WITH cte AS (...) INSERT INTO t (...) SELECT ...  is  INSERT INTO t (...) WITH cte AS (...) SELECT ... in MariaDB
+                case InsertStatement ins when ins.WithCtesAndXmlNamespaces != null && ins.InsertSpecification.InsertSource is SelectInsertSource sis:
+                    l.Add(Sql(R(ins.InsertSpecification.StartOffset, sis.StartOffset) + R(ins.WithCtesAndXmlNamespaces) + "\n" + R(sis), true)); break;
                 case InsertStatement ins: l.Add(Sql(R(ins), true)); break;
                 case UpdateStatement up: l.Add(Sql(Update(up.UpdateSpecification, up), true)); break;
                 case DeleteStatement del: l.Add(Sql(Delete(del.DeleteSpecification, del), true)); break;
@@ -203,6 +199,7 @@ namespace SqlServerStandIn
                 string uv = "@__arg" + args.Count;
                 setup.Add(uv + " = " + R(p.ParameterValue)); args.Add(uv);
             }
+            if (!routine) setup.Add("@__rows = 0");
             if (setup.Count > 0) l.Add(Sql("SET " + string.Join(", ", setup)));
             l.Add(Sql("CALL " + Name(pr.ProcedureReference.ProcedureReference.Name) + "(" + string.Join(", ", args) + ")"));
             if (spec.Variable != null) l.Add(Sql("SET " + spec.Variable.Name + " = IFNULL(@__ret, 0)"));
@@ -319,7 +316,8 @@ namespace SqlServerStandIn
                 case PredicateSetStatement: case SetCommandStatement: case PrintStatement: return "";
                 default:
                     var steps = Statement(st);
-                    return string.Concat(steps.OfType<SqlStep>().Select(x => x.Sql + ";\n"));
+                    // rows a procedure's statements touch add up, as SQL Server counts them for EXEC (@__rows)
+                    return string.Concat(steps.OfType<SqlStep>().Select(x => x.Sql + ";\n" + (x.Dml && !function ? "SET @__rows = IFNULL(@__rows, 0) + ROW_COUNT();\n" : "")));
             }
         }
 

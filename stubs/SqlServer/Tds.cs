@@ -364,7 +364,7 @@ namespace SqlServerStandIn
                     {
                         // TYPE_INFO: LONGLEN max length, collation (text types); the value of a parameter is a LONGLEN length and the bytes
                         I32(); if (t != 0x22) P += 5; sqlType = t == 0x22 ? "varbinary" : "nvarchar";
-                        int n = I32(); if (n == -1) return null; // RPC values of text types: length and data, no text pointer
+                        int n = I32(); if (n == -1) return null;
                         var b = Bytes(n);
                         return t == 0x22 ? b : t == 0x63 ? Encoding.Unicode.GetString(b) : Encoding.Latin1.GetString(b);
                     }
