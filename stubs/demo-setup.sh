@@ -54,6 +54,8 @@ IF NOT EXISTS (SELECT 1 FROM PELBEVO_TAGLIE WHERE CodTagOpe = 'ABB')
         ('IT', 'ABB', 'ABB', 3, 'L', 'L', 'L', GETDATE()), ('IT', 'ABB', 'ABB', 4, 'XL', 'XL', 'XL', GETDATE()),
         ('IT', 'JNS', 'JNS', 1, '44', '44', '44', GETDATE()), ('IT', 'JNS', 'JNS', 2, '46', '46', '46', GETDATE()),
         ('IT', 'JNS', 'JNS', 3, '48', '48', '48', GETDATE())
+-- The add-on's job gives every SAP item an empty retail row (PELBEVO_OITM_S1_QRY): the demo items get theirs filled in.
+DELETE FROM PELBEVO_OITM_S1 WHERE ItemCode IN ('MAGLIA01', 'JEANS01', 'CINTURA01', 'SHOPPER') AND REFERENZA IS NULL
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_OITM_S1 WHERE ItemCode = 'MAGLIA01')
     INSERT INTO PELBEVO_OITM_S1 (ItemCode, Articolo, name, CodTagOpe, COLORE, VARIANTE, REFERENZA, stato, Basico, Autoupdt) VALUES
         ('MAGLIA01', 'MAGLIA01', 'Maglia girocollo cotone blu', 'ABB', 'BLU', 'BLU', 'MAGLIA', 'A', 'N', 'Y'),
