@@ -669,13 +669,19 @@ namespace BelvaTro.BusinessLayer
                 {
                     return true;
                 }
+                // Autorizzazione derives from EntityBase (another assembly), whose ExtProperties
+                // dictionary is stored with its pairs and its string comparer.
+                if (tipo == typeof(EntityBase) || tipo == typeof(Dictionary<string, object>) || tipo == typeof(KeyValuePair<string, object>)
+                    || tipo == EqualityComparer<string>.Default.GetType())
+                {
+                    return true;
+                }
                 if (tipo.IsArray)
                 {
                     return IsAmmesso(tipo.GetElementType());
                 }
-                // Only List and Nullable are accepted among generic types, and every type argument
-                // must be accepted too; for example List<Autorizzazione> passes and Dictionary
-                // does not.
+                // Otherwise only List and Nullable are accepted among generic types, and every type
+                // argument must be accepted too; for example List<Autorizzazione> passes.
                 if (tipo.IsGenericType)
                 {
                     Type def = tipo.GetGenericTypeDefinition();
