@@ -20,9 +20,9 @@ namespace SqlServerStandIn
             "CREATE TABLE IF NOT EXISTS belvatro_sys.types (db VARCHAR(64) NOT NULL, name VARCHAR(128) NOT NULL, definition TEXT, PRIMARY KEY (db, name))",
             "CREATE TABLE IF NOT EXISTS belvatro_sys.spt_values (name VARCHAR(35), number INT NOT NULL, type CHAR(3) NOT NULL, low INT, high INT, status INT DEFAULT 0, PRIMARY KEY (type, number))",
             "INSERT IGNORE INTO belvatro_sys.spt_values (number, type) SELECT seq, 'P' FROM belvatro_sys.seq_0_to_2047",
-            // result types MariaDB widens: ISNULL of a smallint/tinyint column keeps its type
-            "CREATE OR REPLACE FUNCTION belvatro_sys.to_smallint(v BIGINT) RETURNS SMALLINT DETERMINISTIC RETURN v",
-            "CREATE OR REPLACE FUNCTION belvatro_sys.to_tinyint(v BIGINT) RETURNS TINYINT UNSIGNED DETERMINISTIC RETURN v",
+            // result types MariaDB widens: ISNULL of a smallint/tinyint column keeps its type ('' converts to 0, as on SQL Server)
+            "CREATE OR REPLACE FUNCTION belvatro_sys.to_smallint(v VARCHAR(64)) RETURNS SMALLINT DETERMINISTIC RETURN IF(TRIM(v) = '', 0, v)",
+            "CREATE OR REPLACE FUNCTION belvatro_sys.to_tinyint(v VARCHAR(64)) RETURNS TINYINT UNSIGNED DETERMINISTIC RETURN IF(TRIM(v) = '', 0, v)",
             "CREATE OR REPLACE FUNCTION belvatro_sys.oid(d VARCHAR(64), n VARCHAR(200)) RETURNS INT DETERMINISTIC RETURN CRC32(LOWER(CONCAT(d, '.', n))) & 2147483647",
             "CREATE OR REPLACE FUNCTION belvatro_sys.pk_name(d VARCHAR(64), t VARCHAR(64)) RETURNS VARCHAR(128) READS SQL DATA RETURN IFNULL((SELECT name FROM belvatro_sys.cons WHERE db = d AND tbl = t AND type = 'PK' LIMIT 1), CONCAT('PK_', t))",
             @"CREATE OR REPLACE FUNCTION belvatro_sys.object_id(cur VARCHAR(64), spec VARCHAR(400)) RETURNS INT READS SQL DATA
