@@ -49,6 +49,11 @@ namespace Cassa
             EtichetteBL etichette = bl.GetBusinessManager<EtichetteBL>();
             etichette.SetDatabase(db);
             long ticks = etichette.PrepareLabelsFromDoc(new List<int> { int.Parse(args[1]) }, 20, 1, 2);
+            if (ticks == 0)
+            {
+                Console.WriteLine("Etichette non preparate: " + string.Join(" ", etichette.GetLastValidationErrors().ConvertAll(e => e.ErrorDescription)));
+                return 1;
+            }
             Console.WriteLine("Etichette preparate: " + ticks);
             using (SqlConnection cn = (SqlConnection)db.CreateConnection())
             {
