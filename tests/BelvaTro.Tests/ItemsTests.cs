@@ -221,10 +221,23 @@ namespace BelvaTro.Tests
         [Fact]
         public void GiacenzaDelMagazzinoESituazioneSenzaTaglie()
         {
-            DataTable magazzino = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTGiacenzaMagazzino(
-                Tabella(new[] { "WhsCode" }, new object[] { "02" }))));
-            Assert.Equal(9m, magazzino.Rows.Cast<DataRow>().Where(r => (string)r["ItemCode"] == "PROFUMO01").Sum(r => (decimal)r["Giacenza"]));
-            Assert.Equal(2m, magazzino.Rows.Cast<DataRow>().Where(r => (string)r["ItemCode"] == "OROLOGIO01").Sum(r => (decimal)r["Giacenza"]));
+            // Un magazzino del test: gli articoli a taglie dei negozi demo con codici non numerici (MAGLIA01, JEANS01)
+            // il 4S del cliente non li conosce. Senza taglie la giacenza SAP, a taglie quella 4S della taglia.
+            string whs = "GM" + new Random().Next(100000);
+            Sql("SBODEMO", "INSERT INTO OITW (ItemCode, WhsCode, OnHand) VALUES ('PROFUMO01', @p0, 9), ('OROLOGIO01', @p0, 2), ('100001', @p0, 3)", whs);
+            Sql("MINEZO_SBODEMO", "INSERT INTO MagCap (Id_BarCode, Cd_MagCap, Tg2, TotaleCapi) VALUES (100001, @p0, 3, 3)", whs);
+            try
+            {
+                DataTable magazzino = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTGiacenzaMagazzino(
+                    Tabella(new[] { "WhsCode" }, new object[] { whs }))));
+                Assert.Equal(new[] { "100001:2:3", "OROLOGIO01:0:2", "PROFUMO01:0:9" }, magazzino.Rows.Cast<DataRow>()
+                    .Select(r => r["ItemCode"] + ":" + r["IndTag"] + ":" + ((decimal)r["Giacenza"]).ToString("0")).ToArray());
+            }
+            finally
+            {
+                Sql("SBODEMO", "DELETE FROM OITW WHERE WhsCode = @p0", whs);
+                Sql("MINEZO_SBODEMO", "DELETE FROM MagCap WHERE Cd_MagCap = @p0", whs);
+            }
 
             // Un carico SAP di ieri nel giornale di magazzino: la situazione di oggi lo porta nel saldo, quella
             // senza date lo mostra come entrata
