@@ -31,7 +31,7 @@ CREATE TABLE [dbo].[PELBEVO_TMP_REP_VENDETT](
 	[ItemCode] nvarchar(50) NULL,
 	[ItemName] nvarchar(254) NULL,
 	[ItmsGrpNam] nvarchar(50) NULL,
-	[Magazzino] nvarchar(8) NULL,
+	[Magazzino] nvarchar(100) NULL,
 	[MagViaggiante] nvarchar(8) NULL,
 	[Misura] nvarchar(50) NULL,
 	[Nome] nvarchar(254) NULL,
