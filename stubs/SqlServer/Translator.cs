@@ -408,13 +408,15 @@ namespace SqlServerStandIn
             if (r != null) Add(fc, r);
         }
 
-        /// <summary>ISNULL(x, y) has the type of x: a date for '' (1900-01-01), smallint/tinyint kept (MariaDB widens them to int).</summary>
+        /// <summary>ISNULL(x, y) has the type of x: a date for '' (1900-01-01) or a number of days (0 = 1900-01-01), smallint/tinyint kept (MariaDB widens them to int).</summary>
         string IsNull(FunctionCall fc)
         {
             string t = fc.Parameters.Count == 2 ? ExprColumnType(fc.Parameters[0]) : null;
             string b = fc.Parameters.Count == 2 ? R(fc.Parameters[1]) : null;
             if (t != null && t.StartsWith("date") && fc.Parameters[1] is StringLiteral sl)
                 b = "CAST('" + (sl.Value.Trim().Length == 0 ? "1900-01-01" : sl.Value.Replace("'", "''")) + "' AS " + (t == "date" ? "DATE" : "DATETIME(3)") + ")";
+            else if (t != null && t.StartsWith("date") && fc.Parameters[1] is IntegerLiteral il)
+                b = "CAST(DATE_ADD('1900-01-01', INTERVAL " + il.Value + " DAY) AS " + (t == "date" ? "DATE" : "DATETIME(3)") + ")";
             string r = b == null ? "IFNULL(" + string.Join(", ", fc.Parameters.Select(p => R(p))) + ")" : "IFNULL(" + R(fc.Parameters[0]) + ", " + b + ")";
             if (t != null && t.StartsWith("smallint")) return "belvatro_sys.to_smallint(" + r + ")";
             if (t != null && t.StartsWith("tinyint") && t.Contains("unsigned")) return "belvatro_sys.to_tinyint(" + r + ")";
