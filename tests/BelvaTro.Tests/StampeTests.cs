@@ -242,7 +242,8 @@ namespace BelvaTro.Tests
             string nome = "Movimenti per articolo " + Guid.NewGuid().ToString("N");
             Esegui("INSERT INTO pelbevo_layout (Nome, tipo, TipoLayout, Group15, Layout) VALUES (@nome, 'I', 'C', 'False', CAST(@layout AS varbinary(max)))",
                 "@nome", nome, "@layout", "Title=" + nome + "\nTable=PELBEVO_Tmp_Rep_VENDETT\nFields=ItemCode,Qta\nParameters=ticks\nSelection={PELBEVO_Tmp_Rep_VENDETT.TICK} = {?ticks}\nOrder=ItemCode,Qta");
-            RichiestaStampaMovimenti rich = new RichiestaStampaMovimenti { Datada = new DateTime(2026, 11, 1), Dataa = DateTime.Today, idlayout = IdLayout("Nome = '" + nome + "'") };
+            // Il mese dei movimenti dimostrativi del negozio 02 (stubs/demo/stampe.sql): le vendite scritte da altri test sono di oggi.
+            RichiestaStampaMovimenti rich = new RichiestaStampaMovimenti { Datada = new DateTime(2026, 11, 1), Dataa = new DateTime(2026, 11, 30), idlayout = IdLayout("Nome = '" + nome + "'") };
             rich.Filtro.Magazzini.Add("02");
             List<string> righe = Righe(Chiama(() => bi.StampaMovimenti(Serializza(rich))));
             Assert.Equal(new[] { nome, "ticks: " + righe[1].Substring(7), "ItemCode | Qta", "JEANS01 | 6", "MAGLIA01 | -2", "MAGLIA01 | 10" }, righe.ToArray());
