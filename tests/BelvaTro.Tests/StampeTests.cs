@@ -155,9 +155,15 @@ namespace BelvaTro.Tests
         {
             foreach (string formato in new[] { "ETICHETTA_PREZZO", "SCAFFALE_STPETI" })
             {
-                RichiestaStampaEtichette rich = new RichiestaStampaEtichette { Formato = formato, Listino1 = 1, Listino2 = 2 };
-                rich.Filtro.GruppiArt.Add("100");
-                List<string> righe = Righe(Chiama(() => bi.StampaEtichette(Serializza(rich))));
+                // Per referenza, come il client: le etichette del cliente 4S (004) valgono per i suoi codici numerici, e il
+                // gruppo 100 ha anche gli articoli SAP della demo (MAGLIA01...) che altri test vendono nel negozio 02.
+                List<string> righe = new List<string>();
+                foreach (string referenza in new[] { "MAGLIAV", "JEANSR" })
+                {
+                    RichiestaStampaEtichette rich = new RichiestaStampaEtichette { Formato = formato, Listino1 = 1, Listino2 = 2, Referenza = referenza };
+                    rich.Filtro.GruppiArt.Add("100");
+                    righe.AddRange(Righe(Chiama(() => bi.StampaEtichette(Serializza(rich)))));
+                }
                 // Un'etichetta per capo in giacenza nel negozio 02 (4S): maglia S 3, M 5, L 4, XL 2; jeans 44 2, 46 3, 48 1.
                 Assert.Equal(14, RigheDi(righe, " | 100001 | Maglia scollo V lana grigia | ").Count);
                 Assert.Equal(6, RigheDi(righe, " | 100002 | Jeans regular denim chiaro | ").Count);
