@@ -1,6 +1,6 @@
 -- Demo data of the stock area (company database): two items of the 4S customer, whose item codes are the numeric
 -- codes the 4S stock system knows them by (100001 sweater with the ABB sizes, 100002 jeans with the JNS sizes), with
--- prices, SAP stock, the add-on's retail data and barcodes; a perfume managed by batches (PROFUMO01, two batches in
+-- prices, SAP stock, the add-on's retail data and barcodes (series 1, the one shelf labels print); a perfume managed by batches (PROFUMO01, two batches in
 -- store 02) and a watch managed by serial numbers (OROLOGIO01, two serials in store 02, one in store 01); a store user
 -- MAGAZZINO enabled on stores 02 and 03. Runs again without harm.
 IF NOT EXISTS (SELECT 1 FROM OITM WHERE ItemCode = '100001')
@@ -21,10 +21,10 @@ IF NOT EXISTS (SELECT 1 FROM PELBEVO_OITM_S1 WHERE ItemCode = '100001')
         ('100001', '100001', 'Maglia scollo V lana grigia', 'ABB', 'GRIGIO', 'GRIGIO', 'MAGLIAV', 'A', 'N', 'Y'),
         ('100002', '100002', 'Jeans regular denim chiaro', 'JNS', 'DENIM', 'DENIM', 'JEANSR', 'A', 'N', 'Y')
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_BARCODE WHERE ITEMCODE = '100001')
-    INSERT INTO PELBEVO_BARCODE (BARCODE, ITEMCODE, INDTAG, QTA) VALUES
-        ('8001234100011', '100001', 1, 1), ('8001234100028', '100001', 2, 1), ('8001234100035', '100001', 3, 1),
-        ('8001234100042', '100001', 4, 1), ('8001234100103', '100002', 1, 1), ('8001234100110', '100002', 2, 1),
-        ('8001234100127', '100002', 3, 1)
+    INSERT INTO PELBEVO_BARCODE (BARCODE, ITEMCODE, INDTAG, QTA, SERBAR) VALUES
+        ('8001234100011', '100001', 1, 1, 1), ('8001234100028', '100001', 2, 1, 1), ('8001234100035', '100001', 3, 1, 1),
+        ('8001234100042', '100001', 4, 1, 1), ('8001234100103', '100002', 1, 1, 1), ('8001234100110', '100002', 2, 1, 1),
+        ('8001234100127', '100002', 3, 1, 1)
 IF NOT EXISTS (SELECT 1 FROM OITM WHERE ItemCode = 'PROFUMO01')
     INSERT INTO OITM (ItemCode, ItemName, ItmsGrpCod, CardCode, FirmCode, VatGourpSa, VatGroupPu, InvntItem, ManBtchNum, ManSerNum, SalUnitMsr, InvntryUom, CreateDate) VALUES
         ('PROFUMO01', 'Profumo 50 ml', 101, 'F00001', 1, 'S22', 'A22', 'Y', 'Y', 'N', 'PZ', 'PZ', GETDATE()),
