@@ -155,9 +155,15 @@ namespace BelvaTro.Tests
         {
             foreach (string formato in new[] { "ETICHETTA_PREZZO", "SCAFFALE_STPETI" })
             {
-                RichiestaStampaEtichette rich = new RichiestaStampaEtichette { Formato = formato, Listino1 = 1, Listino2 = 2 };
-                rich.Filtro.GruppiArt.Add("100");
-                List<string> righe = Righe(Chiama(() => bi.StampaEtichette(Serializza(rich))));
+                // Per referenza, come il client: le etichette del cliente 4S (004) valgono per i suoi codici numerici, e il
+                // gruppo 100 ha anche gli articoli SAP della demo (MAGLIA01...) che altri test vendono nel negozio 02.
+                List<string> righe = new List<string>();
+                foreach (string referenza in new[] { "MAGLIAV", "JEANSR" })
+                {
+                    RichiestaStampaEtichette rich = new RichiestaStampaEtichette { Formato = formato, Listino1 = 1, Listino2 = 2, Referenza = referenza };
+                    rich.Filtro.GruppiArt.Add("100");
+                    righe.AddRange(Righe(Chiama(() => bi.StampaEtichette(Serializza(rich)))));
+                }
                 // Un'etichetta per capo in giacenza nel negozio 02 (4S): maglia S 3, M 5, L 4, XL 2; jeans 44 2, 46 3, 48 1.
                 Assert.Equal(14, RigheDi(righe, " | 100001 | Maglia scollo V lana grigia | ").Count);
                 Assert.Equal(6, RigheDi(righe, " | 100002 | Jeans regular denim chiaro | ").Count);
@@ -242,7 +248,8 @@ namespace BelvaTro.Tests
             string nome = "Movimenti per articolo " + Guid.NewGuid().ToString("N");
             Esegui("INSERT INTO pelbevo_layout (Nome, tipo, TipoLayout, Group15, Layout) VALUES (@nome, 'I', 'C', 'False', CAST(@layout AS varbinary(max)))",
                 "@nome", nome, "@layout", "Title=" + nome + "\nTable=PELBEVO_Tmp_Rep_VENDETT\nFields=ItemCode,Qta\nParameters=ticks\nSelection={PELBEVO_Tmp_Rep_VENDETT.TICK} = {?ticks}\nOrder=ItemCode,Qta");
-            RichiestaStampaMovimenti rich = new RichiestaStampaMovimenti { Datada = new DateTime(2026, 11, 1), Dataa = DateTime.Today, idlayout = IdLayout("Nome = '" + nome + "'") };
+            // Il mese dei movimenti dimostrativi del negozio 02 (stubs/demo/stampe.sql): le vendite scritte da altri test sono di oggi.
+            RichiestaStampaMovimenti rich = new RichiestaStampaMovimenti { Datada = new DateTime(2026, 11, 1), Dataa = new DateTime(2026, 11, 30), idlayout = IdLayout("Nome = '" + nome + "'") };
             rich.Filtro.Magazzini.Add("02");
             List<string> righe = Righe(Chiama(() => bi.StampaMovimenti(Serializza(rich))));
             Assert.Equal(new[] { nome, "ticks: " + righe[1].Substring(7), "ItemCode | Qta", "JEANS01 | 6", "MAGLIA01 | -2", "MAGLIA01 | 10" }, righe.ToArray());
