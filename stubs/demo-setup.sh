@@ -56,10 +56,10 @@ IF NOT EXISTS (SELECT 1 FROM PELBEVO_TAGLIE WHERE CodTagOpe = 'ABB')
         ('IT', 'JNS', 'JNS', 3, '48', '48', '48', GETDATE())
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_OITM_S1 WHERE ItemCode = 'MAGLIA01')
     INSERT INTO PELBEVO_OITM_S1 (ItemCode, Articolo, name, CodTagOpe, COLORE, VARIANTE, REFERENZA, stato, Basico, Autoupdt) VALUES
-        ('MAGLIA01', 'MAGLIA01', 'Maglia girocollo cotone blu', 'ABB', 'BLU', 'BLU', 'MAGLIA', 'AT', 'N', 'Y'),
-        ('JEANS01', 'JEANS01', 'Jeans slim denim', 'JNS', 'DENIM', 'DENIM', 'JEANS', 'AT', 'N', 'Y'),
-        ('CINTURA01', 'CINTURA01', 'Cintura in pelle nera', NULL, 'NERO', 'NERO', 'CINTURA', 'AT', 'N', 'Y'),
-        ('SHOPPER', 'SHOPPER', 'Shopper in carta', NULL, NULL, NULL, 'SHOPPER', 'AT', 'Y', 'Y')
+        ('MAGLIA01', 'MAGLIA01', 'Maglia girocollo cotone blu', 'ABB', 'BLU', 'BLU', 'MAGLIA', 'A', 'N', 'Y'),
+        ('JEANS01', 'JEANS01', 'Jeans slim denim', 'JNS', 'DENIM', 'DENIM', 'JEANS', 'A', 'N', 'Y'),
+        ('CINTURA01', 'CINTURA01', 'Cintura in pelle nera', NULL, 'NERO', 'NERO', 'CINTURA', 'A', 'N', 'Y'),
+        ('SHOPPER', 'SHOPPER', 'Shopper in carta', NULL, NULL, NULL, 'SHOPPER', 'A', 'Y', 'Y')
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_BARCODE WHERE ITEMCODE = 'MAGLIA01')
     INSERT INTO PELBEVO_BARCODE (BARCODE, ITEMCODE, INDTAG, QTA, SERBAR) VALUES
         ('8001234000011', 'MAGLIA01', 1, 1, 1), ('8001234000028', 'MAGLIA01', 2, 1, 1), ('8001234000035', 'MAGLIA01', 3, 1, 1),

@@ -18,8 +18,8 @@ IF NOT EXISTS (SELECT 1 FROM OITW WHERE ItemCode = '100001')
 UPDATE OITM SET OnHand = (SELECT SUM(w.OnHand) FROM OITW w WHERE w.ItemCode = OITM.ItemCode) WHERE ItemCode IN ('100001', '100002')
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_OITM_S1 WHERE ItemCode = '100001')
     INSERT INTO PELBEVO_OITM_S1 (ItemCode, Articolo, name, CodTagOpe, COLORE, VARIANTE, REFERENZA, stato, Basico, Autoupdt) VALUES
-        ('100001', '100001', 'Maglia scollo V lana grigia', 'ABB', 'GRIGIO', 'GRIGIO', 'MAGLIAV', 'AT', 'N', 'Y'),
-        ('100002', '100002', 'Jeans regular denim chiaro', 'JNS', 'DENIM', 'DENIM', 'JEANSR', 'AT', 'N', 'Y')
+        ('100001', '100001', 'Maglia scollo V lana grigia', 'ABB', 'GRIGIO', 'GRIGIO', 'MAGLIAV', 'A', 'N', 'Y'),
+        ('100002', '100002', 'Jeans regular denim chiaro', 'JNS', 'DENIM', 'DENIM', 'JEANSR', 'A', 'N', 'Y')
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_BARCODE WHERE ITEMCODE = '100001')
     INSERT INTO PELBEVO_BARCODE (BARCODE, ITEMCODE, INDTAG, QTA) VALUES
         ('8001234100011', '100001', 1, 1), ('8001234100028', '100001', 2, 1), ('8001234100035', '100001', 3, 1),
