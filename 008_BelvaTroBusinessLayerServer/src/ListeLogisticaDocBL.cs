@@ -17,7 +17,7 @@ namespace BelvaTro.BusinessLayer.Server
     {
         /// <summary>
         /// Registra una lista logistica con righe e taglie in una transazione; torna il suo DocEntry (nuovo,
-        /// anche come numero se non dato), -1 in errore. Le righe partono dal magazzino della lista (DalMagaz);
+        /// anche come numero se non dato), -1 in errore. Le taglie partono dal magazzino della lista (DalMagaz);
         /// una riga senza magazzino di arrivo prende quello della lista (Magaz).
         /// </summary>
         public virtual int AddLista(ListeDoc ListaLogistica)
@@ -43,8 +43,8 @@ namespace BelvaTro.BusinessLayer.Server
                     }
                     using (DbCommand cmd = conn.CreateCommand())
                     {
-                        cmd.CommandText = @"INSERT INTO PELBEVO_LISTA_T (DOCENTRY, campacqu, CardCode, CardName, DocDate, DocNum, objtype, dalmagaz, almagaz)
-                                            VALUES (@docentry, @campacqu, @cardcode, @cardname, @docdate, @docnum, @objtype, @dalmagaz, @almagaz)";
+                        cmd.CommandText = @"INSERT INTO PELBEVO_LISTA_T (DOCENTRY, campacqu, CardCode, CardName, DocDate, DocNum, objtype, almagaz)
+                                            VALUES (@docentry, @campacqu, @cardcode, @cardname, @docdate, @docnum, @objtype, @almagaz)";
                         database.AddInParameter(cmd, "docentry", DbType.Int32, docEntry);
                         database.AddInParameter(cmd, "campacqu", DbType.String, ListaLogistica.CampAcqu ?? "");
                         database.AddInParameter(cmd, "cardcode", DbType.String, ListaLogistica.CardCode ?? "");
@@ -52,7 +52,6 @@ namespace BelvaTro.BusinessLayer.Server
                         database.AddInParameter(cmd, "docdate", DbType.DateTime, ListaLogistica.DocDate);
                         database.AddInParameter(cmd, "docnum", DbType.Int32, ListaLogistica.DocNum > 0 ? ListaLogistica.DocNum : docEntry);
                         database.AddInParameter(cmd, "objtype", DbType.String, objType);
-                        database.AddInParameter(cmd, "dalmagaz", DbType.String, ListaLogistica.DalMagaz ?? "");
                         database.AddInParameter(cmd, "almagaz", DbType.String, ListaLogistica.Magaz ?? "");
                         database.ExecuteNonQuery(cmd, tran);
                     }
@@ -62,14 +61,13 @@ namespace BelvaTro.BusinessLayer.Server
                         string dalMagaz = ListaLogistica.DalMagaz ?? "";
                         using (DbCommand cmd = conn.CreateCommand())
                         {
-                            cmd.CommandText = @"INSERT INTO PELBEVO_LISTA_R (docentry, ItemCode, linenum, whsCode, Quantity, dalmagaz)
-                                                VALUES (@docentry, @itemcode, @linenum, @whscode, @quantity, @dalmagaz)";
+                            cmd.CommandText = @"INSERT INTO PELBEVO_LISTA_R (docentry, ItemCode, linenum, whsCode, Quantity)
+                                                VALUES (@docentry, @itemcode, @linenum, @whscode, @quantity)";
                             database.AddInParameter(cmd, "docentry", DbType.Int32, docEntry);
                             database.AddInParameter(cmd, "itemcode", DbType.String, riga.ItemCode);
                             database.AddInParameter(cmd, "linenum", DbType.Int32, i);
                             database.AddInParameter(cmd, "whscode", DbType.String, string.IsNullOrEmpty(riga.WhsCode) ? ListaLogistica.Magaz ?? "" : riga.WhsCode);
                             database.AddInParameter(cmd, "quantity", DbType.Decimal, riga.Taglie.Count > 0 ? riga.Taglie.Sum(t => t.Quantity) : riga.Quantity);
-                            database.AddInParameter(cmd, "dalmagaz", DbType.String, dalMagaz);
                             database.ExecuteNonQuery(cmd, tran);
                         }
                         foreach (DocMis_Liste taglia in riga.Taglie)

@@ -97,7 +97,7 @@ namespace BelvaTro.Tests
         {
             long ticks = DateTime.Now.Ticks;
             int lista = (int)(ticks % 100000) + 800000;
-            Esegui("INSERT INTO PELBEVO_LISTA_T (DOCENTRY, CardCode, CardName, DocDate, DocNum, objtype, dalmagaz, almagaz) VALUES (@p0, 'F00001', 'Tessuti Lombardi S.p.A.', GETDATE(), @p0, '10001', '01', '02')", lista);
+            Esegui("INSERT INTO PELBEVO_LISTA_T (DOCENTRY, CardCode, CardName, DocDate, DocNum, objtype, almagaz) VALUES (@p0, 'F00001', 'Tessuti Lombardi S.p.A.', GETDATE(), @p0, '10001', '02')", lista);
             Esegui("INSERT INTO PELBEVO_DOCMIS_LISTE (DOCENTRY, INDTAG, ItemCode, LineNum, ObjType, Quantity, QtaNum) VALUES (@p0, 2, 'MAGLIA01', 0, 10001, 1, 1)", lista);
             Esegui("INSERT INTO PELBEVO_TMP_REP_VENDETT (TICK, ItemCode, IndTag, CodMagazzino, Qta) VALUES (@p0, 'MAGLIA01', 2, '02', 1)", ticks);
 

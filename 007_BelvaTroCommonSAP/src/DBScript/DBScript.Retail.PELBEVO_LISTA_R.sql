@@ -3,6 +3,5 @@ CREATE TABLE [dbo].[PELBEVO_LISTA_R](
 	[ItemCode] nvarchar(50) NULL,
 	[linenum] int NULL,
 	[whsCode] nvarchar(8) NULL,
-	[Quantity] numeric(19, 6) NULL,
-	[dalmagaz] nvarchar(8) NULL
+	[Quantity] numeric(19, 6) NULL
 )

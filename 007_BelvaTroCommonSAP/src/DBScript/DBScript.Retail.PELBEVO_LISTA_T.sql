@@ -6,7 +6,6 @@ CREATE TABLE [dbo].[PELBEVO_LISTA_T](
 	[DocDate] datetime NULL,
 	[DocNum] int NULL,
 	[objtype] nvarchar(20) NULL,
-	[dalmagaz] nvarchar(8) NULL,
 	[almagaz] nvarchar(8) NULL,
 	CONSTRAINT [PK_PELBEVO_LISTA_T] PRIMARY KEY CLUSTERED ([DOCENTRY] ASC)
 )
