@@ -36,9 +36,10 @@ sql $DB "$HERE/SAPbobsCOM/company.sql" "$HERE/SAPbobsCOM/demo-data.sql"
 # The add-on's job: GestInitDB builds its objects in the company database and in BELVATRO_COMMON.
 # The add-on is a desktop program (Windows Forms): without a display it runs on a virtual one.
 XRUN=; [ -z "${DISPLAY:-}" ] && XRUN="xvfb-run -a"
-# The administrator enters the connections of the 4S stock system in the add-on's settings (PELBEVO_Config2).
+# The administrator enters the connections of the 4S stock system in the add-on's settings (PELBEVO_Config2), and
+# that a sale 4S cannot unload for lack of stock is logged, not topped up (MINEZO_SALTANEGATIVI).
 if $XRUN mono "$ROOT/examples/SapAddOn/bin/Debug/SapAddOn.exe" "$SERVER" $DB $SQLUSER $SQLPASS \
-    "MINEZO$DB=$(conn MINEZO_$DB)" "MINEZOMOV$DB=$(conn MINEZOMOV_$DB)" >>"$LOG" 2>&1; then
+    "MINEZO$DB=$(conn MINEZO_$DB)" "MINEZOMOV$DB=$(conn MINEZOMOV_$DB)" MINEZO_SALTANEGATIVI=YES >>"$LOG" 2>&1; then
   grep -E "^(Inizializzazione|Il database)" "$LOG" || true
 else
   grep -E "^(Inizializzazione|Il database|PELBEVO_Config2 MINEZO)" "$LOG" || true
