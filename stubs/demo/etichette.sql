@@ -18,9 +18,9 @@ IF NOT EXISTS (SELECT 1 FROM PDN1 WHERE DocEntry = 1)
         (1, 0, 'MAGLIA01', 'Maglia girocollo cotone blu', 3, 3, 12.50, 37.50, 'EUR', 1, '02', 'A22'),
         (1, 1, 'JEANS01', 'Jeans slim denim', 2, 2, 25.00, 50.00, 'EUR', 1, '02', 'A22')
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_DOCMIS WHERE ObjType = 20 AND DOCENTRY = 1)
-    INSERT INTO PELBEVO_DOCMIS (DOCENTRY, ObjType, LineNum, ID, ItemCode, INDTAG, Quantity, QtaNum, Price, doccur, docrate, VatGroup) VALUES
-        (1, 20, 0, 1, 'MAGLIA01', 2, 2, 2, 12.50, 'EUR', 1, 'A22'), (1, 20, 0, 2, 'MAGLIA01', 3, 1, 1, 12.50, 'EUR', 1, 'A22'),
-        (1, 20, 1, 3, 'JEANS01', 2, 2, 2, 25.00, 'EUR', 1, 'A22')
+    INSERT INTO PELBEVO_DOCMIS (DOCENTRY, ObjType, LineNum, ID, ItemCode, INDTAG, Quantity, QtaNum, Price, VatGroup) VALUES
+        (1, 20, 0, 1, 'MAGLIA01', 2, 2, 2, 12.50, 'A22'), (1, 20, 0, 2, 'MAGLIA01', 3, 1, 1, 12.50, 'A22'),
+        (1, 20, 1, 3, 'JEANS01', 2, 2, 2, 25.00, 'A22')
 
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_REPORT_LAYOUT WHERE CodeReport = 'ETI_DEMO')
     INSERT INTO PELBEVO_REPORT_LAYOUT (CodeReport, Descrizione, Sistema, Layout) VALUES ('ETI_DEMO', 'Etichetta da scaffale', 'N',

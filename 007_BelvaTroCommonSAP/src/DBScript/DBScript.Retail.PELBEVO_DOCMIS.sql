@@ -9,7 +9,5 @@ CREATE TABLE [dbo].[PELBEVO_DOCMIS](
 	[Price] numeric(19, 6) NULL,
 	[QtaNum] numeric(19, 6) NULL,
 	[Quantity] numeric(19, 6) NULL,
-	[doccur] nvarchar(3) NULL,
-	[docrate] numeric(19, 6) NULL,
 	[VatGroup] nvarchar(8) NULL
 )
