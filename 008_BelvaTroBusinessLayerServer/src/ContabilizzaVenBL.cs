@@ -18,6 +18,7 @@ namespace BelvaTro.BusinessLayer.Server
     /// riportate (AGGMAG -1) diventano consegne (15) e resi (16) attraverso la DI API; ogni riga riportata
     /// prende il DocEntry del documento (AGGMAG) e il suo tipo (AGGMAGOBJ), le taglie vanno in
     /// PELBEVO_DOCMIS. I conti visione passano al magazzino conto visione del negozio e ritornano.
+    /// Lo scheduler la esegue con CreaConsegne.
     /// </summary>
     public class ContabilizzaVenBL : BaseBL
     {
@@ -398,8 +399,8 @@ namespace BelvaTro.BusinessLayer.Server
                         {
                             using (DbCommand cmd = conn.CreateCommand())
                             {
-                                cmd.CommandText = @"INSERT INTO PELBEVO_DOCMIS (DOCENTRY, ObjType, LineNum, ItemCode, INDTAG, Quantity, QtaNum, Price, doccur, docrate, VatGroup)
-                                                    VALUES (@docentry, @objtype, @linenum, @itemcode, @indtag, @qta, @qta, @price, @doccur, 1, @vatgroup)";
+                                cmd.CommandText = @"INSERT INTO PELBEVO_DOCMIS (DOCENTRY, ObjType, LineNum, ItemCode, INDTAG, Quantity, QtaNum, Price, VatGroup)
+                                                    VALUES (@docentry, @objtype, @linenum, @itemcode, @indtag, @qta, @qta, @price, @vatgroup)";
                                 database.AddInParameter(cmd, "docentry", DbType.Int32, int.Parse(docEntry));
                                 database.AddInParameter(cmd, "objtype", DbType.Int32, (int)tipo);
                                 database.AddInParameter(cmd, "linenum", DbType.Int32, i);
@@ -407,7 +408,6 @@ namespace BelvaTro.BusinessLayer.Server
                                 database.AddInParameter(cmd, "indtag", DbType.Int32, taglia.Key);
                                 database.AddInParameter(cmd, "qta", DbType.Decimal, taglia.Sum(r => Math.Abs(r.Qta)));
                                 database.AddInParameter(cmd, "price", DbType.Decimal, linee[i].Key.Prezzo);
-                                database.AddInParameter(cmd, "doccur", DbType.String, doc.DocCurrency);
                                 database.AddInParameter(cmd, "vatgroup", DbType.String, linee[i].Key.CodIva ?? "");
                                 database.ExecuteNonQuery(cmd, tran);
                             }
@@ -463,17 +463,21 @@ namespace BelvaTro.BusinessLayer.Server
         }
 
         /// <summary>
-        /// Righe di vendita e di reso non ancora contabilizzate (AGGMAG -1) di articoli SAP.
+        /// Righe di vendita e di reso non ancora contabilizzate (AGGMAG -1) di articoli SAP; il cliente è quello
+        /// della vendita o quello SAP della sua card, vuoto per una vendita anonima.
         /// </summary>
         private List<RigaDaContabilizzare> GetRigheDaContabilizzare()
         {
             string sql = @"SELECT r.ID, r.ID_TESTATA, r.ID_Riga, r.ItemCode, r.ITEMNAME, r.INDTAG, r.Qta, r.NETRIGA, r.UNITPRICE, r.PRCIVA, r.CODIVA,
-                                  r.CODMAG, r.TipRiga, r.INMPRICE, r.DOCCUR, t.ID_LOCALE, t.CodMag AS CodMagT, t.DATSCO, t.CardCode,
+                                  r.CODMAG, r.TipRiga, r.INMPRICE, r.DOCCUR, t.ID_LOCALE, t.CodMag AS CodMagT, t.DATSCO,
+                                  CASE WHEN ISNULL(t.CardCode, '') <> '' THEN t.CardCode WHEN o.CardCode IS NULL THEN '' ELSE o.CardCode END AS CardCode,
                                   t.U_RitiroImmediato, t.U_DataConsegna, ISNULL(s.TipoArt, '1') AS TipoArt
                            FROM PELBEVO_VEN_T t
                                 JOIN PELBEVO_VEN_R r ON r.ID_TESTATA = t.ID
                                 JOIN OITM i ON i.ItemCode = r.ItemCode
                                 LEFT JOIN PELBEVO_OITM_S1 s ON s.ItemCode = r.ItemCode
+                                LEFT JOIN PELBEVO_CARD c ON c.numCard = t.NUMCARD
+                                LEFT JOIN OCRD o ON o.CardCode = c.CardCode
                            WHERE ISNULL(r.AGGMAG, -1) = -1 AND r.TipRiga IN ('V', 'R') AND ISNULL(r.Qta, 0) <> 0
                            ORDER BY t.CodMag, t.DATSCO, t.ID, r.ID_Riga";
             List<RigaDaContabilizzare> righe = new List<RigaDaContabilizzare>();
