@@ -1,7 +1,7 @@
 // Stand-in for SAP Business One DI API (SAPbobsCOM): business partners, marketing and inventory documents,
-// stock transfers and incoming payments. Every property and line given is kept in memory; writing them to
-// (and reading them from) the SAP tables is not in this stand-in yet, so Add/Update/GetByKey report that
-// (business partners do: BusinessPartnersSql.cs).
+// stock transfers and incoming payments. Every property and line given is kept in memory; Add writes documents,
+// stock transfers, payments and business partners to the SAP tables (in their own files, BusinessPartnersSql.cs for
+// business partners), Documents.GetByKey reads a document header; the rest reports that the stand-in does not do it yet.
 using System;
 
 namespace SAPbobsCOM
