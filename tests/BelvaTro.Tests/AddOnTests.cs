@@ -34,7 +34,10 @@ namespace BelvaTro.Tests
             }
 
             string exe = Path.Combine(SqlServerFixture.Radice, "examples", "SapAddOn", "bin", "Debug", "SapAddOn.exe");
-            ProcessStartInfo psi = new ProcessStartInfo("xvfb-run", "-a mono \"" + exe + "\" 127.0.0.1 SBODEMO sa belvatro") { UseShellExecute = false, RedirectStandardOutput = true };
+            // con le impostazioni del 4S che l'amministratore rimette nella tabella ricreata, come la demo
+            string impostazioni = " \"MINEZOSBODEMO=" + SqlServerFixture.ConnectionString("MINEZO_SBODEMO") + "\" \"MINEZOMOVSBODEMO="
+                + SqlServerFixture.ConnectionString("MINEZOMOV_SBODEMO") + "\" MINEZO_SALTANEGATIVI=YES";
+            ProcessStartInfo psi = new ProcessStartInfo("xvfb-run", "-a mono \"" + exe + "\" 127.0.0.1 SBODEMO sa belvatro" + impostazioni) { UseShellExecute = false, RedirectStandardOutput = true };
             string uscita;
             int codice;
             using (Process p = Process.Start(psi))

@@ -128,10 +128,16 @@ namespace BelvaTro.Tests
         /// <summary>Carica nel 4S del negozio 02 pezzi di un articolo in una taglia (rettifica positiva RP).</summary>
         private static void Carica4S(int articolo, int taglia, int pezzi)
         {
+            Muovi4S("RP", articolo, taglia, pezzi);
+        }
+
+        /// <summary>Rettifica (RP carico, RM scarico) nel 4S del negozio 02: i test lasciano le giacenze come le trovano.</summary>
+        private static void Muovi4S(string causale, int articolo, int taglia, int pezzi)
+        {
             string tg = string.Join(", ", Enumerable.Range(1, 30).Select(i => i == taglia ? pezzi.ToString() : "0"));
             string val = string.Join(", ", Enumerable.Range(1, 30).Select(i => "0"));
-            Assert.Equal(0, Intero("MINEZO_SBODEMO", "DECLARE @r int; EXECUTE @r = sp4s_MovMagCF_Retail 0, 0, 'RP', '02', '', @p0, " + tg
-                + ", 'EUR', 1, " + val + ", 'Test', 'RP', 'TEST', '1', @p1, @p1, 0, 0, 0, 0; SELECT @r", articolo, DateTime.Today));
+            Assert.Equal(0, Intero("MINEZO_SBODEMO", "DECLARE @r int; EXECUTE @r = sp4s_MovMagCF_Retail 0, 0, @p2, '02', '', @p0, " + tg
+                + ", 'EUR', 1, " + val + ", 'Test', @p2, 'TEST', '1', @p1, @p1, 0, 0, 0, 0; SELECT @r", articolo, DateTime.Today, causale));
         }
 
         private static int AggMag(int vendita, int riga)
@@ -173,7 +179,7 @@ namespace BelvaTro.Tests
             Assert.True(docReso > 0);
             Assert.Equal("16", AggMagObj(reso, 1));
 
-            Assert.Equal("C00002", Sql("SBODEMO", "SELECT CardCode FROM ODLN WHERE DocEntry = @p0", consegna));
+            Assert.Equal("NEG02", Sql("SBODEMO", "SELECT CardCode FROM ODLN WHERE DocEntry = @p0", consegna));
             Assert.Equal(giorno, Convert.ToDateTime(Sql("SBODEMO", "SELECT DocDate FROM ODLN WHERE DocEntry = @p0", consegna)));
             Assert.Equal("C", Sql("SBODEMO", "SELECT DocStatus FROM ODLN WHERE DocEntry = @p0", consegna));
             Assert.Equal(2, Intero("SBODEMO", "SELECT COUNT(*) FROM DLN1 WHERE DocEntry = @p0", consegna));
@@ -199,11 +205,12 @@ namespace BelvaTro.Tests
 
             // un secondo giro non scrive niente di nuovo per queste vendite
             Contabilizza();
-            Assert.Equal(1, Intero("SBODEMO", "SELECT COUNT(*) FROM ODLN WHERE DocDate = @p0 AND CardCode = 'C00002'", giorno));
-            Assert.Equal(1, Intero("SBODEMO", "SELECT COUNT(*) FROM ORDN WHERE DocDate = @p0 AND CardCode = 'C00002'", giorno));
+            Assert.Equal(1, Intero("SBODEMO", "SELECT COUNT(*) FROM ODLN WHERE DocDate = @p0 AND CardCode = 'NEG02'", giorno));
+            Assert.Equal(1, Intero("SBODEMO", "SELECT COUNT(*) FROM ORDN WHERE DocDate = @p0 AND CardCode = 'NEG02'", giorno));
             Assert.Equal(consegna, AggMag(primo, 1));
             Assert.Equal(maglieS - 2, Giacenza4S(100001, 1));
             Assert.Equal(2, Intero("MINEZO_SBODEMO", "SELECT COUNT(*) FROM MagCapMov WHERE Cd_TipDoc = 'VE' AND NumDoc = @p0 AND DataDoc = @p1", consegna.ToString(), giorno));
+            Muovi4S("RM", 100001, 2, 1);
         }
 
         [Fact]
@@ -222,7 +229,7 @@ namespace BelvaTro.Tests
             Assert.NotEqual(docAnonima, docAltroGiorno);
             Assert.NotEqual(docAnonima, docCliente);
             Assert.Equal("C00001", Sql("SBODEMO", "SELECT CardCode FROM ODLN WHERE DocEntry = @p0", docCliente));
-            Assert.Equal("C00002", Sql("SBODEMO", "SELECT CardCode FROM ODLN WHERE DocEntry = @p0", docAltroGiorno));
+            Assert.Equal("NEG02", Sql("SBODEMO", "SELECT CardCode FROM ODLN WHERE DocEntry = @p0", docAltroGiorno));
             // anche la consegna della vendita al cliente passa nel 4S
             Assert.Equal("Y", Sql("SBODEMO", "SELECT U_On4S FROM ODLN WHERE DocEntry = @p0", docCliente));
             Assert.Equal(1, Intero("MINEZO_SBODEMO", "SELECT COUNT(*) FROM MagCapMov WHERE Cd_TipDoc = 'VE' AND NumDoc = @p0 AND DataDoc = @p1", docCliente.ToString(), giorno));
@@ -254,6 +261,7 @@ namespace BelvaTro.Tests
             Assert.Equal(0, Intero("MINEZO_SBODEMO", "SELECT COUNT(*) FROM Log_RetailFashion WHERE NumDoc = @p0 AND DataDoc = @p1", consegna.ToString(), giorno));
             Assert.Equal(1, Intero("SBODEMO", "SELECT COUNT(*) FROM ODLN WHERE DocDate = @p0", giorno));
             Assert.Equal(consegna, AggMag(vendita, 1));
+            Carica4S(100002, 3, pezzi);
         }
 
         [Fact]
@@ -262,10 +270,10 @@ namespace BelvaTro.Tests
             ListeLogisticaDocBL bl = BLManagerTests.Manager().GetBusinessManager<ListeLogisticaDocBL>();
             Assert.Equal("ListeLogisticaDocBLmineZo", bl.GetType().Name);
             bl.SetDatabase(new SqlDatabase(SqlServerFixture.ConnectionString("SBODEMO")));
-            // un magazzino di partenza proprio del test: le righe del 4S non si uniscono a quelle di altre liste
-            string partenza = "T" + (Nuovo() % 1000000).ToString();
-            ListeDoc lista = new ListeDoc { DocCur = "##", CardCode = "F00001", CardName = "Tessuti Lombardi S.p.A.", DalMagaz = partenza, Magaz = "02", CampAcqu = "AI26" };
-            ListeDoc_Righe riga = new ListeDoc_Righe { ItemCode = "100001", WhsCode = "02" };
+            // magazzini propri del test: le righe del 4S non si uniscono a quelle di altre liste e non toccano i negozi
+            string partenza = "T" + (Nuovo() % 1000000).ToString(), arrivo = "A" + (Nuovo() % 1000000).ToString();
+            ListeDoc lista = new ListeDoc { DocCur = "##", CardCode = "F00001", CardName = "Tessuti Lombardi S.p.A.", DalMagaz = partenza, Magaz = arrivo, CampAcqu = "AI26" };
+            ListeDoc_Righe riga = new ListeDoc_Righe { ItemCode = "100001", WhsCode = arrivo };
             riga.Taglie.Add(new DocMis_Liste { INDTAG = 1, Quantity = 2 });
             riga.Taglie.Add(new DocMis_Liste { INDTAG = 3, Quantity = 1 });
             lista.Righe.Add(riga);
@@ -274,7 +282,7 @@ namespace BelvaTro.Tests
 
             Assert.True(docEntry > 0);
             Assert.Equal(1, Intero("MINEZOMOV_SBODEMO", "SELECT COUNT(*) FROM RiassortimentiRetail WHERE Cd_Lista = @p0 AND Cd_MagCap = @p1", docEntry, partenza));
-            Assert.Equal(2, Intero("MINEZOMOV_SBODEMO", "SELECT Tg1 FROM RiassortimentiRetail WHERE Cd_Lista = @p0 AND Cd_MagCap = @p1 AND Cd_MagNeg = '02' AND Id_BarCode = 100001", docEntry, partenza));
+            Assert.Equal(2, Intero("MINEZOMOV_SBODEMO", "SELECT Tg1 FROM RiassortimentiRetail WHERE Cd_Lista = @p0 AND Cd_MagCap = @p1 AND Cd_MagNeg = @p2 AND Id_BarCode = 100001", docEntry, partenza, arrivo));
             Assert.Equal(1, Intero("MINEZOMOV_SBODEMO", "SELECT Tg3 FROM RiassortimentiRetail WHERE Cd_Lista = @p0 AND Cd_MagCap = @p1", docEntry, partenza));
             Assert.Equal("AI26", Sql("MINEZOMOV_SBODEMO", "SELECT Cd_Stagione FROM RiassortimentiRetail WHERE Cd_Lista = @p0 AND Cd_MagCap = @p1", docEntry, partenza));
             // la lista locale, passata al 4S, è cancellata con le sue righe e taglie
