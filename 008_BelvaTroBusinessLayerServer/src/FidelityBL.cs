@@ -17,7 +17,7 @@ namespace BelvaTro.BusinessLayer.Server
     /// Fidelity del server: movimenti punti delle card (PELBEVO_FIDELITY_MOV), conto virtuale, livelli e
     /// buoni fidelity. Tutto si calcola sulla famiglia della card (il capofamiglia e le card collegate) e
     /// secondo le righe di configurazione SYS_FIDELITY_CFG:
-    /// PUNTI_PER_EURO (punti per euro di vendita), VALORE_PUNTO (euro di buono per punto),
+    /// PUNTI_PER_EURO (punti per euro di vendita; un punto vale un euro di buono),
     /// LIVELLO_n ("soglia;percentuale": sconto raggiunto quando il valore del semestre arriva alla soglia),
     /// DURATA, DATA_INIZIALE, DATA_ATTIVAZIONE_CLIENTE, ACCREDITA_PUNTI_BENVENUTO, PUNTI_BENVENUTO, DURATA_BUONI
     /// (giorni di validità di un buono).
@@ -90,7 +90,7 @@ namespace BelvaTro.BusinessLayer.Server
                 if (abbuono > 0)
                 {
                     ObjFidelity u = NuovoMovimento(vendita, "U", "UTILIZZO");
-                    u.Punti = -1 * Math.Round(abbuono / GetValorePunto(), 2);
+                    u.Punti = -1 * abbuono;
                     u.Valore = 0;
                     valid = InsertMovFidelity(u) && valid;
                     SegnaBuoniUtilizzati(vendita);
@@ -188,12 +188,12 @@ namespace BelvaTro.BusinessLayer.Server
         }
 
         /// <summary>
-        /// Valore in euro del buono che la famiglia può usare: i punti del semestre per VALORE_PUNTO.
+        /// Valore in euro del buono che la famiglia può usare: i punti del semestre (un punto, un euro).
         /// </summary>
         public virtual decimal GetBuonoApplicabile(long capofamiglia, SemestreAccumulo semestre)
         {
             decimal punti = GetPuntiRaggiunti(semestre, capofamiglia);
-            return punti > 0 ? Math.Round(punti * GetValorePunto(), 2) : 0;
+            return punti > 0 ? punti : 0;
         }
 
         /// <summary>
@@ -391,7 +391,7 @@ namespace BelvaTro.BusinessLayer.Server
                     {
                         throw new Exception("Il buono fidelity " + barCode + " è scaduto");
                     }
-                    return Math.Round(DataUtils.ReadDecimal(dr["Punti"]) * GetValorePunto(), 2);
+                    return DataUtils.ReadDecimal(dr["Punti"]);
                 }
             }
         }
@@ -419,7 +419,6 @@ namespace BelvaTro.BusinessLayer.Server
         public FidelityCardInfoFP[] GetBuoniEmessiByVendita(int idVendita)
         {
             List<FidelityCardInfoFP> buoni = new List<FidelityCardInfoFP>();
-            decimal valorePunto = GetValorePunto();
             string sql = @"SELECT ID_LOCALE, TipoMov, Punti, Barcode, FineValidita FROM PELBEVO_FIDELITY_MOV
                            WHERE idScontrino = @idvendita AND Barcode IS NOT NULL ORDER BY ID_LOCALE";
             using (DbCommand cmd = database.GetSqlStringCommand(sql))
@@ -433,7 +432,7 @@ namespace BelvaTro.BusinessLayer.Server
                         buono.IdLocale = Convert.ToInt64(dr["ID_LOCALE"]);
                         buono.TipoMov = DataUtils.ReadString(dr["TipoMov"]);
                         buono.Punti = DataUtils.ReadDecimal(dr["Punti"]);
-                        buono.Valore = Math.Round(buono.Punti * valorePunto, 2);
+                        buono.Valore = buono.Punti;
                         buono.Barcode = DataUtils.ReadString(dr["Barcode"]);
                         buono.FineValidita = dr["FineValidita"] == DBNull.Value ? DateTime.MaxValue.Date : (DateTime)dr["FineValidita"];
                         buoni.Add(buono);
@@ -651,16 +650,6 @@ namespace BelvaTro.BusinessLayer.Server
                 }
             }
             return percentuale;
-        }
-
-        private decimal GetValorePunto()
-        {
-            decimal valore = GetCfgDecimal("VALORE_PUNTO", 0);
-            if (valore <= 0)
-            {
-                throw new Exception("Valore del punto fidelity (VALORE_PUNTO) non configurato");
-            }
-            return valore;
         }
 
         private decimal GetCfgDecimal(string code, decimal predefinito)

@@ -30,14 +30,14 @@ namespace BelvaTro.BusinessLayer.Server
         }
 
         /// <summary>
-        /// Una tessera è valida se esiste, è attiva ed è nel suo periodo di validità; con
-        /// controllaLimiteSpesa, una tessera che dura fino a esaurimento del limite di spesa deve
-        /// averne ancora.
+        /// Una tessera è valida se esiste, non è associata ad alcun cliente, è attiva ed è nel suo periodo
+        /// di validità; con controllaLimiteSpesa, una tessera che dura fino a esaurimento del limite di
+        /// spesa deve averne ancora.
         /// </summary>
         public bool IsTesseraValida(string dati, bool controllaLimiteSpesa)
         {
             TesseraSconto tessera = LeggiTessera(dati);
-            return tessera != null && MotivoNonValida(tessera, controllaLimiteSpesa) == null;
+            return tessera != null && tessera.NumCardAssociato == 0 && MotivoNonValida(tessera, controllaLimiteSpesa) == null;
         }
 
         /// <summary>

@@ -1,5 +1,5 @@
 -- Demo data of the loyalty area, as a store enters it before the jobs (runs again without harm):
--- the fidelity configuration (points per euro and point value come with the add-on; here the levels, the
+-- the fidelity configuration (points per euro come with the add-on, a point is worth one euro; here the levels, the
 -- voucher validity and the payment methods that earn points), a card type with its standard credit limit,
 -- the card 1000001 of customer C00001 (head of a family) and the linked card 1000002, one discount card of
 -- store 02 (type SCONTO10) and the Crystal layout of the loyalty voucher. The balance of business partner

@@ -190,8 +190,11 @@ namespace BelvaTro.Tests
             string barcode = NuovaTessera();
             long card = NuovaCard();
             Assert.Equal("", Tessera(Con(() => bp.GetTesseraSconto(card))).Barcode);
+            Assert.True(Con(() => bp.IsTesseraValida(barcode)));
 
             Assert.True(Con(() => bp.AssociaTessera(barcode, card)));
+            // associata a un cliente, non è più libera
+            Assert.False(Con(() => bp.IsTesseraValida(barcode)));
             TesseraSconto tessera = Tessera(Con(() => bp.GetTesseraSconto(card)));
             Assert.Equal(barcode, tessera.Barcode);
             Assert.Equal(card, tessera.NumCardAssociato);

@@ -162,9 +162,14 @@ namespace BelvaTro.Tests
         [Fact]
         public void BuonoManualeCercatoStampatoESegnato()
         {
-            long card = NuovaCard();
-            Vendita vendita = NuovaVendita(card, 100);
-            Assert.True(Con(() => fidelity.InsertBuonoManuale(Buono(card, 250, vendita.ID))));
+            // Il buono che il conto virtuale offre alla famiglia dopo una vendita da 250 (un punto, un euro)
+            long capo = NuovaCard();
+            long card = NuovaCard(capo);
+            Vendita vendita = NuovaVendita(card, 250);
+            Salva(Fidelity(), vendita);
+            decimal offerto = Info(Con(() => fidelity.GetCVSituazCard(CardZip(capo)))).ValBuono;
+            Assert.Equal(250m, offerto);
+            Assert.True(Con(() => fidelity.InsertBuonoManuale(Buono(card, offerto, vendita.ID))));
 
             DataTable buoni = DataUtils.GetDataTableFromZipBytes(Con(() => fidelity.GetBuoniEmessiByVendita(vendita.ID)));
             Assert.Equal("BUONI_LIST", buoni.TableName);
@@ -172,18 +177,17 @@ namespace BelvaTro.Tests
             string barcode = (string)buono["Barcode"];
             long idLocale = (long)buono["IdLocale"];
             Assert.StartsWith("BF", barcode);
-            // 250 punti a 0,01 euro.
-            Assert.Equal(2.5m, (decimal)buono["Valore"]);
+            Assert.Equal(offerto, (decimal)buono["Valore"]);
             Assert.Equal(DateTime.Today.AddDays(90), (DateTime)buono["FineValidita"]);
             Assert.Equal(new long[] { 1, 250 }, Con(() => fidelity.GetBuoniEmessi(Riga("idVendita", vendita.ID))));
 
-            Assert.Equal(2.5m, Con(() => fidelity.GetBuonoByBarcode(Riga("BarCode", barcode))));
+            Assert.Equal(offerto, Con(() => fidelity.GetBuonoByBarcode(Riga("BarCode", barcode))));
 
             DataTable richiesta = DataUtils.GetDataTableFromObject(typeof(ParamBuonoFidelity), new ParamBuonoFidelity { ID_LOCALE = idLocale, WhsCode = "02" });
             byte[] pdf = Con(() => fidelity.StampaBuonoFidelity(Zip(richiesta)));
             string testo = Encoding.ASCII.GetString(pdf);
             Assert.StartsWith("%PDF", testo);
-            Assert.Contains(barcode, testo);
+            Assert.Contains(barcode + " | " + card + " | 250 |", testo);
 
             Assert.Equal(0, Scalare("SELECT COUNT(*) FROM PELBEVO_FIDELITY_MOV WHERE ID_LOCALE = @id AND Stampato = 'Y'", "@id", (int)idLocale));
             Con(() => { fidelity.SetBuonoStampato(Riga("ID_LOCALE", idLocale)); return 0; });
@@ -282,20 +286,19 @@ namespace BelvaTro.Tests
 
             Salva(bl, vendita);
             Assert.Equal(315m, bl.GetPuntiRaggiunti(FidelityBL.SemestreAccumulo.Corrente, card));
-            // 315 punti a 0,01 euro.
-            Assert.Equal(3.15m, bl.GetBuonoApplicabile(card, FidelityBL.SemestreAccumulo.Corrente));
+            Assert.Equal(315m, bl.GetBuonoApplicabile(card, FidelityBL.SemestreAccumulo.Corrente));
             Assert.Equal(2, bl.GetSituazioneCard(new Card { NumCard = card }).Rows.Count);
             Assert.Equal("MAGLIA01", bl.GetDettaglioVendSituazioneCard(new Card { NumCard = card }).Rows.Cast<DataRow>().Single()["ItemCode"]);
 
-            // Un buono letto alla riga di una vendita è usato: 20 euro a 0,01 tolgono 2000 punti.
-            Assert.True(bl.InsertBuonoManuale(new ObjFidelity { Punti = 2000, NumCard = card, Data = DateTime.Now }));
+            // Un buono letto alla riga di una vendita è usato: 20 euro tolgono 20 punti.
+            Assert.True(bl.InsertBuonoManuale(new ObjFidelity { Punti = 20, NumCard = card, Data = DateTime.Now }));
             string barcode = (string)bl.GetSituazioneCard(new Card { NumCard = card }).Rows.Cast<DataRow>().Last()["Barcode"];
             Assert.Equal(20m, bl.GetBuonoByBarcode(barcode));
             Vendita conBuono = NuovaVendita(card, 100, buonoFidelity: true);
             conBuono.Righe[1].BarcodeFidelity = barcode;
             Salva(bl, conBuono);
             Assert.Contains("già stato utilizzato", Assert.ThrowsAny<Exception>(() => bl.GetBuonoByBarcode(barcode)).Message);
-            Assert.Equal(315m + 2000m + 90m - 2000m, bl.GetPuntiRaggiunti(FidelityBL.SemestreAccumulo.Corrente, card));
+            Assert.Equal(315m + 20m + 90m - 20m, bl.GetPuntiRaggiunti(FidelityBL.SemestreAccumulo.Corrente, card));
         }
     }
 }
