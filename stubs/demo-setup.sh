@@ -3,8 +3,9 @@
 # and a little SAP data), the add-on's objects in SBODEMO and BELVATRO_COMMON built by the add-on's own job
 # (GestInitDB, run through examples/SapAddOn, which plays SAP's part), the add-on's demo data (sizes, barcodes,
 # store settings), one client SOAID of a store as the add-on's administrator enters it (not yet registered), and
-# the 4S stock databases. Runs again without harm; --fresh drops and rebuilds the databases, --reinit runs the
-# add-on's initialisation again on the existing company database.
+# the 4S stock databases, and the group's other company SBODEMO2 (SAP schema, the add-on's objects, one sale of its
+# store R01). Runs again without harm; --fresh drops and rebuilds the databases, --reinit runs the add-on's
+# initialisation again on the existing company database.
 # Usage: bash stubs/demo-setup.sh [--fresh] [--reinit]
 set -e
 HERE="$(cd "$(dirname "$0")" && pwd)"
@@ -26,7 +27,7 @@ conn() { echo "Data Source=$SERVER;Initial Catalog=$1;User ID=$SQLUSER;Password=
 sql() { local db="$1"; shift; mono "$ROOT/examples/RunSql/bin/Debug/RunSql.exe" "$(conn "$db")" "$@"; }
 
 if [ -n "$FRESH" ]; then
-  sql master -q "DROP DATABASE IF EXISTS $DB" -q "DROP DATABASE IF EXISTS BELVATRO_COMMON" \
+  sql master -q "DROP DATABASE IF EXISTS $DB" -q "DROP DATABASE IF EXISTS BELVATRO_COMMON" -q "DROP DATABASE IF EXISTS ${DB}2" \
     -q "DROP DATABASE IF EXISTS MINEZO_$DB" -q "DROP DATABASE IF EXISTS MINEZOMOV_$DB"
 fi
 sql master -q "IF DB_ID('$DB') IS NULL CREATE DATABASE $DB"
@@ -47,6 +48,23 @@ else
   echo "GestInitDB reported $(grep -c "^Errore" "$LOG") errors${n:+, $n objects not built} (see $LOG)"
 fi
 
+# The group's other company: its SAP schema and the add-on's objects (the same job), and one sale of its store R01,
+# the intercompany warehouse that stubs/demo/warehouse.sql enters in BELVATRO_COMMON.
+sql master -q "IF DB_ID('${DB}2') IS NULL CREATE DATABASE ${DB}2"
+sql ${DB}2 "$HERE/SAPbobsCOM/company.sql"
+$XRUN mono "$ROOT/examples/SapAddOn/bin/Debug/SapAddOn.exe" "$SERVER" ${DB}2 $SQLUSER $SQLPASS >>"$LOG" 2>&1 || echo "GestInitDB of ${DB}2 reported errors (see $LOG)"
+sql ${DB}2 - <<'SQL'
+IF NOT EXISTS (SELECT 1 FROM OWHS WHERE WhsCode = 'R01')
+    INSERT INTO OWHS (WhsCode, WhsName, City, Country) VALUES ('R01', 'Negozio Roma Termini', 'Roma', 'IT')
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_VEN_T WHERE CodMag = 'R01')
+BEGIN
+    INSERT INTO PELBEVO_VEN_T (CodMag, ID_LOCALE, NUMCAS, NUMSCO, DATSCO, CODPAG, DOCCUR, TOTSCO, NUMCARD)
+        VALUES ('R01', 1, 1, 1, '20261201', 'CONT', 'EUR', 59, 0)
+    INSERT INTO PELBEVO_VEN_R (ID_TESTATA, ID_LOCALE, ID_Riga, CodMag, NUMCAS, DATSCO, ItemCode, INDTAG, TIPRIGA, QTA, NETRIGA, AGGMAG)
+        SELECT ID, 1, 1, 'R01', 1, '20261201', '100001', 2, 'V', 1, 59, -1 FROM PELBEVO_VEN_T WHERE CodMag = 'R01' AND ID_LOCALE = 1
+END
+SQL
+
 # The add-on's demo data: size grids, the items' retail data and barcodes, the stores' settings.
 sql $DB - <<'SQL' || echo "add-on demo data incomplete: tables of the add-on are missing"
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_TAGLIE WHERE CodTagOpe = 'ABB')
@@ -56,18 +74,18 @@ IF NOT EXISTS (SELECT 1 FROM PELBEVO_TAGLIE WHERE CodTagOpe = 'ABB')
         ('IT', 'JNS', 'JNS', 1, '44', '44', '44', GETDATE()), ('IT', 'JNS', 'JNS', 2, '46', '46', '46', GETDATE()),
         ('IT', 'JNS', 'JNS', 3, '48', '48', '48', GETDATE())
 -- The add-on's job gives every SAP item an empty retail row (PELBEVO_OITM_S1_QRY): the demo items get theirs filled in.
-DELETE FROM PELBEVO_OITM_S1 WHERE ItemCode IN ('MAGLIA01', 'JEANS01', 'CINTURA01', 'SHOPPER') AND REFERENZA IS NULL
-IF NOT EXISTS (SELECT 1 FROM PELBEVO_OITM_S1 WHERE ItemCode = 'MAGLIA01')
+DELETE FROM PELBEVO_OITM_S1 WHERE ItemCode IN ('100003', '100004', '100005', '100006') AND REFERENZA IS NULL
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_OITM_S1 WHERE ItemCode = '100003')
     INSERT INTO PELBEVO_OITM_S1 (ItemCode, Articolo, name, CodTagOpe, COLORE, VARIANTE, REFERENZA, stato, Basico, Autoupdt) VALUES
-        ('MAGLIA01', 'MAGLIA01', 'Maglia girocollo cotone blu', 'ABB', 'BLU', 'BLU', 'MAGLIA', 'A', 'N', 'Y'),
-        ('JEANS01', 'JEANS01', 'Jeans slim denim', 'JNS', 'DENIM', 'DENIM', 'JEANS', 'A', 'N', 'Y'),
-        ('CINTURA01', 'CINTURA01', 'Cintura in pelle nera', NULL, 'NERO', 'NERO', 'CINTURA', 'A', 'N', 'Y'),
-        ('SHOPPER', 'SHOPPER', 'Shopper in carta', NULL, NULL, NULL, 'SHOPPER', 'A', 'Y', 'Y')
-IF NOT EXISTS (SELECT 1 FROM PELBEVO_BARCODE WHERE ITEMCODE = 'MAGLIA01')
+        ('100003', '100003', 'Maglia girocollo cotone blu', 'ABB', 'BLU', 'BLU', 'MAGLIA', 'A', 'N', 'Y'),
+        ('100004', '100004', 'Jeans slim denim', 'JNS', 'DENIM', 'DENIM', 'JEANS', 'A', 'N', 'Y'),
+        ('100005', '100005', 'Cintura in pelle nera', NULL, 'NERO', 'NERO', 'CINTURA', 'A', 'N', 'Y'),
+        ('100006', '100006', 'Shopper in carta', NULL, NULL, NULL, 'SHOPPER', 'A', 'Y', 'Y')
+IF NOT EXISTS (SELECT 1 FROM PELBEVO_BARCODE WHERE ITEMCODE = '100003')
     INSERT INTO PELBEVO_BARCODE (BARCODE, ITEMCODE, INDTAG, QTA, SERBAR) VALUES
-        ('8001234000011', 'MAGLIA01', 1, 1, 1), ('8001234000028', 'MAGLIA01', 2, 1, 1), ('8001234000035', 'MAGLIA01', 3, 1, 1),
-        ('8001234000042', 'MAGLIA01', 4, 1, 1), ('8001234000103', 'JEANS01', 1, 1, 1), ('8001234000110', 'JEANS01', 2, 1, 1),
-        ('8001234000127', 'JEANS01', 3, 1, 1), ('8001234000202', 'CINTURA01', NULL, 1, 1), ('8001234000301', 'SHOPPER', NULL, 1, 1)
+        ('8001234000011', '100003', 1, 1, 1), ('8001234000028', '100003', 2, 1, 1), ('8001234000035', '100003', 3, 1, 1),
+        ('8001234000042', '100003', 4, 1, 1), ('8001234000103', '100004', 1, 1, 1), ('8001234000110', '100004', 2, 1, 1),
+        ('8001234000127', '100004', 3, 1, 1), ('8001234000202', '100005', NULL, 1, 1), ('8001234000301', '100006', NULL, 1, 1)
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_OWHS_S1 WHERE WhsCode = '01')
     INSERT INTO PELBEVO_OWHS_S1 (WhsCode, ListPrezzi, ListPrezzi2, MainCurncy, CodeNazione, IsRtFiscal, MCE_Enabled, Priority) VALUES
         ('01', 1, 2, 'EUR', 'IT', 'N', 'N', 0), ('02', 1, 2, 'EUR', 'IT', 'N', 'N', 1), ('03', 1, 2, 'EUR', 'IT', 'N', 'N', 2)

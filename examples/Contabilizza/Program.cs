@@ -16,6 +16,8 @@ namespace Contabilizza
         private static int Main(string[] args)
         {
             string azienda = args.Length > 0 ? args[0] : "SBODEMO";
+            // the DLL names of App.config are relative to the exe folder, as in the server
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             BLManager.GetInstance().SetCustomAssembly(ConfigurationManager.AppSettings["blCustom"]);
             BLManager.GetInstance().Initialize(new[] { ConfigurationManager.AppSettings["blDefault"], ConfigurationManager.AppSettings["blDefaultServer"] }, "Contabilizza", "*");
             CompanyManager.GetInstance().Inizialize();

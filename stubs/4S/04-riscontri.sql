@@ -1,13 +1,15 @@
 -- 4S stand-in (not the product): what the warehouse jobs of the customer layer 004 use beyond the stock files before
--- it: the reason "RR" (restocking transfer) as a store movement type; the movements read by their document row
--- ("<NumDoc>|<RifRiga>", as CheckTransfRecordExists looks them up); and the demo goods on their way to store 02 -
--- one incoming transfer from 01 to its arrival warehouse VI02 (package 1), one to its consignment travelling
--- warehouse VCV02 - and one supplier order to store 02. Run on master by the demo setup with -v db=<company db>,
+-- it: the reasons "RR" (restocking transfer) and "RF" (return to supplier) as store movement types; the movements
+-- read by their document row ("<NumDoc>|<RifRiga>", as CheckTransfRecordExists looks them up); and the demo goods on
+-- their way to store 02 - one incoming transfer from 01 to its arrival warehouse VI02 (package 1), one to its
+-- consignment travelling warehouse VCV02, both out of 01's stock - and one supplier order to store 02. Run on master by the demo setup with -v db=<company db>,
 -- after the other 4S files; runs again without harm.
 USE MINEZO_$(db)
 GO
 IF NOT EXISTS (SELECT 1 FROM TipiMovRetail WHERE Cd_MovR = 'RR')
     INSERT INTO TipiMovRetail (Cd_MovR, DesCau, Segno, ConDestinazione) VALUES ('RR', 'Riassortimento', '-', 1)
+IF NOT EXISTS (SELECT 1 FROM TipiMovRetail WHERE Cd_MovR = 'RF')
+    INSERT INTO TipiMovRetail (Cd_MovR, DesCau, Segno, ConDestinazione) VALUES ('RF', 'Reso a fornitore', '-', 1)
 GO
 IF OBJECT_ID('VS_MagCapMovB1') IS NOT NULL DROP VIEW VS_MagCapMovB1
 GO
@@ -27,6 +29,7 @@ BEGIN
         ('01', '01', 100002, '-', 'SV', 'Spedizione al negozio', 'SV1002', '1', '2026-12-01', '2026-12-01', 1, 0, '01', 0, 2, 0, 2),
         ('VCV02', '01', 100002, '+', 'SV', 'Spedizione al negozio', 'SV1002', '1', '2026-12-01', '2026-12-01', 1, 1, '01', 0, 2, 0, 2)
     INSERT INTO MagCap (Id_BarCode, Cd_MagCap, Tg1, Tg2, Tg3, TotaleCapi) VALUES (100002, 'VI02', 2, 3, 0, 5), (100002, 'VCV02', 0, 2, 0, 2)
+    UPDATE MagCap SET Tg1 = Tg1 - 2, Tg2 = Tg2 - 5, TotaleCapi = TotaleCapi - 7 WHERE Id_BarCode = 100002 AND Cd_MagCap = '01'
 END
 GO
 IF NOT EXISTS (SELECT 1 FROM OrdAfo WHERE NumOrd = 5001)

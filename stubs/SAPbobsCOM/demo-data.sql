@@ -1,6 +1,7 @@
 -- Stand-in for SAP Business One DI API (SAPbobsCOM): the data of the demo company SBODEMO that SAP would hold:
 -- administration, countries, VAT groups, item groups, manufacturers, two price lists, three warehouses, a
--- customer and a supplier, items (clothes sold in sizes, accessories without) with prices and stock.
+-- customer and a supplier, items (clothes sold in sizes, accessories without) with prices and stock; item codes are
+-- numbers, as the customer's 4S stock system knows the items.
 -- Each block runs only when its rows are missing, so the script can run again.
 IF NOT EXISTS (SELECT 1 FROM OADM)
     INSERT INTO OADM (CompnyName, MainCurncy, DecSep, ThousSep) VALUES ('BelvaTro Demo S.r.l.', 'EUR', ',', '.')
@@ -11,7 +12,7 @@ IF NOT EXISTS (SELECT 1 FROM OCRY WHERE Code = 'IT')
 IF NOT EXISTS (SELECT 1 FROM OCST WHERE Country = 'IT')
     INSERT INTO OCST (Code, Country, Name) VALUES ('MI', 'IT', 'Milano'), ('RM', 'IT', 'Roma'), ('TO', 'IT', 'Torino')
 IF NOT EXISTS (SELECT 1 FROM OADF)
-    INSERT INTO OADF (Code, Name, Format) VALUES (1, 'Italia', 'Street StreetNo, ZipCode City (State)')
+    INSERT INTO OADF (Code, Name, Format) VALUES (1, 'Italia', '$1$N$3$2$5[U]')
 
 IF NOT EXISTS (SELECT 1 FROM OVTG WHERE Code = 'S22')
     INSERT INTO OVTG (Code, Name, Category, Rate, Inactive, TaxCtgr) VALUES
@@ -42,22 +43,22 @@ IF NOT EXISTS (SELECT 1 FROM CRD1 WHERE CardCode = 'C00001')
         ('C00001', 'Casa', 'S', 0, 'Via Roma', '5', '20121', 'Milano', 'IT', 'MI'),
         ('F00001', 'Sede', 'B', 0, 'Via Lecco', '20', '22100', 'Como', 'IT', 'CO')
 
-IF NOT EXISTS (SELECT 1 FROM OITM WHERE ItemCode = 'MAGLIA01')
+IF NOT EXISTS (SELECT 1 FROM OITM WHERE ItemCode = '100003')
     INSERT INTO OITM (ItemCode, ItemName, ItmsGrpCod, CardCode, FirmCode, VatGourpSa, VatGroupPu, InvntItem, SalUnitMsr, InvntryUom, CreateDate) VALUES
-        ('MAGLIA01', 'Maglia girocollo cotone blu', 100, 'F00001', 1, 'S22', 'A22', 'Y', 'PZ', 'PZ', GETDATE()),
-        ('JEANS01', 'Jeans slim denim', 100, 'F00001', 1, 'S22', 'A22', 'Y', 'PZ', 'PZ', GETDATE()),
-        ('CINTURA01', 'Cintura in pelle nera', 101, 'F00001', 1, 'S22', 'A22', 'Y', 'PZ', 'PZ', GETDATE()),
-        ('SHOPPER', 'Shopper in carta', 101, NULL, -1, 'S22', 'A22', 'N', 'PZ', 'PZ', GETDATE())
-IF NOT EXISTS (SELECT 1 FROM ITM1 WHERE ItemCode = 'MAGLIA01')
+        ('100003', 'Maglia girocollo cotone blu', 100, 'F00001', 1, 'S22', 'A22', 'Y', 'PZ', 'PZ', GETDATE()),
+        ('100004', 'Jeans slim denim', 100, 'F00001', 1, 'S22', 'A22', 'Y', 'PZ', 'PZ', GETDATE()),
+        ('100005', 'Cintura in pelle nera', 101, 'F00001', 1, 'S22', 'A22', 'Y', 'PZ', 'PZ', GETDATE()),
+        ('100006', 'Shopper in carta', 101, NULL, -1, 'S22', 'A22', 'N', 'PZ', 'PZ', GETDATE())
+IF NOT EXISTS (SELECT 1 FROM ITM1 WHERE ItemCode = '100003')
     INSERT INTO ITM1 (ItemCode, PriceList, Price, Currency, Factor, BasePLNum) VALUES
-        ('MAGLIA01', 1, 39.90, 'EUR', 1, 1), ('MAGLIA01', 2, 12.50, 'EUR', 1, 2),
-        ('JEANS01', 1, 79.00, 'EUR', 1, 1), ('JEANS01', 2, 25.00, 'EUR', 1, 2),
-        ('CINTURA01', 1, 29.90, 'EUR', 1, 1), ('CINTURA01', 2, 8.00, 'EUR', 1, 2),
-        ('SHOPPER', 1, 0.10, 'EUR', 1, 1), ('SHOPPER', 2, 0.02, 'EUR', 1, 2)
-IF NOT EXISTS (SELECT 1 FROM OITW WHERE ItemCode = 'MAGLIA01')
+        ('100003', 1, 39.90, 'EUR', 1, 1), ('100003', 2, 12.50, 'EUR', 1, 2),
+        ('100004', 1, 79.00, 'EUR', 1, 1), ('100004', 2, 25.00, 'EUR', 1, 2),
+        ('100005', 1, 29.90, 'EUR', 1, 1), ('100005', 2, 8.00, 'EUR', 1, 2),
+        ('100006', 1, 0.10, 'EUR', 1, 1), ('100006', 2, 0.02, 'EUR', 1, 2)
+IF NOT EXISTS (SELECT 1 FROM OITW WHERE ItemCode = '100003')
     INSERT INTO OITW (ItemCode, WhsCode, OnHand, AvgPrice) VALUES
-        ('MAGLIA01', '01', 60, 12.50), ('MAGLIA01', '02', 12, 12.50), ('MAGLIA01', '03', 8, 12.50),
-        ('JEANS01', '01', 40, 25.00), ('JEANS01', '02', 6, 25.00), ('JEANS01', '03', 4, 25.00),
-        ('CINTURA01', '01', 30, 8.00), ('CINTURA01', '02', 5, 8.00), ('CINTURA01', '03', 5, 8.00),
-        ('SHOPPER', '01', 0, 0), ('SHOPPER', '02', 0, 0), ('SHOPPER', '03', 0, 0)
+        ('100003', '01', 60, 12.50), ('100003', '02', 12, 12.50), ('100003', '03', 8, 12.50),
+        ('100004', '01', 40, 25.00), ('100004', '02', 6, 25.00), ('100004', '03', 4, 25.00),
+        ('100005', '01', 30, 8.00), ('100005', '02', 5, 8.00), ('100005', '03', 5, 8.00),
+        ('100006', '01', 0, 0), ('100006', '02', 0, 0), ('100006', '03', 0, 0)
 UPDATE OITM SET OnHand = (SELECT SUM(w.OnHand) FROM OITW w WHERE w.ItemCode = OITM.ItemCode)

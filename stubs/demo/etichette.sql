@@ -15,12 +15,12 @@ IF NOT EXISTS (SELECT 1 FROM OPDN WHERE DocEntry = 1)
     VALUES (1, 1, GETDATE(), GETDATE(), GETDATE(), 'F00001', 'Tessuti Lombardi S.p.A.', 'EUR', 1, 87.50, '02', 'Entrata merce dimostrativa', GETDATE())
 IF NOT EXISTS (SELECT 1 FROM PDN1 WHERE DocEntry = 1)
     INSERT INTO PDN1 (DocEntry, LineNum, ItemCode, Dscription, Quantity, OpenQty, Price, LineTotal, Currency, Rate, WhsCode, VatGroup) VALUES
-        (1, 0, 'MAGLIA01', 'Maglia girocollo cotone blu', 3, 3, 12.50, 37.50, 'EUR', 1, '02', 'A22'),
-        (1, 1, 'JEANS01', 'Jeans slim denim', 2, 2, 25.00, 50.00, 'EUR', 1, '02', 'A22')
+        (1, 0, '100003', 'Maglia girocollo cotone blu', 3, 3, 12.50, 37.50, 'EUR', 1, '02', 'A22'),
+        (1, 1, '100004', 'Jeans slim denim', 2, 2, 25.00, 50.00, 'EUR', 1, '02', 'A22')
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_DOCMIS WHERE ObjType = 20 AND DOCENTRY = 1)
     INSERT INTO PELBEVO_DOCMIS (DOCENTRY, ObjType, LineNum, ID, ItemCode, INDTAG, Quantity, QtaNum, Price, VatGroup) VALUES
-        (1, 20, 0, 1, 'MAGLIA01', 2, 2, 2, 12.50, 'A22'), (1, 20, 0, 2, 'MAGLIA01', 3, 1, 1, 12.50, 'A22'),
-        (1, 20, 1, 3, 'JEANS01', 2, 2, 2, 25.00, 'A22')
+        (1, 20, 0, 1, '100003', 2, 2, 2, 12.50, 'A22'), (1, 20, 0, 2, '100003', 3, 1, 1, 12.50, 'A22'),
+        (1, 20, 1, 3, '100004', 2, 2, 2, 25.00, 'A22')
 
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_REPORT_LAYOUT WHERE CodeReport = 'ETI_DEMO')
     INSERT INTO PELBEVO_REPORT_LAYOUT (CodeReport, Descrizione, Sistema, Layout) VALUES ('ETI_DEMO', 'Etichetta da scaffale', 'N',

@@ -84,13 +84,13 @@ IF NOT EXISTS (SELECT 1 FROM PELBEVO_REPORT_LAYOUT WHERE CodeReport = 'ETICHETTA
 
 IF NOT EXISTS (SELECT 1 FROM OINM WHERE TransNum = 9001)
     INSERT INTO OINM (TransNum, TransType, CreatedBy, BASE_REF, DocLineNum, DocDate, ItemCode, Dscription, InQty, OutQty, Price, Currency, TransValue, Warehouse, CardCode, CreateDate) VALUES
-    (9001, 20, 501, '501', 0, '20261102', 'MAGLIA01', 'Maglia girocollo cotone blu', 10, 0, 12.5, 'EUR', 125, '02', 'F00001', '20261102'),
-    (9002, 20, 501, '501', 1, '20261102', 'JEANS01', 'Jeans slim denim', 6, 0, 25, 'EUR', 150, '02', 'F00001', '20261102'),
-    (9003, 15, 601, '601', 0, '20261105', 'MAGLIA01', 'Maglia girocollo cotone blu', 0, 2, 39.9, 'EUR', -25, '02', 'C00001', '20261105'),
-    (9004, 20, 502, '502', 0, '20261103', 'CINTURA01', 'Cintura in pelle nera', 5, 0, 8, 'EUR', 40, '03', 'F00001', '20261103')
+    (9001, 20, 501, '501', 0, '20261102', '100003', 'Maglia girocollo cotone blu', 10, 0, 12.5, 'EUR', 125, '02', 'F00001', '20261102'),
+    (9002, 20, 501, '501', 1, '20261102', '100004', 'Jeans slim denim', 6, 0, 25, 'EUR', 150, '02', 'F00001', '20261102'),
+    (9003, 15, 601, '601', 0, '20261105', '100003', 'Maglia girocollo cotone blu', 0, 2, 39.9, 'EUR', -25, '02', 'C00001', '20261105'),
+    (9004, 20, 502, '502', 0, '20261103', '100005', 'Cintura in pelle nera', 5, 0, 8, 'EUR', 40, '03', 'F00001', '20261103')
 
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_RIPARAZIONI_T WHERE DOCENTRY = 701)
     INSERT INTO PELBEVO_RIPARAZIONI_T (DOCENTRY, DocDate, DocNum, U_PELBEVO_FORN_RESO) VALUES (701, '20261106', 701, 'F00001')
 IF NOT EXISTS (SELECT 1 FROM PELBEVO_RIPARAZIONI_R WHERE DOCENTRY = 701)
     INSERT INTO PELBEVO_RIPARAZIONI_R (DOCENTRY, LineNum, ItemCode, INDTAG, Quantity) VALUES
-    (701, 0, 'JEANS01', 2, 1), (701, 1, 'CINTURA01', 0, 1)
+    (701, 0, '100004', 2, 1), (701, 1, '100005', 0, 1)

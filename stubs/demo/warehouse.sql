@@ -1,6 +1,6 @@
 -- Demo data of the warehouse jobs (goods-in checks, transfers, requests, intercompany) as the store's staff would
--- have entered it: the business partners of the stores, the store settings (BP, type, arrival and consignment
--- warehouses of store 02),
+-- have entered it: the business partners of the stores, the store settings (BP, type, arrival, consignment and
+-- consignment-visit warehouses of store 02),
 -- reasons, a carrier, the warehouses a user may use and the intercompany configuration. Runs again without harm.
 IF NOT EXISTS (SELECT 1 FROM OCRD WHERE CardCode = 'NEG01')
     INSERT INTO OCRD (CardCode, CardName, CardType, GroupCode, City, Country, Currency, CreateDate) VALUES
@@ -19,9 +19,11 @@ IF NOT EXISTS (SELECT 1 FROM OWHS WHERE WhsCode = 'CV02')
         ('TRIC', 'Transito intercompany', 'Milano', 'IT', '01234567890')
 IF NOT EXISTS (SELECT 1 FROM OWHS WHERE WhsCode = 'VI02')
     INSERT INTO OWHS (WhsCode, WhsName, City, Country, FedTaxID) VALUES ('VI02', 'Viaggiante Milano Centro', 'Milano', 'IT', '01234567890')
+IF NOT EXISTS (SELECT 1 FROM OWHS WHERE WhsCode = 'VIS02')
+    INSERT INTO OWHS (WhsCode, WhsName, City, Country, FedTaxID) VALUES ('VIS02', 'Conto visione Milano Centro', 'Milano', 'IT', '01234567890')
 -- The add-on's trigger on OWHS gives each new warehouse an empty settings row: the settings are filled in.
 INSERT INTO PELBEVO_OWHS_S1 (WhsCode) SELECT WhsCode FROM OWHS w
-    WHERE w.WhsCode IN ('CV02', 'VCV02', 'VI02', 'TRIC') AND NOT EXISTS (SELECT 1 FROM PELBEVO_OWHS_S1 s WHERE s.WhsCode = w.WhsCode)
+    WHERE w.WhsCode IN ('CV02', 'VCV02', 'VI02', 'TRIC', 'VIS02') AND NOT EXISTS (SELECT 1 FROM PELBEVO_OWHS_S1 s WHERE s.WhsCode = w.WhsCode)
 UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG02CV', TipoMagazzino = 5, ListPrezzi = 1, ListPrezzi2 = 2, MainCurncy = 'EUR', CodeNazione = 'IT', Priority = 3
     WHERE WhsCode = 'CV02' AND BpAssociato IS NULL
 UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG02VCV', TipoMagazzino = 3, ListPrezzi = 1, ListPrezzi2 = 2, MainCurncy = 'EUR', CodeNazione = 'IT', Priority = 4
@@ -34,6 +36,9 @@ UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG01', TipoMagazzino = 9 WHERE WhsCod
 UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG02', TipoMagazzino = 1, MagContoVend = 'CV02', MagViaggContoVend = 'VCV02'
     WHERE WhsCode = '02' AND BpAssociato IS NULL
 UPDATE PELBEVO_OWHS_S1 SET MagArrivo = 'VI02' WHERE WhsCode = '02' AND MagArrivo IS NULL
+UPDATE PELBEVO_OWHS_S1 SET TipoMagazzino = 5, ListPrezzi = 1, ListPrezzi2 = 2, MainCurncy = 'EUR', CodeNazione = 'IT', Priority = 7
+    WHERE WhsCode = 'VIS02' AND TipoMagazzino IS NULL
+UPDATE PELBEVO_OWHS_S1 SET MagContoVis = 'VIS02' WHERE WhsCode = '02' AND MagContoVis IS NULL
 UPDATE PELBEVO_OWHS_S1 SET BpAssociato = 'NEG03', TipoMagazzino = 1 WHERE WhsCode = '03' AND BpAssociato IS NULL
 
 IF NOT EXISTS (SELECT 1 FROM OCRD WHERE CardCode = 'NEG02VI')

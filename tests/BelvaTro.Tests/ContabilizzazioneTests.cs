@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.SqlClient;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using BelvaTro.BusinessLayer;
@@ -160,7 +162,8 @@ namespace BelvaTro.Tests
             Carica4S(100002, 2, 1);
             int maglieS = Giacenza4S(100001, 1), maglieM = Giacenza4S(100001, 2), jeans46 = Giacenza4S(100002, 2);
 
-            int primo = Invia(giorno, 0, ("100001", 1, 1, 49m), ("100002", 2, 1, 69m));
+            // con un articolo senza taglie (la cintura 100005)
+            int primo = Invia(giorno, 0, ("100001", 1, 1, 49m), ("100002", 2, 1, 69m), ("100005", 0, 1, 29.9m));
             int secondo = Invia(giorno, 0, ("100001", 1, 1, 49m));
             int reso = Invia(giorno, 0, ("100001", 2, -1, 49m));
             Assert.False(ConToken(retail, token, () => retail.IsVenditaContabilizzata(primo)));
@@ -173,6 +176,7 @@ namespace BelvaTro.Tests
             int consegna = AggMag(primo, 1);
             Assert.True(consegna > 0, string.Join("\n", esito.messaggi));
             Assert.Equal(consegna, AggMag(primo, 2));
+            Assert.Equal(consegna, AggMag(primo, 3));
             Assert.Equal(consegna, AggMag(secondo, 1));
             Assert.Equal("15", AggMagObj(primo, 1));
             int docReso = AggMag(reso, 1);
@@ -182,7 +186,7 @@ namespace BelvaTro.Tests
             Assert.Equal("NEG02", Sql("SBODEMO", "SELECT CardCode FROM ODLN WHERE DocEntry = @p0", consegna));
             Assert.Equal(giorno, Convert.ToDateTime(Sql("SBODEMO", "SELECT DocDate FROM ODLN WHERE DocEntry = @p0", consegna)));
             Assert.Equal("C", Sql("SBODEMO", "SELECT DocStatus FROM ODLN WHERE DocEntry = @p0", consegna));
-            Assert.Equal(2, Intero("SBODEMO", "SELECT COUNT(*) FROM DLN1 WHERE DocEntry = @p0", consegna));
+            Assert.Equal(3, Intero("SBODEMO", "SELECT COUNT(*) FROM DLN1 WHERE DocEntry = @p0", consegna));
             Assert.Equal(2, Intero("SBODEMO", "SELECT Quantity FROM DLN1 WHERE DocEntry = @p0 AND ItemCode = '100001'", consegna));
             Assert.Equal(1, Intero("SBODEMO", "SELECT Quantity FROM RDN1 WHERE DocEntry = @p0 AND ItemCode = '100001'", docReso));
             Assert.Equal(2, Intero("SBODEMO", "SELECT Quantity FROM PELBEVO_DOCMIS WHERE ObjType = 15 AND DOCENTRY = @p0 AND ItemCode = '100001' AND INDTAG = 1", consegna));
@@ -193,7 +197,8 @@ namespace BelvaTro.Tests
             Assert.Equal(maglieS - 2, Giacenza4S(100001, 1));
             Assert.Equal(jeans46 - 1, Giacenza4S(100002, 2));
             Assert.Equal(maglieM + 1, Giacenza4S(100001, 2));
-            Assert.Equal(2, Intero("MINEZO_SBODEMO", "SELECT COUNT(*) FROM MagCapMov WHERE Cd_TipDoc = 'VE' AND NumDoc = @p0 AND DataDoc = @p1", consegna.ToString(), giorno));
+            Assert.Equal(3, Intero("MINEZO_SBODEMO", "SELECT COUNT(*) FROM MagCapMov WHERE Cd_TipDoc = 'VE' AND NumDoc = @p0 AND DataDoc = @p1", consegna.ToString(), giorno));
+            Assert.Equal(1, Intero("MINEZO_SBODEMO", "SELECT COUNT(*) FROM MagCapMov WHERE Cd_TipDoc = 'VE' AND NumDoc = @p0 AND Id_BarCode = 100005", consegna.ToString()));
             Assert.Equal(1, Intero("MINEZO_SBODEMO", "SELECT COUNT(*) FROM MagCapMov WHERE Cd_TipDoc = 'RN' AND NumDoc = @p0 AND DataDoc = @p1", docReso.ToString(), giorno));
             Assert.Equal(0, Intero("MINEZOMOV_SBODEMO", "SELECT COUNT(*) FROM MovimentiRetail WHERE DataDoc = @p0", giorno));
             Assert.Equal(0, Intero("MINEZO_SBODEMO", "SELECT COUNT(*) FROM Log_RetailFashion WHERE DataDoc = @p0", giorno));
@@ -209,7 +214,7 @@ namespace BelvaTro.Tests
             Assert.Equal(1, Intero("SBODEMO", "SELECT COUNT(*) FROM ORDN WHERE DocDate = @p0 AND CardCode = 'NEG02'", giorno));
             Assert.Equal(consegna, AggMag(primo, 1));
             Assert.Equal(maglieS - 2, Giacenza4S(100001, 1));
-            Assert.Equal(2, Intero("MINEZO_SBODEMO", "SELECT COUNT(*) FROM MagCapMov WHERE Cd_TipDoc = 'VE' AND NumDoc = @p0 AND DataDoc = @p1", consegna.ToString(), giorno));
+            Assert.Equal(3, Intero("MINEZO_SBODEMO", "SELECT COUNT(*) FROM MagCapMov WHERE Cd_TipDoc = 'VE' AND NumDoc = @p0 AND DataDoc = @p1", consegna.ToString(), giorno));
             Muovi4S("RM", 100001, 2, 1);
         }
 
@@ -265,6 +270,38 @@ namespace BelvaTro.Tests
         }
 
         [Fact]
+        public void UnContoVisioneApertoPassaAlMagazzinoContoVisioneDelNegozio()
+        {
+            int idLocale = Nuovo();
+            Carica4S(100003, 2, 1);
+            ContoVisione cv = new ContoVisione { ID_Locale = idLocale, CodMag = "02", NumCas = 3, NumSco = 9, DatSco = DateTime.Today, Nome = "Mario", Cognome = "Rossi", CardRef = new Card { NumCard = 1000001 } };
+            DataSet ds = new DataSet();
+            DataTable t = DataUtils.GetDataTableFromObject(typeof(ContoVisione), cv);
+            t.TableName = "TESTATA";
+            ds.Tables.Add(t);
+            DataTable r = DataUtils.GetDataTableFromObjects(new[] { new RigaContoVisione { ID_Locale = idLocale, ID_Riga = 1, CodMag = "02", ItemCode = "100003", IndTag = 2, Qta = 1, UnitPrice = 40 } });
+            r.TableName = "RIGHE";
+            ds.Tables.Add(r);
+            Assert.Equal(idLocale, ConToken(retail, token, () => retail.InsertContoVisione(idLocale, DataUtils.GetZipFromDS(ds))));
+
+            // il comando del README, dalla cartella del repository
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "examples/Contabilizza/bin/Debug/Contabilizza.exe SBODEMO")
+                { WorkingDirectory = SqlServerFixture.Radice, UseShellExecute = false, RedirectStandardOutput = true };
+            string uscita;
+            using (Process p = Process.Start(psi))
+            {
+                uscita = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+            }
+
+            // il capo passa nel 4S dal negozio al suo magazzino conto visione (VIS02): la classe del cliente lo scrive solo lì
+            Assert.Contains("Conto visione " + idLocale + " contabilizzato", uscita);
+            Assert.DoesNotContain("Errore conto visione", uscita);
+            Assert.Equal(1, Intero("SBODEMO", "SELECT AGGMAG FROM PELBEVO_CVIS_R WHERE Id_Locale = @p0", idLocale));
+            Assert.Equal(1, Intero("MINEZO_SBODEMO", "SELECT Tg2 FROM MagCapMov WHERE Cd_TipDoc = 'TF' AND NumDoc = @p0 AND Cd_MagCap = 'VIS02' AND segno = '+'", idLocale.ToString()));
+        }
+
+        [Fact]
         public void UnaListaLogisticaVaNeiRiassortimentiDel4SESiCancella()
         {
             ListeLogisticaDocBL bl = BLManagerTests.Manager().GetBusinessManager<ListeLogisticaDocBL>();
@@ -298,8 +335,8 @@ namespace BelvaTro.Tests
             bl.SetDatabase(new SqlDatabase(SqlServerFixture.ConnectionString("SBODEMO")));
             string partenza = "T" + (Nuovo() % 1000000).ToString();
             ListeDoc lista = new ListeDoc { CardCode = "F00001", DalMagaz = partenza, Magaz = "02" };
-            // il 4S conosce gli articoli solo per codice numerico
-            ListeDoc_Righe riga = new ListeDoc_Righe { ItemCode = "MAGLIA01", WhsCode = "02" };
+            // il 4S conosce gli articoli solo per codice numerico (un codice che non è della demo)
+            ListeDoc_Righe riga = new ListeDoc_Righe { ItemCode = "MAGLIA-X", WhsCode = "02" };
             riga.Taglie.Add(new DocMis_Liste { INDTAG = 2, Quantity = 1 });
             lista.Righe.Add(riga);
             int prima = Intero("SBODEMO", "SELECT COUNT(*) FROM PELBEVO_LISTA_T");

@@ -64,7 +64,7 @@ namespace BelvaTro.Tests
             int id = Scalare(@"INSERT INTO PELBEVO_VEN_T (CodMag, CODPAG, TOTSCO, DATSCO, NUMCARD, NUMCAS) VALUES ('02', @pag, @tot, GETDATE(), @card, 1);
                                SELECT CAST(SCOPE_IDENTITY() AS int)", "@pag", codPag, "@tot", totale, "@card", numCard);
             Sql(@"INSERT INTO PELBEVO_VEN_R (ID_TESTATA, ItemCode, CODTAGOPE, INDTAG, BUONOFIDELITY, Datsco, ID_LOCALE, NETRIGA)
-                  VALUES (@id, 'MAGLIA01', 'ABB', 2, 'N', GETDATE(), 1, @tot)", "@id", id, "@tot", totale);
+                  VALUES (@id, '100003', 'ABB', 2, 'N', GETDATE(), 1, @tot)", "@id", id, "@tot", totale);
             Vendita vendita = new Vendita();
             vendita.ID = id;
             vendita.DatSco = DateTime.Now;
@@ -73,7 +73,7 @@ namespace BelvaTro.Tests
             vendita.CodPag = codPag;
             vendita.TotSco = totale;
             vendita.CardRef = new Card { NumCard = numCard };
-            vendita.Righe = new List<RigaVendita> { new RigaVendita { TipRiga = TipoRiga.Normale, ItemCode = "MAGLIA01", NetRiga = totale, BuonoFidelity = "N" } };
+            vendita.Righe = new List<RigaVendita> { new RigaVendita { TipRiga = TipoRiga.Normale, ItemCode = "100003", NetRiga = totale, BuonoFidelity = "N" } };
             if (buonoFidelity)
                 vendita.Righe.Add(new RigaVendita { TipRiga = TipoRiga.Normale, ItemCode = "BUONO", NetRiga = -20, BuonoFidelity = "Y" });
             vendita.Pagamenti = new List<Pagamento>();
@@ -142,7 +142,7 @@ namespace BelvaTro.Tests
             Assert.Equal(400m, Convert.ToDecimal(mov["TotSco"]));
 
             DataTable righe = DataUtils.GetDataTableFromZipBytes(Con(() => fidelity.GetDettaglioVendSituazioneCard(CardZip(figlio))));
-            Assert.Equal("MAGLIA01", righe.Rows.Cast<DataRow>().Single()["ItemCode"]);
+            Assert.Equal("100003", righe.Rows.Cast<DataRow>().Single()["ItemCode"]);
 
             // 400 euro: livello argento (5%), il prossimo è l'oro (10%).
             InfoFidelityObj situazione = Info(Con(() => fidelity.GetCVSituazCard(CardZip(figlio))));
@@ -288,7 +288,7 @@ namespace BelvaTro.Tests
             Assert.Equal(315m, bl.GetPuntiRaggiunti(FidelityBL.SemestreAccumulo.Corrente, card));
             Assert.Equal(315m, bl.GetBuonoApplicabile(card, FidelityBL.SemestreAccumulo.Corrente));
             Assert.Equal(2, bl.GetSituazioneCard(new Card { NumCard = card }).Rows.Count);
-            Assert.Equal("MAGLIA01", bl.GetDettaglioVendSituazioneCard(new Card { NumCard = card }).Rows.Cast<DataRow>().Single()["ItemCode"]);
+            Assert.Equal("100003", bl.GetDettaglioVendSituazioneCard(new Card { NumCard = card }).Rows.Cast<DataRow>().Single()["ItemCode"]);
 
             // Un buono letto alla riga di una vendita è usato: 20 euro tolgono 20 punti.
             Assert.True(bl.InsertBuonoManuale(new ObjFidelity { Punti = 20, NumCard = card, Data = DateTime.Now }));

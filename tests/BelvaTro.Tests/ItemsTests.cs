@@ -177,17 +177,17 @@ namespace BelvaTro.Tests
             Assert.Equal(Stock4S(100001, "02", 3), taglia);
 
             // Senza taglie: giacenza SAP meno l'impegnato, la taglia non conta
-            Sql("SBODEMO", "UPDATE OITW SET IsCommited = 2 WHERE ItemCode = 'PROFUMO01' AND WhsCode = '02'");
+            Sql("SBODEMO", "UPDATE OITW SET IsCommited = 2 WHERE ItemCode = '100007' AND WhsCode = '02'");
             try
             {
-                decimal giacenza = Chiama(() => items.GetGiacenza(Tabella(new[] { "ItemCode", "WhsCode", "IndTag" }, new object[] { "PROFUMO01", "02", 3 })));
+                decimal giacenza = Chiama(() => items.GetGiacenza(Tabella(new[] { "ItemCode", "WhsCode", "IndTag" }, new object[] { "100007", "02", 3 })));
                 Assert.Equal(9m, giacenza);
-                decimal disponibile = Chiama(() => items.GetDisponibilita(Tabella(new[] { "ItemCode", "WhsCode", "IndTag" }, new object[] { "PROFUMO01", "02", 3 })));
+                decimal disponibile = Chiama(() => items.GetDisponibilita(Tabella(new[] { "ItemCode", "WhsCode", "IndTag" }, new object[] { "100007", "02", 3 })));
                 Assert.Equal(7m, disponibile);
             }
             finally
             {
-                Sql("SBODEMO", "UPDATE OITW SET IsCommited = 0 WHERE ItemCode = 'PROFUMO01' AND WhsCode = '02'");
+                Sql("SBODEMO", "UPDATE OITW SET IsCommited = 0 WHERE ItemCode = '100007' AND WhsCode = '02'");
             }
         }
 
@@ -195,23 +195,23 @@ namespace BelvaTro.Tests
         public void UnaQuantitaOltreLaGiacenzaNonEDisponibile()
         {
             string[] colonne = { "ItemCode", "WhsCode", "IndTag", "Quantity" };
-            Assert.Equal(3m, Chiama(() => items.CheckGiacenza(Tabella(colonne, new object[] { "PROFUMO01", "02", -1, 3m }))));
-            Assert.Equal(9m, Chiama(() => items.CheckGiacenza(Tabella(colonne, new object[] { "PROFUMO01", "02", -1, 50m }))));
-            Assert.Equal(0m, Chiama(() => items.CheckGiacenza(Tabella(colonne, new object[] { "PROFUMO01", "03", -1, 1m }))));
+            Assert.Equal(3m, Chiama(() => items.CheckGiacenza(Tabella(colonne, new object[] { "100007", "02", -1, 3m }))));
+            Assert.Equal(9m, Chiama(() => items.CheckGiacenza(Tabella(colonne, new object[] { "100007", "02", -1, 50m }))));
+            Assert.Equal(0m, Chiama(() => items.CheckGiacenza(Tabella(colonne, new object[] { "100007", "03", -1, 1m }))));
 
             DataTable ordine = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.CheckGiacenzaOrdine(
-                Tabella(new[] { "ItemCode", "Qta" }, new object[] { "PROFUMO01", 5m }, new object[] { "OROLOGIO01", 3m }))));
+                Tabella(new[] { "ItemCode", "Qta" }, new object[] { "100007", 5m }, new object[] { "100008", 3m }))));
             Assert.Equal(new[] { "Y", "N" }, ordine.Rows.Cast<DataRow>().Select(r => (string)r["DISPONIBILE"]).ToArray());
         }
 
         [Fact]
         public void GiacenzaSenzaTaglie()
         {
-            DataTable dt = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTGiacenzaArticoloOrizzontale(new[] { "OROLOGIO01" })));
+            DataTable dt = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTGiacenzaArticoloOrizzontale(new[] { "100008" })));
             Assert.Equal(new[] { "01:1", "02:2" }, dt.Rows.Cast<DataRow>().Select(r => r["Magazzino"] + ":" + Convert.ToDecimal(r["Totale"]).ToString("0")).ToArray());
 
             DataTable dati = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTDatiGiacenzaByItemListSenzaTaglie(
-                Tabella(new[] { "ItemCodes", "whscode" }, new object[] { new[] { "PROFUMO01", "OROLOGIO01" }, "02" }))));
+                Tabella(new[] { "ItemCodes", "whscode" }, new object[] { new[] { "100007", "100008" }, "02" }))));
             Assert.Equal(2, dati.Rows.Count);
 
             DataTable riferimenti = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTGiacenza(new[] { "JEANSR" })));
@@ -221,36 +221,35 @@ namespace BelvaTro.Tests
         [Fact]
         public void GiacenzaDelMagazzinoESituazioneSenzaTaglie()
         {
-            // Un magazzino del test: gli articoli a taglie dei negozi demo con codici non numerici (MAGLIA01, JEANS01)
-            // il 4S del cliente non li conosce. Senza taglie la giacenza SAP, a taglie quella 4S della taglia.
-            string whs = "GM" + new Random().Next(100000);
-            Sql("SBODEMO", "INSERT INTO OITW (ItemCode, WhsCode, OnHand) VALUES ('PROFUMO01', @p0, 9), ('OROLOGIO01', @p0, 2), ('100001', @p0, 3)", whs);
-            Sql("MINEZO_SBODEMO", "INSERT INTO MagCap (Id_BarCode, Cd_MagCap, Tg2, TotaleCapi) VALUES (100001, @p0, 3, 3)", whs);
-            try
+            // I negozi della demo: ogni articolo in giacenza, a taglie con la giacenza 4S della taglia, senza taglie la SAP
+            // (nel negozio 03 nessun test vende né trasferisce).
+            foreach (string negozio in new[] { "01", "02", "03" })
             {
-                DataTable magazzino = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTGiacenzaMagazzino(
-                    Tabella(new[] { "WhsCode" }, new object[] { whs }))));
-                Assert.Equal(new[] { "100001:2:3", "OROLOGIO01:0:2", "PROFUMO01:0:9" }, magazzino.Rows.Cast<DataRow>()
-                    .Select(r => r["ItemCode"] + ":" + r["IndTag"] + ":" + ((decimal)r["Giacenza"]).ToString("0")).ToArray());
-            }
-            finally
-            {
-                Sql("SBODEMO", "DELETE FROM OITW WHERE WhsCode = @p0", whs);
-                Sql("MINEZO_SBODEMO", "DELETE FROM MagCap WHERE Cd_MagCap = @p0", whs);
+                DataRow[] righe = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTGiacenzaMagazzino(
+                    Tabella(new[] { "WhsCode" }, new object[] { negozio })))).Rows.Cast<DataRow>().ToArray();
+                Assert.Contains(righe, r => (string)r["ItemCode"] == "100003" && (int)r["IndTag"] > 0);
+                Assert.Contains(righe, r => (string)r["ItemCode"] == "100005" && (int)r["IndTag"] == 0);
+                if (negozio == "03")
+                {
+                    Assert.Equal(new[] { "100001", "100002", "100003", "100004", "100005" }, righe.Select(r => (string)r["ItemCode"]).Distinct().ToArray());
+                    Assert.Equal(5m, (decimal)righe.Single(r => (string)r["ItemCode"] == "100005")["Giacenza"]);
+                    foreach (DataRow r in righe.Where(r => (int)r["IndTag"] > 0))
+                        Assert.Equal(Stock4S(int.Parse((string)r["ItemCode"]), "03", (int)r["IndTag"]), (decimal)r["Giacenza"]);
+                }
             }
 
             // Un carico SAP di ieri nel giornale di magazzino: la situazione di oggi lo porta nel saldo, quella
             // senza date lo mostra come entrata
             int trans = 900000 + new Random().Next(99999);
-            Sql("SBODEMO", "INSERT INTO OINM (TransNum, TransType, BASE_REF, DocDate, ItemCode, InQty, OutQty, Price, Warehouse) VALUES (@p0, 59, @p1, @p2, 'OROLOGIO01', 1, 0, 90, '03')",
+            Sql("SBODEMO", "INSERT INTO OINM (TransNum, TransType, BASE_REF, DocDate, ItemCode, InQty, OutQty, Price, Warehouse) VALUES (@p0, 59, @p1, @p2, '100008', 1, 0, 90, '03')",
                 trans, "E" + trans, DateTime.Today.AddDays(-1));
             try
             {
-                DataTable oggi = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTSituazStockDate("OROLOGIO01", "03", false, DateTime.Today, DateTime.Today)));
+                DataTable oggi = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTSituazStockDate("100008", "03", false, DateTime.Today, DateTime.Today)));
                 DataRow saldo = oggi.Rows.Cast<DataRow>().Single();
                 Assert.Equal("Saldo", saldo["Tipo_Doc"]);
                 Assert.Equal(1m, (decimal)saldo["Entrate"]);
-                DataTable tutto = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTSituazStock("OROLOGIO01", "03", false)));
+                DataTable tutto = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTSituazStock("100008", "03", false)));
                 Assert.Contains(tutto.Rows.Cast<DataRow>(), r => (string)r["Num_Doc"] == "E" + trans && (decimal)r["Entrate"] == 1m);
             }
             finally
@@ -279,20 +278,20 @@ namespace BelvaTro.Tests
         public void LottiESeriali()
         {
             DataTable lotti = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetInfoLotto(
-                Tabella(new[] { "ItemCode", "BatchNum", "WhsCode" }, new object[] { "PROFUMO01", "", "02" }))));
+                Tabella(new[] { "ItemCode", "BatchNum", "WhsCode" }, new object[] { "100007", "", "02" }))));
             Assert.Equal(new[] { "L2026A:4", "L2026B:5" }, lotti.Rows.Cast<DataRow>().Select(r => r["BatchNum"] + ":" + Convert.ToDecimal(r["Quantity"]).ToString("0")).ToArray());
             DataTable lotto = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetInfoLotto(
-                Tabella(new[] { "ItemCode", "BatchNum", "WhsCode" }, new object[] { "PROFUMO01", "L2026B", "02" }))));
+                Tabella(new[] { "ItemCode", "BatchNum", "WhsCode" }, new object[] { "100007", "L2026B", "02" }))));
             Assert.Equal(new DateTime(2028, 6, 10), (DateTime)lotto.Rows.Cast<DataRow>().Single()["ExpDate"]);
 
             DataTable seriali = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetInfoSeriale(
-                Tabella(new[] { "ItemCode", "WhsCode" }, new object[] { "OROLOGIO01", "02" }))));
+                Tabella(new[] { "ItemCode", "WhsCode" }, new object[] { "100008", "02" }))));
             Assert.Equal(new[] { "SN-0001", "SN-0002" }, seriali.Rows.Cast<DataRow>().Select(r => (string)r["DistNumber"]).ToArray());
 
             string[] colonne = { "ItemCode", "WhsCode", "Seriale" };
-            Assert.True(Chiama(() => items.CheckSeriale(Tabella(colonne, new object[] { "OROLOGIO01", "02", "SN-0002" }))));
-            Assert.False(Chiama(() => items.CheckSeriale(Tabella(colonne, new object[] { "OROLOGIO01", "02", "SN-0003" }))));
-            Assert.False(Chiama(() => items.CheckSeriale(Tabella(colonne, new object[] { "OROLOGIO01", "02", "SN-9999" }))));
+            Assert.True(Chiama(() => items.CheckSeriale(Tabella(colonne, new object[] { "100008", "02", "SN-0002" }))));
+            Assert.False(Chiama(() => items.CheckSeriale(Tabella(colonne, new object[] { "100008", "02", "SN-0003" }))));
+            Assert.False(Chiama(() => items.CheckSeriale(Tabella(colonne, new object[] { "100008", "02", "SN-9999" }))));
         }
 
         [Fact]

@@ -80,7 +80,7 @@ namespace BelvaTro.Tests
             string layout = "<XtraReportsLayoutSerializer Landscape=\"false\"><Parameters><Item1 Name=\"showprice\" ValueInfo=\"False\" /></Parameters>"
                 + "<Bands><Item1 Text=\"[ITEMCODE] [BARCODE] [CARA01_DSC]\" /></Bands></XtraReportsLayoutSerializer>";
             Esegui("INSERT INTO PELBEVO_REPORT_LAYOUT (CodeReport, Descrizione, Layout) VALUES (@p0, 'Etichetta di prova', @p1)", formato, Encoding.UTF8.GetBytes(layout));
-            Esegui("INSERT INTO PELBEVO_TmpBcode (BARCODE, ITEMCODE, ITEMNAME, TICKS, QTABCODE) VALUES ('8001234000011', 'MAGLIA01', 'Maglia', @p0, 1), ('8001234000028', 'MAGLIA01', 'Maglia', @p0, 1)", ticks);
+            Esegui("INSERT INTO PELBEVO_TmpBcode (BARCODE, ITEMCODE, ITEMNAME, TICKS, QTABCODE) VALUES ('8001234000011', '100003', 'Maglia', @p0, 1), ('8001234000028', '100003', 'Maglia', @p0, 1)", ticks);
 
             SqlConnection cn = new SqlConnection(SqlServerFixture.ConnectionString("SBODEMO"));
             cn.Open();

@@ -40,13 +40,15 @@ namespace BelvaTro.Tests
         }
 
         [Fact]
-        public void NazioniConIlCodiceIso()
+        public void NazioniConIlCodiceIsoEIndirizzoItaliano()
         {
             IndirizziBL indirizzi = BL<IndirizziBL>();
             Nazione italia = indirizzi.GetNazioneByIsoCode("380");
             Assert.Equal("IT", italia.Code);
             Assert.Equal("Italia", italia.Name);
             Assert.Contains(indirizzi.GetNazioni(), n => n.Code == "FR" && n.Name == "Francia");
+            // Il formato indirizzi dell'Italia nella demo (OADF "$1$N$3$2$5[U]"): via, a capo, CAP, città, provincia maiuscola.
+            Assert.Equal(" Via Roma 5 " + Environment.NewLine + "20121 Milano MI ", indirizzi.GetFormattedAddress("Via Roma 5", "Milano", "20121", "", "mi", "IT", ""));
         }
 
         [Fact]
@@ -98,8 +100,8 @@ namespace BelvaTro.Tests
             long ticks = DateTime.Now.Ticks;
             int lista = (int)(ticks % 100000) + 800000;
             Esegui("INSERT INTO PELBEVO_LISTA_T (DOCENTRY, CardCode, CardName, DocDate, DocNum, objtype, almagaz) VALUES (@p0, 'F00001', 'Tessuti Lombardi S.p.A.', GETDATE(), @p0, '10001', '02')", lista);
-            Esegui("INSERT INTO PELBEVO_DOCMIS_LISTE (DOCENTRY, INDTAG, ItemCode, LineNum, ObjType, Quantity, QtaNum) VALUES (@p0, 2, 'MAGLIA01', 0, 10001, 1, 1)", lista);
-            Esegui("INSERT INTO PELBEVO_TMP_REP_VENDETT (TICK, ItemCode, IndTag, CodMagazzino, Qta) VALUES (@p0, 'MAGLIA01', 2, '02', 1)", ticks);
+            Esegui("INSERT INTO PELBEVO_DOCMIS_LISTE (DOCENTRY, INDTAG, ItemCode, LineNum, ObjType, Quantity, QtaNum) VALUES (@p0, 2, '100003', 0, 10001, 1, 1)", lista);
+            Esegui("INSERT INTO PELBEVO_TMP_REP_VENDETT (TICK, ItemCode, IndTag, CodMagazzino, Qta) VALUES (@p0, '100003', 2, '02', 1)", ticks);
 
             EtichetteBL bl = BL<EtichetteBL>();
             long etichette = bl.PrepareLabelsFromGiacenze(ticks, 1, 2, 10001, -1, -1, "", "");
@@ -107,7 +109,7 @@ namespace BelvaTro.Tests
             using (SqlConnection cn = new SqlConnection(Azienda))
             {
                 cn.Open();
-                SqlCommand cmd = new SqlCommand("SELECT BARCODE FROM PELBEVO_TmpBcode WHERE TICKS = @t AND ITEMCODE = 'MAGLIA01'", cn);
+                SqlCommand cmd = new SqlCommand("SELECT BARCODE FROM PELBEVO_TmpBcode WHERE TICKS = @t AND ITEMCODE = '100003'", cn);
                 cmd.Parameters.AddWithValue("@t", etichette);
                 Assert.Equal("8001234000028", cmd.ExecuteScalar());
             }

@@ -109,10 +109,10 @@ namespace BelvaTro.Tests
         public void ScontriniEFatturaSiRileggonoConGetDettaglioVendite()
         {
             int cassa = Nuovo() % 90 + 10, idLocale = Nuovo();
-            int scontrino = ConToken(retail, token, () => retail.InsertScontrino(idLocale, Zip(Vendita(idLocale, cassa, 0, "MAGLIA01", "JEANS01"))));
-            Vendita conCard = Vendita(idLocale + 1, cassa, 1000001, "MAGLIA01");
+            int scontrino = ConToken(retail, token, () => retail.InsertScontrino(idLocale, Zip(Vendita(idLocale, cassa, 0, "100003", "100004"))));
+            Vendita conCard = Vendita(idLocale + 1, cassa, 1000001, "100003");
             int scontrinoCard = ConToken(retail, token, () => retail.InsertScontrino(idLocale + 1, Zip(conCard)));
-            Vendita fattura = Vendita(idLocale + 2, cassa, 0, "JEANS01");
+            Vendita fattura = Vendita(idLocale + 2, cassa, 0, "100004");
             fattura.NumFat = idLocale % 100000;
             int idFattura = ConToken(retail, token, () => retail.InsertFattura(idLocale + 2, Zip(fattura)));
             Assert.True(scontrino > 0 && scontrinoCard > 0 && idFattura > 0);
@@ -134,27 +134,32 @@ namespace BelvaTro.Tests
             DataSet ic = DataUtils.GetDSFromZipBytes(ConToken(retail, token, () => retail.GetVenditaIC(idIc, idLocale + 1, cassa)));
             Assert.Equal(scontrinoCard, (int)ic.Tables["PELBEVO_VEN_T"].Rows[0]["ID"]);
             Assert.Single(ic.Tables["PELBEVO_VEN_R"].Rows);
+            // la vendita del negozio R01 dell'altra azienda del gruppo (SBODEMO2)
+            int idR01 = Convert.ToInt32(Scalare("BELVATRO_COMMON", "SELECT id FROM SYS_WHSINTERCOMP WHERE DBSAP = 'SBODEMO2' AND WhsCode = 'R01'"));
+            DataSet r01 = DataUtils.GetDSFromZipBytes(ConToken(retail, token, () => retail.GetVenditaIC(idR01, 1, 1)));
+            Assert.Equal("R01", r01.Tables["PELBEVO_VEN_T"].Rows[0]["CodMag"]);
+            Assert.Equal("100001", r01.Tables["PELBEVO_VEN_R"].Rows[0]["ItemCode"]);
         }
 
         [Fact]
         public void LaStessaVenditaInviataDueVolteSiRegistraUnaVolta()
         {
             int cassa = Nuovo() % 90 + 10, idLocale = Nuovo();
-            byte[] dati = Zip(Vendita(idLocale, cassa, 0, "MAGLIA01"));
+            byte[] dati = Zip(Vendita(idLocale, cassa, 0, "100003"));
             int primo = ConToken(retail, token, () => retail.InsertScontrino(idLocale, dati));
             Assert.Equal(primo, ConToken(retail, token, () => retail.InsertScontrino(idLocale, dati)));
             Assert.Equal(primo, ConToken(retail, token, () => retail.InsertBolletta(idLocale, dati)));
             Assert.Equal(1, Convert.ToInt32(Scalare("SBODEMO", "SELECT COUNT(*) FROM PELBEVO_VEN_T WHERE CodMag = '02' AND NUMCAS = @p0 AND ID_LOCALE = @p1", cassa, idLocale)));
             Assert.Single(Dettaglio(primo).Tables["PELBEVO_VEN_R"].Rows);
             // la stessa numerazione su un'altra cassa è un'altra vendita
-            Assert.NotEqual(primo, ConToken(retail, token, () => retail.InsertScontrino(idLocale, Zip(Vendita(idLocale, cassa + 1, 0, "MAGLIA01")))));
+            Assert.NotEqual(primo, ConToken(retail, token, () => retail.InsertScontrino(idLocale, Zip(Vendita(idLocale, cassa + 1, 0, "100003")))));
         }
 
         [Fact]
         public void ModificaVenditaEStatoPagamento()
         {
             int cassa = Nuovo() % 90 + 10, idLocale = Nuovo();
-            int id = ConToken(retail, token, () => retail.InsertScontrino(idLocale, Zip(Vendita(idLocale, cassa, 0, "MAGLIA01"))));
+            int id = ConToken(retail, token, () => retail.InsertScontrino(idLocale, Zip(Vendita(idLocale, cassa, 0, "100003"))));
 
             DataSet modifica = new DataSet();
             DataTable t = modifica.Tables.Add("TESTATA");
@@ -207,7 +212,7 @@ namespace BelvaTro.Tests
         public void StatoDiContabilizzazioneDellaVendita()
         {
             int cassa = Nuovo() % 90 + 10, idLocale = Nuovo();
-            int id = ConToken(retail, token, () => retail.InsertScontrino(idLocale, Zip(Vendita(idLocale, cassa, 0, "MAGLIA01", "JEANS01"))));
+            int id = ConToken(retail, token, () => retail.InsertScontrino(idLocale, Zip(Vendita(idLocale, cassa, 0, "100003", "100004"))));
             Assert.False(ConToken(retail, token, () => retail.IsVenditaContabilizzata(id)));
             Assert.False(ConToken(retail, token, () => retail.IsVenditaContabilizzataCorrisp(id)));
 
@@ -258,7 +263,7 @@ namespace BelvaTro.Tests
         public void AccontoSuUnSospesoSiLeggeESiChiudeUnaVolta()
         {
             int cassa = Nuovo() % 90 + 10, idLocale = Nuovo();
-            Vendita v = Vendita(idLocale, cassa, 0, "MAGLIA01", "ACCONTO");
+            Vendita v = Vendita(idLocale, cassa, 0, "100003", "ACCONTO");
             v.Righe[1].TipRiga = TipoRiga.BUONO;
             v.Righe[1].IdLocaleSospeso = 55;
             ConToken(retail, token, () => retail.InsertScontrino(idLocale, Zip(v)));
@@ -285,8 +290,8 @@ namespace BelvaTro.Tests
             t.TableName = "TESTATA";
             ds.Tables.Add(t);
             DataTable r = DataUtils.GetDataTableFromObjects(new[] {
-                new RigaContoVisione { ID_Locale = idLocale, ID_Riga = 1, CodMag = "02", ItemCode = "MAGLIA01", IndTag = 2, Qta = 1, UnitPrice = 40 },
-                new RigaContoVisione { ID_Locale = idLocale, ID_Riga = 2, CodMag = "02", ItemCode = "JEANS01", IndTag = 1, Qta = 1, UnitPrice = 80 } });
+                new RigaContoVisione { ID_Locale = idLocale, ID_Riga = 1, CodMag = "02", ItemCode = "100003", IndTag = 2, Qta = 1, UnitPrice = 40 },
+                new RigaContoVisione { ID_Locale = idLocale, ID_Riga = 2, CodMag = "02", ItemCode = "100004", IndTag = 1, Qta = 1, UnitPrice = 80 } });
             r.TableName = "RIGHE";
             ds.Tables.Add(r);
             Assert.Equal(idLocale, ConToken(retail, token, () => retail.InsertContoVisione(idLocale, DataUtils.GetZipFromDS(ds))));
@@ -442,7 +447,7 @@ namespace BelvaTro.Tests
             Assert.False(ConToken(retail, token, () => retail.IsScontoCompleannoApplicato(numCard)));
             Scalare("SBODEMO", "IF NOT EXISTS (SELECT 1 FROM PROMOZIONE WHERE Codice = 'COMPL-TEST') INSERT INTO PROMOZIONE (Codice, Descrizione, TipoPromo, Attiva) VALUES ('COMPL-TEST', 'Compleanno', 'COMPLEANNO', 'Y')");
             int idLocale = Nuovo();
-            Vendita v = Vendita(idLocale, 7, numCard, "MAGLIA01");
+            Vendita v = Vendita(idLocale, 7, numCard, "100003");
             v.Righe[0].CodPromo = "COMPL-TEST";
             ConToken(retail, token, () => retail.InsertScontrino(idLocale, Zip(v)));
             Assert.True(ConToken(retail, token, () => retail.IsScontoCompleannoApplicato(numCard)));

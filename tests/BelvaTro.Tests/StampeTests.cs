@@ -91,9 +91,9 @@ namespace BelvaTro.Tests
             List<string> righe = Righe(Chiama(() => bi.StampaSituazioneArticoli(Serializza(rich))));
             Assert.Equal("Situazione articoli", righe[0]);
             // Giacenza all'inizio e alla fine del periodo, carichi da fornitore e vendite del periodo.
-            Assert.Equal(new[] { "02 | MAGLIA01 | Maglia girocollo cotone blu | 0 | 8 | 10 | 2" }, RigheDi(righe, "MAGLIA01").ToArray());
-            Assert.Equal(new[] { "02 | JEANS01 | Jeans slim denim | 0 | 6 | 6 | 0" }, RigheDi(righe, "JEANS01").ToArray());
-            Assert.Empty(RigheDi(righe, "CINTURA01"));
+            Assert.Equal(new[] { "02 | 100003 | Maglia girocollo cotone blu | 0 | 8 | 10 | 2" }, RigheDi(righe, "100003").ToArray());
+            Assert.Equal(new[] { "02 | 100004 | Jeans slim denim | 0 | 6 | 6 | 0" }, RigheDi(righe, "100004").ToArray());
+            Assert.Empty(RigheDi(righe, "100005"));
         }
 
         [Fact]
@@ -103,10 +103,10 @@ namespace BelvaTro.Tests
             rich.Filtro.Magazzini.Add("02");
             List<string> righe = Righe(Chiama(() => bi.StampaMovimenti(Serializza(rich))));
             Assert.Equal("Movimenti di magazzino", righe[0]);
-            Contiene(righe, "02 | 501 | MAGLIA01 | Maglia girocollo cotone blu | 10");
-            Contiene(righe, "02 | 601 | MAGLIA01 | Maglia girocollo cotone blu | -2");
-            Contiene(righe, "02 | 501 | JEANS01 | Jeans slim denim | 6");
-            Assert.Empty(RigheDi(righe, "CINTURA01"));
+            Contiene(righe, "02 | 501 | 100003 | Maglia girocollo cotone blu | 10");
+            Contiene(righe, "02 | 601 | 100003 | Maglia girocollo cotone blu | -2");
+            Contiene(righe, "02 | 501 | 100004 | Jeans slim denim | 6");
+            Assert.Empty(RigheDi(righe, "100005"));
         }
 
         [Fact]
@@ -155,8 +155,8 @@ namespace BelvaTro.Tests
         {
             foreach (string formato in new[] { "ETICHETTA_PREZZO", "SCAFFALE_STPETI" })
             {
-                // Per referenza, come il client: le etichette del cliente 4S (004) valgono per i suoi codici numerici, e il
-                // gruppo 100 ha anche gli articoli SAP della demo (MAGLIA01...) che altri test vendono nel negozio 02.
+                // Per referenza, come il client: il gruppo 100 ha anche gli articoli della demo (100003...) che altri test
+                // vendono nel negozio 02.
                 List<string> righe = new List<string>();
                 foreach (string referenza in new[] { "MAGLIAV", "JEANSR" })
                 {
@@ -179,13 +179,13 @@ namespace BelvaTro.Tests
             Assert.Equal("Giacenza conto riparazione", righe[0]);
             Assert.Contains("ticks: ", righe[1]);
             Assert.Contains("Magazzino: 02", righe[1]);
-            Contiene(righe, "701 | 0 | JEANS01 | Jeans slim denim | 2 | 1");
-            Contiene(righe, "701 | 1 | CINTURA01 | Cintura in pelle nera | 0 | 1");
+            Contiene(righe, "701 | 0 | 100004 | Jeans slim denim | 2 | 1");
+            Contiene(righe, "701 | 1 | 100005 | Cintura in pelle nera | 0 | 1");
 
             righe = Righe(Chiama(() => bi.StampaAvanzamentoCRiparazione(Serializza(new RichiestaAvanzamentoCRiparazione { NumCard = 123 }))));
             Assert.Equal("Stato avanzamento riparazioni", righe[0]);
             Assert.Contains("NumCard: 123", righe[1]);
-            Contiene(righe, "701 | 0 | JEANS01 | Jeans slim denim | 2 | 1");
+            Contiene(righe, "701 | 0 | 100004 | Jeans slim denim | 2 | 1");
         }
 
         [Fact]
@@ -200,7 +200,7 @@ namespace BelvaTro.Tests
             List<string> righe = Righe((byte[])stampa.Rows[0]["PdfBlob"]);
             Assert.Equal("Documento di trasporto", righe[0]);
             Assert.Equal("DocKey@: " + docEntry, righe[1]);
-            Assert.Equal(new[] { docEntry + " | 0 | MAGLIA01 | Maglia girocollo cotone blu | 2 | 02", docEntry + " | 1 | JEANS01 | Jeans slim denim | 1 | 02" },
+            Assert.Equal(new[] { docEntry + " | 0 | 100003 | Maglia girocollo cotone blu | 2 | 02", docEntry + " | 1 | 100004 | Jeans slim denim | 1 | 02" },
                 righe.Skip(3).ToArray());
         }
 
@@ -252,7 +252,7 @@ namespace BelvaTro.Tests
             RichiestaStampaMovimenti rich = new RichiestaStampaMovimenti { Datada = new DateTime(2026, 11, 1), Dataa = new DateTime(2026, 11, 30), idlayout = IdLayout("Nome = '" + nome + "'") };
             rich.Filtro.Magazzini.Add("02");
             List<string> righe = Righe(Chiama(() => bi.StampaMovimenti(Serializza(rich))));
-            Assert.Equal(new[] { nome, "ticks: " + righe[1].Substring(7), "ItemCode | Qta", "JEANS01 | 6", "MAGLIA01 | -2", "MAGLIA01 | 10" }, righe.ToArray());
+            Assert.Equal(new[] { nome, "ticks: " + righe[1].Substring(7), "ItemCode | Qta", "100003 | -2", "100003 | 10", "100004 | 6" }, righe.ToArray());
             rich.idlayout = 999999;
             Assert.Contains("Con le selezioni effettuate non esistono referenze", Errore(() => Chiama(() => bi.StampaMovimenti(Serializza(rich)))));
         }
@@ -301,7 +301,7 @@ namespace BelvaTro.Tests
                 int docEntry = Convert.ToInt32(new SqlCommand("SELECT ISNULL(MAX(DocEntry), 0) + 1 FROM ODLN", cn).ExecuteScalar());
                 SqlCommand cmd = new SqlCommand(@"INSERT INTO ODLN (DocEntry, DocNum, DocDate, CardCode, CardName, Filler) VALUES (@d, @d, GETDATE(), 'C00001', 'Mario Rossi', '02')
                     INSERT INTO DLN1 (DocEntry, LineNum, ItemCode, Dscription, Quantity, Price, WhsCode) VALUES
-                    (@d, 0, 'MAGLIA01', 'Maglia girocollo cotone blu', 2, 39.9, '02'), (@d, 1, 'JEANS01', 'Jeans slim denim', 1, 79, '02')", cn);
+                    (@d, 0, '100003', 'Maglia girocollo cotone blu', 2, 39.9, '02'), (@d, 1, '100004', 'Jeans slim denim', 1, 79, '02')", cn);
                 cmd.Parameters.AddWithValue("@d", docEntry);
                 cmd.ExecuteNonQuery();
                 return docEntry;

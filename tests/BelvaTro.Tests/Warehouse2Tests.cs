@@ -419,13 +419,18 @@ namespace BelvaTro.Tests
             return v == null ? 0 : Convert.ToInt32(v);
         }
 
-        private static byte[] Trasferimento(string whsTo, int qta)
+        private static byte[] Trasferimento(string whsTo, int qta, string causale = null)
         {
             DataTable t = Magazzino2.Tabella("TESTATA", "DocNum", "RF" + new Random().Next(100000, 999999), "DataDoc", DateTime.Today, "CardCode", "F00001");
             if (whsTo != null)
             {
                 t.Columns.Add("WhsTo", typeof(string));
                 t.Rows[0]["WhsTo"] = whsTo;
+            }
+            if (causale != null)
+            {
+                t.Columns.Add("Causale", typeof(string));
+                t.Rows[0]["Causale"] = causale;
             }
             return Magazzino2.Zip(t, Magazzino2.Tabella("RIGHE", "ItemCode", "100001", "INDTAG", 1, "Qta", qta));
         }
@@ -445,7 +450,8 @@ namespace BelvaTro.Tests
         {
             int negozio = Giacenza4S("02", 1), deposito = Giacenza4S("01", 1);
 
-            DocServiceResult andata = ConToken(wh, token, () => wh.WriteTrasferimentoResoAFornitore(Trasferimento(null, 1)));
+            // con la causale di reso a fornitore dei negozi (RF)
+            DocServiceResult andata = ConToken(wh, token, () => wh.WriteTrasferimentoResoAFornitore(Trasferimento(null, 1, "RF")));
             Assert.Equal(1, andata.Result);
             Assert.Equal(negozio - 1, Giacenza4S("02", 1));
             Assert.Equal(deposito + 1, Giacenza4S("01", 1));
@@ -564,7 +570,7 @@ namespace BelvaTro.Tests
             BoolServiceResult scritto = ConToken(wh, token, () => wh.WriteInventario(Magazzino2.Zip(t, r, d, imp)));
             Assert.True(scritto.Result);
             decimal giacenza = Convert.ToDecimal(Magazzino2.Valore("SELECT OnHandBefRett FROM PELBEVO_INVENTARIO_R WHERE IDInv = @i AND IndTag = 1", "@i", id));
-            Assert.Equal(Convert.ToDecimal(Magazzino2.Valore("SELECT SUM(CASE WHEN segno = '-' THEN -Tg1 ELSE Tg1 END) FROM MINEZO_SBODEMO..MagCapMov WHERE Id_BarCode = 100001 AND Cd_MagCap = '02'")), giacenza);
+            Assert.Equal(Convert.ToDecimal(Magazzino2.Valore("SELECT Tg1 FROM MINEZO_SBODEMO..MagCap WHERE Id_BarCode = 100001 AND Cd_MagCap = '02'")), giacenza);
 
             // la seconda scrittura aggiorna le righe, non le ripete
             r.Rows[0]["Rilevato"] = 8m;

@@ -398,14 +398,14 @@ namespace BelvaTro.Tests
             int docEntry = Convert.ToInt32(Sql("SBODEMO", "SELECT ISNULL(MAX(DocEntry), 0) + 1 FROM ORDR"));
             Sql("SBODEMO", @"INSERT INTO ORDR (DocEntry, DocNum, DocDate, CardCode, CardName) VALUES (@e, @e, @d, 'C00001', 'Mario Rossi');
                              INSERT INTO RDR1 (DocEntry, LineNum, ItemCode, Dscription, Quantity, OpenQty, Price, WhsCode) VALUES
-                                 (@e, 0, 'CINTURA01', 'Cintura in pelle nera', 2, 2, 29.9, '02'), (@e, 1, 'MAGLIA01', 'Maglia', 1, 1, 39.9, '01')",
+                                 (@e, 0, '100005', 'Cintura in pelle nera', 2, 2, 29.9, '02'), (@e, 1, '100003', 'Maglia', 1, 1, 39.9, '01')",
                 "@e", docEntry, "@d", DateTime.Today);
 
             DataRow ordine = Tabella(W(() => warehouse.GetAllOrdB2C("17"))).AsEnumerable().Single(r => Convert.ToInt32(r["DocEntry"]) == docEntry);
             Assert.Equal(2m, Convert.ToDecimal(ordine["TotQta"]));
             Assert.Empty(Tabella(W(() => warehouse.GetAllResiB2C("15"))).AsEnumerable().Where(r => Convert.ToInt32(r["DocEntry"]) == docEntry && (string)r["ObjType"] == "17"));
             DataTable dettaglio = Tabella(W(() => warehouse.GetDettaglioOrdB2CDaRiscontrareWithObjType(Richiesta("DocEntry", docEntry, "ObjType", "17"))));
-            Assert.Equal("CINTURA01", dettaglio.AsEnumerable().Single()["ItemCode"]);
+            Assert.Equal("100005", dettaglio.AsEnumerable().Single()["ItemCode"]);
 
             DocServiceResult esito = W(() => warehouse.WriteRiscontroOrdB2CWithObjType(Documento(TestataRiscontro("02", docEntry, "17"), RigheRiscontro(dettaglio, r => 1))));
             Assert.True(esito.Result > 0);
