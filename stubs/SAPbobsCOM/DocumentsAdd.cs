@@ -2,7 +2,11 @@
 // into its SAP tables (header O???, lines ???1 by object type): new DocEntry/DocNum, card name and item
 // descriptions from OCRD/OITM, line totals, user fields as U_ columns; GetNewObjectKey gives the DocEntry.
 // Receipts (59, 20, 16) add the stock of each line to OITW.OnHand, issues (60, 21, 15) take it away; the whole
-// document is written in one transaction. GetByKey reads the header of a document (key, number, partner, dates, comments); Close closes it and its lines.
+// document is written in one transaction. A new line is open (OpenQty = Quantity); a line based on another document
+// (BaseType/BaseEntry/BaseLine, the base table from the object type, or OWTQ for a transfer request) takes its quantity
+// off the base line's OpenQty (not below 0), closes it at 0 (LineStatus 'C') and closes the base document (DocStatus
+// 'C') when it has no open line left, in the same transaction. GetByKey reads the header of a document (key, number,
+// partner, dates, comments); Close closes it and its lines.
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -106,6 +110,11 @@ namespace SAPbobsCOM
                     {
                         MuoviGiacenza(item, Lines.Text(r, "WarehouseCode"), segno * qta);
                     }
+                    int esito = EvadiBase(Company, r, qta);
+                    if (esito != 0)
+                    {
+                        return esito;
+                    }
                     lineNum++;
                 }
                 var testata = new List<object>
@@ -162,6 +171,43 @@ namespace SAPbobsCOM
                 default:
                     return 0;
             }
+        }
+
+        // Table (without O/1) of a base document by its object type; null if the stand-in does not keep that type.
+        private static string TabellaBase(int tipo)
+        {
+            string t;
+            if (Tables.TryGetValue((BoObjectTypes)tipo, out t)) return t;
+            return tipo == (int)BoObjectTypes.oInventoryTransferRequest ? "WTQ" : null;
+        }
+
+        // A line based on another document (BaseType not -1) takes its quantity off the open quantity of the base line
+        // (not below 0), closes the line at 0 and the base document when none of its lines is left open. 0, or the
+        // error code when the base type or line is unknown.
+        internal static int EvadiBase(Company company, Row r, double qta)
+        {
+            object v;
+            int tipo = r.Values.TryGetValue("BaseType", out v) && v != null ? Convert.ToInt32(v) : -1;
+            if (tipo == -1)
+            {
+                return 0;
+            }
+            int entry = r.Values.TryGetValue("BaseEntry", out v) && v != null ? Convert.ToInt32(v) : 0;
+            int riga = r.Values.TryGetValue("BaseLine", out v) && v != null ? Convert.ToInt32(v) : 0;
+            string t = TabellaBase(tipo);
+            if (t == null)
+            {
+                return company.SetError(-5002, "Tipo documento base " + tipo + " non gestito");
+            }
+            if (company.Execute("UPDATE " + t + "1 SET OpenQty = CASE WHEN ISNULL(OpenQty, Quantity) > @q THEN ISNULL(OpenQty, Quantity) - @q ELSE 0 END"
+                + " WHERE DocEntry = @e AND LineNum = @l", "@q", qta, "@e", entry, "@l", riga) == 0)
+            {
+                return company.SetError(-2028, "Riga " + riga + " del documento base " + entry + " non trovata (" + t + "1)");
+            }
+            company.Execute("UPDATE " + t + "1 SET LineStatus = 'C' WHERE DocEntry = @e AND LineNum = @l AND OpenQty <= 0", "@e", entry, "@l", riga);
+            company.Execute("UPDATE O" + t + " SET DocStatus = 'C' WHERE DocEntry = @e AND NOT EXISTS (SELECT 1 FROM " + t
+                + "1 WHERE DocEntry = @e AND ISNULL(LineStatus, 'O') = 'O')", "@e", entry);
+            return 0;
         }
 
         private void MuoviGiacenza(string itemCode, string whsCode, double quantita)
