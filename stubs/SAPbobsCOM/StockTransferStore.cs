@@ -2,6 +2,9 @@
 // inventory transfer request (OWTQ/WTQ1, object 1250000001). The header and lines are written to the SAP tables of
 // the company database with the next DocEntry/DocNum (GetNewObjectKey gives the DocEntry); user fields go to their
 // U_ columns. A stock transfer also moves the stock of each line (OITW.OnHand) from its warehouse to the other one.
+// A new line is open (OpenQty = Quantity); a line based on another document (BaseType/BaseEntry/BaseLine, e.g. a
+// transfer from a transfer request, 1250000001) lowers the base line's OpenQty and closes the line and its document
+// as Documents.Add does, in the same transaction.
 using System;
 using System.Collections.Generic;
 
@@ -86,6 +89,15 @@ namespace SAPbobsCOM
                     {
                         MoveStock(itemCode, fromWhs, -quantity);
                         MoveStock(itemCode, toWhs, quantity);
+                    }
+                    int result = Documents.EvadiBase(Company, line, quantity);
+                    if (result != 0)
+                    {
+                        if (ownTransaction)
+                        {
+                            Company.EndTransaction(BoWfTransOpt.wf_RollBack);
+                        }
+                        return result;
                     }
                 }
                 if (ownTransaction)
