@@ -4,9 +4,10 @@
 -- (segno '+' in, '-' out). sp4s_MovMagCF_Retail posts one store movement of MovimentiRetail (its type Cd_MovR in
 -- TipiMovRetail gives the direction; a type with a counter-movement moves the pieces from the store Cd_MagNeg to
 -- Cd_MagDest) and answers 0, or the negative code of its refusal (-104 when a warehouse would go below zero);
--- sp4s_LogRetailFaschionDetail logs the outcome in Log_RetailFashion. The views are what the customer layer 004
--- reads. Only the objects and columns 004 uses. Run on master by the demo setup with -v db=<company db>, after the
--- movements database; runs again without harm.
+-- sp4s_LogRetailFaschionDetail logs the outcome in Log_RetailFashion. OrdAfo holds the supplier orders; VS_OrdAfoB1
+-- shows what is still to receive of them (per size through fn4s_DaRicevere: ordered less what the movements carrying
+-- the order row took in). The views are what the customer layer 004 reads. Only the objects and columns 004 uses.
+-- Run on master by the demo setup with -v db=<company db>, after the movements database; runs again without harm.
 IF DB_ID('MINEZO_$(db)') IS NULL CREATE DATABASE MINEZO_$(db)
 GO
 USE MINEZO_$(db)
@@ -105,12 +106,52 @@ SELECT ID, Id_Barcode, Cd_MagCap, Cd_TipDoc, NumDoc, DataDoc, Collo, NoteRetail,
     Tg24, Tg25, Tg26, Tg27, Tg28, Tg29, Tg30, TotaleCapi
 FROM MagCapMov
 GO
--- Supplier orders by delivery warehouse.
+-- Pieces of a size still to receive: ordered less received, not below 0.
+CREATE FUNCTION fn4s_DaRicevere (@Ordinati int, @Ricevuti int)
+RETURNS int
+AS
+BEGIN
+    RETURN CASE WHEN @Ordinati > ISNULL(@Ricevuti, 0) THEN @Ordinati - ISNULL(@Ricevuti, 0) ELSE 0 END
+END
+GO
+-- Supplier orders by delivery warehouse, with what is still to receive: per size (Tg1..Tg30) the pieces ordered less
+-- those the 4S movements of the order row have received (MagCapMov rows into the order's warehouse, segno '+', with
+-- the row's NumOA/NRigaOA/FrazOA, as sp4s_MovMagCF_Retail writes the check of the order), not below 0; TotaleCapi is
+-- their sum. A row with nothing left to receive is not listed.
 CREATE VIEW VS_OrdAfoB1 AS
 SELECT NumOrd, NRiga, Frazio, DataOrd, Cd_ana, RagSoc, Cd_MagCap, Id_Barcode, Tg1, Tg2, Tg3, Tg4, Tg5, Tg6, Tg7, Tg8,
     Tg9, Tg10, Tg11, Tg12, Tg13, Tg14, Tg15, Tg16, Tg17, Tg18, Tg19, Tg20, Tg21, Tg22, Tg23, Tg24, Tg25, Tg26, Tg27,
-    Tg28, Tg29, Tg30, TotaleCapi
-FROM OrdAfo
+    Tg28, Tg29, Tg30,
+    Tg1 + Tg2 + Tg3 + Tg4 + Tg5 + Tg6 + Tg7 + Tg8 + Tg9 + Tg10 + Tg11 + Tg12 + Tg13 + Tg14 + Tg15 + Tg16 + Tg17 + Tg18
+    + Tg19 + Tg20 + Tg21 + Tg22 + Tg23 + Tg24 + Tg25 + Tg26 + Tg27 + Tg28 + Tg29 + Tg30 AS TotaleCapi
+FROM (SELECT o.NumOrd, o.NRiga, o.Frazio, o.DataOrd, o.Cd_ana, o.RagSoc, o.Cd_MagCap, o.Id_Barcode,
+        dbo.fn4s_DaRicevere(o.Tg1, r.Tg1) AS Tg1, dbo.fn4s_DaRicevere(o.Tg2, r.Tg2) AS Tg2, dbo.fn4s_DaRicevere(o.Tg3,
+        r.Tg3) AS Tg3, dbo.fn4s_DaRicevere(o.Tg4, r.Tg4) AS Tg4, dbo.fn4s_DaRicevere(o.Tg5, r.Tg5) AS Tg5,
+        dbo.fn4s_DaRicevere(o.Tg6, r.Tg6) AS Tg6, dbo.fn4s_DaRicevere(o.Tg7, r.Tg7) AS Tg7, dbo.fn4s_DaRicevere(o.Tg8,
+        r.Tg8) AS Tg8, dbo.fn4s_DaRicevere(o.Tg9, r.Tg9) AS Tg9, dbo.fn4s_DaRicevere(o.Tg10, r.Tg10) AS Tg10,
+        dbo.fn4s_DaRicevere(o.Tg11, r.Tg11) AS Tg11, dbo.fn4s_DaRicevere(o.Tg12, r.Tg12) AS Tg12,
+        dbo.fn4s_DaRicevere(o.Tg13, r.Tg13) AS Tg13, dbo.fn4s_DaRicevere(o.Tg14, r.Tg14) AS Tg14,
+        dbo.fn4s_DaRicevere(o.Tg15, r.Tg15) AS Tg15, dbo.fn4s_DaRicevere(o.Tg16, r.Tg16) AS Tg16,
+        dbo.fn4s_DaRicevere(o.Tg17, r.Tg17) AS Tg17, dbo.fn4s_DaRicevere(o.Tg18, r.Tg18) AS Tg18,
+        dbo.fn4s_DaRicevere(o.Tg19, r.Tg19) AS Tg19, dbo.fn4s_DaRicevere(o.Tg20, r.Tg20) AS Tg20,
+        dbo.fn4s_DaRicevere(o.Tg21, r.Tg21) AS Tg21, dbo.fn4s_DaRicevere(o.Tg22, r.Tg22) AS Tg22,
+        dbo.fn4s_DaRicevere(o.Tg23, r.Tg23) AS Tg23, dbo.fn4s_DaRicevere(o.Tg24, r.Tg24) AS Tg24,
+        dbo.fn4s_DaRicevere(o.Tg25, r.Tg25) AS Tg25, dbo.fn4s_DaRicevere(o.Tg26, r.Tg26) AS Tg26,
+        dbo.fn4s_DaRicevere(o.Tg27, r.Tg27) AS Tg27, dbo.fn4s_DaRicevere(o.Tg28, r.Tg28) AS Tg28,
+        dbo.fn4s_DaRicevere(o.Tg29, r.Tg29) AS Tg29, dbo.fn4s_DaRicevere(o.Tg30, r.Tg30) AS Tg30
+    FROM OrdAfo o LEFT JOIN (SELECT NumOA, NRigaOA, ISNULL(FrazOA, 0) AS FrazOA, Cd_MagCap, Id_BarCode,
+            SUM(Tg1) AS Tg1, SUM(Tg2) AS Tg2, SUM(Tg3) AS Tg3, SUM(Tg4) AS Tg4, SUM(Tg5) AS Tg5, SUM(Tg6) AS Tg6,
+            SUM(Tg7) AS Tg7, SUM(Tg8) AS Tg8, SUM(Tg9) AS Tg9, SUM(Tg10) AS Tg10, SUM(Tg11) AS Tg11, SUM(Tg12) AS
+            Tg12, SUM(Tg13) AS Tg13, SUM(Tg14) AS Tg14, SUM(Tg15) AS Tg15, SUM(Tg16) AS Tg16, SUM(Tg17) AS Tg17,
+            SUM(Tg18) AS Tg18, SUM(Tg19) AS Tg19, SUM(Tg20) AS Tg20, SUM(Tg21) AS Tg21, SUM(Tg22) AS Tg22, SUM(Tg23)
+            AS Tg23, SUM(Tg24) AS Tg24, SUM(Tg25) AS Tg25, SUM(Tg26) AS Tg26, SUM(Tg27) AS Tg27, SUM(Tg28) AS Tg28,
+            SUM(Tg29) AS Tg29, SUM(Tg30) AS Tg30
+        FROM MagCapMov WHERE segno = '+' AND NumOA IS NOT NULL
+        GROUP BY NumOA, NRigaOA, ISNULL(FrazOA, 0), Cd_MagCap, Id_BarCode) r
+        ON r.NumOA = o.NumOrd AND r.NRigaOA = o.NRiga AND r.FrazOA = o.Frazio AND r.Cd_MagCap = o.Cd_MagCap
+        AND r.Id_BarCode = o.Id_Barcode) a
+WHERE Tg1 + Tg2 + Tg3 + Tg4 + Tg5 + Tg6 + Tg7 + Tg8 + Tg9 + Tg10 + Tg11 + Tg12 + Tg13 + Tg14 + Tg15 + Tg16 + Tg17 +
+    Tg18 + Tg19 + Tg20 + Tg21 + Tg22 + Tg23 + Tg24 + Tg25 + Tg26 + Tg27 + Tg28 + Tg29 + Tg30 > 0
 GO
 -- Pieces the stores have ordered for their customers and 4S has not taken in yet, by item, store and size.
 CREATE VIEW VS_RetailInOrdine AS
