@@ -139,21 +139,27 @@ namespace SqlServerStandIn
             string target = u.Target is NamedTableReference nt ? nt.SchemaObject.BaseIdentifier.Value : null;
             string from = string.Join(", ", u.FromClause.TableReferences.Select(t => R(t)));
             bool inFrom = target != null && tableAliases.ContainsKey(target) && FromNames(u.FromClause).Contains(target, StringComparer.OrdinalIgnoreCase);
+            // UPDATE t ... FROM t a JOIN ...: SQL Server updates the rows alias a stands for (the one aliased reference to t)
+            var same = inFrom || target == null ? null : FromTables(u.FromClause).Where(t => t.Alias != null && t.SchemaObject.BaseIdentifier.Value.Equals(target, StringComparison.OrdinalIgnoreCase)).ToList();
+            if (same?.Count == 1) { target = same[0].Alias.Value; inFrom = true; }
             var sets = u.SetClauses.Select(c => c is AssignmentSetClause a && a.Column != null && a.Column.MultiPartIdentifier.Count == 1 && target != null
                 ? Q(target) + "." + Q(a.Column.MultiPartIdentifier.Identifiers[0].Value) + " = " + R(a.NewValue) : R(c));
             return "UPDATE " + (inFrom ? from : R(u.Target) + ", " + from) + " SET " + string.Join(", ", sets) + (u.WhereClause != null ? " " + R(u.WhereClause) : "");
         }
 
-        static IEnumerable<string> FromNames(FromClause f)
+        static IEnumerable<string> FromNames(FromClause f) => FromTables(f).Select(n => n.Alias?.Value ?? n.SchemaObject.BaseIdentifier.Value);
+
+        static List<NamedTableReference> FromTables(FromClause f)
         {
-            var names = new List<string>();
+            var tables = new List<NamedTableReference>();
             void Walk(TableReference t)
             {
-                if (t is NamedTableReference n) { names.Add(n.Alias?.Value ?? n.SchemaObject.BaseIdentifier.Value); }
+                if (t is NamedTableReference n) tables.Add(n);
                 else if (t is JoinTableReference j) { Walk(j.FirstTableReference); Walk(j.SecondTableReference); }
+                else if (t is JoinParenthesisTableReference jp) Walk(jp.Join);
             }
             foreach (var t in f.TableReferences) Walk(t);
-            return names;
+            return tables;
         }
 
         string Delete(DeleteSpecification d, TSqlFragment whole)
