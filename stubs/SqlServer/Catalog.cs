@@ -18,6 +18,8 @@ namespace SqlServerStandIn
             // names MariaDB cannot keep: default and primary key constraint names, user types
             "CREATE TABLE IF NOT EXISTS belvatro_sys.cons (db VARCHAR(64) NOT NULL, tbl VARCHAR(64) NOT NULL, name VARCHAR(128) NOT NULL, type CHAR(2) NOT NULL, col VARCHAR(64), definition TEXT, create_date DATETIME DEFAULT CURRENT_TIMESTAMP, PRIMARY KEY (db, name), KEY tc (db, tbl, col))",
             "CREATE TABLE IF NOT EXISTS belvatro_sys.types (db VARCHAR(64) NOT NULL, name VARCHAR(128) NOT NULL, definition TEXT, PRIMARY KEY (db, name))",
+            // procedures that run dynamic SQL: kept as T-SQL, run by the stand-in (Translator.ProcScope)
+            "CREATE TABLE IF NOT EXISTS belvatro_sys.procs (db VARCHAR(64) NOT NULL, name VARCHAR(128) NOT NULL, definition LONGTEXT, create_date DATETIME DEFAULT CURRENT_TIMESTAMP, PRIMARY KEY (db, name))",
             "CREATE TABLE IF NOT EXISTS belvatro_sys.spt_values (name VARCHAR(35), number INT NOT NULL, type CHAR(3) NOT NULL, low INT, high INT, status INT DEFAULT 0, PRIMARY KEY (type, number))",
             "INSERT IGNORE INTO belvatro_sys.spt_values (number, type) SELECT seq, 'P' FROM belvatro_sys.seq_0_to_2047",
             // result types MariaDB widens: ISNULL of a smallint/tinyint column keeps its type ('' converts to 0, as on SQL Server)
@@ -34,6 +36,7 @@ BEGIN
   IF LENGTH(s) - LENGTH(REPLACE(s, '.', '')) >= 2 THEN SET d = LOWER(SUBSTRING_INDEX(s, '.', 1)); END IF;
   IF EXISTS (SELECT 1 FROM information_schema.TABLES WHERE TABLE_SCHEMA = d AND TABLE_NAME = n)
      OR EXISTS (SELECT 1 FROM information_schema.ROUTINES WHERE ROUTINE_SCHEMA = d AND ROUTINE_NAME = n)
+     OR EXISTS (SELECT 1 FROM belvatro_sys.procs WHERE db = d AND name = n)
      OR EXISTS (SELECT 1 FROM information_schema.TRIGGERS WHERE TRIGGER_SCHEMA = d AND TRIGGER_NAME = n)
      OR EXISTS (SELECT 1 FROM belvatro_sys.cons WHERE db = d AND name = n)
      OR EXISTS (SELECT 1 FROM information_schema.TABLE_CONSTRAINTS WHERE CONSTRAINT_SCHEMA = d AND CONSTRAINT_NAME = n AND CONSTRAINT_TYPE <> 'PRIMARY KEY')
@@ -48,6 +51,7 @@ BEGIN
   IF r IS NULL THEN SET r = (SELECT belvatro_sys.pk_name(cur, TABLE_NAME) FROM information_schema.TABLE_CONSTRAINTS WHERE CONSTRAINT_SCHEMA = cur AND CONSTRAINT_TYPE = 'PRIMARY KEY' AND belvatro_sys.oid(cur, belvatro_sys.pk_name(cur, TABLE_NAME)) = id LIMIT 1); END IF;
   IF r IS NULL THEN SET r = (SELECT CONSTRAINT_NAME FROM information_schema.TABLE_CONSTRAINTS WHERE CONSTRAINT_SCHEMA = cur AND CONSTRAINT_TYPE <> 'PRIMARY KEY' AND belvatro_sys.oid(cur, CONSTRAINT_NAME) = id LIMIT 1); END IF;
   IF r IS NULL THEN SET r = (SELECT ROUTINE_NAME FROM information_schema.ROUTINES WHERE ROUTINE_SCHEMA = cur AND belvatro_sys.oid(cur, ROUTINE_NAME) = id LIMIT 1); END IF;
+  IF r IS NULL THEN SET r = (SELECT name FROM belvatro_sys.procs WHERE db = cur AND belvatro_sys.oid(cur, name) = id LIMIT 1); END IF;
   IF r IS NULL THEN SET r = (SELECT TRIGGER_NAME FROM information_schema.TRIGGERS WHERE TRIGGER_SCHEMA = cur AND belvatro_sys.oid(cur, TRIGGER_NAME) = id LIMIT 1); END IF;
   RETURN r;
 END",
@@ -66,6 +70,7 @@ FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE()
 UNION ALL SELECT ROUTINE_NAME, {Oid}(ROUTINE_SCHEMA, ROUTINE_NAME), NULL, 1, 0, IF(ROUTINE_TYPE = 'PROCEDURE', 'P', 'FN'),
   IF(ROUTINE_TYPE = 'PROCEDURE', 'SQL_STORED_PROCEDURE', 'SQL_SCALAR_FUNCTION'), CREATED, LAST_ALTERED, 0
 FROM information_schema.ROUTINES WHERE ROUTINE_SCHEMA = DATABASE()
+UNION ALL SELECT name, {Oid}(db, name), NULL, 1, 0, 'P', 'SQL_STORED_PROCEDURE', create_date, create_date, 0 FROM belvatro_sys.procs WHERE db = DATABASE()
 UNION ALL SELECT TRIGGER_NAME, {Oid}(TRIGGER_SCHEMA, TRIGGER_NAME), NULL, 1, {Oid}(EVENT_OBJECT_SCHEMA, EVENT_OBJECT_TABLE), 'TR', 'SQL_TRIGGER', IFNULL(CREATED, NOW()), IFNULL(CREATED, NOW()), 0
 FROM information_schema.TRIGGERS WHERE TRIGGER_SCHEMA = DATABASE()
 UNION ALL SELECT name, {Oid}(db, name), NULL, 1, {Oid}(db, tbl), 'D', 'DEFAULT_CONSTRAINT', create_date, create_date, 0
@@ -161,7 +166,8 @@ FROM information_schema.TABLE_CONSTRAINTS WHERE CONSTRAINT_SCHEMA = DATABASE()",
   TABLE_SCHEMA AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, TABLE_NAME, COLUMN_NAME, CAST(ORDINAL_POSITION AS INT) AS ORDINAL_POSITION
 FROM information_schema.KEY_COLUMN_USAGE WHERE TABLE_SCHEMA = DATABASE()",
             @"CREATE OR REPLACE VIEW belvatro_sys.is_views AS SELECT TABLE_SCHEMA AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, TABLE_NAME, VIEW_DEFINITION FROM information_schema.VIEWS WHERE TABLE_SCHEMA = DATABASE()",
-            @"CREATE OR REPLACE VIEW belvatro_sys.is_routines AS SELECT ROUTINE_SCHEMA AS ROUTINE_CATALOG, 'dbo' AS ROUTINE_SCHEMA, ROUTINE_NAME, ROUTINE_TYPE, ROUTINE_DEFINITION FROM information_schema.ROUTINES WHERE ROUTINE_SCHEMA = DATABASE()",
+            @"CREATE OR REPLACE VIEW belvatro_sys.is_routines AS SELECT ROUTINE_SCHEMA AS ROUTINE_CATALOG, 'dbo' AS ROUTINE_SCHEMA, ROUTINE_NAME, ROUTINE_TYPE, ROUTINE_DEFINITION FROM information_schema.ROUTINES WHERE ROUTINE_SCHEMA = DATABASE()
+UNION ALL SELECT db, 'dbo', name, 'PROCEDURE', definition FROM belvatro_sys.procs WHERE db = DATABASE()",
         };
 
         public static void Install(string cs)

@@ -19,6 +19,21 @@ namespace SqlServerStandIn
     class TxStep : Step { public string Op; }
     class DynStep : Step { public Func<Session, List<Step>> Make; }
     class ErrorStep : Step { public int Number; public string Message; }
+    class ReturnStep : Step { public string Value; }
+    /// <summary>A procedure's body or dynamic SQL run in a scope of its own: Set gives its parameters (user variables, cast to
+    /// their types), the caller's values of Vars are put back afterwards, the caller's request parameters are out of sight,
+    /// Out copies OUTPUT parameters back (to the caller's variable, or OutValues for an RPC), RETURN ends it.</summary>
+    class ScopeStep : Step
+    {
+        public List<Step> Body; public bool Proc;
+        public List<string> Vars = new();
+        public List<(string Name, string Cast, object Value)> Set = new();
+        public List<(string Inner, string Outer, int Arg)> Out = new();
+        public object[] OutValues;
+    }
+    /// <summary>INSERT INTO t [(cols)] EXEC ...: the rows of the result sets the body returns go into t.</summary>
+    class CaptureStep : Step { public string Table; public List<string> Columns; public List<Step> Body; }
+    class ReturnSignal : Exception { }
 
     class SqlError : Exception { public int Number; public SqlError(int n, string m) : base(m) { Number = n; } }
 
@@ -212,14 +227,17 @@ namespace SqlServerStandIn
             tw.Done(0, 0);
         }
 
-        void RunText(string text, bool inProc)
+        void RunText(string text, bool inProc) => RunSteps(() => new Translator(this).Translate(text), inProc, text);
+
+        bool RunSteps(Func<List<Step>> make, bool inProc, string text)
         {
             pendingResults = 0;
             try
             {
-                var steps = new Translator(this).Translate(text);
+                var steps = make();
                 if (Debug) Console.Error.WriteLine("T-SQL: " + text + "\n  => " + string.Join("\n  => ", Flat(steps)));
                 Run(steps, inProc);
+                return true;
             }
             catch (MySqlException e) when (e.Number == 1406) { Fail(8152, "String or binary data would be truncated. (" + e.Message + ")", inProc); }
             catch (MySqlException e) when (e.Number == 1048 || e.Number == 1364)
@@ -230,6 +248,7 @@ namespace SqlServerStandIn
             catch (MySqlException e) { Fail(e.Number == 1146 ? 208 : e.Number == 1062 ? 2627 : 50000 + e.Number, e.Message, inProc); }
             catch (SqlError e) { Fail(e.Number, e.Message, inProc); }
             catch (Exception e) { Fail(50000, e.Message, inProc); Console.Error.WriteLine(e); }
+            return false;
         }
 
         static IEnumerable<string> Flat(List<Step> steps) => steps.SelectMany(x => x switch
@@ -264,25 +283,33 @@ namespace SqlServerStandIn
                 }
                 Params.Clear(); ParamTypes.Clear();
                 string pname = proc?.Trim().Trim('[', ']').Replace("dbo].[", "").Replace("dbo.", "").ToLowerInvariant();
+                int ret = 0;
                 if (procId == 10 || pname == "sp_executesql")
                 {
                     foreach (var p in ps.Skip(2)) { Params[p.name] = p.value; ParamTypes[p.name] = p.type; }
                     RunText(ps.Count > 0 ? ps[0].value as string ?? "" : "", true);
                 }
-                else if (proc != null) CallProcedure(proc, ps);
+                else if (proc != null) ret = CallProcedure(proc, ps);
                 else { tw.Error(50000, "RPC procedure id " + procId + " is not supported by the stand-in"); }
-                tw.ReturnStatus(0);
+                tw.ReturnStatus(ret);
                 bool more = !r.Eof && (r.D[r.P] == 0x80 || r.D[r.P] == 0xFF);
                 if (more) r.P++;
                 tw.Done(more ? TokenWriter.DoneMore : 0, 0, 0xFE);
             }
         }
 
-        void CallProcedure(string proc, List<(string name, bool output, object value, string type)> ps)
+        int CallProcedure(string proc, List<(string name, bool output, object value, string type)> ps)
         {
             string name = Translator.PlainName(proc);
             try
             {
+                if (KeptProcedure(null, name) is string kept)
+                {
+                    ScopeStep sc = null;
+                    if (!RunSteps(() => new List<Step> { (sc = Translator.ProcScope(this, kept, ps.Select(p => (p.name == "" ? null : p.name, p.value, p.output, (string)null)).ToList())) }, true, "EXEC " + name)) return 0;
+                    OutputParams(ps, k => sc.Out.FindIndex(o => o.Arg == k) is int i && i >= 0 ? sc.OutValues[i] : null);
+                    return Convert.ToInt32(Scalar("SELECT CAST(IFNULL(@__ret, 0) AS SIGNED)"));
+                }
                 var decl = Rows("SELECT PARAMETER_NAME, PARAMETER_MODE FROM information_schema.PARAMETERS WHERE SPECIFIC_SCHEMA = DATABASE() AND SPECIFIC_NAME = @a0 AND ROUTINE_TYPE = 'PROCEDURE' ORDER BY ORDINAL_POSITION", name);
                 var args = new List<string>();
                 var byName = ps.Select((p, k) => (p, k)).ToDictionary(x => x.p.name == "" ? "#" + x.k : x.p.name, x => x, StringComparer.OrdinalIgnoreCase);
@@ -302,20 +329,26 @@ namespace SqlServerStandIn
                     using var rd = cmd.ExecuteReader();
                     SendResults(rd, true);
                 }
-                int ord = 0;
-                foreach (var (p, k) in ps.Select((p, k) => (p, k)))
-                {
-                    if (!p.output) continue;
-                    var v = Scalar("SELECT @out_" + k);
-                    var col = ValueColumn(p.name, v ?? p.value, p.type);
-                    tw.B(0xAC); tw.U16(ord++); tw.BVarChar(p.name); tw.B(1);
-                    var meta = new TokenWriter(); meta.ColMetadata(new[] { col });
-                    var mb = meta.Take(); tw.Bytes(mb.Skip(3).Take(mb.Length - 3 - 1 - 2 * p.name.Length).ToArray());
-                    var row = new TokenWriter(); row.Row(new[] { col }, new[] { v });
-                    var rb = row.Take(); tw.Bytes(rb.Skip(1).ToArray());
-                }
+                OutputParams(ps, k => Scalar("SELECT @out_" + k));
             }
             catch (MySqlException e) { Fail(e.Number == 1305 ? 2812 : 50000 + e.Number, e.Message, true); }
+            return 0;
+        }
+
+        void OutputParams(List<(string name, bool output, object value, string type)> ps, Func<int, object> value)
+        {
+            int ord = 0;
+            foreach (var (p, k) in ps.Select((p, k) => (p, k)))
+            {
+                if (!p.output) continue;
+                var v = value(k);
+                var col = ValueColumn(p.name, v ?? p.value, p.type);
+                tw.B(0xAC); tw.U16(ord++); tw.BVarChar(p.name); tw.B(1);
+                var meta = new TokenWriter(); meta.ColMetadata(new[] { col });
+                var mb = meta.Take(); tw.Bytes(mb.Skip(3).Take(mb.Length - 3 - 1 - 2 * p.name.Length).ToArray());
+                var row = new TokenWriter(); row.Row(new[] { col }, new[] { v });
+                var rb = row.Take(); tw.Bytes(rb.Skip(1).ToArray());
+            }
         }
 
         static TdsColumn ValueColumn(string name, object v, string type)
@@ -403,9 +436,81 @@ namespace SqlServerStandIn
                     case TxStep t: RunTx(t.Op); break;
                     case DynStep dy: Run(dy.Make(this), inProc); break;
                     case ErrorStep e: throw new SqlError(e.Number, e.Message);
+                    case ReturnStep rt: Eval(new[] { "@__ret := " + (rt.Value ?? "NULL") }); throw new ReturnSignal();
+                    case ScopeStep sc: RunScope(sc); break;
+                    case CaptureStep cs: RunCapture(cs, inProc); break;
                 }
             }
         }
+
+        /// <summary>Values of expressions, with the request's parameters.</summary>
+        public object[] Eval(IList<string> exprs)
+        {
+            if (exprs.Count == 0) return new object[0];
+            using var cmd = new MySqlCommand("SELECT " + string.Join(", ", exprs), Conn) { CommandTimeout = 0 };
+            foreach (var kv in Params) cmd.Parameters.AddWithValue(kv.Key, kv.Value ?? DBNull.Value);
+            using var r = cmd.ExecuteReader();
+            r.Read();
+            var a = new object[r.FieldCount]; r.GetValues(a);
+            return a.Select(v => v is DBNull ? null : v).ToArray();
+        }
+
+        void SetVars(IEnumerable<(string Name, string Cast, object Value)> vars)
+        {
+            var l = vars.ToList();
+            if (l.Count == 0) return;
+            using var cmd = new MySqlCommand("SET " + string.Join(", ", l.Select((v, i) => v.Name + " = " + (v.Cast != null ? "CAST(@__v" + i + " AS " + v.Cast + ")" : "@__v" + i))), Conn) { CommandTimeout = 0 };
+            for (int i = 0; i < l.Count; i++) cmd.Parameters.AddWithValue("@__v" + i, l[i].Value ?? DBNull.Value);
+            cmd.ExecuteNonQuery();
+        }
+
+        /// <summary>The T-SQL text of a procedure the stand-in keeps and runs itself (belvatro_sys.procs), or null.</summary>
+        public string KeptProcedure(string db, string name) => Scalar("SELECT definition FROM belvatro_sys.procs WHERE db = IFNULL(@a0, DATABASE()) AND name = @a1", db, name) as string;
+
+        void RunScope(ScopeStep sc)
+        {
+            var names = sc.Vars.Concat(sc.Set.Select(v => v.Name)).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+            var saved = Eval(names);
+            var (ps, pts, nc) = (Params, ParamTypes, noCount);
+            Params = new(StringComparer.OrdinalIgnoreCase); ParamTypes = new(StringComparer.OrdinalIgnoreCase);
+            try
+            {
+                SetVars(sc.Set);
+                try { Run(sc.Body, true); if (sc.Proc) Exec("SET @__ret = NULL"); }
+                catch (ReturnSignal) { }
+                sc.OutValues = Eval(sc.Out.Select(o => o.Inner).ToList());
+            }
+            finally
+            {
+                Params = ps; ParamTypes = pts; noCount = nc;
+                SetVars(names.Select((n, i) => (n, (string)null, saved[i])));
+            }
+            SetVars(sc.Out.Select((o, i) => (o.Outer, (string)null, sc.OutValues[i])).Where(o => o.Outer != null));
+        }
+
+        List<object[]> capture;
+
+        void RunCapture(CaptureStep cs, bool inProc)
+        {
+            var (w, c) = (tw, capture);
+            List<object[]> rows = new();
+            tw = new TokenWriter(); capture = rows;
+            try { Run(cs.Body, true); }
+            finally { tw = w; capture = c; }
+            var cols = cs.Columns.Count > 0 ? cs.Columns : InsertColumns(cs.Table);
+            foreach (var row in rows)
+            {
+                if (row.Length != cols.Count) throw new SqlError(213, "Column name or number of supplied values does not match table definition.");
+                using var cmd = new MySqlCommand("INSERT INTO " + cs.Table + " (" + string.Join(", ", cols.Select(Translator.Q)) + ") VALUES (" + string.Join(", ", cols.Select((x, i) => "@c" + i)) + ")", Conn) { CommandTimeout = 0 };
+                for (int i = 0; i < row.Length; i++) cmd.Parameters.AddWithValue("@c" + i, row[i] ?? DBNull.Value);
+                cmd.ExecuteNonQuery();
+            }
+            if (!noCount) tw.Done(TokenWriter.DoneMore | TokenWriter.DoneCount, rows.Count, inProc ? (byte)0xFF : (byte)0xFD, 0xC3);
+        }
+
+        /// <summary>The columns an INSERT without a column list fills: all but the identity (and computed) ones, as SQL Server takes them.</summary>
+        public List<string> InsertColumns(string table) =>
+            Rows("SHOW COLUMNS FROM " + table).Where(r => !Regex.IsMatch(r[5]?.ToString() ?? "", "auto_increment|VIRTUAL|STORED", RegexOptions.IgnoreCase)).Select(r => r[0].ToString()).ToList();
 
         void RunSql(SqlStep q, bool inProc)
         {
@@ -436,6 +541,7 @@ namespace SqlServerStandIn
             {
                 if (r.FieldCount == 0) continue;
                 any = true;
+                if (capture != null) { while (r.Read()) { var a = new object[r.FieldCount]; r.GetValues(a); capture.Add(a.Select(v => v is DBNull ? null : v).ToArray()); } continue; }
                 var cols = r.GetColumnSchema().Select(MapColumn).ToList();
                 if (Debug) Console.Error.WriteLine(string.Join(" | ", r.GetColumnSchema().Zip(cols, (d, c) => d.ColumnName + ":" + ((MySqlDbColumn)d).ProviderType + "/" + d.ColumnSize + "/" + d.NumericPrecision + "," + d.NumericScale + " base=" + d.BaseTableName + " -> " + c.Kind + "(" + c.Size + ")")));
                 tw.ColMetadata(cols);

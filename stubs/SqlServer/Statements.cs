@@ -49,6 +49,9 @@ namespace SqlServerStandIn
                 // WITH cte AS (...) INSERT INTO t (...) SELECT ...  is  INSERT INTO t (...) WITH cte AS (...) SELECT ... in MariaDB
                 case InsertStatement ins when ins.WithCtesAndXmlNamespaces != null && ins.InsertSpecification.InsertSource is SelectInsertSource sis:
                     l.Add(Sql(R(ins.InsertSpecification.StartOffset, sis.StartOffset) + R(ins.WithCtesAndXmlNamespaces) + "\n" + R(sis), true)); break;
+                case InsertStatement ins when ins.InsertSpecification.InsertSource is ExecuteInsertSource es && ins.InsertSpecification.Target is NamedTableReference tt:
+                    l.Add(new CaptureStep { Table = Name(tt.SchemaObject), Columns = ins.InsertSpecification.Columns.Select(c => c.MultiPartIdentifier.Identifiers.Last().Value).ToList(), Body = Execute(es.Execute) });
+                    break;
                 case InsertStatement ins: l.Add(Sql(R(ins), true)); break;
                 case UpdateStatement up: l.Add(Sql(Update(up.UpdateSpecification, up), true)); break;
                 case DeleteStatement del: l.Add(Sql(Delete(del.DeleteSpecification, del), true)); break;
@@ -82,7 +85,9 @@ namespace SqlServerStandIn
                 case CommitTransactionStatement: l.Add(new TxStep { Op = "commit" }); break;
                 case RollbackTransactionStatement: l.Add(new TxStep { Op = "rollback" }); break;
                 case CreateDatabaseStatement cd: l.Add(Sql("CREATE DATABASE " + Q(cd.DatabaseName.Value))); break;
-                case DropDatabaseStatement dd: foreach (var d in dd.Databases) l.Add(Sql("DROP DATABASE " + (dd.IsIfExists ? "IF EXISTS " : "") + Q(d.Value))); break;
+                case DropDatabaseStatement dd:
+                    foreach (var d in dd.Databases) { l.Add(Sql("DROP DATABASE " + (dd.IsIfExists ? "IF EXISTS " : "") + Q(d.Value))); l.Add(Sql("DELETE FROM belvatro_sys.procs WHERE db = " + Lit(d.Value))); }
+                    break;
                 case ExecuteStatement ex: l.AddRange(Execute(ex.ExecuteSpecification)); break;
                 case CreateTableStatement ct: l.AddRange(CreateTable(ct)); break;
                 case TSqlStatement a when a.GetType().Name.StartsWith("AlterTable"): l.AddRange(AlterTable(src.Substring(a.StartOffset, a.FragmentLength))); break;
@@ -105,7 +110,13 @@ namespace SqlServerStandIn
                     }
                     break;
                 case DropViewStatement dv2: foreach (var o in dv2.Objects) l.Add(Sql("DROP VIEW " + (dv2.IsIfExists ? "IF EXISTS " : "") + Name(o))); break;
-                case DropProcedureStatement dp: foreach (var o in dp.Objects) l.Add(Sql("DROP PROCEDURE " + (dp.IsIfExists ? "IF EXISTS " : "") + Name(o))); break;
+                case DropProcedureStatement dp:
+                    foreach (var o in dp.Objects)
+                    {
+                        string n = o.BaseIdentifier.Value, db = o.DatabaseIdentifier?.Value, drop = "DROP PROCEDURE " + (dp.IsIfExists ? "IF EXISTS " : "") + Name(o);
+                        l.Add(new DynStep { Make = se => new List<Step> { Sql(se.KeptProcedure(db, n) != null ? "DELETE FROM belvatro_sys.procs WHERE db = IFNULL(" + Lit(db) + ", DATABASE()) AND name = " + Lit(n) : drop) } });
+                    }
+                    break;
                 case DropFunctionStatement df: foreach (var o in df.Objects) l.Add(Sql("DROP FUNCTION " + (df.IsIfExists ? "IF EXISTS " : "") + Name(o))); break;
                 case DropTriggerStatement dtr: foreach (var o in dtr.Objects) l.Add(Sql("DROP TRIGGER " + (dtr.IsIfExists ? "IF EXISTS " : "") + Name(o))); break;
                 case DropTypeStatement dty:
@@ -125,7 +136,7 @@ namespace SqlServerStandIn
                 case ProcedureStatementBody pr: l.AddRange(Procedure(pr)); break;
                 case FunctionStatementBody fn: l.AddRange(Function(fn)); break;
                 case TriggerStatementBody tr: l.AddRange(Trigger(tr)); break;
-                case ReturnStatement: break;
+                case ReturnStatement rs: if (Scoped) l.Add(new ReturnStep { Value = rs.Expression != null ? R(rs.Expression) : null }); break;
                 case TruncateTableStatement tt: l.Add(Sql("TRUNCATE TABLE " + Name(tt.TableName))); break;
                 default: l.Add(Sql(R(st))); break;
             }
@@ -176,7 +187,7 @@ namespace SqlServerStandIn
             var l = new List<Step>();
             if (spec.ExecutableEntity is ExecutableStringList sl)
             {
-                l.Add(new DynStep { Make = se => new Translator(se).Translate(string.Concat(sl.Strings.Select(x => x is StringLiteral s ? s.Value : "")) ) });
+                l.Add(Dynamic(sl.Strings.Count == 1 ? R(sl.Strings[0]) : "CONCAT(" + string.Join(", ", sl.Strings.Select(x => R(x))) + ")", null, new List<ExecuteParameter>()));
                 return l;
             }
             var pr = (ExecutableProcedureReference)spec.ExecutableEntity;
@@ -184,9 +195,7 @@ namespace SqlServerStandIn
             var ps = pr.Parameters;
             if (name.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
             {
-                string inner = ps[0].ParameterValue is StringLiteral s ? s.Value : null;
-                if (inner == null) throw new SqlError(50000, "sp_executesql needs a literal statement in the stand-in");
-                l.Add(new DynStep { Make = se => new Translator(se).Translate(inner) });
+                l.Add(Dynamic(R(ps[0].ParameterValue), ps.Count > 1 ? R(ps[1].ParameterValue) : null, ps.Skip(2).ToList()));
                 return l;
             }
             if (name.Equals("sp_rename", StringComparison.OrdinalIgnoreCase))
@@ -209,8 +218,96 @@ namespace SqlServerStandIn
             if (setup.Count > 0) l.Add(Sql("SET " + string.Join(", ", setup)));
             l.Add(Sql("CALL " + Name(pr.ProcedureReference.ProcedureReference.Name) + "(" + string.Join(", ", args) + ")"));
             if (spec.Variable != null) l.Add(Sql("SET " + spec.Variable.Name + " = IFNULL(@__ret, 0)"));
-            return l;
+            if (routine) return l;
+            // a procedure the stand-in keeps as T-SQL (it runs dynamic SQL) is run here, its arguments read when the statement runs
+            var pn = pr.ProcedureReference.ProcedureReference.Name;
+            string db = pn.DatabaseIdentifier?.Value, ret = spec.Variable?.Name;
+            var exprs = ps.Select(p => R(p.ParameterValue)).ToList();
+            var named = ps.Select(p => (Name: p.Variable?.Name, Output: p.IsOutput, Outer: p.IsOutput && p.ParameterValue is VariableReference v ? v.Name : null)).ToList();
+            return new List<Step> { new DynStep { Make = se =>
+            {
+                if (se.KeptProcedure(db, name) is not string def) return l;
+                var vals = se.Eval(exprs);
+                var steps = new List<Step> { ProcScope(se, def, named.Select((a, i) => (a.Name, vals[i], a.Output, a.Outer)).ToList()) };
+                if (ret != null) steps.Add(Sql("SET " + ret + " = IFNULL(@__ret, 0)"));
+                return steps;
+            } } };
         }
+
+        /// <summary>EXEC (@sql), sp_executesql @sql [, N'@p type, ...', values]: the text (and the parameter declarations) are read
+        /// when the statement runs, then translated and run in a scope of their own, the parameters as variables.</summary>
+        DynStep Dynamic(string text, string decl, List<ExecuteParameter> args)
+        {
+            var exprs = new List<string> { text };
+            if (decl != null) exprs.Add(decl);
+            exprs.AddRange(args.Select(a => R(a.ParameterValue)));
+            var named = args.Select(a => (Name: a.Variable?.Name, Output: a.IsOutput, Outer: a.IsOutput && a.ParameterValue is VariableReference v ? v.Name : null)).ToList();
+            return new DynStep { Make = se =>
+            {
+                var vals = se.Eval(exprs);
+                var sc = new ScopeStep();
+                var t = new Translator(se) { Scoped = true };
+                if (decl != null && Text(vals[1]) is string d && d.Trim().Length > 0)
+                    Bind(sc, t, ParseProcedure("CREATE PROCEDURE p " + d + " AS RETURN").Parameters, null, named.Select((a, i) => (a.Name, vals[i + 2], a.Output, a.Outer)).ToList());
+                else if (named.Count > 0) throw new SqlError(8144, "Procedure or function sp_executesql has too many arguments specified.");
+                sc.Body = Text(vals[0]) is string sql ? t.Translate(sql) : new List<Step>();
+                sc.Vars.AddRange(t.Declared.Keys);
+                return new List<Step> { sc };
+            } };
+        }
+
+        static string Text(object v) => v is byte[] b ? Encoding.UTF8.GetString(b) : v?.ToString();
+
+        static ProcedureStatementBody ParseProcedure(string text)
+        {
+            var frag = new TSql160Parser(true).Parse(new System.IO.StringReader(text), out var errors);
+            if (errors.Count > 0) throw new SqlError(102, "Incorrect syntax near '" + NearText(text, errors[0].Offset) + "': " + errors[0].Message);
+            return ((TSqlScript)frag).Batches.SelectMany(b => b.Statements).OfType<ProcedureStatementBody>().First();
+        }
+
+        /// <summary>A kept procedure's run: its T-SQL (belvatro_sys.procs) translated as a batch, its parameters given by
+        /// position or by name (OUTPUT ones copied back to the caller's variable Outer).</summary>
+        public static ScopeStep ProcScope(Session se, string definition, List<(string Name, object Value, bool Output, string Outer)> args)
+        {
+            var pr = ParseProcedure(definition);
+            var sc = new ScopeStep { Proc = true };
+            var t = new Translator(se) { Scoped = true };
+            Bind(sc, t, pr.Parameters, pr.ProcedureReference.Name.BaseIdentifier.Value, args);
+            var st = pr.StatementList?.Statements;
+            sc.Body = st == null || st.Count == 0 ? new List<Step>() : t.Translate(definition.Substring(st[0].StartOffset, st[^1].StartOffset + st[^1].FragmentLength - st[0].StartOffset));
+            sc.Vars.AddRange(t.Declared.Keys);
+            return sc;
+        }
+
+        /// <summary>Arguments to parameters as SQL Server matches them (positional first, then by name, defaults for the rest).</summary>
+        static void Bind(ScopeStep sc, Translator t, IList<ProcedureParameter> pars, string proc, List<(string Name, object Value, bool Output, string Outer)> args)
+        {
+            static bool Same(string p, string a) => p.Equals("@" + a.TrimStart('@'), StringComparison.OrdinalIgnoreCase);
+            string who = proc ?? "sp_executesql";
+            if (args.Count(a => a.Name == null) > pars.Count) throw new SqlError(8144, "Procedure or function " + who + " has too many arguments specified.");
+            foreach (var a in args.Where(a => a.Name != null && !pars.Any(p => Same(p.VariableName.Value, a.Name)))) throw new SqlError(8145, a.Name + " is not a parameter for procedure " + who + ".");
+            for (int i = 0; i < pars.Count; i++)
+            {
+                var p = pars[i]; string n = p.VariableName.Value;
+                int k = args.FindIndex(a => a.Name != null && Same(n, a.Name));
+                if (k < 0 && i < args.Count && args[i].Name == null) k = i;
+                if (k < 0 && p.Value == null)
+                    throw proc == null ? new SqlError(8178, "The parameterized query expects the parameter '" + n + "', which was not supplied.")
+                        : new SqlError(201, "Procedure or function '" + proc + "' expects parameter '" + n + "', which was not supplied.");
+                sc.Set.Add((n, CastType(p.DataType), k >= 0 ? args[k].Value : Constant(p.Value)));
+                t.Declared[n] = TypeWord(p.DataType);
+                if (k >= 0 && args[k].Output && p.Modifier == ParameterModifier.Output) sc.Out.Add((n, args[k].Outer, k));
+            }
+        }
+
+        static object Constant(ScalarExpression e) => e switch
+        {
+            StringLiteral s => s.Value,
+            IntegerLiteral i => long.Parse(i.Value),
+            NumericLiteral n => decimal.Parse(n.Value, System.Globalization.CultureInfo.InvariantCulture),
+            UnaryExpression { UnaryExpressionType: UnaryExpressionType.Negative } u => Constant(u.Expression) switch { long v => -v, decimal v => -v, var v => v },
+            _ => null
+        };
 
         // ------------------------------------------------------------ tables
 
@@ -336,16 +433,36 @@ namespace SqlServerStandIn
             }));
         }
 
+        /// <summary>A procedure that runs dynamic SQL (or INSERT ... EXEC, or EXECs a procedure kept so) can't be a MariaDB routine:
+        /// its T-SQL is kept in belvatro_sys.procs and the stand-in runs it as a batch when it is EXECuted.</summary>
+        bool Kept(ProcedureStatementBody pr)
+        {
+            var v = new ExecCollector();
+            pr.StatementList?.Accept(v);
+            return v.Insert || v.Found.Any(e => e.ExecutableEntity is ExecutableStringList || e.ExecutableEntity is ExecutableProcedureReference r && r.ProcedureReference?.ProcedureReference?.Name is SchemaObjectName n
+                && (n.BaseIdentifier.Value.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase) || s.KeptProcedure(n.DatabaseIdentifier?.Value, n.BaseIdentifier.Value) != null));
+        }
+
+        class ExecCollector : TSqlFragmentVisitor
+        {
+            public readonly List<ExecuteSpecification> Found = new();
+            public bool Insert;
+            public override void Visit(ExecuteSpecification node) => Found.Add(node);
+            public override void Visit(ExecuteInsertSource node) => Insert = true;
+        }
+
         List<Step> Procedure(ProcedureStatementBody pr)
         {
+            string name = Name(pr.ProcedureReference.Name), bare = Lit(pr.ProcedureReference.Name.BaseIdentifier.Value);
+            if (Kept(pr))
+                return new List<Step> { Sql("DROP PROCEDURE IF EXISTS " + name), Sql("REPLACE INTO belvatro_sys.procs (db, name, definition) VALUES (DATABASE(), " + bare + ", " + Lit(src.Substring(pr.StartOffset, pr.FragmentLength)) + ")") };
             routine = true;
-            string name = Name(pr.ProcedureReference.Name);
             var defaults = new StringBuilder();
             var declares = new List<string>();
             string ps = Params(pr.Parameters, true, defaults);
             string body = Body(pr.StatementList.Statements, false, declares);
             routine = false;
-            return new List<Step> { Sql("DROP PROCEDURE IF EXISTS " + name), Sql("CREATE PROCEDURE " + name + "(" + ps + ")\nproc_body: BEGIN\n" + string.Join("\n", declares) + "\nSET @__ret = NULL;\n" + defaults + body + "END") };
+            return new List<Step> { Sql("DELETE FROM belvatro_sys.procs WHERE db = DATABASE() AND name = " + bare), Sql("DROP PROCEDURE IF EXISTS " + name), Sql("CREATE PROCEDURE " + name + "(" + ps + ")\nproc_body: BEGIN\n" + string.Join("\n", declares) + "\nSET @__ret = NULL;\n" + defaults + body + "END") };
         }
 
         List<Step> Function(FunctionStatementBody fn)

@@ -20,6 +20,7 @@ namespace SqlServerStandIn
         readonly HashSet<QueryExpression> listSubqueries = new();
         Dictionary<string, string> tableAliases = new(StringComparer.OrdinalIgnoreCase);
         bool routine; // translating a procedure/function/trigger body: @x are local variables
+        public bool Scoped; // translating a procedure's body or dynamic SQL the stand-in runs itself: RETURN ends it
         readonly List<(int start, int end)> routineRanges = new();
         bool InRoutine(TSqlFragment f) => routineRanges.Any(r => f.StartOffset >= r.start && f.StartOffset < r.end);
 
