@@ -12,7 +12,11 @@ using System.Threading;
 namespace SqlServerStandIn
 {
     abstract class Step { }
-    class SqlStep : Step { public string Sql; public bool Dml; }
+    class SqlStep : Step { public string Sql; public bool Dml; public InsertInfo Insert; }
+    /// <summary>The target of an INSERT, checked when it runs: an identity column given a value needs SET IDENTITY_INSERT ON,
+    /// and without a column list the identity column is left out (the text holds \u0001 where the list goes).</summary>
+    class InsertInfo { public string Db, Table, Name; public List<string> Columns; }
+    class IdentityInsertStep : Step { public string Db, Table, Name; public bool On; }
     class IfStep : Step { public string Cond; public List<Step> Then = new(), Else = new(); }
     class FlagStep : Step { public string Flag; public bool On; }
     class UseStep : Step { public string Db; }
@@ -32,7 +36,7 @@ namespace SqlServerStandIn
         public object[] OutValues;
     }
     /// <summary>INSERT INTO t [(cols)] EXEC ...: the rows of the result sets the body returns go into t.</summary>
-    class CaptureStep : Step { public string Table; public List<string> Columns; public List<Step> Body; }
+    class CaptureStep : Step { public string Table; public List<string> Columns; public List<Step> Body; public InsertInfo Insert; }
     class ReturnSignal : Exception { }
 
     class SqlError : Exception { public int Number; public SqlError(int n, string m) : base(m) { Number = n; } }
@@ -46,6 +50,8 @@ namespace SqlServerStandIn
         public Dictionary<string, object> Params = new(StringComparer.OrdinalIgnoreCase);
         public Dictionary<string, string> ParamTypes = new(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Dictionary<string, string>> columnCache = new(StringComparer.OrdinalIgnoreCase);
+        readonly Dictionary<string, string> identityCache = new(StringComparer.OrdinalIgnoreCase);
+        string identityInsert, identityInsertName; // the table SET IDENTITY_INSERT is ON for (one per session, as SQL Server has it)
         bool fmtOnly, browse, noCount, inTx;
         long txId;
         TokenWriter tw;
@@ -175,6 +181,7 @@ namespace SqlServerStandIn
             if ((m.Status & 0x08) == 0) return;
             if (inTx) { Exec("ROLLBACK"); UndoTxTables(); inTx = false; }
             fmtOnly = browse = noCount = false;
+            identityInsert = identityInsertName = null;
             if (!string.Equals(Database, LoginDatabase, StringComparison.OrdinalIgnoreCase)) { Exec("USE `" + LoginDatabase + "`"); Database = LoginDatabase; }
             Conn.ResetConnectionAsync().GetAwaiter().GetResult();
         }
@@ -210,10 +217,46 @@ namespace SqlServerStandIn
             c = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             try
             {
-                foreach (var row in Rows("SHOW COLUMNS FROM " + table)) c[row[0].ToString()] = row[1] is byte[] b ? Encoding.UTF8.GetString(b) : row[1].ToString().ToLowerInvariant();
+                foreach (var row in Rows("SHOW COLUMNS FROM " + table))
+                {
+                    c[row[0].ToString()] = row[1] is byte[] b ? Encoding.UTF8.GetString(b) : row[1].ToString().ToLowerInvariant();
+                    if (row[5]?.ToString().Contains("auto_increment") == true) identityCache[table] = row[0].ToString();
+                }
             }
             catch (MySqlException) { }
             return columnCache[table] = c;
+        }
+
+        /// <summary>The identity (auto_increment) column of a table, or null.</summary>
+        public string Identity(string table) { Columns(table); return identityCache.TryGetValue(table, out var c) ? c : null; }
+
+        string IdentityKey(string db, string table) => (table.StartsWith("#") ? "#" : (db ?? Database).ToLowerInvariant()) + "." + table.ToLowerInvariant();
+
+        void SetIdentityInsert(IdentityInsertStep ii)
+        {
+            if (Columns(ii.Name).Count == 0) throw new SqlError(1088, "Cannot find the object \"" + ii.Table + "\" because it does not exist or you do not have permissions.");
+            if (Identity(ii.Name) == null) throw new SqlError(8106, "Table '" + ii.Table + "' does not have the identity property. Cannot perform SET operation.");
+            string key = IdentityKey(ii.Db, ii.Table);
+            if (ii.On && identityInsert != null && identityInsert != key)
+                throw new SqlError(8107, "IDENTITY_INSERT is already ON for table '" + identityInsertName + "'. Cannot perform SET operation for table '" + ii.Table + "'.");
+            if (ii.On) { identityInsert = key; identityInsertName = ii.Table; }
+            else if (identityInsert == key) identityInsert = identityInsertName = null;
+        }
+
+        /// <summary>SQL Server's identity rules for an INSERT: 544 for a value given to the identity column while IDENTITY_INSERT
+        /// is OFF, 8101 for no column list while it is ON; without a column list the identity column is left out.</summary>
+        string CheckInsert(InsertInfo ins, string sql)
+        {
+            string id = Identity(ins.Name);
+            bool on = id != null && identityInsert == IdentityKey(ins.Db, ins.Table);
+            if (ins.Columns.Count == 0)
+            {
+                if (on) throw new SqlError(8101, "An explicit value for the identity column in table '" + ins.Table + "' can only be specified when a column list is used and IDENTITY_INSERT is ON.");
+                return sql.Replace("\u0001", id == null ? "" : " (" + string.Join(", ", InsertColumns(ins.Name).Select(Translator.Q)) + ")");
+            }
+            if (id != null && !on && ins.Columns.Contains(id, StringComparer.OrdinalIgnoreCase))
+                throw new SqlError(544, "Cannot insert explicit value for identity column in table '" + ins.Table + "' when IDENTITY_INSERT is set to OFF.");
+            return sql;
         }
 
         // ---------------------------------------------------------------- requests
@@ -245,7 +288,7 @@ namespace SqlServerStandIn
                 string col = Regex.Match(e.Message, "'([^']*)'").Groups[1].Value;
                 Fail(515, "Cannot insert the value NULL into column '" + col + "'; column does not allow nulls. The statement has been terminated.", inProc);
             }
-            catch (MySqlException e) { Fail(e.Number == 1146 ? 208 : e.Number == 1062 ? 2627 : 50000 + e.Number, e.Message, inProc); }
+            catch (MySqlException e) { Fail(e.Number == 1146 ? 208 : e.Number == 1062 ? 2627 : e.Number == 1136 ? 213 : 50000 + e.Number, e.Message, inProc); }
             catch (SqlError e) { Fail(e.Number, e.Message, inProc); }
             catch (Exception e) { Fail(50000, e.Message, inProc); Console.Error.WriteLine(e); }
             return false;
@@ -431,11 +474,12 @@ namespace SqlServerStandIn
                         break;
                     case UseStep u:
                         Exec("USE `" + u.Db + "`");
-                        tw.EnvChange(1, u.Db, Database); Database = u.Db; columnCache.Clear();
+                        tw.EnvChange(1, u.Db, Database); Database = u.Db; columnCache.Clear(); identityCache.Clear();
                         break;
                     case TxStep t: RunTx(t.Op); break;
                     case DynStep dy: Run(dy.Make(this), inProc); break;
                     case ErrorStep e: throw new SqlError(e.Number, e.Message);
+                    case IdentityInsertStep ii: SetIdentityInsert(ii); break;
                     case ReturnStep rt: Eval(new[] { "@__ret := " + (rt.Value ?? "NULL") }); throw new ReturnSignal();
                     case ScopeStep sc: RunScope(sc); break;
                     case CaptureStep cs: RunCapture(cs, inProc); break;
@@ -492,6 +536,7 @@ namespace SqlServerStandIn
 
         void RunCapture(CaptureStep cs, bool inProc)
         {
+            if (cs.Insert != null) CheckInsert(cs.Insert, "");
             var (w, c) = (tw, capture);
             List<object[]> rows = new();
             tw = new TokenWriter(); capture = rows;
@@ -516,10 +561,10 @@ namespace SqlServerStandIn
         {
             if (fmtOnly && q.Dml) return;
             bool ddl = !q.Dml && !Translator.IsQuery(q.Sql);
-            if (ddl) columnCache.Clear();
+            if (ddl) { columnCache.Clear(); identityCache.Clear(); }
             var created = inTx && ddl ? Regex.Match(q.Sql, @"^CREATE TABLE (?:`([^`]+)`\.)?`([^`]+)`") : Match.Empty;
             if (created.Success) txTables.Add((created.Groups[1].Success ? created.Groups[1].Value : Database, created.Groups[2].Value));
-            using var cmd = new MySqlCommand(q.Sql, Conn) { CommandTimeout = 0 };
+            using var cmd = new MySqlCommand(q.Insert != null ? CheckInsert(q.Insert, q.Sql) : q.Sql, Conn) { CommandTimeout = 0 };
             foreach (var kv in Params) cmd.Parameters.AddWithValue(kv.Key, kv.Value ?? DBNull.Value);
             current = cmd;
             if (attention) return;

@@ -48,11 +48,12 @@ namespace SqlServerStandIn
                 case SelectStatement sel: l.Add(Sql(R(sel))); break;
                 // WITH cte AS (...) INSERT INTO t (...) SELECT ...  is  INSERT INTO t (...) WITH cte AS (...) SELECT ... in MariaDB
                 case InsertStatement ins when ins.WithCtesAndXmlNamespaces != null && ins.InsertSpecification.InsertSource is SelectInsertSource sis:
-                    l.Add(Sql(R(ins.InsertSpecification.StartOffset, sis.StartOffset) + R(ins.WithCtesAndXmlNamespaces) + "\n" + R(sis), true)); break;
+                    ListMark(ins.InsertSpecification);
+                    l.Add(Insert(ins.InsertSpecification, R(ins.InsertSpecification.StartOffset, sis.StartOffset) + R(ins.WithCtesAndXmlNamespaces) + "\n" + R(sis))); break;
                 case InsertStatement ins when ins.InsertSpecification.InsertSource is ExecuteInsertSource es && ins.InsertSpecification.Target is NamedTableReference tt:
-                    l.Add(new CaptureStep { Table = Name(tt.SchemaObject), Columns = ins.InsertSpecification.Columns.Select(c => c.MultiPartIdentifier.Identifiers.Last().Value).ToList(), Body = Execute(es.Execute) });
+                    l.Add(new CaptureStep { Table = Name(tt.SchemaObject), Columns = ins.InsertSpecification.Columns.Select(c => c.MultiPartIdentifier.Identifiers.Last().Value).ToList(), Body = Execute(es.Execute), Insert = Target(ins.InsertSpecification) });
                     break;
-                case InsertStatement ins: l.Add(Sql(R(ins), true)); break;
+                case InsertStatement ins: ListMark(ins.InsertSpecification); l.Add(Insert(ins.InsertSpecification, R(ins))); break;
                 case UpdateStatement up: l.Add(Sql(Update(up.UpdateSpecification, up), true)); break;
                 case DeleteStatement del: l.Add(Sql(Delete(del.DeleteSpecification, del), true)); break;
                 case IfStatement ifs:
@@ -79,7 +80,9 @@ namespace SqlServerStandIn
                 case SetTransactionIsolationLevelStatement ti:
                     l.Add(Sql("SET SESSION TRANSACTION ISOLATION LEVEL " + ti.Level switch { IsolationLevel.ReadUncommitted => "READ UNCOMMITTED", IsolationLevel.RepeatableRead => "REPEATABLE READ", IsolationLevel.Serializable => "SERIALIZABLE", _ => "READ COMMITTED" }));
                     break;
-                case SetCommandStatement: case SetIdentityInsertStatement: case SetRowCountStatement: case PrintStatement: case SetStatisticsStatement: case SetOnOffStatement: break;
+                case SetIdentityInsertStatement si:
+                    l.Add(new IdentityInsertStep { Db = si.Table.DatabaseIdentifier?.Value, Table = si.Table.BaseIdentifier.Value, Name = Name(si.Table), On = si.IsOn }); break;
+                case SetCommandStatement: case SetRowCountStatement: case PrintStatement: case SetStatisticsStatement: case SetOnOffStatement: break;
                 case UseStatement us: l.Add(new UseStep { Db = us.DatabaseName.Value }); break;
                 case BeginTransactionStatement: l.Add(new TxStep { Op = "begin" }); break;
                 case CommitTransactionStatement: l.Add(new TxStep { Op = "commit" }); break;
@@ -141,6 +144,31 @@ namespace SqlServerStandIn
                 default: l.Add(Sql(R(st))); break;
             }
             return l;
+        }
+
+        InsertInfo Target(InsertSpecification spec) => spec.Target is NamedTableReference t && !Name(t.SchemaObject).StartsWith("belvatro_sys.")
+            ? new InsertInfo { Db = t.SchemaObject.DatabaseIdentifier?.Value, Table = t.SchemaObject.BaseIdentifier.Value, Name = Name(t.SchemaObject), Columns = spec.Columns.Select(c => c.MultiPartIdentifier.Identifiers.Last().Value).ToList() }
+            : null;
+
+        /// <summary>INSERT INTO t VALUES/SELECT without a column list: \u0001 marks where the list of t's columns but the identity goes.</summary>
+        void ListMark(InsertSpecification spec)
+        {
+            if (spec.Columns.Count == 0 && spec.Target is NamedTableReference t && (spec.InsertSource is SelectInsertSource || spec.InsertSource is ValuesInsertSource { IsDefaultValues: false }))
+                edits.Add(new Edit { Start = t.StartOffset + t.FragmentLength, End = t.StartOffset + t.FragmentLength, Text = () => "\u0001" });
+        }
+
+        /// <summary>An INSERT's step: the identity rules are checked when it runs (Session.CheckInsert); in a routine the column list is put in now.</summary>
+        SqlStep Insert(InsertSpecification spec, string sql)
+        {
+            var step = Sql(sql, true);
+            step.Insert = Target(spec);
+            if (step.Insert == null || routine)
+            {
+                string id = step.Insert != null ? s.Identity(step.Insert.Name) : null;
+                step.Sql = sql.Replace("\u0001", id == null || step.Insert.Columns.Count > 0 ? "" : " (" + string.Join(", ", s.InsertColumns(step.Insert.Name).Select(Q)) + ")");
+                step.Insert = null;
+            }
+            return step;
         }
 
         /// <summary>UPDATE t SET ... FROM t JOIN u ... WHERE → UPDATE t JOIN u ... SET ... WHERE (MariaDB's multi-table form).</summary>
