@@ -157,11 +157,12 @@ namespace BelvaTro.BusinessLayer.Server
                             string stm = esiste
                                 ? @"UPDATE PELBEVO_INVENTARIO_IMP SET DataImp = @DataImp, Rilevato = @Rilevato, Contato = @Contato, NonImp = @NonImp, Descrizione = @Descrizione
                                     WHERE IdImp = @IdImp AND IdInv = @IdInv AND Barcode = @Barcode AND Whscode = @Whscode AND Operatore = @Operatore AND Ubicazione = @Ubicazione"
-                                : @"INSERT INTO PELBEVO_INVENTARIO_IMP (IdInv, DataImp, Barcode, Whscode, Rilevato, Contato, Ubicazione, Operatore, NonImp, Descrizione)
-                                    VALUES (@IdInv, @DataImp, @Barcode, @Whscode, @Rilevato, @Contato, @Ubicazione, @Operatore, @NonImp, @Descrizione)";
+                                : @"INSERT INTO PELBEVO_INVENTARIO_IMP (IdImp, IdInv, DataImp, Barcode, Whscode, Rilevato, Contato, Ubicazione, Operatore, NonImp, Descrizione)
+                                    VALUES (@IdImp, @IdInv, @DataImp, @Barcode, @Whscode, @Rilevato, @Contato, @Ubicazione, @Operatore, @NonImp, @Descrizione)";
                             using (DbCommand cmd = database.GetSqlStringCommand(stm))
                             {
-                                if (esiste) database.AddInParameter(cmd, "IdImp", DbType.Int32, idimp);
+                                // the imported row keeps the number it came with (IdImp is not an identity), as the customer layer writes it
+                                database.AddInParameter(cmd, "IdImp", DbType.Int32, idimp);
                                 database.AddInParameter(cmd, "IdInv", DbType.Int32, idinv);
                                 database.AddInParameter(cmd, "DataImp", DbType.DateTime, Valore(r, "DataImp") ?? DateTime.Now);
                                 database.AddInParameter(cmd, "Barcode", DbType.String, barcode);

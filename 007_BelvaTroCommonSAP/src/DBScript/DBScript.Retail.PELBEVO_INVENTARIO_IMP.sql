@@ -1,5 +1,5 @@
 CREATE TABLE [dbo].[PELBEVO_INVENTARIO_IMP](
-	[IdImp] int IDENTITY(1,1) NOT NULL,
+	[IdImp] int NOT NULL,
 	[Barcode] nvarchar(254) NULL,
 	[Contato] nvarchar(1) NULL,
 	[DataImp] datetime NULL,
