@@ -129,7 +129,7 @@ namespace BelvaTro.Tests
         {
             // Una vendita in cassa del negozio 03 non ancora passata a 4S porta i jeans 44 sotto zero.
             int id = new Random().Next(900000000, int.MaxValue);
-            Esegui("INSERT INTO PELBEVO_VEN_R (ID, ID_TESTATA, ID_Riga, ItemCode, INDTAG, Qta, TipRiga, AGGMAG, CODMAG) VALUES (@id, @id, 1, '100002', 1, 2, 'V', -1, '03')", "@id", id);
+            Esegui("INSERT INTO PELBEVO_VEN_R (ID_TESTATA, ID_Riga, ItemCode, INDTAG, Qta, TipRiga, AGGMAG, CODMAG) VALUES (@id, 1, '100002', 1, 2, 'V', -1, '03')", "@id", id);
             try
             {
                 RichiestaStampaGiacenza rich = new RichiestaStampaGiacenza { Referenza = "JEANSR" };
@@ -146,7 +146,7 @@ namespace BelvaTro.Tests
             }
             finally
             {
-                Esegui("DELETE FROM PELBEVO_VEN_R WHERE ID = @id", "@id", id);
+                Esegui("DELETE FROM PELBEVO_VEN_R WHERE ID_TESTATA = @id", "@id", id);
             }
         }
 
