@@ -514,11 +514,12 @@ namespace SqlServerStandIn
         void RunScope(ScopeStep sc)
         {
             var names = sc.Vars.Concat(sc.Set.Select(v => v.Name)).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
-            var saved = Eval(names);
             var (ps, pts, nc) = (Params, ParamTypes, noCount);
             Params = new(StringComparer.OrdinalIgnoreCase); ParamTypes = new(StringComparer.OrdinalIgnoreCase);
+            object[] saved = null;
             try
             {
+                saved = Eval(names);
                 SetVars(sc.Set);
                 try { Run(sc.Body, true); if (sc.Proc) Exec("SET @__ret = NULL"); }
                 catch (ReturnSignal) { }
@@ -527,7 +528,7 @@ namespace SqlServerStandIn
             finally
             {
                 Params = ps; ParamTypes = pts; noCount = nc;
-                SetVars(names.Select((n, i) => (n, (string)null, saved[i])));
+                if (saved != null) SetVars(names.Select((n, i) => (n, (string)null, saved[i])));
             }
             SetVars(sc.Out.Select((o, i) => (o.Outer, (string)null, sc.OutValues[i])).Where(o => o.Outer != null));
         }
