@@ -12,13 +12,32 @@ using System.Threading;
 namespace SqlServerStandIn
 {
     abstract class Step { }
-    class SqlStep : Step { public string Sql; public bool Dml; }
+    class SqlStep : Step { public string Sql; public bool Dml; public InsertInfo Insert; }
+    /// <summary>The target of an INSERT, checked when it runs: an identity column given a value needs SET IDENTITY_INSERT ON,
+    /// and without a column list the identity column is left out (the text holds \u0001 where the list goes).</summary>
+    class InsertInfo { public string Db, Table, Name; public List<string> Columns; }
+    class IdentityInsertStep : Step { public string Db, Table, Name; public bool On; }
     class IfStep : Step { public string Cond; public List<Step> Then = new(), Else = new(); }
     class FlagStep : Step { public string Flag; public bool On; }
     class UseStep : Step { public string Db; }
     class TxStep : Step { public string Op; }
     class DynStep : Step { public Func<Session, List<Step>> Make; }
     class ErrorStep : Step { public int Number; public string Message; }
+    class ReturnStep : Step { public string Value; }
+    /// <summary>A procedure's body or dynamic SQL run in a scope of its own: Set gives its parameters (user variables, cast to
+    /// their types), the caller's values of Vars are put back afterwards, the caller's request parameters are out of sight,
+    /// Out copies OUTPUT parameters back (to the caller's variable, or OutValues for an RPC), RETURN ends it.</summary>
+    class ScopeStep : Step
+    {
+        public List<Step> Body; public bool Proc;
+        public List<string> Vars = new();
+        public List<(string Name, string Cast, object Value)> Set = new();
+        public List<(string Inner, string Outer, int Arg)> Out = new();
+        public object[] OutValues;
+    }
+    /// <summary>INSERT INTO t [(cols)] EXEC ...: the rows of the result sets the body returns go into t.</summary>
+    class CaptureStep : Step { public string Table; public List<string> Columns; public List<Step> Body; public InsertInfo Insert; }
+    class ReturnSignal : Exception { }
 
     class SqlError : Exception { public int Number; public SqlError(int n, string m) : base(m) { Number = n; } }
 
@@ -31,6 +50,8 @@ namespace SqlServerStandIn
         public Dictionary<string, object> Params = new(StringComparer.OrdinalIgnoreCase);
         public Dictionary<string, string> ParamTypes = new(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Dictionary<string, string>> columnCache = new(StringComparer.OrdinalIgnoreCase);
+        readonly Dictionary<string, string> identityCache = new(StringComparer.OrdinalIgnoreCase);
+        string identityInsert, identityInsertName; // the table SET IDENTITY_INSERT is ON for (one per session, as SQL Server has it)
         bool fmtOnly, browse, noCount, inTx;
         long txId;
         TokenWriter tw;
@@ -160,6 +181,7 @@ namespace SqlServerStandIn
             if ((m.Status & 0x08) == 0) return;
             if (inTx) { Exec("ROLLBACK"); UndoTxTables(); inTx = false; }
             fmtOnly = browse = noCount = false;
+            identityInsert = identityInsertName = null;
             if (!string.Equals(Database, LoginDatabase, StringComparison.OrdinalIgnoreCase)) { Exec("USE `" + LoginDatabase + "`"); Database = LoginDatabase; }
             Conn.ResetConnectionAsync().GetAwaiter().GetResult();
         }
@@ -195,10 +217,46 @@ namespace SqlServerStandIn
             c = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             try
             {
-                foreach (var row in Rows("SHOW COLUMNS FROM " + table)) c[row[0].ToString()] = row[1] is byte[] b ? Encoding.UTF8.GetString(b) : row[1].ToString().ToLowerInvariant();
+                foreach (var row in Rows("SHOW COLUMNS FROM " + table))
+                {
+                    c[row[0].ToString()] = row[1] is byte[] b ? Encoding.UTF8.GetString(b) : row[1].ToString().ToLowerInvariant();
+                    if (row[5]?.ToString().Contains("auto_increment") == true) identityCache[table] = row[0].ToString();
+                }
             }
             catch (MySqlException) { }
             return columnCache[table] = c;
+        }
+
+        /// <summary>The identity (auto_increment) column of a table, or null.</summary>
+        public string Identity(string table) { Columns(table); return identityCache.TryGetValue(table, out var c) ? c : null; }
+
+        string IdentityKey(string db, string table) => (table.StartsWith("#") ? "#" : (db ?? Database).ToLowerInvariant()) + "." + table.ToLowerInvariant();
+
+        void SetIdentityInsert(IdentityInsertStep ii)
+        {
+            if (Columns(ii.Name).Count == 0) throw new SqlError(1088, "Cannot find the object \"" + ii.Table + "\" because it does not exist or you do not have permissions.");
+            if (Identity(ii.Name) == null) throw new SqlError(8106, "Table '" + ii.Table + "' does not have the identity property. Cannot perform SET operation.");
+            string key = IdentityKey(ii.Db, ii.Table);
+            if (ii.On && identityInsert != null && identityInsert != key)
+                throw new SqlError(8107, "IDENTITY_INSERT is already ON for table '" + identityInsertName + "'. Cannot perform SET operation for table '" + ii.Table + "'.");
+            if (ii.On) { identityInsert = key; identityInsertName = ii.Table; }
+            else if (identityInsert == key) identityInsert = identityInsertName = null;
+        }
+
+        /// <summary>SQL Server's identity rules for an INSERT: 544 for a value given to the identity column while IDENTITY_INSERT
+        /// is OFF, 8101 for no column list while it is ON; without a column list the identity column is left out.</summary>
+        string CheckInsert(InsertInfo ins, string sql)
+        {
+            string id = Identity(ins.Name);
+            bool on = id != null && identityInsert == IdentityKey(ins.Db, ins.Table);
+            if (ins.Columns.Count == 0)
+            {
+                if (on) throw new SqlError(8101, "An explicit value for the identity column in table '" + ins.Table + "' can only be specified when a column list is used and IDENTITY_INSERT is ON.");
+                return sql.Replace("\u0001", id == null ? "" : " (" + string.Join(", ", InsertColumns(ins.Name).Select(Translator.Q)) + ")");
+            }
+            if (id != null && !on && ins.Columns.Contains(id, StringComparer.OrdinalIgnoreCase))
+                throw new SqlError(544, "Cannot insert explicit value for identity column in table '" + ins.Table + "' when IDENTITY_INSERT is set to OFF.");
+            return sql;
         }
 
         // ---------------------------------------------------------------- requests
@@ -212,14 +270,17 @@ namespace SqlServerStandIn
             tw.Done(0, 0);
         }
 
-        void RunText(string text, bool inProc)
+        void RunText(string text, bool inProc) => RunSteps(() => new Translator(this).Translate(text), inProc, text);
+
+        bool RunSteps(Func<List<Step>> make, bool inProc, string text)
         {
             pendingResults = 0;
             try
             {
-                var steps = new Translator(this).Translate(text);
+                var steps = make();
                 if (Debug) Console.Error.WriteLine("T-SQL: " + text + "\n  => " + string.Join("\n  => ", Flat(steps)));
                 Run(steps, inProc);
+                return true;
             }
             catch (MySqlException e) when (e.Number == 1406) { Fail(8152, "String or binary data would be truncated. (" + e.Message + ")", inProc); }
             catch (MySqlException e) when (e.Number == 1048 || e.Number == 1364)
@@ -227,9 +288,10 @@ namespace SqlServerStandIn
                 string col = Regex.Match(e.Message, "'([^']*)'").Groups[1].Value;
                 Fail(515, "Cannot insert the value NULL into column '" + col + "'; column does not allow nulls. The statement has been terminated.", inProc);
             }
-            catch (MySqlException e) { Fail(e.Number == 1146 ? 208 : e.Number == 1062 ? 2627 : 50000 + e.Number, e.Message, inProc); }
+            catch (MySqlException e) { Fail(e.Number == 1146 ? 208 : e.Number == 1062 ? 2627 : e.Number == 1136 ? 213 : 50000 + e.Number, e.Message, inProc); }
             catch (SqlError e) { Fail(e.Number, e.Message, inProc); }
             catch (Exception e) { Fail(50000, e.Message, inProc); Console.Error.WriteLine(e); }
+            return false;
         }
 
         static IEnumerable<string> Flat(List<Step> steps) => steps.SelectMany(x => x switch
@@ -264,25 +326,33 @@ namespace SqlServerStandIn
                 }
                 Params.Clear(); ParamTypes.Clear();
                 string pname = proc?.Trim().Trim('[', ']').Replace("dbo].[", "").Replace("dbo.", "").ToLowerInvariant();
+                int ret = 0;
                 if (procId == 10 || pname == "sp_executesql")
                 {
                     foreach (var p in ps.Skip(2)) { Params[p.name] = p.value; ParamTypes[p.name] = p.type; }
                     RunText(ps.Count > 0 ? ps[0].value as string ?? "" : "", true);
                 }
-                else if (proc != null) CallProcedure(proc, ps);
+                else if (proc != null) ret = CallProcedure(proc, ps);
                 else { tw.Error(50000, "RPC procedure id " + procId + " is not supported by the stand-in"); }
-                tw.ReturnStatus(0);
+                tw.ReturnStatus(ret);
                 bool more = !r.Eof && (r.D[r.P] == 0x80 || r.D[r.P] == 0xFF);
                 if (more) r.P++;
                 tw.Done(more ? TokenWriter.DoneMore : 0, 0, 0xFE);
             }
         }
 
-        void CallProcedure(string proc, List<(string name, bool output, object value, string type)> ps)
+        int CallProcedure(string proc, List<(string name, bool output, object value, string type)> ps)
         {
             string name = Translator.PlainName(proc);
             try
             {
+                if (KeptProcedure(null, name) is string kept)
+                {
+                    ScopeStep sc = null;
+                    if (!RunSteps(() => new List<Step> { (sc = Translator.ProcScope(this, kept, ps.Select(p => (p.name == "" ? null : p.name, p.value, p.output, (string)null)).ToList())) }, true, "EXEC " + name)) return 0;
+                    OutputParams(ps, k => sc.Out.FindIndex(o => o.Arg == k) is int i && i >= 0 ? sc.OutValues[i] : null);
+                    return Convert.ToInt32(Scalar("SELECT CAST(IFNULL(@__ret, 0) AS SIGNED)"));
+                }
                 var decl = Rows("SELECT PARAMETER_NAME, PARAMETER_MODE FROM information_schema.PARAMETERS WHERE SPECIFIC_SCHEMA = DATABASE() AND SPECIFIC_NAME = @a0 AND ROUTINE_TYPE = 'PROCEDURE' ORDER BY ORDINAL_POSITION", name);
                 var args = new List<string>();
                 var byName = ps.Select((p, k) => (p, k)).ToDictionary(x => x.p.name == "" ? "#" + x.k : x.p.name, x => x, StringComparer.OrdinalIgnoreCase);
@@ -302,20 +372,26 @@ namespace SqlServerStandIn
                     using var rd = cmd.ExecuteReader();
                     SendResults(rd, true);
                 }
-                int ord = 0;
-                foreach (var (p, k) in ps.Select((p, k) => (p, k)))
-                {
-                    if (!p.output) continue;
-                    var v = Scalar("SELECT @out_" + k);
-                    var col = ValueColumn(p.name, v ?? p.value, p.type);
-                    tw.B(0xAC); tw.U16(ord++); tw.BVarChar(p.name); tw.B(1);
-                    var meta = new TokenWriter(); meta.ColMetadata(new[] { col });
-                    var mb = meta.Take(); tw.Bytes(mb.Skip(3).Take(mb.Length - 3 - 1 - 2 * p.name.Length).ToArray());
-                    var row = new TokenWriter(); row.Row(new[] { col }, new[] { v });
-                    var rb = row.Take(); tw.Bytes(rb.Skip(1).ToArray());
-                }
+                OutputParams(ps, k => Scalar("SELECT @out_" + k));
             }
             catch (MySqlException e) { Fail(e.Number == 1305 ? 2812 : 50000 + e.Number, e.Message, true); }
+            return 0;
+        }
+
+        void OutputParams(List<(string name, bool output, object value, string type)> ps, Func<int, object> value)
+        {
+            int ord = 0;
+            foreach (var (p, k) in ps.Select((p, k) => (p, k)))
+            {
+                if (!p.output) continue;
+                var v = value(k);
+                var col = ValueColumn(p.name, v ?? p.value, p.type);
+                tw.B(0xAC); tw.U16(ord++); tw.BVarChar(p.name); tw.B(1);
+                var meta = new TokenWriter(); meta.ColMetadata(new[] { col });
+                var mb = meta.Take(); tw.Bytes(mb.Skip(3).Take(mb.Length - 3 - 1 - 2 * p.name.Length).ToArray());
+                var row = new TokenWriter(); row.Row(new[] { col }, new[] { v });
+                var rb = row.Take(); tw.Bytes(rb.Skip(1).ToArray());
+            }
         }
 
         static TdsColumn ValueColumn(string name, object v, string type)
@@ -398,23 +474,98 @@ namespace SqlServerStandIn
                         break;
                     case UseStep u:
                         Exec("USE `" + u.Db + "`");
-                        tw.EnvChange(1, u.Db, Database); Database = u.Db; columnCache.Clear();
+                        tw.EnvChange(1, u.Db, Database); Database = u.Db; columnCache.Clear(); identityCache.Clear();
                         break;
                     case TxStep t: RunTx(t.Op); break;
                     case DynStep dy: Run(dy.Make(this), inProc); break;
                     case ErrorStep e: throw new SqlError(e.Number, e.Message);
+                    case IdentityInsertStep ii: SetIdentityInsert(ii); break;
+                    case ReturnStep rt: Eval(new[] { "@__ret := " + (rt.Value ?? "NULL") }); throw new ReturnSignal();
+                    case ScopeStep sc: RunScope(sc); break;
+                    case CaptureStep cs: RunCapture(cs, inProc); break;
                 }
             }
         }
+
+        /// <summary>Values of expressions, with the request's parameters.</summary>
+        public object[] Eval(IList<string> exprs)
+        {
+            if (exprs.Count == 0) return new object[0];
+            using var cmd = new MySqlCommand("SELECT " + string.Join(", ", exprs), Conn) { CommandTimeout = 0 };
+            foreach (var kv in Params) cmd.Parameters.AddWithValue(kv.Key, kv.Value ?? DBNull.Value);
+            using var r = cmd.ExecuteReader();
+            r.Read();
+            var a = new object[r.FieldCount]; r.GetValues(a);
+            return a.Select(v => v is DBNull ? null : v).ToArray();
+        }
+
+        void SetVars(IEnumerable<(string Name, string Cast, object Value)> vars)
+        {
+            var l = vars.ToList();
+            if (l.Count == 0) return;
+            using var cmd = new MySqlCommand("SET " + string.Join(", ", l.Select((v, i) => v.Name + " = " + (v.Cast != null ? "CAST(@__v" + i + " AS " + v.Cast + ")" : "@__v" + i))), Conn) { CommandTimeout = 0 };
+            for (int i = 0; i < l.Count; i++) cmd.Parameters.AddWithValue("@__v" + i, l[i].Value ?? DBNull.Value);
+            cmd.ExecuteNonQuery();
+        }
+
+        /// <summary>The T-SQL text of a procedure the stand-in keeps and runs itself (belvatro_sys.procs), or null.</summary>
+        public string KeptProcedure(string db, string name) => Scalar("SELECT definition FROM belvatro_sys.procs WHERE db = IFNULL(@a0, DATABASE()) AND name = @a1", db, name) as string;
+
+        void RunScope(ScopeStep sc)
+        {
+            var names = sc.Vars.Concat(sc.Set.Select(v => v.Name)).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+            var (ps, pts, nc) = (Params, ParamTypes, noCount);
+            Params = new(StringComparer.OrdinalIgnoreCase); ParamTypes = new(StringComparer.OrdinalIgnoreCase);
+            object[] saved = null;
+            try
+            {
+                saved = Eval(names);
+                SetVars(sc.Set);
+                try { Run(sc.Body, true); if (sc.Proc) Exec("SET @__ret = NULL"); }
+                catch (ReturnSignal) { }
+                sc.OutValues = Eval(sc.Out.Select(o => o.Inner).ToList());
+            }
+            finally
+            {
+                Params = ps; ParamTypes = pts; noCount = nc;
+                if (saved != null) SetVars(names.Select((n, i) => (n, (string)null, saved[i])));
+            }
+            SetVars(sc.Out.Select((o, i) => (o.Outer, (string)null, sc.OutValues[i])).Where(o => o.Outer != null));
+        }
+
+        List<object[]> capture;
+
+        void RunCapture(CaptureStep cs, bool inProc)
+        {
+            if (cs.Insert != null) CheckInsert(cs.Insert, "");
+            var (w, c) = (tw, capture);
+            List<object[]> rows = new();
+            tw = new TokenWriter(); capture = rows;
+            try { Run(cs.Body, true); }
+            finally { tw = w; capture = c; }
+            var cols = cs.Columns.Count > 0 ? cs.Columns : InsertColumns(cs.Table);
+            foreach (var row in rows)
+            {
+                if (row.Length != cols.Count) throw new SqlError(213, "Column name or number of supplied values does not match table definition.");
+                using var cmd = new MySqlCommand("INSERT INTO " + cs.Table + " (" + string.Join(", ", cols.Select(Translator.Q)) + ") VALUES (" + string.Join(", ", cols.Select((x, i) => "@c" + i)) + ")", Conn) { CommandTimeout = 0 };
+                for (int i = 0; i < row.Length; i++) cmd.Parameters.AddWithValue("@c" + i, row[i] ?? DBNull.Value);
+                cmd.ExecuteNonQuery();
+            }
+            if (!noCount) tw.Done(TokenWriter.DoneMore | TokenWriter.DoneCount, rows.Count, inProc ? (byte)0xFF : (byte)0xFD, 0xC3);
+        }
+
+        /// <summary>The columns an INSERT without a column list fills: all but the identity (and computed) ones, as SQL Server takes them.</summary>
+        public List<string> InsertColumns(string table) =>
+            Rows("SHOW COLUMNS FROM " + table).Where(r => !Regex.IsMatch(r[5]?.ToString() ?? "", "auto_increment|VIRTUAL|STORED", RegexOptions.IgnoreCase)).Select(r => r[0].ToString()).ToList();
 
         void RunSql(SqlStep q, bool inProc)
         {
             if (fmtOnly && q.Dml) return;
             bool ddl = !q.Dml && !Translator.IsQuery(q.Sql);
-            if (ddl) columnCache.Clear();
+            if (ddl) { columnCache.Clear(); identityCache.Clear(); }
             var created = inTx && ddl ? Regex.Match(q.Sql, @"^CREATE TABLE (?:`([^`]+)`\.)?`([^`]+)`") : Match.Empty;
             if (created.Success) txTables.Add((created.Groups[1].Success ? created.Groups[1].Value : Database, created.Groups[2].Value));
-            using var cmd = new MySqlCommand(q.Sql, Conn) { CommandTimeout = 0 };
+            using var cmd = new MySqlCommand(q.Insert != null ? CheckInsert(q.Insert, q.Sql) : q.Sql, Conn) { CommandTimeout = 0 };
             foreach (var kv in Params) cmd.Parameters.AddWithValue(kv.Key, kv.Value ?? DBNull.Value);
             current = cmd;
             if (attention) return;
@@ -436,6 +587,7 @@ namespace SqlServerStandIn
             {
                 if (r.FieldCount == 0) continue;
                 any = true;
+                if (capture != null) { while (r.Read()) { var a = new object[r.FieldCount]; r.GetValues(a); capture.Add(a.Select(v => v is DBNull ? null : v).ToArray()); } continue; }
                 var cols = r.GetColumnSchema().Select(MapColumn).ToList();
                 if (Debug) Console.Error.WriteLine(string.Join(" | ", r.GetColumnSchema().Zip(cols, (d, c) => d.ColumnName + ":" + ((MySqlDbColumn)d).ProviderType + "/" + d.ColumnSize + "/" + d.NumericPrecision + "," + d.NumericScale + " base=" + d.BaseTableName + " -> " + c.Kind + "(" + c.Size + ")")));
                 tw.ColMetadata(cols);
