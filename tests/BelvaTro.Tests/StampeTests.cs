@@ -107,6 +107,12 @@ namespace BelvaTro.Tests
             Contiene(righe, "02 | 601 | 100003 | Maglia girocollo cotone blu | -2");
             Contiene(righe, "02 | 501 | 100004 | Jeans slim denim | 6");
             Assert.Empty(RigheDi(righe, "100005"));
+
+            // filtrati su un articolo, solo i suoi movimenti
+            rich.Itemcode = "100003";
+            righe = Righe(Chiama(() => bi.StampaMovimenti(Serializza(rich))));
+            Contiene(righe, "02 | 601 | 100003 | Maglia girocollo cotone blu | -2");
+            Assert.Empty(RigheDi(righe, "100004"));
         }
 
         [Fact]

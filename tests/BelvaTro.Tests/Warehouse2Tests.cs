@@ -184,6 +184,8 @@ namespace BelvaTro.Tests
                 return r == null ? (decimal?)null : Convert.ToDecimal(r["QtaAperta"]);
             };
             Assert.Equal(5m, aperta());
+            Func<bool> daCreare = () => ConToken(wh, token, () => wh.GetToBeCreBackOffice("02", "22")).Split(',').Contains(ordine.ToString());
+            Assert.True(daCreare());
 
             DataSet entrata = Magazzino2.Documento(20, "F00001", "100002", 2, 30, "02");
             entrata.Tables[1].Rows[0]["BaseType"] = 22;
@@ -192,11 +194,14 @@ namespace BelvaTro.Tests
             decimal giacenza = Convert.ToDecimal(Magazzino2.Valore("SELECT OnHand FROM OITW WHERE ItemCode = '100002' AND WhsCode = '02'"));
             Assert.True(Magazzino2.Scrivi(wh, token, entrata).Result > 0);
             Assert.Equal(3m, aperta());
+            Assert.True(daCreare());
             Assert.Equal(giacenza + 2, Convert.ToDecimal(Magazzino2.Valore("SELECT OnHand FROM OITW WHERE ItemCode = '100002' AND WhsCode = '02'")));
 
             entrata.Tables[1].Rows[0]["Quantity"] = 3m;
             Assert.True(Magazzino2.Scrivi(wh, token, entrata).Result > 0);
             Assert.Null(aperta());
+            // ricevuto tutto, l'ordine è chiuso e non è più da creare nel back office
+            Assert.False(daCreare());
         }
 
         [Fact]
@@ -569,6 +574,8 @@ namespace BelvaTro.Tests
                 "Descrizione", "lettore", "NonImp", "N", "Operatore", "op1", "Rilevato", 7m, "Ubicazione", "A1", "WhsCode", "02");
             BoolServiceResult scritto = ConToken(wh, token, () => wh.WriteInventario(Magazzino2.Zip(t, r, d, imp)));
             Assert.True(scritto.Result);
+            // la lettura importata conserva il suo IdImp
+            Assert.Equal(1, Convert.ToInt32(Magazzino2.Valore("SELECT COUNT(*) FROM PELBEVO_INVENTARIO_IMP WHERE IdImp = @p AND IdInv = @i", "@p", 100000 + id, "@i", id)));
             decimal giacenza = Convert.ToDecimal(Magazzino2.Valore("SELECT OnHandBefRett FROM PELBEVO_INVENTARIO_R WHERE IDInv = @i AND IndTag = 1", "@i", id));
             Assert.Equal(Convert.ToDecimal(Magazzino2.Valore("SELECT Tg1 FROM MINEZO_SBODEMO..MagCap WHERE Id_BarCode = 100001 AND Cd_MagCap = '02'")), giacenza);
 

@@ -189,7 +189,8 @@ namespace BelvaTro.Tests
             Assert.Equal(5, Convert.ToInt32(doc["TotQta"]));
             int docEntry = Convert.ToInt32(doc["DocEntry"]);
             DataTable dettaglio = Tabella(W(() => warehouse.GetDettaglioDocDaRiscontrareWithObjType(Richiesta("DocEntry", docEntry, "ObjType", "67"))));
-            Assert.Equal(2, dettaglio.Rows.Count);
+            // ogni riga con la sua misura (taglie JNS: 1 = 44, 2 = 46)
+            Assert.Equal(new[] { "1:44", "2:46" }, dettaglio.AsEnumerable().Select(r => r["INDTAG"] + ":" + r["Misura"]).OrderBy(x => x).ToArray());
 
             // La taglia 2 arriva con un pezzo in meno.
             DataTable righe = RigheRiscontro(dettaglio, r => Convert.ToInt32(r["INDTAG"]) == 2 ? Convert.ToInt32(r["Qta"]) - 1 : Convert.ToInt32(r["Qta"]));
@@ -264,14 +265,24 @@ namespace BelvaTro.Tests
             DataTable dettaglio = Tabella(W(() => warehouse.GetDettaglioOrdDaRiscontrareWithObjType(Richiesta("DocEntry", docEntry, "ObjType", "22"))));
             Assert.Equal(2, dettaglio.Rows.Count);
 
-            DataTable testata = TestataRiscontro("02", docEntry, "22");
-            testata.Columns.Add("NUMDDT", typeof(string));
-            testata.Columns.Add("TaxDate", typeof(DateTime));
-            testata.Rows[0]["NUMDDT"] = "DDT-" + numOrd;
-            testata.Rows[0]["TaxDate"] = DateTime.Today;
-            DocServiceResult esito = W(() => warehouse.WriteRiscontroOrdWithObjType(Documento(testata, RigheRiscontro(dettaglio, r => Convert.ToInt32(r["Qta"])))));
-            Assert.Equal(1, esito.Result);
+            Func<int, Func<DataRow, int>, DocServiceResult> riscontra = (entry, qta) =>
+            {
+                DataTable testata = TestataRiscontro("02", entry, "22");
+                testata.Columns.Add("NUMDDT", typeof(string));
+                testata.Columns.Add("TaxDate", typeof(DateTime));
+                testata.Rows[0]["NUMDDT"] = "DDT-" + numOrd;
+                testata.Rows[0]["TaxDate"] = DateTime.Today;
+                DataTable righe = Tabella(W(() => warehouse.GetDettaglioOrdDaRiscontrareWithObjType(Richiesta("DocEntry", entry, "ObjType", "22"))));
+                return W(() => warehouse.WriteRiscontroOrdWithObjType(Documento(testata, RigheRiscontro(righe, qta))));
+            };
+            // un primo riscontro con un pezzo della taglia 1: l'ordine resta da riscontrare per il resto
+            Assert.Equal(1, riscontra(docEntry, r => Convert.ToInt32(r["INDTAG"]) == 1 ? 1 : 0).Result);
+            ordine = Tabella(W(() => warehouse.GetAllOrdDaRiscontrare("22"))).AsEnumerable().Single(r => r["DocNum"].ToString() == numOrd.ToString());
+            Assert.Equal(2, Convert.ToInt32(ordine["TotQta"]));
+
+            Assert.Equal(1, riscontra(Convert.ToInt32(ordine["DocEntry"]), r => Convert.ToInt32(r["Qta"])).Result);
             Assert.Equal(prima + 1, Giacenza4S("02", 100002, 3));
+            Assert.DoesNotContain(Tabella(W(() => warehouse.GetAllOrdDaRiscontrare("22"))).AsEnumerable(), r => r["DocNum"].ToString() == numOrd.ToString());
         }
 
         [Fact]
@@ -411,6 +422,19 @@ namespace BelvaTro.Tests
             Assert.True(esito.Result > 0);
             Assert.Equal("C00001", Sql("SBODEMO", "SELECT CardCode FROM ODLN WHERE DocEntry = @e", "@e", esito.Result));
             Assert.Equal(1m, Convert.ToDecimal(Sql("SBODEMO", "SELECT SUM(Quantity) FROM DLN1 WHERE DocEntry = @e AND BaseEntry = @b AND WhsCode = '02'", "@e", esito.Result, "@b", docEntry)));
+            // consegnato un pezzo su due l'ordine resta per il resto; consegnato tutto non è più da ritirare
+            Func<int, DataRow> ordineB2C = e => Tabella(W(() => warehouse.GetAllOrdB2C("17"))).AsEnumerable().SingleOrDefault(r => Convert.ToInt32(r["DocEntry"]) == e);
+            Assert.Equal(1m, Convert.ToDecimal(ordineB2C(docEntry)["TotQta"]));
+            Assert.True(W(() => warehouse.WriteRiscontroOrdB2CWithObjType(Documento(TestataRiscontro("02", docEntry, "17"), RigheRiscontro(dettaglio, r => 1)))).Result > 0);
+            Assert.Null(ordineB2C(docEntry));
+
+            // la prima consegna è rendibile finché il cliente non la rende tutta
+            int consegna = esito.Result;
+            Func<bool> rendibile = () => Tabella(W(() => warehouse.GetAllResiB2C("15"))).AsEnumerable().Any(r => Convert.ToInt32(r["DocEntry"]) == consegna);
+            Assert.True(rendibile());
+            DataTable daRendere = Tabella(W(() => warehouse.GetDettaglioOrdB2CDaRiscontrareWithObjType(Richiesta("DocEntry", consegna, "ObjType", "15"))));
+            Assert.True(W(() => warehouse.WriteRiscontroOrdB2CWithObjType(Documento(TestataRiscontro("02", consegna, "15"), RigheRiscontro(daRendere, r => 1)))).Result > 0);
+            Assert.False(rendibile());
             Assert.Contains("non gestito", Errore(() => W(() => warehouse.WriteRiscontroOrdB2CWithObjType(Documento(TestataRiscontro("02", docEntry, "99"), RigheRiscontro(dettaglio, r => 1))))));
         }
     }
