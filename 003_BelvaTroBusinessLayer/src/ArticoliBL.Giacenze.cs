@@ -105,11 +105,11 @@ namespace BelvaTro.BusinessLayer
             {
                 return dt;
             }
-            string qry = @"SELECT s.ItemCode, o.ItemName, s.REFERENZA, s.CodTagOpe FROM PELBEVO_OITM_S1 s WITH (NOLOCK)
-                           JOIN OITM o WITH (NOLOCK) ON o.ItemCode = s.ItemCode
+            string qry = @"SELECT o.ItemCode, o.ItemName, s.REFERENZA, s.CodTagOpe FROM OITM o WITH (NOLOCK)
+                           LEFT JOIN PELBEVO_OITM_S1 s WITH (NOLOCK) ON s.ItemCode = o.ItemCode
                            WHERE s.REFERENZA IN (" + ListaParametri("ref", references.Length) + @")
-                              OR s.ItemCode IN (" + ListaParametri("ref", references.Length) + @")
-                           ORDER BY s.ItemCode";
+                              OR o.ItemCode IN (" + ListaParametri("ref", references.Length) + @")
+                           ORDER BY o.ItemCode";
             var articoli = new List<string[]>();
             using (DbCommand cmd = database.GetSqlStringCommand(qry))
             {

@@ -214,8 +214,13 @@ namespace BelvaTro.Tests
                 Tabella(new[] { "ItemCodes", "whscode" }, new object[] { new[] { "100007", "100008" }, "02" }))));
             Assert.Equal(2, dati.Rows.Count);
 
-            DataTable riferimenti = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTGiacenza(new[] { "JEANSR" })));
-            Assert.Equal(3, riferimenti.Rows.Count);
+            // Per referenza o per codice, anche l'articolo senza la riga dell'add-on (100007, come nella demo prima che il
+            // test dell'add-on la ricrei vuota); un codice ignoto non dà righe.
+            Sql("SBODEMO", "DELETE FROM PELBEVO_OITM_S1 WHERE ItemCode = '100007' AND REFERENZA IS NULL");
+            DataTable riferimenti = DataUtils.GetDataTableFromZipBytes(Chiama(() => items.GetDTGiacenza(new[] { "100002", "100007", "CINTURA", "IGNOTO" })));
+            Assert.Equal(new[] { "100002:1", "100002:2", "100002:3", "100005:0", "100007:0" }, riferimenti.Rows.Cast<DataRow>().Select(r => r["ItemCode"] + ":" + r["IndTag"]).ToArray());
+            DataRow profumo = riferimenti.Rows[4];
+            Assert.Equal(new object[] { "", "02", 9m }, new[] { profumo["Misura"], profumo["WhsCode"], profumo["Giacenza"] });
         }
 
         [Fact]
