@@ -5,7 +5,8 @@ cd "$(dirname "$0")/.."
 dotnet build BelvaTro.sln -nologo -v q -clp:ErrorsOnly || exit 1
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 export MONO_IOMAP=all
-mono "$runner" tests/BelvaTro.Tests/bin/Debug/BelvaTro.Tests.dll -noshadow -xml /tmp/belvatro-tests.xml "$@"
+# No app domain: Mono may hang unloading it when it aborts its timer thread mid-sort (mono/mono#15418).
+mono "$runner" tests/BelvaTro.Tests/bin/Debug/BelvaTro.Tests.dll -noshadow -noappdomain -xml /tmp/belvatro-tests.xml "$@"
 rc=$?
 python3 - <<'PY'
 import xml.etree.ElementTree as ET
