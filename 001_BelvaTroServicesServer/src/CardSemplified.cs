@@ -18,7 +18,7 @@ namespace BelvaTro.Services.Server
             CardBL cardbl = BLManager.GetInstance().GetBusinessManager<CardBL>();
             cardbl.SetDatabase(Utils.GetDataBase(numAzienda));
 
-            return cardbl.GetCardByCardID(cardID) == null;
+            return cardbl.GetCardByCardID(cardID) != null;
         }
     }
 }
