@@ -1048,7 +1048,7 @@ namespace BelvaTro.Services.Server
                 Logger.Error("Errore nel reperimento del dettaglio vendite");
                 Logger.Error(ex, customDatabase, "Errore nel reperimento del dettaglio vendite " + string.Join(",", lid)
                     + ". DA SOAID " + soaid.ToString());
-
+                throw new FaultException("Errore nel reperimento del dettaglio vendite: " + ex.Message);
             }
             return retVal;
         }
@@ -1092,6 +1092,7 @@ namespace BelvaTro.Services.Server
             {
                 Logger.Error("Errore nel reperimento dell'acconto");
                 Logger.Error(ex);
+                throw new FaultException("Errore nel reperimento dell'acconto: " + ex.Message);
             }
             return retVal;
         }
