@@ -185,14 +185,15 @@ namespace BelvaTro.Common.Business
                 {
                     // определяем assmeblies для дочернего baseassemblies
                     ImpAssembly imp = null;
-                    // If several add-on types match, each calls Register for the same base type,
-                    // and the second one throws RegisteredTypeException.
+                    // If several add-on types match, only the first one is registered for the
+                    // base type.
                     foreach (Type ImpBl in Implements)
                     {
                         // и если в дочернем assembly существует этот класс, то запускаем его
                         if (IneBl.IsAssignableFrom(ImpBl))
                         {
                             imp = Register(IneBl).ImplementedBy(ImpBl);
+                            break;
                         }
                     }
                     // иначе запускаем тот класс, который находится в текущей baseassembly
@@ -263,8 +264,8 @@ namespace BelvaTro.Common.Business
 
             //verifico se esiste un costruttore con parametri
             List<object> paramInstance = new List<object>();
-            // Parameters from all constructors go into one list, and unregistered parameter types
-            // are skipped, so the argument list may not fit any single constructor.
+            // The first constructor whose parameter types are all registered is used; if none
+            // fits, no arguments are passed.
             foreach (ConstructorInfo currcostr in imp.Constructors)
             {
                 ParameterInfo[] Parameters = currcostr.GetParameters();
@@ -279,6 +280,9 @@ namespace BelvaTro.Common.Business
                             paramInstance.Add(ReflectionUtils.GetNewInstance(impparam.ImplementedeBL));
                     }
                 }
+                if (paramInstance.Count == Parameters.Length)
+                    break;
+                paramInstance.Clear();
             }
             // creo un'istanza con questi parametri
             T Newobj = (T)ReflectionUtils.GetNewInstance(imp.ImplementedeBL, paramInstance.ToArray());
