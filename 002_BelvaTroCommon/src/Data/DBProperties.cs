@@ -63,7 +63,6 @@ public class DBProperties :  IDisposable
 			SettingDT.PrimaryKey = new DataColumn[] { SettingDT.Columns["ID"] };
 			
 			connection.Close();
-			connection.Dispose();
 		}
 	}
 	
@@ -81,6 +80,7 @@ public class DBProperties :  IDisposable
 			SettingDA.DeleteCommand = cmdb.GetDeleteCommand();
 
 			SettingDA.Fill(SettingDT);
+			SettingDT.PrimaryKey = new DataColumn[] { SettingDT.Columns["ID"] };
 		}
 	}
 
@@ -158,7 +158,7 @@ public class DBProperties :  IDisposable
 		string sql = @" SELECT ValoreBlob 
                           FROM PELBEVO_PROP WITH (NOLOCK)
                           WHERE Chiave = @Chiave AND (WhsCode = @WhsCode OR WhsCode = '*') AND Application = @Application 
-                          ORDER BY WhsCode ";
+                          ORDER BY WhsCode DESC ";
 
 		using( SqlCommand cmd = new SqlCommand( sql ) )
 		{
@@ -169,7 +169,7 @@ public class DBProperties :  IDisposable
 
 			using( IDataReader dr = db.ExecuteReader( cmd ) )
 			{
-				// Only the first row in WhsCode order is read; a NULL ValoreBlob gives null.
+				// Only the first row in descending WhsCode order is read; a NULL ValoreBlob gives null.
 				if (dr.Read()) ret = dr["ValoreBlob"] as byte[];
 			}
 		}
@@ -195,7 +195,7 @@ public class DBProperties :  IDisposable
 	public void Dispose()
 	{
 		if (connection != null)
-			connection.Close();
+			connection.Dispose();
 	}
 }
 #endregion
