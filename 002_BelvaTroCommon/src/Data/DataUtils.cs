@@ -58,11 +58,11 @@ namespace BelvaTro.Common.Data
                     continue;
                 if (mi.MemberType == MemberTypes.Field)
                 {
-                    ((FieldInfo)mi).SetValue(targetObject, row[objfieldname]);
+                    ((FieldInfo)mi).SetValue(targetObject, row[objfieldname] is DBNull ? null : row[objfieldname]);
                 }
                 else if (mi.MemberType == MemberTypes.Property)
                 {
-                    ((PropertyInfo)mi).SetValue(targetObject, row[objfieldname], null);
+                    ((PropertyInfo)mi).SetValue(targetObject, row[objfieldname] is DBNull ? null : row[objfieldname], null);
                 }
             }
         }
@@ -200,6 +200,10 @@ namespace BelvaTro.Common.Data
                     script += "[Decimal](19,6) NULL ";
                 else if (Dt.Columns[i].DataType.ToString().Contains("Byte"))
                     script += "[varbinary](MAX) NULL ";
+                else if (Dt.Columns[i].DataType.ToString().Contains("Boolean"))
+                    script += "[bit] NULL ";
+                else if (Dt.Columns[i].DataType.ToString().Contains("Guid"))
+                    script += "[uniqueidentifier] NULL ";
                 else
                     Logger.Log(Dt.Columns[i].DataType.ToString());
             }
@@ -485,15 +489,15 @@ namespace BelvaTro.Common.Data
             else if (sqlType == System.Data.SqlDbType.Char || sqlType == System.Data.SqlDbType.NChar)
                 return typeof(char);
             else if (sqlType == System.Data.SqlDbType.Float)
-                return typeof(float);
-            else if (sqlType == System.Data.SqlDbType.Real)
                 return typeof(double);
+            else if (sqlType == System.Data.SqlDbType.Real)
+                return typeof(float);
             else if (sqlType == System.Data.SqlDbType.BigInt)
                 return typeof(long);
             else if (sqlType == System.Data.SqlDbType.Image)
                 return typeof(byte[]);
             else if (sqlType == System.Data.SqlDbType.SmallInt)
-                return typeof(byte);
+                return typeof(short);
             else
                 throw new InvalidCastException("Unable to convert " + sqlType.ToString() + " to .NET type.");
 
@@ -508,9 +512,10 @@ namespace BelvaTro.Common.Data
                 return typeof(string);
             else if (sqlType == System.Data.DbType.Int16
                 || sqlType == System.Data.DbType.Int32
-                || sqlType == System.Data.DbType.Int64
                 )
                 return typeof(int);
+            else if (sqlType == System.Data.DbType.Int64)
+                return typeof(long);
             else if (sqlType == System.Data.DbType.Decimal)
                 return typeof(decimal);
             else if (sqlType == System.Data.DbType.Boolean)
@@ -973,7 +978,7 @@ namespace BelvaTro.Common.Data
 
             try
             {
-                Reader = Command.ExecuteReader();
+                Reader = Command.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch
             {
