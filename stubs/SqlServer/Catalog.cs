@@ -94,8 +94,9 @@ SELECT object_id, name, column_id, type_name, CAST(system_type_id AS INT) AS sys
     WHEN system_type_id = 106 THEN CASE WHEN num_precision <= 9 THEN 5 WHEN num_precision <= 19 THEN 9 WHEN num_precision <= 28 THEN 13 ELSE 17 END
     ELSE CASE system_type_id WHEN 56 THEN 4 WHEN 127 THEN 8 WHEN 52 THEN 2 WHEN 48 THEN 1 WHEN 104 THEN 1 WHEN 62 THEN 8 WHEN 59 THEN 4
       WHEN 61 THEN 8 WHEN 42 THEN 8 WHEN 40 THEN 3 WHEN 41 THEN 5 WHEN 36 THEN 16 ELSE 8 END END AS INT) AS max_length,
-  CAST(IFNULL(num_precision, 0) AS INT) AS `precision`, CAST(IFNULL(num_scale, 0) AS INT) AS scale, is_nullable, is_identity, 0 AS is_computed
-FROM (SELECT {Oid}(TABLE_SCHEMA, TABLE_NAME) AS object_id, COLUMN_NAME AS name, CAST(ORDINAL_POSITION AS INT) AS column_id, DATA_TYPE AS type_name,
+  CAST(IFNULL(num_precision, 0) AS INT) AS `precision`, CAST(IFNULL(num_scale, 0) AS INT) AS scale, is_nullable, is_identity, 0 AS is_computed,
+  IFNULL((SELECT {Oid}(k.db, k.name) FROM belvatro_sys.cons k WHERE k.db = DATABASE() AND k.tbl = c.tbl AND k.col = c.name AND k.type = 'D' LIMIT 1), 0) AS default_object_id
+FROM (SELECT {Oid}(TABLE_SCHEMA, TABLE_NAME) AS object_id, TABLE_NAME AS tbl, COLUMN_NAME AS name, CAST(ORDINAL_POSITION AS INT) AS column_id, DATA_TYPE AS type_name,
   CASE WHEN DATA_TYPE = 'varchar' THEN 231 WHEN DATA_TYPE IN ('longtext', 'mediumtext', 'text') THEN 231
     WHEN DATA_TYPE = 'char' AND CHARACTER_MAXIMUM_LENGTH = 36 AND IFNULL(COLLATION_NAME, '') <> 'utf8mb4_bin' THEN 36 WHEN DATA_TYPE = 'char' THEN 239
     WHEN DATA_TYPE = 'int' THEN 56 WHEN DATA_TYPE = 'bigint' THEN 127 WHEN DATA_TYPE = 'smallint' THEN 52

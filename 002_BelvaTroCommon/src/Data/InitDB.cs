@@ -411,7 +411,7 @@ namespace BelvaTro.Common.Data
                                         // Decimal     = numeric        
                                         // i tipi che non hanno precisione non hanno neanche la decimal palce                            
 
-                                        if (NumericPrecision > 0 & NumericPrecision < 255 & NumericScale > 0 & NumericScale < 255 & !DataTypeName.StartsWith("date", StringComparison.CurrentCultureIgnoreCase))
+                                        if (NumericPrecision > 0 & NumericPrecision < 255 & (NumericScale > 0 | DataTypeName.Equals("decimal", StringComparison.CurrentCultureIgnoreCase) | DataTypeName.Equals("numeric", StringComparison.CurrentCultureIgnoreCase)) & NumericScale < 255 & !DataTypeName.StartsWith("date", StringComparison.CurrentCultureIgnoreCase))
                                         {
                                             decimali = "numeric";
                                             ndecimali = "(" + NumericPrecision.ToString() + "," + NumericScale.ToString() + ")";
@@ -471,7 +471,7 @@ namespace BelvaTro.Common.Data
                                         // Decimal     = numeric        
                                         // i tipi che non hanno precisione non hanno neanche la decimal palce di scale
 
-                                        if (NumericPrecision > 0 & NumericPrecision < 255 & NumericScale > 0 & NumericScale < 255 & !DataTypeName.StartsWith("date", StringComparison.CurrentCultureIgnoreCase))
+                                        if (NumericPrecision > 0 & NumericPrecision < 255 & (NumericScale > 0 | DataTypeName.Equals("decimal", StringComparison.CurrentCultureIgnoreCase) | DataTypeName.Equals("numeric", StringComparison.CurrentCultureIgnoreCase)) & NumericScale < 255 & !DataTypeName.StartsWith("date", StringComparison.CurrentCultureIgnoreCase))
                                         {
                                             decimali = "numeric";
                                             ndecimali = "(" + NumericPrecision.ToString() + "," + NumericScale.ToString() + ")";
@@ -486,6 +486,12 @@ namespace BelvaTro.Common.Data
 
                                         campoDettaglio = decimali + ndecimali + " " + nulls;
 
+                                        string suffisso = "_" + nometabella + "_" + ticks.ToString();
+                                        if (ColumnName.Contains(suffisso))
+                                        {
+                                            string nomeOriginale = ColumnName.Replace(suffisso, "_" + nometabella);
+                                            ColumnName = ColonneMiddle.Keys.FirstOrDefault(k => string.Equals(k, nomeOriginale, StringComparison.OrdinalIgnoreCase)) ?? nomeOriginale;
+                                        }
                                         ColonneTest.Add(ColumnName, campoDettaglio);
                                     }
                                 }
@@ -532,6 +538,13 @@ namespace BelvaTro.Common.Data
                                     foreach (string colonna in ColonneDaAlterare)
                                     {
                                         type = ColonneTest[colonna];
+                                        mioComando.CommandText = "SELECT OBJECT_NAME(default_object_id) FROM sys.columns WHERE object_id = OBJECT_ID(@tabella) AND name = @colonna AND default_object_id <> 0";
+                                        mioComando.Parameters.AddWithValue("@tabella", nometabella);
+                                        mioComando.Parameters.AddWithValue("@colonna", colonna);
+                                        object vincoloDefault = mioComando.ExecuteScalar();
+                                        mioComando.Parameters.Clear();
+                                        if (vincoloDefault != null && vincoloDefault != DBNull.Value)
+                                            stringaQuery2 += Altertable + " DROP CONSTRAINT [" + vincoloDefault.ToString() + "]" + Environment.NewLine;
                                         stringaQuery2 += Altertable + " ALTER COLUMN " + colonna + " " + type + Environment.NewLine;
                                     }
 
@@ -545,12 +558,12 @@ namespace BelvaTro.Common.Data
                                         {
                                             if (type.Contains("char"))
                                             {
-                                                StringaAdd += "ADD CONSTRAINT [DF_" + nometabella + "_" + colonna + "] DEFAULT (N'') WITH VALUES " + Environment.NewLine;
+                                                StringaAdd += "CONSTRAINT [DF_" + nometabella + "_" + colonna + "] DEFAULT (N'') WITH VALUES " + Environment.NewLine;
                                             }
                                             else
                                                 if (type.Contains("numeric") | type.Contains("int"))
                                             {
-                                                StringaAdd += "ADD CONSTRAINT [DF_" + nometabella + "_" + colonna + "] DEFAULT ('0') WITH VALUES " + Environment.NewLine;
+                                                StringaAdd += "CONSTRAINT [DF_" + nometabella + "_" + colonna + "] DEFAULT ('0') WITH VALUES " + Environment.NewLine;
                                             }
                                         }
                                     }
@@ -569,14 +582,14 @@ namespace BelvaTro.Common.Data
                                                     f.name ConstraintName,
                                                     f.type_desc ConstraintType,
                                                     OBJECT_NAME(f.parent_object_id) ConstrainedTable, 
-                                                    COL_NAME(fc.parent_object_id, fc.parent_column_id) ConstrainedColumn, 
+                                                    STUFF((SELECT ', ' + COL_NAME(k.parent_object_id, k.parent_column_id) FROM sys.foreign_key_columns AS k WHERE k.constraint_object_id = f.OBJECT_ID ORDER BY k.constraint_column_id FOR XML PATH('')), 1, 2, '') ConstrainedColumn, 
                                                     OBJECT_NAME(f.referenced_object_id) ReferencedTable, 
-                                                    COL_NAME(fc.referenced_object_id, fc.referenced_column_id) ReferencedColumn
+                                                    STUFF((SELECT ', ' + COL_NAME(k.referenced_object_id, k.referenced_column_id) FROM sys.foreign_key_columns AS k WHERE k.constraint_object_id = f.OBJECT_ID ORDER BY k.constraint_column_id FOR XML PATH('')), 1, 2, '') ReferencedColumn
                                                 FROM
                                                    sys.foreign_keys AS f
                                                 INNER JOIN
                                                    sys.foreign_key_columns AS fc
-                                                      ON f.OBJECT_ID = fc.constraint_object_id
+                                                      ON f.OBJECT_ID = fc.constraint_object_id AND fc.constraint_column_id = 1
                                                 INNER JOIN
                                                    sys.tables t
                                                       ON t.OBJECT_ID = fc.referenced_object_id
