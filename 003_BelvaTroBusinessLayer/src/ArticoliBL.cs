@@ -1311,7 +1311,7 @@ namespace BelvaTro.BusinessLayer
                             {
                                 if(dr["FiltroArt"] != DBNull.Value)
                                     filtro = DeserializzaFiltro((Byte[])dr["FiltroArt"]);
-                                else
+                                if(dr["FiltroArt"] == DBNull.Value || filtro == null)
                                     isBlocked = false;
                             }
                             else
@@ -2044,7 +2044,7 @@ namespace BelvaTro.BusinessLayer
                 bool resp = true;
                 string cond = GetQueryFiltro(ofiltro);
 
-                if (cond == " Select ItemCode from oitm  where 1=2 " || cond == " Select art.ItemCode as ItemCode from oitm art join pelbevo_oitm_s1 s1  on art.itemcode = s1.itemcode  where 1=1 ")
+                if (cond == " Select art.ItemCode from oitm art join pelbevo_oitm_s1 s1 on art.itemcode = s1.itemcode  where 1=2 " || cond == " Select art.ItemCode as ItemCode from oitm art join pelbevo_oitm_s1 s1  on art.itemcode = s1.itemcode  where 1=1 ")
                     resp = true;
                 else
                     resp = false;
@@ -2471,38 +2471,38 @@ namespace BelvaTro.BusinessLayer
                     for (int i = 0; i < propInfo.Length; i++)
                     {
                         info = propInfo[i];
-                        if (info.Name.ToLower().Contains("Articoli"))
+                        if (info.Name.ToLower().Contains("articoli"))
                         {
                             database.SetParameterValue(cmd, "chiave", "ITM");
                         }
-                        else if (info.Name.ToLower().Contains("BusinessPartners"))
+                        else if (info.Name.ToLower().Contains("businesspartners"))
                         {
                             database.SetParameterValue(cmd, "chiave", "BP");
                         }
-                        else if (info.Name.ToLower().Contains("CampagneAcq"))
+                        else if (info.Name.ToLower().Contains("campagneacq"))
                         {
                             database.SetParameterValue(cmd, "chiave", "CMP");
                         }
-                        else if (info.Name.ToLower().Contains("Cara"))
+                        else if (info.Name.ToLower().Contains("cara"))
                         {
                             String nomeprop = info.Name;
                             String num = nomeprop.Substring(4, nomeprop.Length - 4);
                             database.SetParameterValue(cmd, "chiave", @"CR" + num.PadLeft(2, '0'));
                         }
-                        else if (info.Name.ToLower().Contains("GruppiArt"))
+                        else if (info.Name.ToLower().Contains("gruppiart"))
                         {
                             database.SetParameterValue(cmd, "chiave", "GRP");
                         }
-                        else if (info.Name.ToLower().Contains("Magazzini"))
+                        else if (info.Name.ToLower().Contains("magazzini"))
                         {
                             database.SetParameterValue(cmd, "chiave", "MAG");
                         }
-                        else if (info.Name.ToLower().Contains("Marchi"))
+                        else if (info.Name.ToLower().Contains("marchi"))
                         {
                             database.SetParameterValue(cmd, "chiave", "MRC");
                         }
 
-                        paramList = (List<string>)info.GetValue(info, null);
+                        paramList = (List<string>)info.GetValue(filtro, null);
                         foreach (string param in paramList)
                         {
                             database.SetParameterValue(cmd, "valore", param);
@@ -2513,6 +2513,7 @@ namespace BelvaTro.BusinessLayer
                     {
                         database.SetParameterValue(cmd, "chiave", kv.Key);
                         database.SetParameterValue(cmd, "valore", kv.Value);
+                        database.ExecuteScalar(cmd);
                     }
 
                 }
