@@ -223,6 +223,10 @@ select  A.Magazzino, A.DesMagazzino, A.Misura, A.IndTag, SUM(isnull(Entrate,0)-i
                     {
                         sqlFilter = sqlFilter + " and art.ItemCode in (" + itemCodes + ")";
                     }
+                    else
+                    {
+                        sqlFilter = sqlFilter + " and 1=0";
+                    }
                 }
 
                  sqlI = sqlI.Replace(" ###QUERYFILTRO###", sqlFilter);
