@@ -238,6 +238,10 @@ namespace BelvaTro.BusinessLayer.BusinessIntelligence
                 {
                     querytmp = querytmp + " and art.ItemCode in (" + itemcodes + ")";
                 }
+                else
+                {
+                    querytmp = querytmp + " and 1=0";
+                }
             }
 
             sql = sql.Replace(" ###QUERYFILTRO###", querytmp);
