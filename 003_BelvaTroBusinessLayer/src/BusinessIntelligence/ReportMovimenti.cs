@@ -51,6 +51,10 @@ namespace BelvaTro.BusinessLayer.BusinessIntelligence
                 {
                     codfiltro = codfiltro + " and art.ItemCode in (" + itemcodes + ")";
                 }
+                else
+                {
+                    codfiltro = codfiltro + " and 1 = 0";
+                }
             }
 
             //CONDIZIONI SU MAGAZZINO
