@@ -1824,6 +1824,7 @@ AND UPPER(ISNULL(nome,'') + ' ' +  ISNULL(cognome,'') + ' ' + ISNULL(RagSociale,
             catch (Exception ex)
             {
                 Logger.Error(ex);
+                ValidationErrors.Add(new ValidationError("CRDBL01", ex.Message));
             }
 
             return ValidationErrors.Count == 0;
@@ -2521,9 +2522,9 @@ AND UPPER(ISNULL(nome,'') + ' ' +  ISNULL(cognome,'') + ' ' + ISNULL(RagSociale,
             TipoCard tipocard = new TipoCard();
             tipocard.Codice = (string)dr["codice"];
             if (dr["datin"] != DBNull.Value)
-                tipocard.DatFin = (DateTime)dr["datin"];
+                tipocard.DatIn = (DateTime)dr["datin"];
             if (dr["datfn"] != DBNull.Value)
-                tipocard.DatIn = (DateTime)dr["datfn"];
+                tipocard.DatFin = (DateTime)dr["datfn"];
             tipocard.Nome = (dr["nome"] != DBNull.Value) ? (string)dr["nome"] : "";
             tipocard.Note = (dr["note"] != DBNull.Value) ? (string)dr["note"] : "";
             tipocard.Sco1Riga = (dr["sco1riga"] != DBNull.Value) ? (decimal)dr["sco1riga"] : 0;
