@@ -351,6 +351,9 @@ namespace BelvaTro.BusinessLayer.Client {
                 }
             }
 
+            if (Item == null)
+                return null;
+
             // impostazione del listino valido
             if (DBProperties.GetInstance().GetStringValue("*", "OPLN_Calendario", "RetailOne", "").ToUpper().Equals("YES")) {
 
