@@ -168,8 +168,8 @@ namespace BelvaTro.BusinessLayer
                                         // gets 0.
                                         if ((intProg + System.Convert.ToInt32(dr["Quantity"])) < da || intProg >= a)
                                             riga.quantity = decimal.Zero;
-                                        else if (intProg + 1 < da && (intProg + System.Convert.ToInt32(dr["Quantity"])) > da)
-                                            riga.quantity = (decimal)((intProg + 1 + System.Convert.ToInt32(dr["Quantity"])) - da);
+                                        else if (intProg + 1 < da && (intProg + System.Convert.ToInt32(dr["Quantity"])) >= da)
+                                            riga.quantity = (decimal)(Math.Min(a, intProg + System.Convert.ToInt32(dr["Quantity"])) - da + 1);
                                         else if (intProg < a && (intProg + System.Convert.ToInt32(dr["Quantity"])) > a)
                                             riga.quantity = (decimal)(a - intProg);
                                         else
