@@ -225,12 +225,12 @@ namespace BelvaTro.BusinessLayer
                                     // With Quantity 5, a row starting at i=1 with da=3 keeps 1+5-3
                                     // = 3 labels (3, 4, 5). A row starting at i=6 with a=8 keeps
                                     // 8-6+1 = 3 labels (6, 7, 8). A row ending before da, or
-                                    // starting at or after a, keeps 0.
-                                    if (i + Convert.ToInt32(reader["Quantity"]) <= da || i >= a)
+                                    // starting after a, keeps 0.
+                                    if (i + Convert.ToInt32(reader["Quantity"]) <= da || i > a)
                                         oNewRiga.quantity = 0;
                                     else if (i < da && i + Convert.ToInt32(reader["Quantity"]) > da)
-                                        oNewRiga.quantity = (i + Convert.ToInt32(reader["Quantity"]) - da);
-                                    else if (i < a && (i + Convert.ToInt32(reader["Quantity"])) >= a)
+                                        oNewRiga.quantity = (Math.Min(i + Convert.ToInt32(reader["Quantity"]), a + 1) - da);
+                                    else if (i <= a && (i + Convert.ToInt32(reader["Quantity"])) > a)
                                         oNewRiga.quantity = (a - i + 1);
                                     else
                                         oNewRiga.quantity = (decimal)reader["Quantity"];
@@ -530,11 +530,11 @@ namespace BelvaTro.BusinessLayer
                                 // and a=8 keep 3 labels.
                                 if (da > 0 && a > 0)
                                 {
-                                    if (i + Convert.ToInt32(reader["Quantity"]) <= da || i >= a)
+                                    if (i + Convert.ToInt32(reader["Quantity"]) <= da || i > a)
                                         oNewRiga.quantity = 0;
                                     else if (i < da && i + Convert.ToInt32(reader["Quantity"]) > da)
-                                        oNewRiga.quantity = (i + Convert.ToInt32(reader["Quantity"]) - da);
-                                    else if (i < a && (i + Convert.ToInt32(reader["Quantity"])) >= a)
+                                        oNewRiga.quantity = (Math.Min(i + Convert.ToInt32(reader["Quantity"]), a + 1) - da);
+                                    else if (i <= a && (i + Convert.ToInt32(reader["Quantity"])) > a)
                                         oNewRiga.quantity = (a - i + 1);
                                     else
                                         oNewRiga.quantity = (decimal)reader["Quantity"];
