@@ -147,14 +147,14 @@ namespace BelvaTro.BusinessLayer
                                     // running count across all rows, in query order. Example:
                                     // da=3, a=6, rows of 2, 3 and 4 labels start at indx 1, 3 and
                                     // 6; the first gives 0, the second is taken whole as 3, and
-                                    // the third, starting at a, gives 0. The window is applied
+                                    // the third, starting at a, gives 1. The window is applied
                                     // only when both da and a are positive; the short overloads
                                     // pass -1 to skip it.
-                                    if (indx + Convert.ToInt32(dr["Quantity"]) <= da || indx >= a)
+                                    if (indx + Convert.ToInt32(dr["Quantity"]) <= da || indx > a)
                                         r.quantity = decimal.Zero;
                                     else if (indx < da && indx + Convert.ToInt32(dr["Quantity"]) > da)
-                                        r.quantity = indx + Convert.ToInt32(dr["Quantity"]) - da;
-                                    else if (indx < a && indx + Convert.ToInt32(dr["Quantity"]) >= a)
+                                        r.quantity = Math.Min(indx + Convert.ToInt32(dr["Quantity"]), a + 1) - da;
+                                    else if (indx <= a && indx + Convert.ToInt32(dr["Quantity"]) > a)
                                         r.quantity = a - indx + 1;
                                     else
                                         r.quantity = (decimal)dr["Quantity"];
@@ -376,11 +376,11 @@ namespace BelvaTro.BusinessLayer
                                     // ORDER BY on DocEntry, LineNum and INDTAG keeps indx stable
                                     // between runs, so the same da..a always picks the same
                                     // labels.
-                                    if (indx + Convert.ToInt32(dr["Quantity"]) <= da || indx >= a)
+                                    if (indx + Convert.ToInt32(dr["Quantity"]) <= da || indx > a)
                                         r.quantity = decimal.Zero;
                                     else if (indx < da && indx + Convert.ToInt32(dr["Quantity"]) > da)
-                                        r.quantity = indx + Convert.ToInt32(dr["Quantity"]) - da;
-                                    else if (indx < a && indx + Convert.ToInt32(dr["Quantity"]) >= a)
+                                        r.quantity = Math.Min(indx + Convert.ToInt32(dr["Quantity"]), a + 1) - da;
+                                    else if (indx <= a && indx + Convert.ToInt32(dr["Quantity"]) > a)
                                         r.quantity = a - indx + 1;
                                     else
                                         r.quantity = (decimal)dr["Quantity"];
