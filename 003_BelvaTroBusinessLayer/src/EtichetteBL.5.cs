@@ -116,7 +116,7 @@ namespace BelvaTro.BusinessLayer
                     sqlcmd = sqlcmd + "O" + dbdoc + " AS DOC ON TM.DOCENTRY = DOC.DocEntry ";
                     break;
             }
-            // The ship-to address (AdresType 'S') is joined only when one exists; BPAddress falls
+            // The default ship-to address (AdresType 'S') is joined only when one exists; BPAddress falls
             // back to the partner's own address when ADR.CardCode is empty. Price and Price2 both
             // come from @listnum, so they are equal, or both 0 when the item has no price in that
             // list.
@@ -124,7 +124,7 @@ namespace BelvaTro.BusinessLayer
                             Join 
                             dbo.OCRD AS BP ON BP.CardCode = DOC.CardCode 
                             LEFT OUTER JOIN 
-                            dbo.CRD1 AS ADR ON ADR.CardCode = BP.CardCode AND ADR.AdresType = 'S'
+                            dbo.CRD1 AS ADR ON ADR.CardCode = BP.CardCode AND ADR.AdresType = 'S' AND ADR.Address = BP.ShipToDef
                             LEFT OUTER JOIN 
                             dbo.ITM1 AS I ON I.ItemCode = OITM.ItemCode AND I.PriceList = @listnum 
                             LEFT OUTER JOIN 
