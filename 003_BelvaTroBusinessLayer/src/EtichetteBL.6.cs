@@ -540,11 +540,9 @@ namespace BelvaTro.BusinessLayer
                                 // parameters have already been set.
                                 for (int j = 0; j < Convert.ToInt32(oPrintLabels.Righe[i].quantity); j++)
                                 {
-                                    // A failed insert only sets result to -1 and the loop carries
-                                    // on with the next copy and the next line. This method
-                                    // therefore never reports per-row failures: the caller still
-                                    // gets the tick value back and may find fewer rows than
-                                    // expected under it.
+                                    // A failed insert sets result to -1 and rethrows the error, so
+                                    // the caller gets the exception instead of the tick value, as
+                                    // with a failed header, blank or footer insert.
                                     try
                                     {
                                         result = cmd.ExecuteNonQuery();
@@ -553,6 +551,7 @@ namespace BelvaTro.BusinessLayer
                                     catch (Exception) //se va male comando update
                                     {
                                         result = -1;
+                                        throw;
                                     }
                                 }
                             }
