@@ -588,18 +588,18 @@ namespace BelvaTro.BusinessLayer
                             // during the loop would alter the number of copies.
                             for (int j = 0; j < Convert.ToInt32(oPrintLabels.Righe[i].quantity); j++)
                             {
-                                // A failed insert of one copy is caught and the loop continues.
-                                // The remaining copies and rows are still attempted, and the
-                                // method still returns the ticks.
+                                // A failed insert of one copy is passed on to the caller, so no
+                                // ticks are returned for an incomplete batch.
                                 try
                                 {
                                     iResInsert = cmd.ExecuteNonQuery();
                                 }
                                 catch (Exception)
                                 {
-                                    // -1 marks the failure only in this local. Nothing after the
-                                    // loop reads it.
+                                    // -1 marks the failure only in this local before the
+                                    // exception is thrown again.
                                     iResInsert = -1;
+                                    throw;
                                 }
                             }
 
