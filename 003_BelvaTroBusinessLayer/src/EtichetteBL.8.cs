@@ -526,11 +526,12 @@ namespace BelvaTro.BusinessLayer
 
         public byte[] StampaByBL(long ticks, string formato) {
             byte[] pdataonly = null;
-            SqlConnection sqlConn = (SqlConnection)database.CreateConnection();
+            using (SqlConnection sqlConn = (SqlConnection)database.CreateConnection()) {
             sqlConn.Open();
             if (ticks != 0) {
                 LabelManager lbl = new LabelManager();
                 pdataonly = lbl.PdfFromTMP(formato, ticks, sqlConn, true, true, "2");
+            }
             }
             return pdataonly;
         }
