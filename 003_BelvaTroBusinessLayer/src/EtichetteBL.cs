@@ -301,8 +301,8 @@ namespace BelvaTro.BusinessLayer
                                             // part of its quantity that falls inside the range.
                                             if ((parz + Convert.ToInt32(reader["Quantity"]) < da) || (parz >= a))
                                                 rec.quantity = 0;
-                                            else if (((parz + 1) < da) && ((parz + Convert.ToInt32(reader["Quantity"])) > da))
-                                                rec.quantity = parz + 1 + Convert.ToInt32(reader["Quantity"]) - da;
+                                            else if (((parz + 1) < da) && ((parz + Convert.ToInt32(reader["Quantity"])) >= da))
+                                                rec.quantity = Math.Min(parz + Convert.ToInt32(reader["Quantity"]), a) + 1 - da;
                                             else if (((parz) < a) && ((parz + Convert.ToInt32(reader["Quantity"])) > a))
                                                 rec.quantity = a - parz;
                                             else
