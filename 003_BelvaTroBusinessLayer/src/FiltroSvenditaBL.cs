@@ -192,6 +192,7 @@ namespace BelvaTro.BusinessLayer
             {
                 ValidationErrors.Add(new ValidationError("SVE01", ex.Message));
                 Logger.Error(ex);
+                fsve = null;
             }
 
             return fsve;
