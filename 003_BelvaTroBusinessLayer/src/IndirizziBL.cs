@@ -50,7 +50,7 @@ namespace BelvaTro.BusinessLayer
                             string format = dr["Format"].ToString();
                             //Replace EnumMode with String
                             if (format.Contains("$5[D") | format.Contains("$5[UD") | format.Contains("$5[OD") | format.Contains("$5[PD"))
-                                str_5_State = GetProvincia(str_5_State).Name;
+                                str_5_State = GetProvincia(str_5_State, str_6_Country).Name;
 
 
                             // GetNazione returns null for an unknown code, so reading its Name
