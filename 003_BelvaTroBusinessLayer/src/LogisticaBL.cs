@@ -55,7 +55,7 @@ namespace BelvaTro.BusinessLayer
 
         /// <summary>
         /// ISNULL covers only a NULL column. If no configuration row exists for the PDV,
-        /// ExecuteScalar returns null and the cast to int throws.
+        /// ExecuteScalar returns null and the -1 default is returned.
         /// </summary>
         public virtual int GetGruppoVettori(string PDV)
         {
@@ -66,7 +66,8 @@ namespace BelvaTro.BusinessLayer
             using (DbCommand dbCommGVett = database.GetSqlStringCommand(query))
             {
                 database.AddInParameter(dbCommGVett, "PDV", DbType.String, PDV);
-                grpVett = (int)database.ExecuteScalar(dbCommGVett);
+                object res = database.ExecuteScalar(dbCommGVett);
+                if (res != null) grpVett = (int)res;
             }
 
             return grpVett;
