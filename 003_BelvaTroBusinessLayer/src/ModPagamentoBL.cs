@@ -26,19 +26,23 @@ namespace BelvaTro.BusinessLayer
       // plus its per-store account rows, and are committed only when both succeed, otherwise
       // rolled back.
       bool retVal = false;
-      DbConnection conn = database.CreateConnection();
-      conn.Open();
-      DbTransaction trans = conn.BeginTransaction();
-      // ScriviModPagamento reports failure by returning false instead of throwing, so this flag
-      // alone picks commit or rollback.
-      retVal = ScriviModPagamento(OPag, conn, trans);
-      if (retVal)
+      using (DbConnection conn = database.CreateConnection())
       {
-        trans.Commit();
-      }
-      else
-      {
-        trans.Rollback();
+        conn.Open();
+        using (DbTransaction trans = conn.BeginTransaction())
+        {
+          // ScriviModPagamento reports failure by returning false instead of throwing, so this flag
+          // alone picks commit or rollback.
+          retVal = ScriviModPagamento(OPag, conn, trans);
+          if (retVal)
+          {
+            trans.Commit();
+          }
+          else
+          {
+            trans.Rollback();
+          }
+        }
       }
       return retVal;
     }
@@ -159,17 +163,21 @@ namespace BelvaTro.BusinessLayer
       // Same pattern as AddModPag: the update and the replacement of the account rows commit or
       // roll back together.
       bool retVal = false;
-      DbConnection conn = database.CreateConnection();
-      conn.Open();
-      DbTransaction trans = conn.BeginTransaction();
-      retVal = AggiornaModPag(Pag, conn, trans);
-      if (retVal)
+      using (DbConnection conn = database.CreateConnection())
       {
-        trans.Commit();
-      }
-      else
-      {
-        trans.Rollback();
+        conn.Open();
+        using (DbTransaction trans = conn.BeginTransaction())
+        {
+          retVal = AggiornaModPag(Pag, conn, trans);
+          if (retVal)
+          {
+            trans.Commit();
+          }
+          else
+          {
+            trans.Rollback();
+          }
+        }
       }
       return retVal;
     }
