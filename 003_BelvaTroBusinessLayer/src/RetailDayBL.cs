@@ -1118,9 +1118,9 @@ namespace BelvaTro.BusinessLayer
 
             // The second branch handles split payments made with a gift card code. It takes the
             // amount recorded in PELBEVO_GIFTCARD_USED when there is one, and otherwise the payment
-            // amount. The third branch handles split payments without a gift card. It also accepts
-            // payment rows with a blank CODMAG. This means every split payment line falls into
-            // exactly one of the two branches.
+            // amount. The third branch handles split payments without a gift card. Both accept
+            // payment rows with a blank CODMAG, so every split payment line falls into exactly one
+            // of the two branches.
             string sql = @"SELECT TIPPAG as TIPO, CODPAG, sum(TOTPAG) AS TOTPAG, NUMCARD , CodTipo 
                         FROM
                         (
@@ -1148,7 +1148,7 @@ namespace BelvaTro.BusinessLayer
 	                        FROM
                             PELBEVO_VEN_T AS A
                             JOIN
-                            PELBEVO_VEN_P AS B ON A.ID_LOCALE = B.ID_LOCALE AND A.CODMAG = B.CODMAG and A.NUMCAS = b.NUMCAS
+                            PELBEVO_VEN_P AS B ON A.ID_LOCALE = B.ID_LOCALE AND case when isnull(B.CODMAG, '') = '' or A.CODMAG = B.CODMAG then 1 else 0 end = 1 and A.NUMCAS = b.NUMCAS
                             JOIN
                             PELBEVO_CONDPAG AS P ON B.CODPAG = P.CODPAG
 	                        left join 
@@ -1237,7 +1237,7 @@ namespace BelvaTro.BusinessLayer
 	                        FROM
                             PELBEVO_VEN_T AS A
                             JOIN
-                            PELBEVO_VEN_P AS B ON A.ID_LOCALE = B.ID_LOCALE AND A.CODMAG = B.CODMAG and A.NUMCAS = b.NUMCAS
+                            PELBEVO_VEN_P AS B ON A.ID_LOCALE = B.ID_LOCALE AND case when isnull(B.CODMAG, '') = '' or A.CODMAG = B.CODMAG then 1 else 0 end = 1 and A.NUMCAS = b.NUMCAS
                             JOIN
                             PELBEVO_CONDPAG AS P ON B.CODPAG = P.CODPAG
 	                        left join 
