@@ -83,7 +83,7 @@ namespace BelvaTro.BusinessLayer
 
         public virtual bool UpdateServicesToGroup(ServiziGruppo svcServices)
         {
-            bool flag = true;
+            bool flag = false;
             base.ValidationErrors.Clear();
             try
             {
@@ -415,7 +415,7 @@ Where o.ItemCode = @itemcode";
 ";
             sqlQueryStringSERV_BP += "PELBEVO_SERV_BP AS A \n";
             sqlQueryStringSERV_BP += "JOIN OCRD ON A.ProvCardCode=OCRD.CardCode \n";
-            sqlQueryStringSERV_BP += "WHERE A.CardCode=@cardcode";
+            sqlQueryStringSERV_BP += "WHERE A.ProvCardCode=@cardcode";
             using (DbCommand cmd = base.database.GetSqlStringCommand(sqlQueryStringSERV_BP))
             {
                 base.database.AddInParameter(cmd, "cardcode", DbType.String, cardCode);
