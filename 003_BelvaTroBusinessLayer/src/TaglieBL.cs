@@ -19,7 +19,7 @@ namespace BelvaTro.BusinessLayer
         {
             TagliaUniversale  taglia = null;
             string select = "";
-            if (includiRighe)
+            if (!includiRighe)
             {
                 select = "Select * from pelbevo_tag_tes where idtag = " + idTaglia.ToString();
             }
@@ -134,7 +134,7 @@ namespace BelvaTro.BusinessLayer
         {
             TagliaUniversale taglia = null;
             string select = "";
-            if (includiRighe)
+            if (!includiRighe)
             {
                 select = "Select * from pelbevo_tag_tes where codtag = @codtag and codnaz = @codnaz";
             }
