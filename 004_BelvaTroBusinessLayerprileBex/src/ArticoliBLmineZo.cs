@@ -168,7 +168,7 @@ namespace BelvaTro.BusinessLayer._prileBex
                                            ,@Tg14, @Tg15, @Tg16, @Tg17, @Tg18, @Tg19, @Tg20, @Tg21, @Tg22, @Tg23, @Tg24
                                            ,@Tg25, @Tg26, @Tg27, @Tg28, @Tg29, @Tg30, @TotaliCapi) ";
 
-            string _select = GetQueryGiacenzaArticoloOrizzontale(itemCodes, new List<string>(), false);
+            string _select = GetQueryGiacenzaArticoloOrizzontale(itemCodes, new List<string>(), true);
             using (DbCommand cmd = database.GetSqlStringCommand(query))
             {
                 cmd.CommandText = query;
@@ -874,7 +874,7 @@ namespace BelvaTro.BusinessLayer._prileBex
                         from PELBEVO_TMPGIACDETERP a with (nolock) 
 	                        join Pelbevo_oitm_s1 b  WITH (NOLOCK) on cast(a.ItemCode as nvarchar(20)) = b.ItemCode 
 	                        join Pelbevo_Taglie c  WITH (NOLOCK) on b.codtagope = c.codtagope and a.indtag = c.indtag
-                        where data_reg >= @DataDa and Data_reg <= @DataA and tick = @tick
+                        where data_reg >= @DataDa and Data_reg < dateadd(day, 1, @DataA) and tick = @tick
                         )
                         select * from tempr
                         Order by Data_reg, objtype, Num_doc, IndTag ";
