@@ -2108,9 +2108,9 @@ namespace BelvaTro.BusinessLayer._prileBex
 
                                                         disp = 0;
                                                         disp = bis.GetGiazenzaByItem(DataUtils.ReadInt32(dr["Id_BarCode"]).ToString(), pair.Key, DataUtils.ReadString(dr["Cd_MagNeg"], true), false);
-                                                        if (disp - (decimal)pair.Value < (decimal)pair.Value)
+                                                        if (disp < (decimal)pair.Value)
                                                         {
-                                                            int a = (int)((decimal)pair.Value - disp - (decimal)pair.Value);
+                                                            int a = (int)((decimal)pair.Value - disp);
                                                             if (a > 0)
                                                             {
                                                                 tgMancanti.Add(pair.Key, a);
@@ -2495,14 +2495,20 @@ namespace BelvaTro.BusinessLayer._prileBex
                                                 error.ReturnValue = nRetVal.ToString();
                                                 error.ErrorMessage = GetErrore(nRetVal);
                                                 listError.Add(error);
-                                                _scrivi("Errore conto vendita " + DataUtils.ReadString(dr["NumDoc"], true) + " " + DataUtils.ReadString(dr["NumRiga"], true) + ": " + GetErrore(nRetVal), true);
+                                                if (this._scrivi != null)
+                                                {
+                                                    _scrivi("Errore conto vendita " + DataUtils.ReadString(dr["NumDoc"], true) + " " + DataUtils.ReadString(dr["NumRiga"], true) + ": " + GetErrore(nRetVal), true);
+                                                }
                                                 BelvaTro.Common.Logging.Logger.Log("Errore conto vendita " + DataUtils.ReadString(dr["NumDoc"], true) + " " + DataUtils.ReadString(dr["NumRiga"], true) + ": " + GetErrore(nRetVal));
                                             }
                                             else
                                             {
                                                 db4sMov.SetParameterValue(cmdUp, "ID", DataUtils.ReadInt32(dr["ID"]));
                                                 db4sMov.ExecuteNonQuery(cmdUp, trans);
-                                                _scrivi("Riga " + DataUtils.ReadString(dr["NumRiga"], true) + " movimento " + DataUtils.ReadString(dr["NumDoc"], true) + " scritto su mineZo", true);
+                                                if (this._scrivi != null)
+                                                {
+                                                    _scrivi("Riga " + DataUtils.ReadString(dr["NumRiga"], true) + " movimento " + DataUtils.ReadString(dr["NumDoc"], true) + " scritto su mineZo", true);
+                                                }
                                             }
                                         }
                                     }
