@@ -33,7 +33,7 @@ namespace BelvaTro.BusinessLayer._prileBex
 
             // The left join keeps movements with no matching sale, such as manual ones, and isnull
             // turns their missing discount into 0. Rows come back in date order, then by local id.
-            SQL_STR = @" SELECT a.*, isnull(b.TotSco, 0) as TotSco FROM Pelbevo_Fidelity_mov  with (nolock) a left join Pelbevo_ven_T b  with (nolock) on a.IdScontrino = b.ID
+            SQL_STR = @" SELECT a.*, isnull(b.TotSco, 0) as TotSco FROM Pelbevo_Fidelity_mov a with (nolock) left join Pelbevo_ven_T b  with (nolock) on a.IdScontrino = b.ID
                        WHERE a.NumCard in (select numCard from Pelbevo_card  with (nolock) where linkedCard = " + capofamiglia.ToString() + @" or numCard = " + capofamiglia.ToString() + @") Order by a.Data, a.ID_LOCALE";
 
             using (IDataReader dr = database.ExecuteReader(CommandType.Text, SQL_STR))
