@@ -11,6 +11,8 @@ namespace BelvaTro.BusinessLayer._prileBex
         public bool GetGiacenzaDettaglio4S(string[] ItemCodes, List<string> WhsCodes, long tick)
         {
             bool ret = false;
+            if (ItemCodes.Length == 0)
+                return true;
 
             //recupero dati dal 4S
             string itemsCode = "'" + (ItemCodes[0] ?? "").Replace("'", "''") + "'";
@@ -120,6 +122,8 @@ namespace BelvaTro.BusinessLayer._prileBex
         public bool GetGiacenzaDettaglio4SMov(string[] ItemCodes, List<string> WhsCodes, long tick)
         {
             bool ret = false;
+            if (ItemCodes.Length == 0)
+                return true;
 
             //recupero dati dal 4S
             string itemsCode = "'" + (ItemCodes[0] ?? "").Replace("'", "''") + "'";
@@ -224,6 +228,8 @@ namespace BelvaTro.BusinessLayer._prileBex
         public bool GetGiacenzaDettaglioSAP(string[] ItemCodes, List<string> WhsCodes, long tick)
         {
             bool ret = false;
+            if (ItemCodes.Length == 0)
+                return true;
 
             //recupero dati dal sap
             string itemsCode = $"'{(ItemCodes[0] ?? "").Replace("'", "''")}'";
