@@ -390,6 +390,10 @@ namespace BelvaTro.BusinessLayer._prileBex
             string[] ItemCodes = lstItemCode.ToArray();
             #endregion
 
+            // No article selected: no report, as when the base report writes no rows.
+            if (ItemCodes.Length == 0)
+                return false;
+
             GetGiacenzaDettaglio4S(ItemCodes, orich.Filtro.Magazzini, tick);
             GetGiacenzaDettaglio4SMov(ItemCodes, orich.Filtro.Magazzini, tick);
             GetGiacenzaDettaglioSAP(ItemCodes, orich.Filtro.Magazzini, tick);
