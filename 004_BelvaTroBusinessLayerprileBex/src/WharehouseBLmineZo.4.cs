@@ -28,7 +28,7 @@ namespace BelvaTro.BusinessLayer._prileBex
             whExtBL.SetDatabase(this.database);
             WarehouseExt whExtOrigin = whExtBL.GetWarehouseExtFromSOAID(SOAID);
             WarehouseExt whExtDest = whExtBL.GetWarehouseExt(testata.Rows[0]["ArrivoWhsCode"].ToString());
-            string noteTrasf = testata.Columns.Contains("Note") ? (string)testata.Rows[0]["Note"] : "";
+            string noteTrasf = testata.Columns.Contains("Note") ? (testata.Rows[0]["Note"] as string ?? "") : "";
             int output = -1;
             int newEntry = -1;
             int docIntegration = (int)testata.Rows[0]["Documento"];
@@ -160,7 +160,7 @@ namespace BelvaTro.BusinessLayer._prileBex
             whExtBL.SetDatabase(this.database);
             WarehouseExt whExtOrigin = whExtBL.GetWarehouseExtFromSOAID(SOAID);
             WarehouseExt whExtDest = whExtBL.GetWarehouseExt(testata.Rows[0]["ArrivoWhsCode"].ToString());
-            string noteTrasf = testata.Columns.Contains("Note") ? (string)testata.Rows[0]["Note"] : "";
+            string noteTrasf = testata.Columns.Contains("Note") ? (testata.Rows[0]["Note"] as string ?? "") : "";
             int output = -1;
             int newEntry = -1;
             int docIntegration = (int)testata.Rows[0]["Documento"];
