@@ -31,6 +31,7 @@ namespace BelvaTro.BusinessLayer._prileBex
             string dbName = builder.InitialCatalog;
             string ConnectionString = ConfigurationManager.ConnectionStrings["MINEZO" + dbName].ConnectionString;
             Database _4stDatabase = new SqlDatabase(ConnectionString);
+            Database sourceDatabase = addonType == AddOnType.CaricoVeloce ? this.database : _4stDatabase;
 
             // The table name "RIGHE" is part of the result handed to the caller.
             DataTable table = new DataTable();
@@ -75,7 +76,7 @@ namespace BelvaTro.BusinessLayer._prileBex
                                  WHERE a.[DocEntry] = @DocEntry ";
 
             // The lines come from one of two sources. For CaricoVeloce they are taken from the ERP
-            // stock-transfer lines (wtr1/OWTR, ObjType 67) of this docEntry, filtered by @whscode.
+            // stock-transfer lines (wtr1/OWTR, ObjType 67) of this docEntry, filtered by @cd_magcap.
             // For any other add-on type they are taken from the external per-size movement view,
             // using the keys stored in the [4S_DA_RISCONTRARE] header. Both sources must return
             // the columns read in the insert loop.
@@ -83,12 +84,12 @@ namespace BelvaTro.BusinessLayer._prileBex
             {
                 // docEntry is an int, so joining it into the text can only produce digits. Every
                 // other value goes through parameters.
-                commandText = @"select ow.filler as FromWhsCode, r.whscode, r.docentry, r.LineNum, r.ItemCode, o.ItemName, r.Quantity as Qta, o1.CAMPACQU 
+                commandText = @"select ow.filler as FromWhsCode, r.whscode, r.docentry, r.LineNum, r.ItemCode, o.ItemName, r.Quantity as Qta, o1.CAMPACQU, 0 as IndTag 
                         from wtr1 r  with (nolock) 
                         JOIN OWTR ow  with (nolock) on ow.docentry = r.docentry 
                         JOIN OITM o  with (nolock) on o.ItemCode = r.ItemCode 
                         JOIN PELBEVO_OITM_S1 o1  with (nolock) on o1.ItemCode = r.ItemCode 
-                        where r.docentry = " + docEntry.ToString() + " and r.ObjType = " + "67" + " and r.whscode=@whscode";
+                        where r.docentry = " + docEntry.ToString() + " and r.ObjType = " + "67" + " and r.whscode=@cd_magcap";
 
             }
             else
@@ -236,7 +237,7 @@ namespace BelvaTro.BusinessLayer._prileBex
             // The source parameters are declared once, without values. Their values are set from
             // the header row below, so they must keep the same names as the @-placeholders in
             // commandText.
-            using (DbCommand cmdCarico = _4stDatabase.GetSqlStringCommand(commandText))
+            using (DbCommand cmdCarico = sourceDatabase.GetSqlStringCommand(commandText))
             {
                 _4stDatabase.AddInParameter(cmdCarico, "cd_magcap", DbType.String);
                 _4stDatabase.AddInParameter(cmdCarico, "cd_tipdoc", DbType.String);
@@ -276,10 +277,10 @@ namespace BelvaTro.BusinessLayer._prileBex
                                 _4stDatabase.SetParameterValue(cmdCarico, "datadoc", DataUtils.ReadDateTime(readerCarico["datadoc"]));
                                 _4stDatabase.SetParameterValue(cmdCarico, "cd_magDes", DataUtils.ReadString(readerCarico["cd_magDes"], true));
 
-                                // The source rows are read from the external database while
+                                // The source rows are read from the source database while
                                 // readerCarico is still open on this.database. Each row is
                                 // inserted into this.database as soon as it is read.
-                                using (IDataReader reader = _4stDatabase.ExecuteReader(cmdCarico))
+                                using (IDataReader reader = sourceDatabase.ExecuteReader(cmdCarico))
                                 {
                                     while (reader.Read())
                                     {
