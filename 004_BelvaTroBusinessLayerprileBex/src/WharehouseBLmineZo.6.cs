@@ -322,9 +322,9 @@ namespace BelvaTro.BusinessLayer._prileBex
 			// Only the first row of testata is read. An empty header table throws here.
 			WarehouseExt myWharehouseDestinazione = loccspmag.GetWarehouseExt(testata.Rows[0]["ArrivoWhsCode"].ToString());
 
-			// Note is read only if the column exists. A DBNull value in an existing column throws
-			// on the cast.
-			string note = testata.Columns.Contains("Note") ? (string)testata.Rows[0]["Note"] : "";
+			// Note is read only if the column exists. A DBNull value in an existing column reads
+			// as an empty string.
+			string note = testata.Columns.Contains("Note") ? testata.Rows[0]["Note"].ToString() : "";
 			int TrasferimentoEntry = -1;
 			int Striscia = -1;
 			// Documento must be boxed as an int, or this unboxing cast throws.
