@@ -31,7 +31,7 @@ namespace BelvaTro.BusinessLayer._prileBex
             // The arrival warehouse comes from the first header row, so testata must hold at least
             // one row.
             WarehouseExt WExtTo = warehouseextbl.GetWarehouseExt(testata.Rows[0]["ArrivoWhsCode"].ToString());
-            string note = testata.Columns.Contains("Note") ? (string)testata.Rows[0]["Note"] : "";
+            string note = testata.Columns.Contains("Note") && (testata.Rows[0]["Note"] != DBNull.Value) ? (string)testata.Rows[0]["Note"] : "";
             int outDocNum = -1;
             int outNumIFT = -1;
             // Documento must be boxed as an int; any other type makes this cast throw.
