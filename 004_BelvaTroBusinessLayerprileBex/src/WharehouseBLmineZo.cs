@@ -114,8 +114,8 @@ namespace BelvaTro.BusinessLayer._prileBex
             }
 
             // A staged row is returned only if 4S_RISCONTRATI has no row with the same six key
-            // columns. Here cd_magDes must match exactly, because unlike the other two transfer
-            // queries there is no '' to 'P' mapping.
+            // columns. As in the other two transfer queries, cd_magDes is compared with '' treated
+            // as 'P'.
             string strSQLQuery1 = @"select ID as DocEntry, a.numdoc as DocNum, isnull(a.Collo, 0) as Collo, a.datadoc as DocDate, a.cd_magDes as WhsFrom, isnull(c.WhsName,'') as WhsName, a.totalecapi as TotQta  
                                      from [4S_DA_RISCONTRARE] a  with (nolock) 
                                         left join OWHS c on a.cd_magDes = c.WhsCode
@@ -123,7 +123,8 @@ namespace BelvaTro.BusinessLayer._prileBex
                                      select * 
                                      from [4S_RISCONTRATI] b  with (nolock) 
                                      where a.cd_magcap = b.cd_magcap and a.cd_tipdoc = b.cd_tipdoc 
-		                                    and a.numdoc = b.numdoc and a.datadoc = b.datadoc and a.collo = b.collo and a.cd_magDes = b.cd_magDes
+		                                    and a.numdoc = b.numdoc and a.datadoc = b.datadoc and a.collo = b.collo and 
+                                           (a.cd_magDes = b.cd_magDes or (CASE when a.cd_magDes = '' then 'P' else a.cd_magDes end = CASE when b.cd_magDes = '' then 'P' else b.cd_magDes end))
 		                                    )";
 
 
