@@ -59,8 +59,9 @@ namespace BelvaTro.BusinessObjects
             // Price, discount and quantity fields are value types, so the copy shares no mutable
             // state.
             DocMis_Liste ml = new DocMis_Liste();
-            // BaseEntry is not among the copied values, so a clone keeps it at 0.
+            // BaseEntry is copied along with BaseType and BaseTagLine, so a clone keeps its source line.
             ml.BaseType = BaseType;
+            ml.BaseEntry = BaseEntry;
             ml.BaseTagLine = BaseTagLine;
             ml.CausReso = CausReso;
             ml.CodNum = CodNum;
