@@ -37,10 +37,20 @@ namespace BelvaTro.BusinessObjects
         public string IsVenditaDett { get; set; }
 
         /// <summary>
-        /// XmlArray with no name writes the list under an element named Righe.
+        /// Written to XML through RigheXml, under an element named Righe.
         /// </summary>
-        [System.Xml.Serialization.XmlArray]
+        [System.Xml.Serialization.XmlIgnore]
         public List<DocMisS1> Righe { get; set; }
+
+        /// <summary>
+        /// XML form of Righe; the array is assigned whole on read, replacing the constructor's list.
+        /// </summary>
+        [System.Xml.Serialization.XmlArray("Righe")]
+        public DocMisS1[] RigheXml
+        {
+            get { return Righe == null ? null : Righe.ToArray(); }
+            set { Righe = value == null ? null : new List<DocMisS1>(value); }
+        }
 
         /// <summary>
         /// Strings start empty rather than null, so they are always written as elements when
@@ -63,9 +73,8 @@ namespace BelvaTro.BusinessObjects
             // Defaults to "N"; the flag is held as a string, not a bool.
             IsVenditaDett = "N";
 
-            // A new document always starts with one empty line. XmlSerializer adds deserialized
-            // items to a list the constructor already filled, so reading XML back gives that blank
-            // line plus the saved ones.
+            // A new document always starts with one empty line. Reading XML back replaces this
+            // list with the saved lines through RigheXml.
             Righe = new List<DocMisS1>();
             Righe.Add(new DocMisS1());
 
