@@ -115,7 +115,7 @@ namespace BelvaTro.BusinessObjects
             if (f == null || !this.GetType().Equals(obj.GetType()))
                 return false;
 
-            // Referenza is left out, so filters that differ only there compare equal. GetHashCode
+            // Referenza is compared as well. GetHashCode
             // is not overridden here, so equal filters may hash apart in a dictionary. A null list
             // or Basici on this instance throws.
             return (Articoli.SequenceEqual(f.Articoli) &&
@@ -145,6 +145,7 @@ namespace BelvaTro.BusinessObjects
            ObjType.Equals(f.ObjType) &&
            Tipo.Equals(f.Tipo) &&
            Listino.Equals(f.Listino) &&
+           string.Equals(Referenza, f.Referenza) &&
            TavolozzaColori.SequenceEqual(f.TavolozzaColori));
         }
 
