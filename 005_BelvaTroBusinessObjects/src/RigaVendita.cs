@@ -260,6 +260,9 @@ namespace BelvaTro.BusinessObjects
             clone.PrzLst = this.PrzLst;
             clone.Qta = this.Qta;
             clone.Rimborsato = this.Rimborsato;
+            clone.Uid_Rimborso = this.Uid_Rimborso;
+            clone.BarcodeTesseraSconto = this.BarcodeTesseraSconto;
+            clone.Reparto = this.Reparto;
             clone.Sco1Lst = this.Sco1Lst;
             clone.Sco2Lst = this.Sco2Lst;
             clone.ScoApp1 = this.ScoApp1;
