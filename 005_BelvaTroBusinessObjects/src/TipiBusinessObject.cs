@@ -473,6 +473,7 @@ namespace BelvaTro.BusinessObjects
       ElencoVoucher e = new ElencoVoucher();
       e.ID = this.ID;
       e.TipoVoucher = this.TipoVoucher;
+      e.TipoAccontoFinanziario = this.TipoAccontoFinanziario;
       e.NumCard = this.NumCard;
       e.Descrizione = this.Descrizione;
       e.DataEmissione = this.DataEmissione;
@@ -485,6 +486,7 @@ namespace BelvaTro.BusinessObjects
       e.DataScadenza = this.DataScadenza;
       // Every copied member is a value type or a string, so the clone shares no mutable state with
       // the source.
+      e.SignatureCode = this.SignatureCode;
       e.SpendibileUnicaSoluzione = this.SpendibileUnicaSoluzione;
       return e;
     }
