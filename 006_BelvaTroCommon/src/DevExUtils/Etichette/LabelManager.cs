@@ -336,7 +336,7 @@ namespace BelvaTro.Common.DevExUtils.Etichette
                     // layout replaces the report's own settings, including its data binding.
                     r.LoadLayout(memoryStream);
                     r.DataSource = DS1BarCode1;
-                    r.DataMember = "DS1BarCode1";
+                    r.DataMember = DS1BarCode1.TableName;
                 }
             }
             catch (Exception ex)
