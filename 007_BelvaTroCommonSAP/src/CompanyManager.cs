@@ -289,8 +289,8 @@ namespace BelvaTro.Common.SAP
         }
         /// <summary>
         /// Reserves a free bean for azienda, trying up to 4 passes with a 1 second pause after each
-        /// empty pass, so a miss blocks about 4 seconds. The lock is held while sleeping, which
-        /// delays other callers too. Returns null if none frees up.
+        /// empty pass, so a miss blocks about 4 seconds. The lock is released while waiting, so
+        /// other callers can proceed. Returns null if none frees up.
         /// </summary>
         public CompanyBean GetCompany(string azienda)
         {
@@ -300,8 +300,8 @@ namespace BelvaTro.Common.SAP
             {
                 if (CompanyList.Count > 0 )
                 {
-                // Only a ReleaseCompany call, which does not take the lock, can free a bean during
-                // these waits.
+                // Only a ReleaseCompany call, which takes the lock while it is released here, can
+                // free a bean during these waits.
                 for (int i = 1; i <= 4 ; i++)
                 {
                 foreach (CompanyBean bean in CompanyList)
@@ -339,7 +339,7 @@ namespace BelvaTro.Common.SAP
 
                     if (retValue != null)
                         break;
-                   System.Threading.Thread.Sleep(1000);
+                   System.Threading.Monitor.Wait(thisLock, 1000);
                 
                 }
                 
@@ -353,13 +353,16 @@ namespace BelvaTro.Common.SAP
         }
 
         /// <summary>
-        /// Makes the bean available again without a lock and without checking it was taken, so
+        /// Makes the bean available again under the lock but without checking it was taken, so
         /// releasing twice lists its Guid twice and lets two callers get it at once. Always returns
         /// true.
         /// </summary>
         public bool ReleaseCompany(CompanyBean company)
         {
-            availablecompany.Add(company.ID.ToString());
+            lock (thisLock)
+            {
+                availablecompany.Add(company.ID.ToString());
+            }
             Logger.Log(@"MESSAGGIO Rilasciata company:" + company.Company.CompanyName +" ID:" + company.ID.ToString());
              return true;
         }
