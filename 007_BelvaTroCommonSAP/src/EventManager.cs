@@ -217,9 +217,9 @@ namespace BelvaTro.Common.SAP
             {
                 if (isConnected)
                 {
-                    // Only after-action events pass here. The loop checks just the first modal
+                    // Before- and after-action events pass here. The loop checks just the first modal
                     // entry because of the unconditional break at the end of its body.
-                    if (ModalFormList.Count > 0 && !pVal.BeforeAction)
+                    if (ModalFormList.Count > 0)
                     {
                         #region Modal Form
                         //Seleziono le form mediate in caso di doppio click su menu
@@ -228,7 +228,7 @@ namespace BelvaTro.Common.SAP
                             // This tests the form that raised the event, not FormUIDMod. Removing
                             // from the dictionary while enumerating it is safe only because the
                             // loop breaks right away.
-                            if (ModalFormList.ContainsKey(FormUID) && pVal.EventType == SAPbouiCOM.BoEventTypes.et_FORM_CLOSE)
+                            if (!pVal.BeforeAction && ModalFormList.ContainsKey(FormUID) && pVal.EventType == SAPbouiCOM.BoEventTypes.et_FORM_CLOSE)
                             {
                                 ModalFormList.Remove(FormUID);
                                 break;
