@@ -144,9 +144,9 @@ namespace BelvaTro.Common.SAP
             string retval = "";
             MenuItem RootMenuItem = null;
             RootMenuItem = SBO_Application.Menus.Item("51200");
-            // Stops one before the last submenu, so the last entry under menu "51200" is never
-            // matched. The match needs the text to begin with the table name followed by " - ".
-            for (int i = 0; i < RootMenuItem.SubMenus.Count - 1; i++)
+            // Scans every submenu under menu "51200". The match needs the text to begin with the
+            // table name followed by " - ".
+            for (int i = 0; i < RootMenuItem.SubMenus.Count; i++)
             {
                 if (RootMenuItem.SubMenus.Item(i).String.StartsWith(TableName + " - "))
                 {
@@ -1420,8 +1420,8 @@ namespace BelvaTro.Common.SAP
 
         public static void ClearQty(DataTable ds, SAPbouiCOM.Matrix mx, string colUid)
         {
-            // Stops one before the last row, so the last row of the table keeps its quantity.
-            for (int i = 0; i < ds.Rows.Count - 1; i++)
+            // Resets the quantity on every row of the table.
+            for (int i = 0; i < ds.Rows.Count; i++)
             {
                 ds.SetValue(colUid, i, 0);
             }
