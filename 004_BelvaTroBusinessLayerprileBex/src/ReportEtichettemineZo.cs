@@ -343,6 +343,8 @@ namespace BelvaTro.BusinessLayer._prileBex
                 string filtroaggiuntivo = GetItemCodes(orich.Referenza);
                 if(!string.IsNullOrEmpty(filtroaggiuntivo))
                     querycommand += " and art.ItemCode in (" + filtroaggiuntivo + ")";
+                else
+                    querycommand += " and 1=0";
             }
 
             string queryuniqueItemcode = " ###QUERYFILTRO### ";

@@ -366,6 +366,10 @@ namespace BelvaTro.BusinessLayer._prileBex
                 {
                     FiltroTmp = FiltroTmp + " and art.ItemCode in (" + RefItemCodes + ")";
                 }
+                else
+                {
+                    FiltroTmp = FiltroTmp + " and 1=0";
+                }
             }
 
 
