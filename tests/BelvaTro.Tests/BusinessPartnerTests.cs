@@ -19,11 +19,13 @@ namespace BelvaTro.Tests
     public class BusinessPartnerTests
     {
         private readonly IBusinessPartner bp;
+        private readonly ICardSemplified semplificato;
         private readonly string token;
 
         public BusinessPartnerTests(ServerFixture server)
         {
             bp = server.Canale<IBusinessPartner>("BusinessPartner");
+            semplificato = server.Canale<ICardSemplified>("CardSemplified");
             token = server.Entra();
         }
 
@@ -148,8 +150,11 @@ namespace BelvaTro.Tests
         {
             string cardId = "ID" + Guid.NewGuid().ToString("N").Substring(0, 12);
             Assert.False(Con(() => bp.CardIDExists(cardId)));
+            Assert.False(semplificato.CardIDExists(cardId));
             NuovaCard(0, cardId);
             Assert.True(Con(() => bp.CardIDExists(cardId)));
+            // Il servizio senza sessione risponde allo stesso modo sulla società predefinita.
+            Assert.True(semplificato.CardIDExists(cardId));
         }
 
         private static string NuovaTessera(string attiva = "Y", int durata = 1, DateTime? emissione = null, decimal spesa = 0)

@@ -47,11 +47,12 @@ namespace BelvaTro.Tests
             List<string> messaggi = new List<string>();
             InitDB init = new InitDB(db);
             init.Messaggio += (s, e) => messaggi.Add(e.Messaggio);
-            string script = "CREATE TABLE [dbo].[TEST_STRUTTURA]( [ID] [int] IDENTITY(1,1) NOT NULL, [Code] [nvarchar](20) NOT NULL, [Prezzo] [numeric](19,6) NULL, CONSTRAINT [PK_TEST_STRUTTURA] PRIMARY KEY CLUSTERED ([ID] ASC))";
+            string script = "CREATE TABLE [dbo].[TEST_STRUTTURA]( [ID] [int] IDENTITY(1,1) NOT NULL, [Code] [nvarchar](20) NOT NULL CONSTRAINT [DF_TEST_STRUTTURA_Code] DEFAULT (N''), [Prezzo] [numeric](19,6) NULL, CONSTRAINT [PK_TEST_STRUTTURA] PRIMARY KEY CLUSTERED ([ID] ASC))";
             init.CheckStructureTable("TEST_STRUTTURA", script);
             db.ExecuteNonQuery(CommandType.Text, "INSERT INTO TEST_STRUTTURA (Code, Prezzo) VALUES ('A1', 10.5)");
 
-            init.CheckStructureTable("TEST_STRUTTURA", script.Replace("[nvarchar](20)", "[nvarchar](50)").Replace("NULL, CONSTRAINT", "NULL, [Note] [nvarchar](100) NULL, CONSTRAINT"));
+            // Code, che ha un default, si allarga; Qta, nuova e NOT NULL, riceve 0 sulla riga che c'è già.
+            init.CheckStructureTable("TEST_STRUTTURA", script.Replace("[nvarchar](20)", "[nvarchar](50)").Replace("NULL, CONSTRAINT [PK", "NULL, [Note] [nvarchar](100) NULL, [Qta] [int] NOT NULL, CONSTRAINT [PK"));
 
             Assert.Empty(messaggi);
             using (IDataReader dr = db.ExecuteReader(CommandType.Text, "SELECT TOP 1 * FROM TEST_STRUTTURA"))
@@ -63,6 +64,7 @@ namespace BelvaTro.Tests
                 Assert.True(dr.Read());
                 Assert.Equal("A1", dr["Code"]);
                 Assert.Equal(10.5m, (decimal)dr["Prezzo"]);
+                Assert.Equal(0, dr["Qta"]);
             }
         }
 

@@ -113,6 +113,11 @@ namespace BelvaTro.Tests
             righe = Righe(Chiama(() => bi.StampaMovimenti(Serializza(rich))));
             Contiene(righe, "02 | 601 | 100003 | Maglia girocollo cotone blu | -2");
             Assert.Empty(RigheDi(righe, "100004"));
+
+            // filtrati su una referenza che non ha articoli, nessun movimento
+            rich.Itemcode = null;
+            rich.Referenza = "NESSUNA";
+            Assert.Empty(RigheDi(Righe(Chiama(() => bi.StampaMovimenti(Serializza(rich)))), "1000"));
         }
 
         [Fact]
@@ -245,6 +250,10 @@ namespace BelvaTro.Tests
             nessunArticolo.Filtro.GruppiArt.Add("999");
             Assert.Contains("Con le selezioni effettuate non esistono referenze",
                 Errore(() => Chiama(() => bi.StampaGiacenza(Serializza(nessunArticolo)))));
+            // Una referenza che non corrisponde ad alcun articolo non seleziona nulla (non tutti gli articoli).
+            Assert.Contains("Con le selezioni effettuate non esistono referenze",
+                Errore(() => Chiama(() => bi.StampaGiacenza(Serializza(new RichiestaStampaGiacenza { Referenza = "NESSUNA" })))));
+            Assert.Null(Chiama(() => bi.StampaEtichette(Serializza(new RichiestaStampaEtichette { Formato = "ETICHETTA_PREZZO", Listino1 = 1, Listino2 = 2, Referenza = "NESSUNA" }))));
             // La situazione articoli di un gruppo senza articoli è un report senza righe.
             RichiestaSitArticoli vuota = new RichiestaSitArticoli { Datada = new DateTime(2026, 11, 1), Dataa = DateTime.Today, listino = 1 };
             vuota.Filtro.GruppiArt.Add("999");
