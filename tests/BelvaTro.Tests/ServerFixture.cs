@@ -26,7 +26,7 @@ namespace BelvaTro.Tests
         public ServerFixture()
         {
             SqlServerFixture.Esegui("bash", "stubs/demo-setup.sh");
-            string exe = Path.Combine(SqlServerFixture.Radice, "001_BelvaTroServicesServer", "bin", "Debug", "BelvaTro.Services.Server.exe");
+            string exe = Path.Combine(SqlServerFixture.Radice, "BelvaTro.Services.Server", "bin", "Debug", "BelvaTro.Services.Server.exe");
             string log = Path.Combine(Path.GetTempPath(), "belvatro-server.log");
             ProcessStartInfo psi = new ProcessStartInfo("bash", "-c \"exec mono '" + exe + "' > '" + log + "' 2>&1\"") { UseShellExecute = false };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";

@@ -75,7 +75,7 @@ namespace BelvaTro.Tests
             CreateSwUpdateResult res = updates.CreateSwUpdate("SBODEMO");
             Assert.True(res.Result, res.Message);
             Assert.Equal("http://127.0.0.1:8734/SBODEMO/BelvaTroPOS-1.0.1.txt", res.Uri);
-            string file = Path.Combine(SqlServerFixture.Radice, "001_BelvaTroServicesServer", "bin", "Debug", "SwUpdates", "SBODEMO", "BelvaTroPOS-1.0.1.txt");
+            string file = Path.Combine(SqlServerFixture.Radice, "BelvaTro.Services.Server", "bin", "Debug", "SwUpdates", "SBODEMO", "BelvaTroPOS-1.0.1.txt");
             Assert.Equal("BelvaTro POS 1.0.1\n", File.ReadAllText(file));
 
             CreateSwUpdateResult nessuna = updates.CreateSwUpdate("AZIENDA_INESISTENTE");
