@@ -13,7 +13,7 @@ using static BelvaTro.Tests.ServerFixture;
 namespace BelvaTro.Tests
 {
     /// <summary>
-    /// Clienti, fido e tessere sconto (S16, S17, S15 lato business partner) attraverso il servizio BusinessPartner.
+    /// Clienti, fido e tessere sconto attraverso il servizio BusinessPartner.
     /// </summary>
     [Collection("server")]
     public class BusinessPartnerTests

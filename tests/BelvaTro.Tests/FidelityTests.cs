@@ -17,7 +17,7 @@ using static BelvaTro.Tests.ServerFixture;
 namespace BelvaTro.Tests
 {
     /// <summary>
-    /// Punti, conto virtuale e buoni fidelity (S18, S19, S8) attraverso il servizio FidelityCard; i movimenti di una
+    /// Punti, conto virtuale e buoni fidelity attraverso il servizio FidelityCard; i movimenti di una
     /// vendita si scrivono con FidelityBL come li scrive la vendita (tramite BLManager, quindi con la classe del cliente).
     /// </summary>
     [Collection("server")]

@@ -57,7 +57,7 @@ namespace BelvaTro.Tests
     }
 
     /// <summary>
-    /// Gift card (S20) attraverso il server in esecuzione, con il contratto IGiftCard.
+    /// Gift card attraverso il server in esecuzione, con il contratto IGiftCard.
     /// </summary>
     [Collection("server")]
     public class GiftCardTests
@@ -284,7 +284,7 @@ namespace BelvaTro.Tests
     }
 
     /// <summary>
-    /// Voucher e acconti finanziari (S21), acconti sui sospesi (S11) e codici esterni (S22) attraverso il server in
+    /// Voucher e acconti finanziari, acconti sui sospesi e codici esterni attraverso il server in
     /// esecuzione, con il contratto IVoucher.
     /// </summary>
     [Collection("server")]

@@ -10,7 +10,7 @@ using static BelvaTro.Tests.ServerFixture;
 namespace BelvaTro.Tests
 {
     /// <summary>
-    /// Giacenze e disponibilità (S23), lotti e seriali (S24), stato dei pacchetti di variazione (S25) attraverso il
+    /// Giacenze e disponibilità, lotti e seriali, stato dei pacchetti di variazione attraverso il
     /// server in esecuzione, con il contratto IItems. Con l'add-on a taglie (SAPB1TAD) la giacenza viene dal sistema
     /// 4S attraverso ArticoliBLmineZo; senza taglie da SAP.
     /// </summary>

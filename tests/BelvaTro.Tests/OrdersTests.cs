@@ -7,7 +7,7 @@ using static BelvaTro.Tests.ServerFixture;
 namespace BelvaTro.Tests
 {
     /// <summary>
-    /// Coda degli ordini (S44) attraverso il server in esecuzione.
+    /// Coda degli ordini attraverso il server in esecuzione.
     /// </summary>
     [Collection("server")]
     public class OrdersTests

@@ -14,7 +14,7 @@ using static BelvaTro.Tests.ServerFixture;
 namespace BelvaTro.Tests
 {
     /// <summary>
-    /// Le vendite (S9-S15, S3 WhsChangeCode, S8 Retail) attraverso il server in esecuzione: i dati partono
+    /// Le vendite attraverso il server in esecuzione: i dati partono
     /// zippati come li prepara una cassa (VenditeBL, DataUtils).
     /// </summary>
     [Collection("server")]

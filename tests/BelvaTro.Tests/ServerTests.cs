@@ -11,7 +11,7 @@ using static BelvaTro.Tests.ServerFixture;
 namespace BelvaTro.Tests
 {
     /// <summary>
-    /// I lavori di sessione (S1-S4) attraverso il server in esecuzione, con i contratti del server.
+    /// I lavori di sessione attraverso il server in esecuzione, con i contratti del server.
     /// </summary>
     [Collection("server")]
     public class ServerTests

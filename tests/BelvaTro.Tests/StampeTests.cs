@@ -16,7 +16,7 @@ using static BelvaTro.Tests.ServerFixture;
 namespace BelvaTro.Tests
 {
     /// <summary>
-    /// Stampe in PDF (S26-S28) attraverso il server in esecuzione: report BI, etichette, documenti di back office.
+    /// Stampe in PDF attraverso il server in esecuzione: report BI, etichette, documenti di back office.
     /// I PDF sono riletti come testo per vedere le righe che elencano.
     /// </summary>
     [Collection("server")]

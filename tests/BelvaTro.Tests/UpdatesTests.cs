@@ -47,7 +47,7 @@ namespace BelvaTro.Tests
     }
 
     /// <summary>
-    /// Aggiornamenti (S5) attraverso il server in esecuzione, con il contratto IUpdates.
+    /// Aggiornamenti attraverso il server in esecuzione, con il contratto IUpdates.
     /// </summary>
     [Collection("server")]
     public class UpdatesTests
@@ -163,7 +163,7 @@ namespace BelvaTro.Tests
     }
 
     /// <summary>
-    /// Plugin (S6) attraverso il server in esecuzione, con il contratto IPlugins: il plugin dimostrativo del negozio 02.
+    /// Plugin attraverso il server in esecuzione, con il contratto IPlugins: il plugin dimostrativo del negozio 02.
     /// </summary>
     [Collection("server")]
     public class PluginsTests

@@ -6,7 +6,7 @@ using static BelvaTro.Tests.ServerFixture;
 namespace BelvaTro.Tests
 {
     /// <summary>
-    /// Utenti retail e password (S7) attraverso il server in esecuzione, con il contratto IUtenti.
+    /// Utenti retail e password attraverso il server in esecuzione, con il contratto IUtenti.
     /// </summary>
     [Collection("server")]
     public class UtentiTests

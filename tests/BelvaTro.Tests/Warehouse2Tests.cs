@@ -86,7 +86,7 @@ namespace BelvaTro.Tests
     }
 
     /// <summary>
-    /// Documenti SAP scritti dal negozio (S40): un documento per tipo oggetto, visto nelle tabelle SAP; tipo sconosciuto
+    /// Documenti SAP scritti dal negozio: un documento per tipo oggetto, visto nelle tabelle SAP; tipo sconosciuto
     /// rifiutato; merce da consegnare dalle pro-forma, righe aperte degli ordini fornitore, regola della campagna acquisti.
     /// </summary>
     [Collection("server")]
@@ -237,7 +237,7 @@ namespace BelvaTro.Tests
 namespace BelvaTro.Tests
 {
     /// <summary>
-    /// Incassi delle fatture, movimenti di cassa, partite aperte e clienti card (S41).
+    /// Incassi delle fatture, movimenti di cassa, partite aperte e clienti card.
     /// </summary>
     [Collection("server")]
     public class PaymentTests
@@ -337,7 +337,7 @@ namespace BelvaTro.Tests
     }
 
     /// <summary>
-    /// Elenco documenti di back-office e ordini clienti iRetail (S42).
+    /// Elenco documenti di back-office e ordini clienti iRetail.
     /// </summary>
     [Collection("server")]
     public class BackOfficeTests
@@ -403,7 +403,7 @@ namespace BelvaTro.Tests
 namespace BelvaTro.Tests
 {
     /// <summary>
-    /// Merce resa ai fornitori e riparazioni (S38) e carichi/scarichi generici (S39): con il layer cliente i trasferimenti
+    /// Merce resa ai fornitori e riparazioni e carichi/scarichi generici: con il layer cliente i trasferimenti
     /// e i carichi/scarichi vanno al sistema 4S (MagCap del database MINEZO_SBODEMO), i resi fornitore in SAP (ORPD).
     /// </summary>
     [Collection("server")]
@@ -522,7 +522,7 @@ namespace BelvaTro.Tests
 namespace BelvaTro.Tests
 {
     /// <summary>
-    /// Inventario del negozio dalla testata al report differenze (S43), con le giacenze del 4S alla data.
+    /// Inventario del negozio dalla testata al report differenze, con le giacenze del 4S alla data.
     /// </summary>
     [Collection("server")]
     public class InventoryTests

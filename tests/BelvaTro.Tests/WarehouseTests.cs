@@ -12,7 +12,7 @@ using static BelvaTro.Tests.ServerFixture;
 namespace BelvaTro.Tests
 {
     /// <summary>
-    /// Magazzino, parte 1 (S29-S37): anagrafiche e liste, riscontri merce, packing list, trasferimenti, richieste
+    /// Magazzino, parte 1: anagrafiche e liste, riscontri merce, packing list, trasferimenti, richieste
     /// di articoli e movimento intercompany, attraverso il server (il client SOAID 1 è il negozio 02; con il layer
     /// cliente 004 la merce si muove nel sistema 4S).
     /// </summary>
