@@ -47,7 +47,7 @@ namespace BelvaTro.BusinessLayer._prileBex
 
             // This statement inserts one staging line. It is run once per source row, with its
             // parameters reassigned each time.
-            string commandDelete = "INSERT INTO [4S_DARISCONTRARE_R]\r\n                                       ([FromWhsCode],[whscode],[DocEntry],[LineNum],[ItemCode],[Qta], [INDTAG])\r\n                                 VALUES\r\n                                       (@FromWhsCode, @whscode, @DocEntry, @LineNum, @ItemCode, @Qta, @INDTAG) ";
+            string commandInsert = "INSERT INTO [4S_DARISCONTRARE_R]\r\n                                       ([FromWhsCode],[whscode],[DocEntry],[LineNum],[ItemCode],[Qta], [INDTAG])\r\n                                 VALUES\r\n                                       (@FromWhsCode, @whscode, @DocEntry, @LineNum, @ItemCode, @Qta, @INDTAG) ";
 
             string commandUpdateRighe = @"UPDATE [4S_DARISCONTRARE_R]
                                    SET [ItemName] = c.ItemName
@@ -251,7 +251,7 @@ namespace BelvaTro.BusinessLayer._prileBex
                     this.database.AddInParameter(cmdDocCarico, "docentry", DbType.Int32, docEntry);
                     // The insert command and its parameters are created once and reused for every
                     // row. Only the values change inside the loop.
-                    using (DbCommand cmdInsert = this.database.GetSqlStringCommand(commandDelete))
+                    using (DbCommand cmdInsert = this.database.GetSqlStringCommand(commandInsert))
                     {
                         this.database.AddInParameter(cmdInsert, "FromWhsCode", DbType.String);
                         this.database.AddInParameter(cmdInsert, "whscode", DbType.String);

@@ -354,13 +354,13 @@ namespace BelvaTro.Services.Server
                 int ssoaID = SessionManager.GetInstance().GetSOAID(sessionID);
                 string codSocietaAttiva = SessionManager.GetInstance().GetDBName(sessionID);
      
-                ReportMovimenti reportGiacenze = BLManager.GetInstance().GetBusinessManager<ReportMovimenti>();
-                reportGiacenze.SetDatabase(Utils.GetDataBase(codSocietaAttiva));
+                ReportMovimenti reportMovimenti = BLManager.GetInstance().GetBusinessManager<ReportMovimenti>();
+                reportMovimenti.SetDatabase(Utils.GetDataBase(codSocietaAttiva));
                 RichiestaStampaMovimenti rSitMov = new RichiestaStampaMovimenti();
 
                 rSitMov = DeserializzaRichMovimenti(richiesta);
 
-                if (reportGiacenze.CreaReport(rSitMov))
+                if (reportMovimenti.CreaReport(rSitMov))
                 {
                     Crystal crystal = new Crystal();
                     ret = crystal.CreaCrystalExportPDF(rSitMov, Utils.GetDataBase(codSocietaAttiva));
