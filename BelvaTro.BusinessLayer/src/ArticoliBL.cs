@@ -1375,6 +1375,7 @@ namespace BelvaTro.BusinessLayer
                 try
                 {
                     System.Runtime.Serialization.Formatters.Binary.BinaryFormatter f1 = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                    f1.Binder = new AutorizzazioniBL.AutorizzazioniBinder();
                     Filtro tmpFiltro;
                     tmpFiltro = (Filtro)f1.Deserialize(ms);
 

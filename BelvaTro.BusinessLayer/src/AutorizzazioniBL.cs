@@ -640,9 +640,10 @@ namespace BelvaTro.BusinessLayer
         }
 
         /// <summary>
-        /// limita i tipi ammessi nella deserializzazione delle autorizzazioni
+        /// limita i tipi ammessi nella deserializzazione delle autorizzazioni, e dei filtri e delle richieste
+        /// di stampa che arrivano dai client, ai business objects
         /// </summary>
-        private sealed class AutorizzazioniBinder : SerializationBinder
+        public sealed class AutorizzazioniBinder : SerializationBinder
         {
             public override Type BindToType(string assemblyName, string typeName)
             {

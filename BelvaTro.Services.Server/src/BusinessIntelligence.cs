@@ -55,6 +55,7 @@ namespace BelvaTro.Services.Server
             try
             {
                 BinaryFormatter bFormatterr = new BinaryFormatter();
+                bFormatterr.Binder = new AutorizzazioniBL.AutorizzazioniBinder();
                 rsitart = (RichiestaSitArticoli)bFormatterr.Deserialize(mStreame);
                 return rsitart;
             }
@@ -78,6 +79,7 @@ namespace BelvaTro.Services.Server
             try
             {
                 BinaryFormatter bFormatterr = new BinaryFormatter();
+                bFormatterr.Binder = new AutorizzazioniBL.AutorizzazioniBinder();
                 rsitart = (RichiestaStampaGiacenza)bFormatterr.Deserialize(mStreame);
                 return rsitart;
             }
@@ -101,6 +103,7 @@ namespace BelvaTro.Services.Server
             try
             {
                 BinaryFormatter bFormatterr = new BinaryFormatter();
+                bFormatterr.Binder = new AutorizzazioniBL.AutorizzazioniBinder();
                 rsitart = (RichiestaStampaCRiparazione)bFormatterr.Deserialize(mStreame);
                 return rsitart;
             }
@@ -124,6 +127,7 @@ namespace BelvaTro.Services.Server
             try
             {
                 BinaryFormatter bFormatterr = new BinaryFormatter();
+                bFormatterr.Binder = new AutorizzazioniBL.AutorizzazioniBinder();
                 rsitart = (RichiestaAvanzamentoCRiparazione)bFormatterr.Deserialize(mStreame);
                 return rsitart;
             }
@@ -147,6 +151,7 @@ namespace BelvaTro.Services.Server
             try
             {
                 BinaryFormatter bFormatterr = new BinaryFormatter();
+                bFormatterr.Binder = new AutorizzazioniBL.AutorizzazioniBinder();
                 rsitart = (RichiestaStampaMovimenti)bFormatterr.Deserialize(mStreame);
                 return rsitart;
             }
@@ -169,6 +174,7 @@ namespace BelvaTro.Services.Server
             try
             {
                 BinaryFormatter bFormatterr = new BinaryFormatter();
+                bFormatterr.Binder = new AutorizzazioniBL.AutorizzazioniBinder();
                 rsitart = (RichiestaStampaEtichette)bFormatterr.Deserialize(mStreame);
                 return rsitart;
             }

@@ -94,6 +94,9 @@ namespace BelvaTro.Tests
             Assert.Equal(new[] { "02 | 100003 | Maglia girocollo cotone blu | 0 | 8 | 10 | 2" }, RigheDi(righe, "100003").ToArray());
             Assert.Equal(new[] { "02 | 100004 | Jeans slim denim | 0 | 6 | 6 | 0" }, RigheDi(righe, "100004").ToArray());
             Assert.Empty(RigheDi(righe, "100005"));
+            // Una richiesta che porta un tipo estraneo ai business objects non è letta.
+            rich.ExtProperties["indirizzo"] = new Uri("http://127.0.0.1/");
+            Assert.Contains("Con le selezioni effettuate non esistono referenze", Errore(() => Chiama(() => bi.StampaSituazioneArticoli(Serializza(rich)))));
         }
 
         [Fact]
