@@ -118,7 +118,7 @@ namespace BelvaTro.BusinessLayer
                                 else if (!detail.StartsWith("L"))  //Vuoto 
                                     address += " ";
                                 else
-                                    address = string.Empty;
+                                    address += string.Empty; // L: nessun testo, l'indirizzo già composto resta
                             }
                         }
                     }

@@ -697,7 +697,7 @@ namespace BelvaTro.BusinessLayer
 
             try
             {
-                entity.Cluster = dr["CodeNazione"] == DBNull.Value ? "" : dr["CodeNazione"].ToString();
+                entity.CodeNazione = dr["CodeNazione"] == DBNull.Value ? "" : dr["CodeNazione"].ToString();
             }
             catch (Exception exc)
             {

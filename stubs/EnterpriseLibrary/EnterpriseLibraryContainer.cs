@@ -11,6 +11,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Common.Configuration
 {
 	public interface IServiceLocator
 	{
+		T GetInstance<T>();
 		T GetInstance<T>(string key);
 	}
 
@@ -42,6 +43,8 @@ namespace Microsoft.Practices.EnterpriseLibrary.Common.Configuration
 			private LogWriter writer;
 
 			public Container(LoggingSettings logging) { this.logging = logging; }
+
+			public T GetInstance<T>() => GetInstance<T>(null);
 
 			// Databases always come from the application's connectionStrings, also in a container made from a
 			// DictionaryConfigurationSource, so replacing Current for logging keeps them resolvable.

@@ -1,4 +1,4 @@
-// Stand-in for Enterprise Library Logging (Logger, Tracer): entries go to the rolling flat files of the current
+// Stand-in for Enterprise Library Logging (Logger, LogWriter, Tracer): entries go to the rolling flat files of the current
 // container's logging settings, formatted with the text template ({timestamp[(local:format)]}, {severity},
 // {message}), rolled to "<name>.<timestamp><ext>" past the size limit, keeping at most N archives.
 using System;
@@ -20,7 +20,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
 
 		// As in Enterprise Library, the writer is taken from the container current at the first write and kept
 		// until Reset(), even when Current is replaced afterwards.
-		internal static LogWriter Writer
+		public static LogWriter Writer
 		{
 			get
 			{
@@ -50,9 +50,11 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
 
 		// Writes "Start Trace"/"End Trace" entries to the operation's category and keeps the operation on the
 		// logical operation stack meanwhile, so entries written on this thread also go to that category.
-		public Tracer(string operation)
+		public Tracer(string operation) : this(operation, EnterpriseLibraryContainer.Current.GetInstance<LogWriter>(null)) { }
+
+		public Tracer(string operation, LogWriter writer)
 		{
-			writer = EnterpriseLibraryContainer.Current.GetInstance<LogWriter>(null);
+			this.writer = writer;
 			if (!writer.TracingEnabled) { disposed = true; return; }
 			this.operation = operation;
 			if (Trace.CorrelationManager.ActivityId == Guid.Empty) Trace.CorrelationManager.ActivityId = Guid.NewGuid();
@@ -102,20 +104,23 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
 		}
 	}
 
-	internal sealed class LogWriter
+	public sealed class LogWriter
 	{
 		private readonly Dictionary<string, List<RollingFileListener>> categories = new Dictionary<string, List<RollingFileListener>>();
 		public readonly bool TracingEnabled;
 
-		public LogWriter(LoggingSettings settings)
+		internal LogWriter(LoggingSettings settings)
 		{
 			TracingEnabled = settings.TracingEnabled;
 			foreach (var category in settings.Categories)
 				categories[category.Key] = category.Value.Select(s => new RollingFileListener(s)).ToList();
 		}
 
+		public void Write(object message, string category, int priority, int eventId, TraceEventType severity) =>
+			Write(new LogEntry(message?.ToString(), category, priority, eventId, severity));
+
 		// An entry whose categories are all unknown is dropped (no errors source is configured).
-		public void Write(LogEntry entry)
+		internal void Write(LogEntry entry)
 		{
 			if (TracingEnabled)
 				foreach (object operation in Trace.CorrelationManager.LogicalOperationStack)

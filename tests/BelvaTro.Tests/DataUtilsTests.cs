@@ -35,6 +35,17 @@ namespace BelvaTro.Tests
         }
 
         [Fact]
+        public void ListaDaTabellaConUnaDataInUnaStringa()
+        {
+            DataTable t = new DataTable("PELBEVO_RETAIL_DAY_EXT");
+            t.Columns.Add("CHIAVE", typeof(string));
+            t.Columns.Add("VALSTR", typeof(DateTime));
+            t.Rows.Add("APERTURA", new DateTime(2026, 3, 1, 9, 30, 0));
+            BelvaTro.BusinessObjects.RetailDayExt ext = Assert.Single(DataUtils.GetListFromDataTable<BelvaTro.BusinessObjects.RetailDayExt>(t));
+            Assert.Equal(new DateTime(2026, 3, 1, 9, 30, 0), DateTime.Parse(ext.VALSTR));
+        }
+
+        [Fact]
         public void DataSetZippatoMantieneLeTabelle()
         {
             DataSet ds = new DataSet();

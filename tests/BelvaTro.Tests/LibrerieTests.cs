@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
 using BelvaTro.BusinessLayer;
 using BelvaTro.BusinessObjects;
 using BelvaTro.Common.Data;
+using BelvaTro.Common.Logging;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using Microsoft.Practices.EnterpriseLibrary.Data.Sql;
 using Xunit;
@@ -49,6 +51,32 @@ namespace BelvaTro.Tests
             Assert.Contains(indirizzi.GetNazioni(), n => n.Code == "FR" && n.Name == "Francia");
             // Il formato indirizzi dell'Italia nella demo (OADF "$1$N$3$2$5[U]"): via, a capo, CAP, città, provincia maiuscola.
             Assert.Equal(" Via Roma 5 " + Environment.NewLine + "20121 Milano MI ", indirizzi.GetFormattedAddress("Via Roma 5", "Milano", "20121", "", "mi", "IT", ""));
+            // Il segno $L non cancella le righe già composte.
+            Esegui("IF NOT EXISTS (SELECT 1 FROM OADF WHERE Code = 99) INSERT INTO OADF (Code, Name, Format) VALUES (99, 'Prova L', '$1$N$L$3$2')");
+            Esegui("IF NOT EXISTS (SELECT 1 FROM OCRY WHERE Code = 'XL') INSERT INTO OCRY (Code, Name, AddrFormat) VALUES ('XL', 'Prova L', 99)");
+            Assert.Equal(" Via Roma 5 " + Environment.NewLine + "20121 Milano ", indirizzi.GetFormattedAddress("Via Roma 5", "Milano", "20121", "", "", "XL", ""));
+        }
+
+        [Fact]
+        public void MagazzinoConNazioneECluster()
+        {
+            WarehouseExt viaggiante = BL<WareHouseExtBL>().GetWarehouseExt("VI02");
+            Assert.Equal("IT", viaggiante.CodeNazione);
+            Assert.Equal("", viaggiante.Cluster);
+        }
+
+        [Fact]
+        public void OgniLoggerScriveNelSuoFile()
+        {
+            string cartella = Path.Combine(BelvaTro.Common.SysUtils.GetRunningAppPath(), "logging");
+            string segno = Guid.NewGuid().ToString("N");
+            Logger.Error("generale " + segno);
+            SAPLogger.Error("sap " + segno);
+            PrinterLogger.Error("stampa " + segno);
+            Logger.Error("ancora " + segno);
+            Assert.Contains("sap " + segno, File.ReadAllText(Path.Combine(cartella, "saprolling.log")));
+            Assert.Contains("stampa " + segno, File.ReadAllText(Path.Combine(cartella, "printer", "prolling.log")));
+            Assert.Contains("ancora " + segno, File.ReadAllText(Path.Combine(cartella, "rolling.log")));
         }
 
         [Fact]

@@ -1186,7 +1186,7 @@ namespace BelvaTro.Common.Data
         private static string ConvertToDateString(object date)
         {
             if (date == null) return String.Empty;
-            return Convert.ToDateTime(date).ToLongTimeString();
+            return Convert.ToDateTime(date).ToString();
         }
         private static string ConvertToString(object value)
         {

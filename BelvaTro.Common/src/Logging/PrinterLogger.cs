@@ -16,6 +16,7 @@ namespace BelvaTro.Common.Logging
 		private const string CATEGORY = "BelvaTroPrinterLog";
 
 		private static readonly Tracer _Tracer;
+		private static readonly LogWriter _Writer;
 		private static readonly string LOGDIR;
 
 		static PrinterLogger()
@@ -51,45 +52,47 @@ namespace BelvaTro.Common.Logging
 
 				DictionaryConfigurationSource configSource = new DictionaryConfigurationSource();
 				builder.UpdateConfigurationWithReplace(configSource);
-				// Assigning Current replaces the process-wide container, together with any
-				// category configured there before.
-				EnterpriseLibraryContainer.Current = EnterpriseLibraryContainer.CreateDefaultContainer(configSource);
+				// A writer of its own: replacing the process-wide container would take the
+				// categories of the other loggers away from it.
+				_Writer = EnterpriseLibraryContainer.CreateDefaultContainer(configSource).GetInstance<LogWriter>();
 			}
+			else
+				_Writer = EntLibLogger.Writer;
 
-			_Tracer = new Tracer(CATEGORY);
+			_Tracer = new Tracer(CATEGORY, _Writer);
 		}
 
 		public static void Reset()
 		{
-			// Resets the shared Logger, not only this category.
+			// Resets the shared Logger; this category writes through its own writer.
 			EntLibLogger.Reset();
 		}
 
 		public static void Log(string message)
 		{
-			EntLibLogger.Write(message, CATEGORY, 1, -1, TraceEventType.Verbose);
+			_Writer.Write(message, CATEGORY, 1, -1, TraceEventType.Verbose);
 		}
 
 		public static void Error(string message)
 		{
-			EntLibLogger.Write(message, CATEGORY, 1, -1, TraceEventType.Error);
+			_Writer.Write(message, CATEGORY, 1, -1, TraceEventType.Error);
 		}
 
 		public static void Error(Exception error)
 		{
 			string text = error.Message + " " + error.StackTrace;
 			text = text.Replace("in ", "\n\t\tin ");
-			EntLibLogger.Write(text, CATEGORY, 1, -1, TraceEventType.Error);
+			_Writer.Write(text, CATEGORY, 1, -1, TraceEventType.Error);
 		}
 
 		public static void Warning(string message)
 		{
-			EntLibLogger.Write(message, CATEGORY, 1, -1, TraceEventType.Warning);
+			_Writer.Write(message, CATEGORY, 1, -1, TraceEventType.Warning);
 		}
 
 		public static void Debug(string message)
 		{
-			EntLibLogger.Write(message, CATEGORY, 1, -1, TraceEventType.Verbose);
+			_Writer.Write(message, CATEGORY, 1, -1, TraceEventType.Verbose);
 		}
 
 		public static void Dispose()

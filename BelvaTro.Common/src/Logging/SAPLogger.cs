@@ -9,14 +9,15 @@ using EntLibLogger = Microsoft.Practices.EnterpriseLibrary.Logging.Logger;
 namespace BelvaTro.Common.Logging
 {
 	/// <summary>
-	/// Static front end for the "BelvaTroSAPLog" category; every method writes through the shared
-	/// Enterprise Library Logger.
+	/// Static front end for the "BelvaTroSAPLog" category; every method writes through the category's
+	/// Enterprise Library LogWriter.
 	/// </summary>
 	public static class SAPLogger
 	{
 		private const string CATEGORY = "BelvaTroSAPLog";
 
 		private static readonly Tracer _Tracer;
+		private static readonly LogWriter _Writer;
 		private static readonly string LOGDIR;
 
 		static SAPLogger()
@@ -48,11 +49,14 @@ namespace BelvaTro.Common.Logging
 
 				DictionaryConfigurationSource configSource = new DictionaryConfigurationSource();
 				builder.UpdateConfigurationWithReplace(configSource);
-				// Assigning Current replaces the logging container for the whole process.
-				EnterpriseLibraryContainer.Current = EnterpriseLibraryContainer.CreateDefaultContainer(configSource);
+				// A writer of its own: replacing the process-wide container would take the
+				// categories of the other loggers away from it.
+				_Writer = EnterpriseLibraryContainer.CreateDefaultContainer(configSource).GetInstance<LogWriter>();
 			}
+			else
+				_Writer = EntLibLogger.Writer;
 
-			_Tracer = new Tracer(CATEGORY);
+			_Tracer = new Tracer(CATEGORY, _Writer);
 		}
 
 		public static void Reset()
@@ -62,12 +66,12 @@ namespace BelvaTro.Common.Logging
 
 		public static void Log(string message)
 		{
-			EntLibLogger.Write(message, CATEGORY, 1, -1, TraceEventType.Verbose);
+			_Writer.Write(message, CATEGORY, 1, -1, TraceEventType.Verbose);
 		}
 
 		public static void Error(string message)
 		{
-			EntLibLogger.Write(message, CATEGORY, 1, -1, TraceEventType.Error);
+			_Writer.Write(message, CATEGORY, 1, -1, TraceEventType.Error);
 		}
 
 		public static void Error(Exception error)
@@ -76,18 +80,18 @@ namespace BelvaTro.Common.Logging
 			// Each "in " starts an indented line, e.g. "at A.B() in C:\x.cs:line 9" splits before
 			// "in".
 			text = text.Replace("in ", "\n\t\tin ");
-			EntLibLogger.Write(text, CATEGORY, 1, -1, TraceEventType.Error);
+			_Writer.Write(text, CATEGORY, 1, -1, TraceEventType.Error);
 		}
 
 		public static void Warning(string message)
 		{
-			EntLibLogger.Write(message, CATEGORY, 1, -1, TraceEventType.Warning);
+			_Writer.Write(message, CATEGORY, 1, -1, TraceEventType.Warning);
 		}
 
 		public static void Debug(string message)
 		{
 			// Same Verbose severity as Log.
-			EntLibLogger.Write(message, CATEGORY, 1, -1, TraceEventType.Verbose);
+			_Writer.Write(message, CATEGORY, 1, -1, TraceEventType.Verbose);
 		}
 
 		public static void Dispose()
