@@ -592,26 +592,23 @@ namespace BelvaTro.BusinessLayer._prileBex
                     }
                 }
 
-                // The padded-NumCard ship-to line is refreshed only when a delivery street is
-                // given. Without one, an existing line keeps its old data and no such line is
-                // created. In CreateBP this line is always added.
-                if (!string.IsNullOrEmpty(card.ViaConsegna))
+                // The padded-NumCard ship-to line carries the fiscal or residence address, as in
+                // CreateBP: it is refreshed, or added when missing, whether or not a delivery
+                // street is given.
+                if (!findAddress)
                 {
-                    if (!findAddress)
-                    {
-                        if (oBP.Addresses.Count > 1 || !oBP.Addresses.AddressName.Equals(""))
-                            oBP.Addresses.Add();
-                    }
-
-                    oBP.Addresses.AddressName = card.NumCard.ToString().PadLeft(6, '0');
-                    oBP.Addresses.AddressType = BoAddressType.bo_ShipTo;
-                    oBP.Addresses.Street = strVia;
-                    oBP.Addresses.City = strCity;
-                    oBP.Addresses.State = strState;
-                    oBP.Addresses.Country = strCountry;
-                    oBP.Addresses.ZipCode = strZipCode;
-                    oBP.Addresses.StreetNo = strCivico;
+                    if (oBP.Addresses.Count > 1 || !oBP.Addresses.AddressName.Equals(""))
+                        oBP.Addresses.Add();
                 }
+
+                oBP.Addresses.AddressName = card.NumCard.ToString().PadLeft(6, '0');
+                oBP.Addresses.AddressType = BoAddressType.bo_ShipTo;
+                oBP.Addresses.Street = strVia;
+                oBP.Addresses.City = strCity;
+                oBP.Addresses.State = strState;
+                oBP.Addresses.Country = strCountry;
+                oBP.Addresses.ZipCode = strZipCode;
+                oBP.Addresses.StreetNo = strCivico;
 
                 // salvo il dettaglio del cliente
                 oBP.ContactEmployees.Name = CONTATTO;

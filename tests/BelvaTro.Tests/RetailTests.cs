@@ -399,8 +399,11 @@ namespace BelvaTro.Tests
                 DataSet bp = NuovaCard(numBp, "02");
                 bp.Tables["PELBEVO_CARD"].Rows[0]["CardCode"] = cardCode;
                 bp.Tables["PELBEVO_CARD"].Rows[0]["cognome"] = "Verdi";
+                bp.Tables["PELBEVO_CARD"].Rows[0]["via"] = "Via Dante";
                 ConToken(retail, token, () => { retail.UpdateCard(numBp, DataUtils.GetZipFromDS(bp)); return 0; });
                 Assert.Contains("Verdi", Convert.ToString(Scalare("SBODEMO", "SELECT CardName FROM OCRD WHERE CardCode = @p0", cardCode)));
+                // senza indirizzo di consegna, la riga di spedizione della card prende la nuova residenza
+                Assert.Equal("Via Dante", Scalare("SBODEMO", "SELECT Street FROM CRD1 WHERE CardCode = @p0 AND Address = @p1", cardCode, numBp.ToString().PadLeft(6, '0')));
             }
             finally
             {
