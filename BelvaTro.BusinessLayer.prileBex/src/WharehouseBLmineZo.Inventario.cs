@@ -13,7 +13,7 @@ namespace BelvaTro.BusinessLayer._prileBex
         /// <summary>
         /// Header, item lines, scan details and imported counts are all written through one
         /// transaction, so they are saved together or not at all. Returns true only after a commit,
-        /// and returns false with nothing written when testata has no rows.
+        /// and with no rows in testata it writes nothing.
         /// </summary>
         public override bool WriteInventario(DataTable testata, DataTable righe_R, DataTable righe_D, DataTable imp, int SOAID, string azienda, AddOnType addonType)
         {
@@ -103,7 +103,7 @@ namespace BelvaTro.BusinessLayer._prileBex
 
                         // An existing item line is matched on inventory ID, item code, IndTag and
                         // warehouse. These four values are the WHERE key of the UPDATE.
-                        if (CheckInventario_R((Int32)righe_R.Rows[i]["IDInv"], (String)righe_R.Rows[j]["Itemcode"], (Int32)righe_R.Rows[j]["IndTag"], (String)righe_R.Rows[j]["WhsCode"]).Rows.Count > 0)
+                        if (CheckInventario_R((Int32)righe_R.Rows[j]["IDInv"], (String)righe_R.Rows[j]["Itemcode"], (Int32)righe_R.Rows[j]["IndTag"], (String)righe_R.Rows[j]["WhsCode"]).Rows.Count > 0)
                         {
                             stm = "UPDATE [dbo].[PELBEVO_INVENTARIO_R]" +
                                         "set [DataInv] = @DataInv, [ItemName] = @ItemName, [ItmsGrpCod] = @ItmsGrpCod, [ItmsGrpNam] = @ItmsGrpNam, [Rilevato] = @Rilevato, [OnHandBefRett] = @OnHandBefRett, [Contato] = @Contato " +
@@ -121,8 +121,8 @@ namespace BelvaTro.BusinessLayer._prileBex
                         // it runs. The connection and transaction stay open across all of them.
                         using (DbCommand dbCommand = database.GetSqlStringCommand(stm))
                         {
-                            database.AddInParameter(dbCommand, "IDInv", DbType.Int32, (Int32)righe_R.Rows[i]["IDInv"]);
-                            database.AddInParameter(dbCommand, "DataInv", DbType.DateTime, righe_R.Rows[i]["DataInv"] != DBNull.Value ? (DateTime)testata.Rows[i]["DataInv"] : DateTime.MinValue);
+                            database.AddInParameter(dbCommand, "IDInv", DbType.Int32, (Int32)righe_R.Rows[j]["IDInv"]);
+                            database.AddInParameter(dbCommand, "DataInv", DbType.DateTime, righe_R.Rows[j]["DataInv"] != DBNull.Value ? (DateTime)testata.Rows[i]["DataInv"] : DateTime.MinValue);
                             database.AddInParameter(dbCommand, "whscode", DbType.String, (string)righe_R.Rows[j]["WhsCode"]);
                             database.AddInParameter(dbCommand, "Itemcode", DbType.String, (string)righe_R.Rows[j]["Itemcode"]);
                             database.AddInParameter(dbCommand, "ItemName", DbType.String, (string)righe_R.Rows[j]["ItemName"]);
@@ -232,10 +232,10 @@ namespace BelvaTro.BusinessLayer._prileBex
                             database.ExecuteNonQuery(dbCommand, trans);
                         }
                     }
-
-                    trans.Commit();
-                    flg = true;
                 }
+
+                trans.Commit();
+                flg = true;
             }
             catch (Exception ex)
             {

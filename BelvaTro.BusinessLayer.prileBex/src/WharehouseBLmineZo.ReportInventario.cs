@@ -109,7 +109,7 @@ namespace BelvaTro.BusinessLayer._prileBex
                 string query3 = query13 + date.Ticks.ToString();
                 using (DbCommand cmd = database.GetSqlStringCommand(query3))
                 {
-                    database.ExecuteNonQuery(cmd);
+                    database.ExecuteNonQuery(cmd, transaction);
                 }
 
 #region query giacenza
@@ -317,8 +317,9 @@ Order By Referenza, Misura ";
                     database.AddInParameter(cmdr, "listino", DbType.String, listino);
                     database.AddInParameter(cmdr, "dataInv", DbType.String, dataInv);
                     cmdr.CommandTimeout = 500;
-                    database.ExecuteNonQuery(cmdr);
+                    database.ExecuteNonQuery(cmdr, transaction);
                 }
+                transaction.Commit();
             }
             catch (Exception ex)
             {
@@ -327,7 +328,11 @@ Order By Referenza, Misura ";
                 transaction.Rollback();
                 throw ex;
             }
-            transaction.Commit();
+            finally
+            {
+                connection.Close();
+                connection.Dispose();
+            }
             Logger.Log("ticks: " + TICKS.ToString());
             return TICKS;
         }
@@ -381,13 +386,13 @@ Order By Referenza, Misura ";
                         if (giaDaMov >= 0)
                         {
                             database.AddInParameter(cmd2, "QtyDiff", DbType.Decimal, Giac - giaDaMov);
-                            database.AddInParameter(cmd2, "QtyNegDiff", DbType.Decimal, giaDaMov - Giac);
-                            database.AddInParameter(cmd2, "QtyPosDiff", DbType.Decimal, 0);
+                            database.AddInParameter(cmd2, "QtyNegDiff", DbType.Decimal, Math.Max(giaDaMov - Giac, 0));
+                            database.AddInParameter(cmd2, "QtyPosDiff", DbType.Decimal, Math.Max(Giac - giaDaMov, 0));
                         }
                         else
                         {
                             database.AddInParameter(cmd2, "QtyDiff", DbType.Decimal, Giac - giaDaMov);
-                            database.AddInParameter(cmd2, "QtyPosDiff", DbType.Decimal, giaDaMov + Giac);
+                            database.AddInParameter(cmd2, "QtyPosDiff", DbType.Decimal, Giac - giaDaMov);
                             database.AddInParameter(cmd2, "QtyNegDiff", DbType.Decimal, 0);
                         }
                         if (Giac != 0 || giaDaMov != 0)

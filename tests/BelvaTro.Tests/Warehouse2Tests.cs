@@ -590,6 +590,18 @@ namespace BelvaTro.Tests
             DataRow taglia1 = rep.Select("ItemCode = '100001' AND INDTAG = 1").Single();
             Assert.Equal(8m, Convert.ToDecimal(taglia1["QtyInvnt"]));
             Assert.Equal(8m - giacenza, Convert.ToDecimal(taglia1["QtyDiff"]));
+
+            // due inventari in una sola scrittura: le righe di ognuno sono salvate col suo ID
+            int id2 = ConToken(wh, token, () => wh.WriteTestataInventario(Magazzino2.Zip(Magazzino2.Tabella("TESTATA",
+                "Description", descrizione + " bis", "DataInv", DateTime.Today, "filtro", filtro)))).Result;
+            DataRow seconda = t.NewRow();
+            seconda.ItemArray = t.Rows[0].ItemArray;
+            seconda["ID"] = id2;
+            t.Rows.Add(seconda);
+            r.Rows.Add("100002", "02", "Y", "Jeans", "Pantaloni", 1, id2, 100, 3m, DateTime.Today);
+            Assert.True(ConToken(wh, token, () => wh.WriteInventario(Magazzino2.Zip(t, r, d, imp))).Result);
+            Assert.Equal(3m, Convert.ToDecimal(Magazzino2.Valore("SELECT Rilevato FROM PELBEVO_INVENTARIO_R WHERE IDInv = @i", "@i", id2)));
+            Assert.Equal(2, Convert.ToInt32(Magazzino2.Valore("SELECT COUNT(*) FROM PELBEVO_INVENTARIO_R WHERE IDInv = @i", "@i", id)));
         }
     }
 }
