@@ -120,7 +120,7 @@ namespace BelvaTro.BusinessLayer.Server
         /// <summary>
         /// Magazzino in cui arrivano i trasferimenti del negozio: quello di arrivo, o il viaggiante del conto vendita.
         /// </summary>
-        private string MagazzinoArrivo(int soaid, bool contoVendita)
+        protected string MagazzinoArrivo(int soaid, bool contoVendita)
         {
             WareHouseExtBL whExtBL = BLManager.GetInstance().GetBusinessManager<WareHouseExtBL>();
             whExtBL.SetDatabase(database);

@@ -88,7 +88,7 @@ namespace BelvaTro.BusinessLayer._prileBex
 
             if (addonType == AddOnType.DA)
             {
-                query = @"select ow.filler as FromWhsCode, r.whscode, r.docentry, r.LineNum, r.ItemCode, o.ItemName, r.Quantity as Qta, o1.CAMPACQU 
+                query = @"select ow.filler as FromWhsCode, r.whscode, r.docentry, r.LineNum, cast(r.ItemCode as int) as ItemCode, o.ItemName, cast(r.Quantity as int) as Qta, o1.CAMPACQU, r.U_INDTAG as INDTAG 
                         from wtr1 r  with (nolock) 
                         JOIN OWTR ow  with (nolock) on ow.docentry = r.docentry 
                         JOIN OITM o  with (nolock) on o.ItemCode = r.ItemCode 
@@ -96,6 +96,8 @@ namespace BelvaTro.BusinessLayer._prileBex
                         where r.docentry = " + docEntry.ToString() + @" and r.ObjType = " +
                 PrinterAddOnBL.GetObjectTypeDocument(DocumentoRiferimentoType.TrasferimentoDiMagazzino).ToString() +
                                            " and r.whscode=@whscode";
+                // le righe del trasferimento SAP sono nel database dell'azienda, non in quello dei minezo
+                db = new SqlDatabase(this.database.ConnectionString);
             }
             else
             {
@@ -129,8 +131,8 @@ namespace BelvaTro.BusinessLayer._prileBex
                 this.database.ExecuteNonQuery(cmDelete);
             }
 
-            // The source query runs against the second database, while the delete, insert, update
-            // and final select use this.database.
+            // The source query runs against the second database (the company database for the DA
+            // add-on), while the delete, insert, update and final select use this.database.
             using (DbCommand dbCommand = db.GetSqlStringCommand(query))
             {
                 // Parameters are declared here without values and are filled once the header row
@@ -141,6 +143,7 @@ namespace BelvaTro.BusinessLayer._prileBex
                 db.AddInParameter(dbCommand, "Collo", DbType.Int32);         // 0
                 db.AddInParameter(dbCommand, "datadoc", DbType.DateTime);    // 13/09/2017
                 db.AddInParameter(dbCommand, "cd_magDes", DbType.String);    // "8P0"
+                db.AddInParameter(dbCommand, "whscode", DbType.String, wh.WhsCode);
 
                 using (DbCommand dbCommand2 = this.database.GetSqlStringCommand(loadRDaRiscontrare))
                 {
@@ -243,7 +246,7 @@ namespace BelvaTro.BusinessLayer._prileBex
         /// <summary>
         /// Same steps as GetDettaglioDocDaRiscontrareWithObjType: clear the lines, copy the packed
         /// quantities per size, fill the item details, and return the lines as "RIGHE". It does not
-        /// look up the destination warehouse.
+        /// look up the destination warehouse; the DA add-on takes the consignment travelling one.
         /// </summary>
         public override DataTable GetDettaglioDocDaRiscontrareCVWithObjType(int SOAID, int docEntry, AddOnType addonType, string ObjType)
         {
@@ -298,7 +301,7 @@ namespace BelvaTro.BusinessLayer._prileBex
 
             if (addonType == AddOnType.DA)
             {
-                query = @"select ow.filler as FromWhsCode, r.whscode, r.docentry, r.LineNum, r.ItemCode, o.ItemName, r.Quantity as Qta, o1.CAMPACQU 
+                query = @"select ow.filler as FromWhsCode, r.whscode, r.docentry, r.LineNum, cast(r.ItemCode as int) as ItemCode, o.ItemName, cast(r.Quantity as int) as Qta, o1.CAMPACQU, r.U_INDTAG as INDTAG 
                         from wtr1 r  with (nolock) 
                         JOIN OWTR ow  with (nolock) on ow.docentry = r.docentry 
                         JOIN OITM o  with (nolock) on o.ItemCode = r.ItemCode 
@@ -306,6 +309,8 @@ namespace BelvaTro.BusinessLayer._prileBex
                         where r.docentry = " + docEntry.ToString() + @" and r.ObjType = " +
                 PrinterAddOnBL.GetObjectTypeDocument(DocumentoRiferimentoType.TrasferimentoDiMagazzino).ToString() +
                                            " and r.whscode=@whscode";
+                // le righe del trasferimento SAP sono nel database dell'azienda, non in quello dei minezo
+                db = new SqlDatabase(this.database.ConnectionString);
             }
             else
             {
@@ -344,6 +349,8 @@ namespace BelvaTro.BusinessLayer._prileBex
                 db.AddInParameter(dbCommand, "Collo", DbType.Int32);         // 0
                 db.AddInParameter(dbCommand, "datadoc", DbType.DateTime);    // 13/09/2017
                 db.AddInParameter(dbCommand, "cd_magDes", DbType.String);    // "8P0"
+                // the DA query takes the lines that reach the store's consignment travelling warehouse
+                db.AddInParameter(dbCommand, "whscode", DbType.String, addonType == AddOnType.DA ? MagazzinoArrivo(SOAID, true) : "");
 
                 using (DbCommand dbCommand2 = this.database.GetSqlStringCommand(loadRDaRiscontrare))
                 {

@@ -29,7 +29,7 @@ namespace BelvaTro.BusinessLayer._prileBex
 
 			WareHouseExtBL loccspmag = BLManager.GetInstance().GetBusinessManager<WareHouseExtBL>();
 			loccspmag.SetDatabase(this.database);
-			// myWharehouse is looked up but not used later in this method.
+			// myWharehouse is the store's arrival warehouse, whose lines the local document query takes.
 			WarehouseExt myWharehouse = loccspmag.GetWarehouseExtDestinazione(GetMagazzino(SOAID));
 
 			DataTable _dbEvase = new DataTable();
@@ -70,16 +70,16 @@ namespace BelvaTro.BusinessLayer._prileBex
                                  WHERE a.[DocEntry] = @DocEntry ";
             if (addonType == AddOnType.BelvaTroTnL)
 			{
-				// This branch reads the shipment from the local document tables and ignores the
-				// header. The document entry and object type are concatenated into the SQL, and
-				// the query selects no IndTag column. @whscode is referenced but never added to
-				// the db2 command below, and db2 also has none of the columns read later.
-				cmdTextRighe = @"select ow.filler as FromWhsCode, r.whscode, r.docentry, r.LineNum, r.ItemCode, o.ItemName, r.Quantity as Qta, o1.CAMPACQU 
+				// This branch reads the shipment from the local document tables, on this database,
+				// and ignores the header values. The document entry and object type are concatenated
+				// into the SQL.
+				cmdTextRighe = @"select ow.filler as FromWhsCode, r.whscode, r.docentry, r.LineNum, cast(r.ItemCode as int) as ItemCode, o.ItemName, cast(r.Quantity as int) as Qta, o1.CAMPACQU, r.U_INDTAG as IndTag 
                         from wtr1 r  with (nolock) 
                         JOIN OWTR ow  with (nolock) on ow.docentry = r.docentry 
                         JOIN OITM o  with (nolock) on o.ItemCode = r.ItemCode 
                         JOIN PELBEVO_OITM_S1 o1  with (nolock) on o1.ItemCode = r.ItemCode 
                         where r.docentry = " + docEntry + " and r.ObjType = " + 67 + " and r.whscode=@whscode";
+				db2 = this.database;
 			}
 			else
 			{
@@ -227,6 +227,7 @@ namespace BelvaTro.BusinessLayer._prileBex
 				db2.AddInParameter(dbcomd, "Collo", DbType.Int32);
 				db2.AddInParameter(dbcomd, "datadoc", DbType.DateTime);
 				db2.AddInParameter(dbcomd, "cd_magDes", DbType.String);
+				db2.AddInParameter(dbcomd, "whscode", DbType.String, myWharehouse.WhsCode);
 
 				using (DbCommand dbcomdTesta = this.database.GetSqlStringCommand(cmdTextHeader))
 				{

@@ -252,6 +252,34 @@ namespace BelvaTro.Tests
         }
 
         [Fact]
+        public void RigheDaRiscontrareDalTrasferimentoSapConGliAltriAddOn()
+        {
+            // Con gli add-on DA e TnL le righe sono quelle del trasferimento SAP verso il magazzino d'arrivo del negozio.
+            int docEntry = Convert.ToInt32(Sql("SBODEMO", @"DECLARE @e int = (SELECT MAX(v) FROM (SELECT ISNULL(MAX(DocEntry), 0) + 1 AS v FROM OWTR UNION ALL SELECT ISNULL(MAX(ID), 0) + 1 FROM [4S_DA_RISCONTRARE]) x);
+                INSERT INTO OWTR (DocEntry, DocNum, ObjType, Filler, ToWhsCode, DocDate) VALUES (@e, @e, '67', '01', 'VI02', GETDATE());
+                INSERT INTO WTR1 (DocEntry, LineNum, ObjType, ItemCode, Quantity, WhsCode, FromWhsCod, U_INDTAG) VALUES (@e, 0, '67', '100003', 2, 'VI02', '01', 2);
+                INSERT INTO WTR1 (DocEntry, LineNum, ObjType, ItemCode, Quantity, WhsCode, FromWhsCod, U_INDTAG) VALUES (@e, 1, '67', '100004', 1, 'VCV02', '01', 3);
+                SET IDENTITY_INSERT [4S_DA_RISCONTRARE] ON;
+                INSERT INTO [4S_DA_RISCONTRARE] (ID, cd_magcap, cd_tipdoc, NumDoc, Collo, datadoc, cd_magDes) VALUES (@e, 'VI02', '67', CAST(@e AS nvarchar(50)), 0, GETDATE(), '01');
+                SET IDENTITY_INSERT [4S_DA_RISCONTRARE] OFF;
+                SELECT @e"));
+            Func<byte[], string[]> righe = zip => Tabella(zip).AsEnumerable().Select(r => r["whscode"] + " " + r["ItemCode"] + " " + r["Qta"] + " " + r["Misura"]).ToArray();
+            object addOn = Sql("BELVATRO_COMMON", "SELECT SuitAddOnType FROM PELBEVO_SYNC_AZIENDA WHERE Azienda = 'SBODEMO'");
+            try
+            {
+                Sql("BELVATRO_COMMON", "UPDATE PELBEVO_SYNC_AZIENDA SET SuitAddOnType = 4 WHERE Azienda = 'SBODEMO'");
+                Assert.Equal(new[] { "VI02 100003 2 M" }, righe(W(() => warehouse.GetDettaglioDocDaRiscontrareWithObjType(Richiesta("DocEntry", docEntry, "ObjType", "67")))));
+                Assert.Equal(new[] { "VCV02 100004 1 48" }, righe(W(() => warehouse.GetDettaglioDocDaRiscontrareCVWithObjType(Richiesta("DocEntry", docEntry, "ObjType", "67")))));
+                Sql("BELVATRO_COMMON", "UPDATE PELBEVO_SYNC_AZIENDA SET SuitAddOnType = 7 WHERE Azienda = 'SBODEMO'");
+                Assert.Equal(new[] { "VI02 100003 2 M" }, righe(W(() => warehouse.GetDettaglioDocDaRiscontrare(Richiesta("DocEntry", docEntry)))));
+            }
+            finally
+            {
+                Sql("BELVATRO_COMMON", "UPDATE PELBEVO_SYNC_AZIENDA SET SuitAddOnType = @t WHERE Azienda = 'SBODEMO'", "@t", addOn ?? DBNull.Value);
+            }
+        }
+
+        [Fact]
         public void RiscontroOrdineFornitore()
         {
             int numOrd = 600000 + (int)(DateTime.Now.Ticks % 100000);
