@@ -713,10 +713,9 @@ namespace BelvaTro.Services.Server
                 var docEntry = (int)dtInput.Rows[0]["DocEntry"];
                 var objType = dtInput.Rows[0]["ObjType"].ToString();
 
-                // Despite the method name, this always uses the generic per-ObjType query and
-                // never the lists query. The "10005" branch exists only in
+                // NUOVE LISTE: always the lists query, as the "10005" branch of
                 // GetDettaglioOrdDaRiscontrareWithObjType.
-                var dt = whBL.GetDettaglioOrdDaRiscontrareWithObjType(soaid, docEntry, Utils.GetAddOnType(azienda), objType);
+                var dt = whBL.GetDettaglioOrdDaRiscontrareFromListe(soaid, docEntry, Utils.GetAddOnType(azienda), objType);
 
                 result = DataUtils.GetZipFromTable(dt);
             }
